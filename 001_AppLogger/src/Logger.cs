@@ -1,0 +1,7 @@
+namespace AppLogger
+{
+    public class Logger
+    {
+        public Logger() { }
+    }
+}

@@ -1,0 +1,13 @@
+namespace BusinessLogic
+{
+    public class IntegrationConstant
+    {
+        public IntegrationConstant()
+        {
+
+        }
+        public static string SysaRioAPIURL = "http://52.200.118.137:9132/api";
+
+
+    }
+}

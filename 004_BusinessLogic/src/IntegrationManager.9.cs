@@ -1,0 +1,590 @@
+using AppLogger;
+using DataModels;
+using DataModels.CRMModels;
+using DataModels.Interface;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security;
+using System.Threading;
+using Utility;
+
+namespace BusinessLogic
+{
+    public partial class IntegrationManager
+    {
+        #region Methods
+
+        /// <summary>
+        /// Sends appointments to the server in batches and syncs them into the local database
+        /// </summary>
+        private void SendFeeScheduleBatches(List<CRMAppointment> apptTransactionList, string action, string businessID)
+        {
+            if (apptTransactionList == null || apptTransactionList.Count == 0)
+                return;
+
+            string syncError = null;
+            try
+            {
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.TransferDataCloud, FileLogger.EventType.Information,
+                    $"Total appointments to transfer: {apptTransactionList.Count}", isUploadLog: true, isCrashLog: true);
+
+                List<CRMUploadModel> tempCrmTransactionList = new List<CRMUploadModel>();
+
+                int bulkBatchSize = 50;
+                int i = 0;
+
+                while (i < apptTransactionList.Count)
+                {
+                    List<CRMAppointment> batchTransactions = apptTransactionList.Skip(i).Take(bulkBatchSize).ToList();
+
+                    CRMUploadModel crmTransaction = new CRMUploadModel()
+                    {
+                        UploadID = Guid.NewGuid().ToString(),
+                        BusinessID = businessID,
+                        LocationID = savedBusiness.location.LocationID.ToStringOrDefault(),
+                        Action = action,
+                        HardwareID = string.Empty,
+                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchTransactions)),
+                        TableName = Constants.Appointments,
+                        IsBulk = true,
+                        RecordCount = batchTransactions.Count
+                    };
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
+                        $"IsBulk: {crmTransaction.IsBulk}, RecordCount: {crmTransaction.RecordCount}, TableName: {crmTransaction.TableName}, ObjectString length before encryption: {crmTransaction.ObjectString?.Length ?? 0}", isUploadLog: true, isCrashLog: true);
+                    // Decrypt the payload again to verify it
+                    string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
+                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}, Preview={objectStringBeforeEncode.Substring(0, Math.Min(50, objectStringBeforeEncode.Length))}", isUploadLog: true, isCrashLog: true);
+                    tempCrmTransactionList.Add(crmTransaction);
+                    i += bulkBatchSize;
+                }
+
+                // Send all batches to SQS
+                bool isSuccess = sqsHandler.SendDataToServerUsingSQSMultipleObject(
+                    businessID,
+                    AmazonSQSHandler.SQSObjectType.CRMUploadData,
+                    tempCrmTransactionList.Cast<object>().ToList());
+
+                if (isSuccess)
+                {
+                    foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
+                    {
+                        localDb.LocalDataSync(crmTransaction, ref syncError);
+                        if (!string.IsNullOrEmpty(syncError))
+                        {
+                            FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                                Constants.Appointments, Constants.LOCALDBSYNC,
+                                FileLogger.EventType.Warning, syncError, isUploadLog: true, isCrashLog: true);
+                        }
+                    }
+
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Appointments, action, FileLogger.EventType.Information,
+                        $"Successfully transferred {apptTransactionList.Count} appointments in {tempCrmTransactionList.Count} messages",
+                        isUploadLog: true, isCrashLog: true);
+                }
+                else
+                {
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Appointments, action, FileLogger.EventType.Error,
+                        $"Failed to transfer {apptTransactionList.Count} appointments",
+                        isUploadLog: true, isCrashLog: true);
+                }
+            }
+            catch (Exception ex)
+            {
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                    Constants.Appointments, action, FileLogger.EventType.Error,
+                    ex.Message, isUploadLog: true, isCrashLog: true);
+            }
+        }
+
+        private void SyncTransactions(bool isFullSync)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            FileLogger.AppendLog(
+                SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
+                SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
+                Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
+                "IsFullSync: " + isFullSync.ToString(), isUploadLog: true, isCrashLog: true);
+
+            try
+            {
+                string businessID = savedBusiness.business.BusinessID.ToStringOrDefault();
+                if (string.IsNullOrEmpty(businessID))
+                {
+                    businessID = SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault();
+                }
+
+                string userID = savedBusiness.user.UserID.ToStringOrDefault();
+
+                DateTime sEndDate;
+                DateTime startDate;
+
+                if (!isFullSync)
+                {
+                    DateTime yearsBack = DateTime.Now.AddYears(-5);
+                    sEndDate = new DateTime(yearsBack.Year, 1, 1);
+                }
+                else
+                {
+                    sEndDate = DateTime.Now.AddMonths(-1).Date;
+                }
+
+                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, Constants.Transactions, isFullSync, sEndDate);
+                DateTime endDate;
+                const int syncWindowMonths = 6; // 6 Month  window
+
+                if (isFullSync)
+                {
+                    DateTime sEndDate1 = DateTime.Now.AddMonths(6).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, Constants.Transactions, true, sEndDate1);
+
+                    FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
+                        $"Full Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                }
+                else
+                {
+                    DateTime sEndDate1 = DateTime.Now.AddMonths(24).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, Constants.Transactions, false, sEndDate1);
+
+                    FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
+                        $"Regular Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                }
+
+                int totalWindows = 0;
+                string queryError = null;
+
+                while (startDate <= endDate)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+
+                    DateTime sWindowEndDate = startDate.AddMonths(syncWindowMonths).AddDays(-1).Date;
+
+                    if (sWindowEndDate > endDate)
+                        sWindowEndDate = endDate;
+
+                    totalWindows++;
+
+                    // Get latest transactions
+                    List<CRMTransaction> transactionData = integrationInterface.GetTransactions(startDate, sWindowEndDate);
+
+                    // Get old transactions
+                    List<CRMTransaction> tTransactions_Old = localDb.GetTransactions(startDate, sWindowEndDate, ref queryError);
+                    if (!string.IsNullOrEmpty(queryError))
+                    {
+                        FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadLog: true, isCrashLog: true);
+                    }
+
+                    if (transactionData != null)
+                    {
+                        // Build lookup dictionary for o_l transactions
+                        var oldTransactionLookup = tTransactions_Old?.Where(t => t.RData == "o_l")
+                        .GroupBy(t => ExtractBaseTransactionNumber(t.sTransactionID))
+                        .ToDictionary(g => g.Key, g => g.First().sTransactionID) ?? new Dictionary<string, string>();
+
+                        // Filter and prepare transactions
+                        var newOrUpdated = transactionData
+                            .Where(t => t.Status != "void" && t.sTransactionNumber != "0")
+                            .ToList();
+
+                        var missing = transactionData
+                            .Where(t => t.Status == "void" && NeedsVoiding(t.sTransactionID, tTransactions_Old))
+                            .ToList();
+
+                        var toBeDeleted = tTransactions_Old?
+                        .Where(t => t.RData == "o_l" && IsTransactionMissing(t.sTransactionID, transactionData))
+                        .ToList() ?? new List<CRMTransaction>();
+
+                        FileLogger.AppendLog(businessID, userID, Constants.Transactions,
+                        Constants.LOCALDBSYNC, FileLogger.EventType.Information,
+                        $"Window {startDate:yyyy-MM-dd} to {sWindowEndDate: yyyy-MM-dd} - " +
+                        $"LatestFetch: {transactionData.Count}, " +
+                        $"OldTransactions: {tTransactions_Old?.Count ?? 0}" +
+                        $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadLog: true, isCrashLog: true);
+
+                        DispatchClaims(toBeDeleted, Constants.DeleteTransaction, businessID);
+                        DispatchClaims(missing, Constants.VoidTransaction, businessID);
+                        DispatchClaims(newOrUpdated, Constants.CreateTransaction, businessID);
+                    }
+                    else
+                    {
+                        FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning,
+                            $"No data returned for window {startDate:yyyy-MM-dd} to {sWindowEndDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                    }
+
+                    // Move to NEXT WINDOW (consecutive, no gaps, no overlaps)
+                    startDate = sWindowEndDate.AddDays(1).Date;
+                }
+
+                FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information, $"Total windows processed: {totalWindows}", isUploadLog: true, isCrashLog: true);
+            }
+            catch (OperationCanceledException)
+            {
+                FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
+                    SettingsData.crmBirdgeUser.UserID,
+                    Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning,
+                    Constants.CancelError, isUploadLog: true, isCrashLog: true);
+                throw;
+            }
+            catch (Exception ex)
+            {
+                FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
+                    SettingsData.crmBirdgeUser.UserID,
+                    Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error,
+                    ex.Message, isUploadLog: true, isCrashLog: true);
+            }
+
+            FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
+                SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
+                Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
+                Constants.SyncCompleted, isUploadLog: true, isCrashLog: true);
+        }
+
+        private void DispatchClaims(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        {
+            if (transactionsToSend == null || transactionsToSend.Count == 0)
+                return;
+
+            try
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+
+                if (transactionsToSend.Count > 1000)
+                {
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, FileLogger.EventType.Information,
+                        $"Total transactions countis {transactionsToSend.Count} so performing in smaller batches for {action}",
+                        isUploadLog: true, isCrashLog: true);
+                    ChunkTransactions(transactionsToSend, action, businessID);
+                }
+                else
+                {
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, FileLogger.EventType.Information,
+                        $"Transferring {transactionsToSend.Count} {action} transactions to AWS SQS",
+                        isUploadLog: true, isCrashLog: true);
+                    SendFeeScheduleBatches(transactionsToSend, action, businessID);
+                }
+            }
+            catch (Exception ex)
+            {
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                    Constants.Transactions, action, FileLogger.EventType.Error,
+                    $"{action} error: {ex.Message}", isUploadLog: true, isCrashLog: true);
+                throw;
+            }
+        }
+
+        private void ChunkTransactions(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        {
+            try
+            {
+                string locationID = savedBusiness.location.LocationID.ToStringOrDefault();
+                int crmBulkBatchSize = 10000;
+
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Transactions, action, FileLogger.EventType.Information,
+                    $"Starting processing with {transactionsToSend.Count} transactions", isUploadLog: true, isCrashLog: true);
+
+                // If data is large, split into chunks
+                if (transactionsToSend.Count > crmBulkBatchSize)
+                {
+                    int totalChunks = (int)Math.Ceiling((double)transactionsToSend.Count / crmBulkBatchSize);
+                    
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Transactions, action, FileLogger.EventType.Information,
+                        $"Total transactions {transactionsToSend.Count} split into {totalChunks} chunks of {crmBulkBatchSize} records each", isUploadLog: true, isCrashLog: true);
+
+                    // Track for summary
+                    int successBatches = 0;
+                    int failedBatches = 0;
+                    List<string> failedBatchNumbers = new List<string>();
+
+                    int i = 0;
+                    while (i < transactionsToSend.Count)
+                    {
+                        int chunkNumber = (i / crmBulkBatchSize) + 1;
+                        List<CRMTransaction> chunkTransactions = transactionsToSend
+                            .Skip(i)
+                            .Take(crmBulkBatchSize)
+                            .ToList();
+
+                        try
+                        {
+                            bool batchSuccess = ExportAndUploadPatients(chunkTransactions, action, businessID, locationID, chunkNumber, totalChunks);
+                            if (batchSuccess)
+                            {
+                                successBatches++;
+                            }
+                            else
+                            {
+                                failedBatches++;
+                                failedBatchNumbers.Add($"Batch {chunkNumber}");
+                            }
+                        }
+                        catch (Exception batchEx)
+                        {
+                            failedBatches++;
+                            failedBatchNumbers.Add($"Batch {chunkNumber}");
+                            FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                                Constants.Transactions, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                                $"Batch {chunkNumber}/{totalChunks}: Failed with error: {batchEx.Message}", isUploadLog: true, isCrashLog: true);
+                        }
+                        
+                        // Small delay between batches to avoid AWS throttling
+                        if (chunkNumber < totalChunks)
+                        {
+                            System.Threading.Thread.Sleep(100);
+                        }
+                        
+                        i += crmBulkBatchSize;
+                    }
+                    
+                    // Final summary
+                    string summaryMessage = $"Summary: {transactionsToSend.Count} total, {totalChunks} chunks, {successBatches} success, {failedBatches} failed";
+                    if (failedBatchNumbers.Count > 0)
+                    {
+                        summaryMessage += $", Failed: {string.Join(", ", failedBatchNumbers)}";
+                    }
+                    
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, failedBatches > 0 ? FileLogger.EventType.Warning : FileLogger.EventType.Information,
+                        summaryMessage, isUploadLog: true, isCrashLog: true);
+                }
+                else
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, FileLogger.EventType.Information,
+                        $"Total transactions is {transactionsToSend.Count}, no splitting needed, sending directly", isUploadLog: true, isCrashLog: true);
+                    
+                    // Send all transactions as a single chunk when no splitting needed
+                    ExportAndUploadPatients(transactionsToSend, action, businessID, locationID, 1, 1);
+                }
+               
+            }
+            catch (Exception ex)
+            {
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                    Constants.Transactions, action, FileLogger.EventType.Error,
+                    $"Error transferring transactions: {ex.Message}", isUploadLog: true, isCrashLog: true);
+            }
+        }
+
+        // Exports one chunk to a file, uploads it compressed and encrypted to AWS and syncs the local database
+        private bool ExportAndUploadPatients(List<CRMTransaction> chunkTransactions, string action, string businessID, string locationID, int chunkNumber, int totalChunks)
+        {
+            // Create unique filename for each chunk with batch numbering and unique ID
+            string chunkID = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
+
+            string fileName = totalChunks > 1
+                ? string.Format(Constants.CSVBulkTransaction, locationID, action, timestamp, chunkNumber, totalChunks, chunkID)
+                : locationID + "_" + action + "_" + timestamp + "_" + chunkID + ".csv";
+
+            string serverChunkedPath = System.IO.Path.Combine(appDirectory, fileName);
+            string compressedFilePath = System.IO.Path.Combine(appDirectory, System.IO.Path.GetFileNameWithoutExtension(fileName) + Constants.ExtensionZIP);
+
+            try
+            {
+                AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
+                    $"Batch {chunkNumber}/{totalChunks}: {chunkTransactions.Count} records, File: {fileName}", isUploadLog: true, isCrashLog: true);
+
+                // Write CSV file
+                if (!Utility.JsonFileWriter.WriteToJsonFile(chunkTransactions, serverChunkedPath, out string writeError))
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                        $"Batch {chunkNumber}: CSV write failed: {writeError}", isUploadLog: true, isCrashLog: true);
+                    return false;
+                }
+
+                AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
+                    $"Batch {chunkNumber}: CSV exported successfully: {writeError}", isUploadLog: true, isCrashLog: true);
+
+                // Compress and encrypt file
+                bool isCompressed = false;
+                string processError;
+                using (SecureString encryptionKey = BuildSecureCredential(businessID, locationID))
+                {
+                    string plainKey = SecureStringToPlainText(encryptionKey);
+                    try
+                    {
+                        isCompressed = ZipEncryptionHelper.CompressAndEncryptFile(serverChunkedPath, compressedFilePath, plainKey, out processError);
+                    }
+                    finally
+                    {
+                        if (plainKey != null)
+                        {
+                            WipeString(ref plainKey);
+                        }
+                    }
+                }
+
+                if (!isCompressed)
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                        $"Batch {chunkNumber}: Compression/encryption failed: {processError}", isUploadLog: true, isCrashLog: true);
+                    return false;
+                }
+
+                AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
+                    $"Batch {chunkNumber}: File compressed and encrypted successfully: {processError}", isUploadLog: true, isCrashLog: true);
+
+                // AWS Upload
+                S3LogUploader s3Uploader = new S3LogUploader(awsAccessKey, awsSecretKey);
+                string fileNameOnly = System.IO.Path.GetFileName(compressedFilePath);
+
+                // Upload compressed file
+                if (!s3Uploader.UploadDataFileonAmazon(businessID, locationID, compressedFilePath, out string s3UploadError))
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                        $"Batch {chunkNumber}: AWS S3 upload failed: {s3UploadError}", isUploadLog: true, isCrashLog: true);
+                    return false;
+                }
+
+                // Construct the complete file name for AWS
+                string compressedFileName = businessID + Constants.FileUploadSeparator + locationID + Constants.FileUploadSeparator + fileNameOnly;
+
+                // Create upload model for AWS
+                CRMUploadModel csvTransaction = new CRMUploadModel()
+                {
+                    UploadID = Guid.NewGuid().ToString(),
+                    BusinessID = businessID,
+                    LocationID = locationID,
+                    Action = action,
+                    HardwareID = string.Empty,
+                    FileName = compressedFileName,
+                    ObjectString = string.Empty,
+                    TableName = Constants.Transactions,
+                    IsBulk = true,
+                    RecordCount = chunkTransactions.Count,
+                    IsCompressed = true,
+                    IsEncrypted = true
+                };
+
+                // Send notification to SQS
+                if (!sqsHandler.SendDataToServerUsingSQSMultipleObject(
+                    businessID,
+                    AmazonSQSHandler.SQSObjectType.CRMUploadData,
+                    new List<object> { csvTransaction }))
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                        $"Batch {chunkNumber}: Failed to send SQS notification", isUploadLog: true, isCrashLog: true);
+                    return false;
+                }
+
+                // DB Sync immediately
+                var dbSyncStopwatch = System.Diagnostics.Stopwatch.StartNew();
+
+                bool dbSyncSuccess = localDb.BulkLocalDataSync<CRMTransaction>(
+                    chunkTransactions,
+                    action,
+                    Constants.Transactions,
+                    out string dbSyncError);
+
+                dbSyncStopwatch.Stop();
+                
+                if (dbSyncSuccess)
+                {
+                    AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
+                        $"Batch {chunkNumber}/{totalChunks}: Local DB updated successfully. RecordCount={chunkTransactions.Count}, ElapsedMs={dbSyncStopwatch.ElapsedMilliseconds}", isUploadLog: true, isCrashLog: true);
+                    return true;
+                }
+
+                AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Warning,
+                    $"Batch {chunkNumber}: Local DB update FAILED. TransmissionCompleted=True, LocalDBUpdated=False, error={dbSyncError}", isUploadLog: true, isCrashLog: true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
+                    $"Batch {chunkNumber}: AWS upload error: {ex.Message}", isUploadLog: true, isCrashLog: true);
+                return false;
+            }
+            finally
+            {
+                try
+                {
+                    if (System.IO.File.Exists(serverChunkedPath)) System.IO.File.Delete(serverChunkedPath);
+                    if (System.IO.File.Exists(compressedFilePath)) System.IO.File.Delete(compressedFilePath);
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>
+        /// Sends transactions to the server in batches and syncs them into the local database
+        /// </summary>
+        private void SendFeeScheduleBatches(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        {
+            string syncError = null;
+            try
+            {
+                List<CRMUploadModel> tempCrmTransactionList = new List<CRMUploadModel>();
+
+                int bulkBatchSize = 50;
+                int i = 0;
+
+                while (i < transactionsToSend.Count)
+                {
+                    List<CRMTransaction> batchTransactions = transactionsToSend.Skip(i).Take(bulkBatchSize).ToList();
+
+                    CRMUploadModel crmTransaction = new CRMUploadModel()
+                    {
+                        UploadID = Guid.NewGuid().ToString(),
+                        BusinessID = businessID,
+                        LocationID = savedBusiness.location.LocationID.ToStringOrDefault(),
+                        Action = action,
+                        HardwareID = string.Empty,
+                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchTransactions)),
+                        TableName = Constants.Transactions,
+                        IsBulk = true,
+                        RecordCount = batchTransactions.Count
+                    };
+                    tempCrmTransactionList.Add(crmTransaction);
+                    i += bulkBatchSize;
+                }
+
+                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(
+                    businessID,
+                    AmazonSQSHandler.SQSObjectType.CRMUploadData,
+                    tempCrmTransactionList.Cast<object>().ToList()))
+                {
+                    foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
+                    {
+                        localDb.LocalDataSync(crmTransaction, ref syncError);
+                        if (!string.IsNullOrEmpty(syncError))
+                        {
+                            FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                                Constants.Transactions, Constants.LOCALDBSYNC,
+                                FileLogger.EventType.Warning, syncError, isUploadLog: true, isCrashLog: true);
+                        }
+                    }
+
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, FileLogger.EventType.Information,
+                        $"Successfully transferred {transactionsToSend.Count} transactions in {tempCrmTransactionList.Count} messages",
+                        isUploadLog: true, isCrashLog: true);
+                }
+                else
+                {
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                        Constants.Transactions, action, FileLogger.EventType.Error,
+                        $"Failed to transfer {transactionsToSend.Count} transactions",
+                        isUploadLog: true, isCrashLog: true);
+                }
+            }
+            catch (Exception ex)
+            {
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
+                    Constants.Transactions, action, FileLogger.EventType.Error,
+                    ex.Message, isUploadLog: true, isCrashLog: true);
+            }
+        }
+        #endregion
+    }
+}

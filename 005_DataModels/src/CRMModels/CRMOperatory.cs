@@ -1,0 +1,19 @@
+using System.Reflection;
+
+namespace DataModels.CRMModels
+{
+    [Obfuscation(Exclude = true, ApplyToMembers = true)]
+    public class CRMOperatory
+    {
+        public string OperatoryID { get; set; }
+        public string operatoryName { get; set; }
+        public string PracticeID { get; set; }
+        public string GetRowHash()
+        {
+            return new RowHashGenerator().GetRowHash(
+                this.OperatoryID + "~" +
+                this.operatoryName + "~" +
+                this.PracticeID);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Reflection;
+
+namespace DataModels.CRMModels
+{
+    [Obfuscation(Exclude = true, ApplyToMembers = false)]
+    public class CRMUser
+    {
+        public string UserID { get; set; }
+        public string UserName { get; set; }
+        public string PracticeID { get; set; }
+        public string GetRowHash()
+        {
+            return new RowHashGenerator().GetRowHash(UserID + "~" + UserName + "~" + PracticeID);
+        }
+    }
+}

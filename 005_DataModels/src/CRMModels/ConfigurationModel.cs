@@ -1,0 +1,9 @@
+namespace DataModels.CRMModels
+{
+    public class ConfigurationModel
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace DataModels.CRMModels
+{
+    public class FullSyncModel
+    {
+        public string ExecuteFullSync { get; set; }
+        public DateTime StartTime { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataModels.CRMModels
+{
+    public class QueryModel
+    {
+        public string SqlQuery { get; set; }
+    }
+}
