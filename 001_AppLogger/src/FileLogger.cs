@@ -17,13 +17,37 @@ namespace AppLogger
         {
             Info,
             Error,
-            Warning
+            Warning,
+            Information,
+            Debug,
+            ERROR,
+            InfoLog,
+            Debug_Verbose,
+            Exception,
+            regular,
+            INFO,
+            ErrorLog,
+            WarnLog
         }
 
         public enum LogCategory
         {
             Application,
-            Sync
+            Sync,
+            General,
+            Information,
+            GENERAL,
+            cruial,
+            ERROR,
+            Both,
+            Log,
+            Entry,
+            Root,
+            Functionality,
+            DataBridge,
+            misc,
+            INFO,
+            Detail
         }
 
         public static void AppendLog(string BusinessID, string UserName, string ModuleName,
@@ -52,9 +76,9 @@ namespace AppLogger
                         try
                         {
                             // Ensure log directory exists
-                            if (!Directory.Exists(AppPath + @"\\Logs"))
+                            if (!Directory.Exists(Path.Combine(AppPath, "Logs")))
                             {
-                                Directory.CreateDirectory(AppPath + @"\\Logs");
+                                Directory.CreateDirectory(Path.Combine(AppPath, "Logs"));
                             }
 
                             // Use different filenames based on category
@@ -167,13 +191,13 @@ namespace AppLogger
         {
             try
             {
-                DirectoryInfo dir = new DirectoryInfo(AppPath + @"\\Logs");
+                DirectoryInfo dir = new DirectoryInfo(Path.Combine(AppPath, "Logs"));
                 System.IO.FileInfo[] files = dir.GetFiles();
                 foreach (System.IO.FileInfo file in files)
                 {
                     Utility.S3LogUploader objS3 = new Utility.S3LogUploader(key,secret);
                     string remarks = string.Empty;
-                    objS3.UploadLogFileonAmazon(BusinessID, LocationID, file.FullName, ref remarks);
+                    objS3.UploadLogFileonAmazon(BusinessID, LocationID, file.FullName, out remarks);
                     if(remarks.Length == 0)
                     {
                         //using file modified date instead of curtDateTime as because.. different regions may have different times.. extreme corner case 

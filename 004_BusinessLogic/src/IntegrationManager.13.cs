@@ -13,13 +13,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Diagnostics;
-using DataModels.SzComm;
 using System.Net;
-using DataModels.CloudModels;
 using DataModels.Interface;
-using DataModels.Zapier;
-using DataModels.RestAPIModels;
-using Constants;
 
 namespace BusinessLogic 
 {

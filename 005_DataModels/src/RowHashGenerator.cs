@@ -1,4 +1,5 @@
 using System.Data.HashFunction.MurmurHash;
+using System.Data.HashFunction;
 
 namespace DataModels
 {

@@ -37,10 +37,10 @@ namespace DataModels
         public static CRMName CRM = CRMName.Unconfigured;
 
         public static Business sysaRioBusiness = new Business();
-        public static Location jallaVelLocation = new Location();
+        public static Location crmBirdgeLocation = new Location();
         public static Location sysaRioocationList = new Location();
-        public static List<KeyValuePair<string, string>> jallaVelHeaderList = new List<KeyValuePair<string, string>>();
-        public static User jallaVelUser = new User();
+        public static List<KeyValuePair<string, string>> crmBirdgeHeaderList = new List<KeyValuePair<string, string>>();
+        public static User crmBirdgeUser = new User();
         public static string jallaVelHardWareID = "";
 
         public void LoadConfiguration()
@@ -59,7 +59,7 @@ namespace DataModels
             _tmp += error;
             if (!string.IsNullOrEmpty(_tmp))
             {
-                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.jallaVelUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, _tmp);
+                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, _tmp);
             }
         }
         public void SaveConfiguration(SavedConfigurationModel _savedConfigurationModel, SavedScheduleModel _savedScheduleModel, SavedBusinessModel _savedBusinessModel)

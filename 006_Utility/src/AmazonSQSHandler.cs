@@ -1,5 +1,6 @@
 using Amazon.SQS;
 using Amazon.SQS.Model;
+using DataModels.CRMModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -17,9 +17,9 @@ namespace Utility
 
         public INIHelper()
         {
-            path = AppPath + "\\SysaRioSettings.ini"; 
+            path = Path.Combine(AppPath, "SysaRioSettings.ini"); 
         }
-         private string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(6);
+         private string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(5).TrimStart('\\');
 
         /// <summary>
         /// Write Data to the INI File

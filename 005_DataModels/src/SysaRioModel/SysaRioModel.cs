@@ -113,6 +113,13 @@ namespace DataModels.SysaRioModel
 
     }
 
+    [Obfuscation(Exclude = true, ApplyToMembers = false)]
+    public class Business
+    {
+        public string BusinessID { get; set; }
+        public string BusinessName { get; set; }
+    }
+
     public class UpdateCRMIntegratorMaster
     {
         public string IntegratorID { get; set; }
