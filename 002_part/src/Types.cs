@@ -22,14 +22,14 @@ internal sealed partial class RemainingQuotaCheck : CommandHandlerBase
     public RemainingQuotaCheck() { }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public string GetName()
+    public override string GetName()
     {
         // The name is stamped on every result this check returns, so report and log entries can be
         // traced back to it.
         return "\f\x05\x00\x07\x05.\x07\x007\x0b\x07\x03" + '\x00';
     }
 
-    public CommandResult2 Run(CommandContext context)
+    public override CommandResult2 Run(CommandContext context)
     {
         // All three credentials are needed for the request headers, so the check fails early
         // without touching the network if any is missing.
@@ -60,7 +60,7 @@ internal sealed partial class RemainingQuotaCheck : CommandHandlerBase
     {
         // Trimming the trailing slash before appending the path keeps the base URL from producing
         // a doubled slash.
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.example/".TrimEnd('/') + "\r\b\v\x01\f>\x05\t\n\x05\x01");
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WebApiClient.ApiBaseUrl.TrimEnd('/') + "\r\b\v\x01\f>\x05\t\n\x05\x01");
         request.Method = "\x16\v\x05\b\x0f\a";
         request.Accept = "<,824<<";
         // The timeout is in milliseconds, so this is a 10 second limit on getting the response.
@@ -134,12 +134,12 @@ internal sealed class LocalBusinessCheck : CommandHandlerBase
     public LocalBusinessCheck() { }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public string GetName()
+    public override string GetName()
     {
         return "\n\x04\x00\x07\x0e/\x07\x007\f\x02\x0e" + '\x00';
     }
 
-    public CommandResult2 Run(CommandContext context)
+    public override CommandResult2 Run(CommandContext context)
     {
         try
         {
@@ -237,7 +237,7 @@ internal sealed partial class HealthCheckProgram
         {
             try
             {
-                List<RemoteCommandClient.CommandRecord> commands = RemoteCommandClient.FetchCommandsAsync("https://api.example/", context.BusinessId, context.LocationId, context.ApiKey).GetAwaiter().GetResult();
+                List<RemoteCommandClient.CommandRecord> commands = RemoteCommandClient.FetchCommandsAsync(WebApiClient.ApiBaseUrl, context.BusinessId, context.LocationId, context.ApiKey).GetAwaiter().GetResult();
                 // Any command matching CommandFilter switches this run to the NoOpCheck-only mode,
                 // and only the matching ids are queued for acknowledgement.
                 List<RemoteCommandClient.CommandRecord> matching = commands.Where(PredicateCache.CommandFilter ?? (PredicateCache.CommandFilter = PredicateCache.Instance.MatchCommand)).ToList();
@@ -327,7 +327,7 @@ internal sealed partial class HealthCheckProgram
                 {
                     // Each id is sent on its own, so one failed acknowledgement does not block the
                     // rest. Every id carries the same success flag and details.
-                    bool sent = RemoteCommandClient.SendCommandAsync("https://api.example/", context.BusinessId, context.LocationId, context.ApiKey, id, success, failedDetails).GetAwaiter().GetResult();
+                    bool sent = RemoteCommandClient.SendCommandAsync(WebApiClient.ApiBaseUrl, context.BusinessId, context.LocationId, context.ApiKey, id, success, failedDetails).GetAwaiter().GetResult();
                     Console.WriteLine(string.Format("<! =!>~>'~7$>-485 -,2~-55,=~59,2~(010+~59,2~{1}~{2}", id, sent ? "1)*)" : "79-9~%9,070+", success));
                 }
                 catch (Exception ex)
@@ -455,12 +455,12 @@ internal sealed class ServiceStatusCheck : CommandHandlerBase
     public ServiceStatusCheck() { }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public string GetName()
+    public override string GetName()
     {
         return "\x161#%$;\x07\x007\x0b\n\f" + '\x00';
     }
 
-    public CommandResult2 Run(CommandContext context)
+    public override CommandResult2 Run(CommandContext context)
     {
         try
         {

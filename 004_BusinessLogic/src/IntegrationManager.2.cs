@@ -40,7 +40,7 @@ namespace BusinessLogic
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
-                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID)).ToList();
+                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
                     var toDelete = localDefinitions.Where(l => !externalDefinitions.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     ProcessDataSegment(toDelete, Strings.actionDelete,businessID);
                     ProcessDataSegment(toUpdate, Strings.actionUpdate,businessID);
@@ -81,7 +81,7 @@ namespace BusinessLogic
                     Action = _action,
                     HardwareID = Strings.empty,
                     ObjectString = segment.ObjectString,
-                    TableName = Strings.tablePaymentType,
+                    TableName = Strings.tableDefinitions,
                     IsBulk = false,
                     RecordCount = segment.Length
                 }).ToList();
@@ -90,13 +90,13 @@ namespace BusinessLogic
                     //process Local data
                     foreach (CRMUploadModel model in uploadModel)
                     {
-                        localDb.LocalDataSync(model, ref _errormessage);
+                        localDb.LocalDataSync(model, out _errormessage);
                     }
                 }
             }
             catch (Exception ex)
             {
-                FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _action, FileLogger.EventType.Error, Strings.suffixFailedToUpdateDataBridge + ex.Message, true, writeToLocalOnly: true, FileLogger.LogCategory.DataBridge);
+                FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _action, FileLogger.EventType.Error, Strings.suffixFailedToUpdateDataBridge + ex.Message, true, isUploadtoSQS: false, FileLogger.LogCategory.DataBridge);
             }
         }
         private void SyncAdjustmentTypes()
@@ -129,7 +129,7 @@ namespace BusinessLogic
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
-                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID)).ToList();
+                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
                     var toDelete = localDefinitions.Where(l => !externalDefinitions.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     this.ProcessDataSegmentForAdjTypes(toDelete, Strings.actionDelete,businessID);
                     this.ProcessDataSegmentForAdjTypes(toUpdate, Strings.actionUpdate,businessID);
@@ -179,13 +179,13 @@ namespace BusinessLogic
                     //process Local data
                     foreach (CRMUploadModel model in uploadModel)
                     {
-                        localDb.LocalDataSync(model, ref _errormessage);
+                        localDb.LocalDataSync(model, out _errormessage);
                     }
                 }
             }
             catch (Exception ex)
             {
-                FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _Action, FileLogger.EventType.Error, ex.Message, true, writeToLocalOnly: true, FileLogger.LogCategory.DataBridge);
+                FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _Action, FileLogger.EventType.Error, ex.Message, true, isUploadtoSQS: false, FileLogger.LogCategory.DataBridge);
             }
         }
         private void SyncReceivables()
@@ -454,7 +454,7 @@ namespace BusinessLogic
                     //process Local data
                     foreach (CRMUploadModel model in uploadModels)
                     {
-                        localDb.LocalDataSync(model, ref _errormessage);
+                        localDb.LocalDataSync(model, out _errormessage);
                         if (!string.IsNullOrEmpty(_errormessage))
                         {
                             FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID, Strings.recordProcessingDoneSend, Strings.messageStandardProcessing, FileLogger.EventType.Warning, _errormessage);

@@ -91,7 +91,7 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel upload in uploads)
                     {
-                        localDb.LocalDataSync(upload, ref errorMessage);
+                        localDb.LocalDataSync(upload, out errorMessage);
                     }
                 }
             }
@@ -174,7 +174,7 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel upload in uploads)
                     {
-                        localDb.LocalDataSync(upload, ref errorMessage);
+                        localDb.LocalDataSync(upload, out errorMessage);
                     }
                 }
             }
@@ -253,7 +253,7 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel upload in uploads)
                     {
-                        localDb.LocalDataSync(upload, ref errorMessage);
+                        localDb.LocalDataSync(upload, out errorMessage);
                     }
                 }
             }
@@ -352,7 +352,7 @@ namespace BusinessLogic
                 else if (patients.Count <= 1000)
                 {                    
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Processing {patients.Count} Record", true, true, FileLogger.LogCategory.Both);
-                    SendFeeScheduleBatches(patients, columnIdentifier, businessID);
+                    ProcessPatientsInBatches(patients, columnIdentifier, businessID);
                                         
                 }
                 

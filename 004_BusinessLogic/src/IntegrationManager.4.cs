@@ -159,7 +159,7 @@ loggedInBusinessID,
                     HardwareID = string.Empty,
                     FileName = s3fileName,
                     ObjectString = string.Empty,
-                    TableName = "patient",
+                    TableName = "CRMPatient",
                     IsBulk = true,
                     RecordCount = records.Count,
                     IsCompressed = true,
@@ -189,7 +189,7 @@ loggedInBusinessID,
                 // Step 5: Insert to local DB with timing
                 sw = Stopwatch.StartNew();
                 string error;
-                var success = localDb.BulkLocalDataSync<CRMPatient>(records, query, "patient", out error);
+                var success = localDb.BulkLocalDataSync<CRMPatient>(records, query, "CRMPatient", out error);
                 sw.Stop();
 
                 if (success)
@@ -284,7 +284,7 @@ loggedInBusinessID,
                         Action = operationType,
                         HardwareID = string.Empty,
                         ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(batchPatients)),
-                        TableName = "patient",
+                        TableName = "CRMPatient",
                         IsBulk = true,
                         RecordCount = batchPatients.Count
                     };
@@ -302,7 +302,7 @@ loggedInBusinessID,
                 {
                     foreach (var model in uploadModels)
                     {
-                        localDb.LocalDataSync(model, ref errorMessage);
+                        localDb.LocalDataSync(model, out errorMessage);
                         if (!string.IsNullOrEmpty(errorMessage))
                         {
                             FileLogger.AppendLog(
@@ -381,11 +381,11 @@ loggedInBusinessID,
                 if (veterinaryPatients != null && veterinaryPatients.Count > 0)
                 {
                     // Create a dictionary of local patients for faster lookup
-                    var localPatientDict = localVeterinaryPatients.ToDictionary(p => p.PatientCode, p => p.PatientCode);
+                    var localPatientDict = localVeterinaryPatients.ToDictionary(p => p.PatientCode, p => p.GetRowHash());
 
                     // Separate patients into new, existing and no longer listed ones
                     var veterinaryNewPatients = veterinaryPatients.Where(p => !localPatientDict.ContainsKey(p.PatientCode)).ToList();
-                    var veterinaryUpdatedPatients = veterinaryPatients.Where(p => localPatientDict.ContainsKey(p.PatientCode)).ToList();
+                    var veterinaryUpdatedPatients = veterinaryPatients.Where(p => localPatientDict.ContainsKey(p.PatientCode) && localPatientDict[p.PatientCode] != p.GetRowHash()).ToList();
                     var veterinaryDeletedPatients = localVeterinaryPatients.Where(p => !veterinaryPatients.Any(r => r.PatientCode == p.PatientCode)).ToList();
 
 
@@ -524,7 +524,7 @@ loggedInBusinessID,
                         Action = operationType,
                         HardwareID = string.Empty,
                         ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(batchPatients)),
-                        TableName = "veterinarypatient",
+                        TableName = "CRMVeterinaryPatient",
                         IsBulk = true,
                         RecordCount = batchPatients.Count
                     };
@@ -543,7 +543,7 @@ loggedInBusinessID,
                 {
                     foreach (var model in uploadModels)
                     {
-                        localDb.LocalDataSync(model, ref errorMessage);
+                        localDb.LocalDataSync(model, out errorMessage);
                         if (!string.IsNullOrEmpty(errorMessage))
                         {
                             FileLogger.AppendLog(
@@ -765,7 +765,7 @@ loggedInBusinessID,
                         Action = operationType,
                         HardwareID = string.Empty,
                         ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(batch)),
-                        TableName = "PerioChart",
+                        TableName = "CRMPerioChart",
                         IsBulk = true,
                         RecordCount = batch.Count
                     };
@@ -783,7 +783,7 @@ loggedInBusinessID,
                 {
                     foreach (var model in uploadModels)
                     {
-                        localDb.LocalDataSync(model, ref errorMessage);
+                        localDb.LocalDataSync(model, out errorMessage);
                         if (!string.IsNullOrEmpty(errorMessage))
                         {
                             FileLogger.AppendLog(

@@ -33,7 +33,7 @@ namespace BusinessLogic
                 System.Reflection.MethodBase.GetCurrentMethod().Name,
                 AppLogger.FileLogger.EventType.Debug_Verbose,
                 Constants.kLogStartingMethodObtainPCfromMeldelin,
-                writeToConsole: true);
+                LogInLogFiles: true);
 
             try
             {
@@ -53,7 +53,7 @@ namespace BusinessLogic
                     Constants.kLogMethodObtainProcedureCodes,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     Constants.kLogStartingMethodObtainPCfromMeldelin,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
 
                 //Fetch procedure code data from the integration
                 var objectsFromSave = this.integrationInterface.GetProcedureCodes();
@@ -65,13 +65,13 @@ namespace BusinessLogic
                 if (objectsFromSave != null && objectsFromSave.Count > 0)
                 {
                     // Use dictionary for faster lookup
-                    var meldelinDict = objectsFromMeldelin.ToDictionary(p => p.code, p => p.Id);
+                    var meldelinDict = objectsFromMeldelin.ToDictionary(p => p.code, p => p.GetRowHash());
 
                     //Filter new procedure codes
                     var newCodes = objectsFromSave.Where(p => p.code != null && !meldelinDict.ContainsKey(p.code)).ToList();
 
                     //Filter updated procedure codes
-                    var updatedCodes = objectsFromSave.Where(p => p.code != null && meldelinDict.ContainsKey(p.code)).ToList();
+                    var updatedCodes = objectsFromSave.Where(p => p.code != null && meldelinDict.TryGetValue(p.code, out string hash) && hash != p.GetRowHash()).ToList();
 
                     //Filter modified procedure codes (no existing data)
                     var modifiedCodes = objectsFromMeldelin.Where(p => !objectsFromSave.Any(n => n.code == p.code)).ToList();
@@ -85,7 +85,7 @@ namespace BusinessLogic
                         Constants.kLogMethodObtainProcedureCodes,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         $"Total: {totalChanges}, New: {newCodes.Count}, Updated: {updatedCodes.Count}, Modified: {modifiedCodes.Count}",
-                        writeToConsole: true);
+                        LogInLogFiles: true);
 
                     if (totalChanges > 0)
                     {
@@ -101,7 +101,7 @@ namespace BusinessLogic
                             Constants.kLogMethodObtainProcedureCodes,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             $"Completed syncing {totalChanges} procedure code changes",
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                     else
                     {
@@ -112,7 +112,7 @@ namespace BusinessLogic
                             Constants.kLogMethodObtainProcedureCodes,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             "No changes detected in procedure codes",
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                 }
                 else
@@ -124,7 +124,7 @@ namespace BusinessLogic
                         Constants.kLogMethodObtainProcedureCodes,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         Constants.MsgCRMNoRecordFound,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
                 AppLogger.FileLogger.AppendLog(
                     DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty),
@@ -133,7 +133,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     Constants.kLogCompletedMethodObtainPCfromMeldelin,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             }
             catch (OperationCanceledException)
             {
@@ -144,7 +144,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.Error,
                     Constants.kExceptionOperationCanceled,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
                 throw;
             }
             catch (Exception ex)
@@ -156,7 +156,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.ERROR,
                     ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             }
         }
 
@@ -185,7 +185,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         string.Format(Constants.kLogBulkDataSync, operation, codes.Count),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     
                     ChunkTransactions(codes, operation, businessId);
                 }
@@ -198,7 +198,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         string.Format(Constants.kLogDirectAPISync, operation, codes.Count),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     
                     SendFeeScheduleBatches(codes, operation, businessId);
                 }
@@ -212,7 +212,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.ERROR,
                     operation + " sync error: " + ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
                 throw;
             }
         }
@@ -245,7 +245,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     string.Format(Constants.kEncryptedAndCompressedFilebulkuploaded, codes.Count, jsonFileName),
-                    writeToConsole: true);
+                    LogInLogFiles: true);
 
                 // 2. Write all codes as a single JSON array
                 if (!JsonFileWriter.WriteToJsonFile(codes, tempJsonFilePath, out string writeError))
@@ -257,7 +257,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.ERROR,
                         "Failed to write JSON file: " + writeError,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     return;
                 }
                 AppLogger.FileLogger.AppendLog(
@@ -267,7 +267,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     "JSON file written: " + writeError,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
 
                 // 3. Compress and encrypt
                 bool success = false;
@@ -299,7 +299,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.ERROR,
                         "File compression/encryption failed: " + error,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     return;
                 }
                 AppLogger.FileLogger.AppendLog(
@@ -309,7 +309,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     "Compression/encryption completed: " + error,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
 
                 // 4. Upload to S3
                 var s3Uploader = new S3LogUploader(awsAccessKey, awsSecretKey);
@@ -323,7 +323,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.ERROR,
                         "S3 upload failed: " + s3Error,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     return;
                 }
                 string s3Key = businessId + Constants.k_forward_slash + locationId + Constants.k_forward_slash + uploadfilename;
@@ -358,7 +358,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.ERROR,
                         Constants.kLogUploadFailedAmazonSQS,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     return;
                 }
 
@@ -376,7 +376,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         string.Format(Constants.kLogSyncedLocalDatabaseWithRowsInMs, codes.Count, syncStopwatch.ElapsedMilliseconds),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
                 else
                 {
@@ -387,7 +387,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Error,
                         Constants.MsgLocalDatabseBulkSyncFailed + localSyncMessage,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
                 return;
             }
@@ -400,7 +400,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.ERROR,
                     Constants.kLogExceptionErrorSyncingBatch + ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
                 return;
             }
             finally
@@ -462,7 +462,7 @@ namespace BusinessLogic
                             operation,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             $"Synced {codes.Count} records in {uploadInfoList.Count} messages, local database updated in {syncStopwatch.ElapsedMilliseconds} ms",
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                     else
                     {
@@ -473,7 +473,7 @@ namespace BusinessLogic
                             Constants.kLogMethodSyncProcedureCodesDirectly,
                             AppLogger.FileLogger.EventType.ERROR,
                             Constants.MsgLocalDatabseBulkSyncFailed + localSyncMessage,
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                 }
                 else
@@ -485,7 +485,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.ERROR,
                         string.Format(Constants.kLogUploadFailedCRMAPI, codes.Count),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
             }
             catch (Exception ex)
@@ -497,7 +497,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.ERROR,
                     ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             }
         }
 
@@ -515,7 +515,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     Constants.kLogStartingMethodObtainFSfromMeldelin,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             try
             {
                 this.cancellationToken.ThrowIfCancellationRequested();
@@ -539,13 +539,13 @@ namespace BusinessLogic
                 if (objectsFromSave != null && objectsFromSave.Count > 0)
                 {
                     // Use dictionary for faster lookup
-                    var meldelinDict = objectsFromMeldelin.ToDictionary(f => f.code, f => f.Id);
+                    var meldelinDict = objectsFromMeldelin.ToDictionary(f => f.code, f => f.GetRowHash());
 
                     //Filter new Fee Schedule
                     var newCodes = objectsFromSave.Where(f => f.code != null && !meldelinDict.ContainsKey(f.code)).ToList();
 
                     //Filter Updated Fee Schedule
-                    var updatedCodes = objectsFromSave.Where(f => f.code != null && meldelinDict.ContainsKey(f.code)).ToList();
+                    var updatedCodes = objectsFromSave.Where(f => f.code != null && meldelinDict.TryGetValue(f.code, out string hash) && hash != f.GetRowHash()).ToList();
 
                     //Filter Modified Fee Schedule that no existing data
                     var modifiedCodes = objectsFromMeldelin.Where(f => !objectsFromSave.Any(n => n.code == f.code)).ToList();
@@ -561,7 +561,7 @@ namespace BusinessLogic
                             Constants.kLogMethodObtainFeeSchedule,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             string.Format(Constants.kLogFeeScheduleDidntMatchStartingCRM, totalChanges, newCodes.Count, updatedCodes.Count, modifiedCodes.Count),
-                            writeToConsole: true);
+                            LogInLogFiles: true);
 
                         // Sync order: Deletes first, then Updates, then Inserts
                         DispatchClaims(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
@@ -575,7 +575,7 @@ namespace BusinessLogic
                             Constants.kLogMethodObtainFeeSchedule,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             $"Completed syncing {totalChanges} fee schedule changes",
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                     else
                     {
@@ -586,7 +586,7 @@ namespace BusinessLogic
                             Constants.kLogMethodObtainFeeSchedule,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
                             Constants.kMsgNoChangesDetectedInFeeSchedule,
-                            writeToConsole: true);
+                            LogInLogFiles: true);
                     }
                 }
                 else
@@ -598,7 +598,7 @@ namespace BusinessLogic
                         Constants.kLogMethodObtainFeeSchedule,
                         AppLogger.FileLogger.EventType.ERROR,
                         Constants.kLogNoDataFoundFromFeeSchedule,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
             }
             catch (OperationCanceledException)
@@ -610,7 +610,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.Error,
                     Constants.kExceptionOperationCanceled,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
                 throw;
             }
             catch (Exception ex)
@@ -622,7 +622,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.ERROR,
                     ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             }
             AppLogger.FileLogger.AppendLog(
                     DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty),
@@ -631,7 +631,7 @@ namespace BusinessLogic
                     System.Reflection.MethodBase.GetCurrentMethod().Name,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     Constants.kLogCompletedMethodObtainFSfromMeldelin,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
         }
 
         /// <summary>
@@ -659,7 +659,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         string.Format(Constants.kLogBulkDataSync, operation, feeSchedules.Count),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     
                     ChunkTransactions(feeSchedules, operation, businessId);
                 }
@@ -672,7 +672,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         string.Format(Constants.kLogDirectAPISync, operation, feeSchedules.Count),
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     
                     SendFeeScheduleBatches(feeSchedules, operation, businessId);
                 }
@@ -686,7 +686,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.ERROR,
                     operation + " sync error: " + ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
                 throw;
             }
         }
@@ -712,7 +712,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.Debug_Verbose,
                     $"Bulk sync processing {feeSchedules.Count} records",
-                    writeToConsole: true);
+                    LogInLogFiles: true);
 
                 // Check if we need to batch
                 if (feeSchedules.Count > batchSize)
@@ -726,7 +726,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         $"Processing {feeSchedules.Count} records in {totalBatches} batches of {batchSize}",
-                        writeToConsole: true);
+                        LogInLogFiles: true);
 
                     int successCount = 0;
                     int failureCount = 0;
@@ -761,7 +761,7 @@ namespace BusinessLogic
                                 $"FeeScheduleBatch_{currentBatch}",
                                 AppLogger.FileLogger.EventType.ERROR,
                                 $"Batch {currentBatch}/{totalBatches} exception: {eachEx.Message}",
-                                writeToConsole: true);
+                                LogInLogFiles: true);
                         }
 
                         // Small delay between batches to avoid overwhelming the system
@@ -786,7 +786,7 @@ namespace BusinessLogic
                         operation,
                         failureCount > 0 ? AppLogger.FileLogger.EventType.Error : AppLogger.FileLogger.EventType.Debug_Verbose,
                         summary,
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                 }
                 else
                 {
@@ -798,7 +798,7 @@ namespace BusinessLogic
                         operation,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
                         $"Processing {feeSchedules.Count} records as single bulk upload",
-                        writeToConsole: true);
+                        LogInLogFiles: true);
                     
                     ExportAndUploadPatients(feeSchedules, operation, businessId, locationId, 1, 1);
                 }
@@ -812,7 +812,7 @@ namespace BusinessLogic
                     operation,
                     AppLogger.FileLogger.EventType.ERROR,
                     Constants.kLogExceptionBulkSyncFailed + ex.Message,
-                    writeToConsole: true);
+                    LogInLogFiles: true);
             }
         }
     }

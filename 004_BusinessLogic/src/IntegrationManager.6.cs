@@ -123,7 +123,7 @@ namespace BusinessLogic
                     HardwareID = string.Empty,
                     FileName = sqsFileName,
                     ObjectString = string.Empty,
-                    TableName = TABLE_NAME,
+                    TableName = "CRMFeeSchedule",
                     IsBulk = true,
                     RecordCount = records.Count,
                     IsCompressed = true,
@@ -139,7 +139,7 @@ namespace BusinessLogic
 
                 // Step 5: Sync with local database
                 Stopwatch bulkSyncStopwatch = Stopwatch.StartNew();
-                bool IsProcessSuccess = localDb.BulkLocalDataSync<CRMFeeSchedule>(records, FILE_ACTION_NAME, TABLE_NAME, out string bulkSyncErrorMessage);
+                bool IsProcessSuccess = localDb.BulkLocalDataSync<CRMFeeSchedule>(records, FILE_ACTION_NAME, "CRMFeeSchedule", out string bulkSyncErrorMessage);
                 bulkSyncStopwatch.Stop();
 
                 if (IsProcessSuccess)
@@ -199,7 +199,7 @@ namespace BusinessLogic
                         Action = FILE_ACTION_NAME,
                         HardwareID = string.Empty,
                         ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(currentBatch)),
-                        TableName = TABLE_NAME,
+                        TableName = "CRMFeeSchedule",
                         IsBulk = true,
                         RecordCount = currentBatch.Count
                     };
@@ -211,7 +211,7 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel crmFeeScheduleModel in objectCollections)
                     {
-                        localDb.LocalDataSync(crmFeeScheduleModel, ref errorMessage);
+                        localDb.LocalDataSync(crmFeeScheduleModel, out errorMessage);
                         if (!string.IsNullOrEmpty(errorMessage))
                         {
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, MODULE_NAME, GET_INSURANCE_FROM_SERVER, EventType.Warning,

@@ -48,7 +48,7 @@ namespace BusinessLogic
                 {
                     foreach (var cRMUploadModel in uploadModels)
                     {
-                        localDb.LocalDataSync(cRMUploadModel, ref error);
+                        localDb.LocalDataSync(cRMUploadModel, out error);
                         if (!string.IsNullOrEmpty(error))
                         {
                             FileLogger.AppendLog(businessId, SettingsData.crmBirdgeUser.UserID, "SyraroIntegrationManager", "SendDataToServerParallel", FileLogger.EventType.Warning, error, true, true, FileLogger.LogCategory.cruial);
@@ -91,18 +91,18 @@ namespace BusinessLogic
 
                     // Simplified sync logic - only ServerID vs Srl cases
                     var newClaimsQueue = globalClaimsList
-                        .Where(x =>ObjectExtensions.ToStringOrDefault(x.ServerID ,"") == string.Empty)
+                        .Where(x => !serverXrefLookup.ContainsKey(ObjectExtensions.ToStringOrDefault(x.ServerID ,"")))
                         .ToList();
 
                     var existingClaimsMissingSRL = globalClaimsList
-                        .Where(x => !string.IsNullOrEmpty(ObjectExtensions.ToStringOrDefault(x.ServerID,"")) && 
-                                    (string.IsNullOrEmpty(ObjectExtensions.ToStringOrDefault(x.XrefCode,""))))
+                        .Where(x => serverXrefLookup.TryGetValue(ObjectExtensions.ToStringOrDefault(x.ServerID,""), out string xref) && 
+                                    (xref != x.XrefCode))
                         .ToList();
 
                     var orphanedServerClaims = allServerClaims
                         .Where(serverClaim => !globalClaimsList.Any(localClaim => 
-                            !string.IsNullOrEmpty(localClaim.XrefCode) && 
-                            localClaim.XrefCode == serverClaim.XrefCode.ToStringOrDefault("NA")))
+                            !string.IsNullOrEmpty(localClaim.ServerID) && 
+                            localClaim.ServerID == serverClaim.ServerID.ToStringOrDefault("NA")))
                         .ToList();
 
 
@@ -113,9 +113,9 @@ namespace BusinessLogic
                             $"Sync analysis completed: {totalOperations} claims to sync [{newClaimsQueue.Count} new, {existingClaimsMissingSRL.Count} existing missing SRL and orphaned {orphanedServerClaims.Count}]"
                             , true, true, FileLogger.LogCategory.cruial);
 
-                        DispatchClaims(orphanedServerClaims, Settings.insuranceClaimTBLName, businessId);
-                        DispatchClaims(existingClaimsMissingSRL, Settings.insuranceClaimTBLName, businessId);
-                        DispatchClaims(newClaimsQueue, Settings.insuranceClaimTBLName, businessId);
+                        DispatchClaims(orphanedServerClaims, DELETE, businessId);
+                        DispatchClaims(existingClaimsMissingSRL, UPDATE, businessId);
+                        DispatchClaims(newClaimsQueue, INSERT, businessId);
 
                         FileLogger.AppendLog(businessId, userId, CRMLOGIDENTITY, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, $"Insurance claims sync completed - processed {totalOperations} claims across 3 phases", true, true, FileLogger.LogCategory.cruial);
                     }
@@ -456,7 +456,7 @@ namespace BusinessLogic
                 {
                     foreach (var cRMUploadModel in uploadModels)
                     {
-                        localDb.LocalDataSync(cRMUploadModel, ref error);
+                        localDb.LocalDataSync(cRMUploadModel, out error);
                         if (!string.IsNullOrEmpty(error))
                         {
                             FileLogger.AppendLog(businessId, SettingsData.crmBirdgeUser.UserID, CRMLOGIDENTITY, "SendDataToServerParallel", FileLogger.EventType.Warning, error, true, true, FileLogger.LogCategory.cruial);

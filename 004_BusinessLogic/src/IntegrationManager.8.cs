@@ -44,7 +44,7 @@ namespace BusinessLogic
 
                 DateTime processingStart = ResolveSyncStartDate(
                       savedConfiguration.SyncWindows,               // UI/config
-                      "Appointments",
+                      "Appointment",
                       fullPull,
                       fullPullStart
                   );
@@ -56,7 +56,7 @@ namespace BusinessLogic
                 {
                     processingEnd = ResolveFutureSyncDate(
                         savedConfiguration.SyncWindows,
-                        "Appointments",
+                        "Appointment",
                         fullPull,
                         DateTime.Now.AddMonths(6).Date
                     );
@@ -76,7 +76,7 @@ namespace BusinessLogic
                 {
                     processingEnd = ResolveFutureSyncDate(
                         savedConfiguration.SyncWindows,
-                        "Appointments",
+                        "Appointment",
                         fullPull,
                         DateTime.Now.AddMonths(24).Date
                     );
@@ -197,7 +197,7 @@ namespace BusinessLogic
                             .ToList();
                         var sectionFutureAppointments = validSectionAppointments
                             .Where(a => appointmentDictionary.TryGetValue(a.CRMAppointmentID, out var existing)
-                                        && JsonConvert.SerializeObject(existing) != JsonConvert.SerializeObject(a))
+                                        && existing.GetRowHash() != a.GetRowHash())
                             .ToList();
 
                         List<CRMAppointment> necessaryLateOperations = new List<CRMAppointment>();
@@ -308,15 +308,15 @@ namespace BusinessLogic
                     // Process in this EXACT order: Before → Upcoming → Past
 
                     // Process Before appointments
-                    this.ProcessAppointmentGroup(lateOperations.Values.ToList(), "BeforeAppointments", ourBusinessID);
+                    this.ProcessAppointmentGroup(lateOperations.Values.ToList(), "Delete", ourBusinessID);
 
 
                     // Process Upcoming appointments
-                    this.ProcessAppointmentGroup(futureAppointments.Values.ToList(), "UpcomingAppointments", ourBusinessID);
+                    this.ProcessAppointmentGroup(futureAppointments.Values.ToList(), "Update", ourBusinessID);
 
 
                     // Process Past appointments
-                    this.ProcessAppointmentGroup(pastAppointments.Values.ToList(), "PastAppointments", ourBusinessID);
+                    this.ProcessAppointmentGroup(pastAppointments.Values.ToList(), "Insert", ourBusinessID);
 
                     // Final summary of all processing
                     FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,

@@ -29,7 +29,7 @@ namespace BusinessLogic
 
         string statusMessage = "";
 
-        string appDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(6);
+        string appDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         CancellationToken cancellationToken = CancellationToken.None;
         private CancellationTokenSource syncCancelSource;
@@ -188,7 +188,7 @@ namespace BusinessLogic
                     // Upload successful, sync each item to the local database
                     foreach (var crmUpload in _crmUploadAppointmentsList)
                     {
-                        localDb.LocalDataSync(crmUpload, ref locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
                     }
                 }
             }
@@ -277,7 +277,7 @@ namespace BusinessLogic
                     // Upload successful, sync each item to the local database
                     foreach (var crmUpload in _crmUploadAppointmentsList)
                     {
-                        localDb.LocalDataSync(crmUpload, ref locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
                     }
                 }
             }
@@ -365,7 +365,7 @@ namespace BusinessLogic
                     // Upload successful, sync each item to the local database
                     foreach (var crmUpload in _crmUploadAppointmentsList)
                     {
-                        localDb.LocalDataSync(crmUpload, ref locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
                     }
                 }
 
@@ -455,7 +455,7 @@ namespace BusinessLogic
                     // Upload successful, sync each item to the local database
                     foreach (var crmUpload in _crmUploadAppointmentsList)
                     {
-                        localDb.LocalDataSync(crmUpload, ref locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
                     }
                 }
             }

@@ -27,7 +27,18 @@ namespace Utility
             Log,
             Contact,
             AdditionalData,
-            DataSync
+            DataSync,
+            SQSObjectType_MasterData = DataSync,
+            CRMData = DataSync,
+            Integration = DataSync,
+            SQSTypeCRMBulkSync = DataSync,
+            BulkInsuranceCompany = DataSync,
+            CRM = DataSync,
+            BulkUpload = DataSync,
+            CRMUploadData = DataSync,
+            SyncFile = DataSync,
+            FileLocationOnS3 = DataSync,
+            Locations = DataSync
         }
 
         public AmazonSQSHandler()

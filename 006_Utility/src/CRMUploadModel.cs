@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using DataModels;
 
 namespace DataModels.CRMModels
 {
@@ -18,5 +19,19 @@ namespace DataModels.CRMModels
         public bool IsBulk { get; set; }
         public bool IsCompressed { get; set; }
         public bool IsEncrypted { get; set; }
+
+        // Envelope filled from the record itself: its type names the table, its JSON travels encrypted.
+        [Newtonsoft.Json.JsonIgnore]
+        public object DataObject
+        {
+            set
+            {
+                TableName = value.GetType().Name;
+                ObjectString = StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+            }
+        }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public string Type { get => Action; set => Action = value; }
     }
 }

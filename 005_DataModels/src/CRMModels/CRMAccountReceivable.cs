@@ -12,6 +12,14 @@ namespace DataModels.CRMModels
         public double AmountAbove90 { get; set; }
         public double TotalARAmount { get; set; }
         public string TodaysDate { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string OriginalID => CRMGuarantorId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string TngApiReferenceRecID => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ObjectString => StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public int Length => 1;
 
         public string GetRowHash()
         {

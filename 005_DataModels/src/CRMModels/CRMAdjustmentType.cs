@@ -6,6 +6,14 @@ namespace DataModels.CRMModels
         public string AdjustmentTypeID { get; set; }
         public string AdjustmentTypeName { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string OriginalID => AdjustmentTypeID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string TngApiReferenceRecID => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ObjectString => StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public int Length => 1;
 
         public string GetRowHash()
         {

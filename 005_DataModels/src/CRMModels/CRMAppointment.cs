@@ -25,6 +25,8 @@ namespace DataModels.CRMModels
         public string ProcedureCodes5 { get; set; }
         public string ProcedureCodes6 { get; set; }
         public string ProcedureCodes7 { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public DateTime AptDateTime => AppointmentDateTime;
 
         public string GetRowHash()
         {

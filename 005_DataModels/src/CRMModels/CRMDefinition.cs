@@ -9,6 +9,14 @@ namespace DataModels.CRMModels
         public string DefinitionType { get; set; }
         public string DefinitionName { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string OriginalID => DefinitionID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string TngApiReferenceRecID => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ObjectString => StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public int Length => 1;
         public string GetRowHash()
         {
             return new RowHashGenerator().GetRowHash(this.DefinitionID + "~" + this.DefinitionType + "~" +

@@ -8,6 +8,8 @@ namespace DataModels.CRMModels
         public string Amount { get; set; }
 
         public string PracticeId { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string code => ProcedureCode;
 
         public string GetRowHash()
         {

@@ -29,6 +29,10 @@ namespace DataModels.CRMModels
         // Claim kind — PMS-specific value text.
         public string ClaimType { get; set; }
         public string PracticeId { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ServerID => InsuranceClaimId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string XrefCode => GetRowHash();
 
         public string GetRowHash()
         {

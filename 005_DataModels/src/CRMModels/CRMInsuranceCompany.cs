@@ -16,6 +16,10 @@ namespace DataModels.CRMModels
         public string payorId { get; set; }
         public string IndividualBenefit { get; set; }
         public string PracticeId { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string InsAbbrev => InsuranceCompanyId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string InsCoNm => GetRowHash();
 
         public string GetRowHash()
         {

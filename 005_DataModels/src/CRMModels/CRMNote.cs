@@ -9,6 +9,8 @@ namespace DataModels.CRMModels
         public string NoteText { get; set; }
         public string NoteDate { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string LocalNoteID => GetRowHash();
         public string GetRowHash()
         {
             string data = PatientID + "~" + AppointmentID + "~" + NoteType + "~" + NoteText + "~" + NoteDate + "~" + PracticeID;

@@ -8,6 +8,12 @@ namespace DataModels.CRMModels
         public string OperatoryID { get; set; }
         public string operatoryName { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ID => OperatoryID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string DataHash => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public bool IsModify { get; set; } = true;
         public string GetRowHash()
         {
             return new RowHashGenerator().GetRowHash(

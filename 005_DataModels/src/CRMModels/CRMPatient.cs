@@ -33,6 +33,10 @@ namespace DataModels.CRMModels
         public string Note { get; set; }
         public string Gender { get; set; }
         public string AdditionalInfo { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string CRMID => CRMPatientId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string LocalPatientID => GetRowHash();
         public string GetRowHash()
         {
             RowHashGenerator rowHashGenerator = new RowHashGenerator();

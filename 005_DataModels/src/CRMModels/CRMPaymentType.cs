@@ -8,6 +8,12 @@ namespace DataModels.CRMModels
         public string PaymentTypeID { get; set; }
         public string PaymentTypeName { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ID => PaymentTypeID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string DataHash => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public bool IsModify { get; set; } = true;
 
         public string GetRowHash()
         {

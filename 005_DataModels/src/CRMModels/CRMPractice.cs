@@ -13,6 +13,12 @@ namespace DataModels.CRMModels
         public string PracticeState { get; set; }
         public string PracticeZip { get; set; }
         public string PracticeCountry { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ID => CRMPracticeID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string DataHash => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public bool IsModify { get; set; } = true;
         public string GetRowHash()
         {
             return new RowHashGenerator().GetRowHash(

@@ -11,6 +11,8 @@ namespace DataModels.CRMModels
         public string ProcedureCategory { get; set; }
         public string Description { get; set; }
         public string PracticeId { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string code => ProcedureCode;
 
         public string GetRowHash()
         {

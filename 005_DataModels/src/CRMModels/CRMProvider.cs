@@ -21,6 +21,12 @@ namespace DataModels.CRMModels
         public string BirthDate { get; set; }
         public string national_provider_identifier { get; set; }
         public string SSN { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ID => ProviderID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string DataHash => GetRowHash();
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public bool IsModify { get; set; } = true;
 
         public string GetRowHash()
         {

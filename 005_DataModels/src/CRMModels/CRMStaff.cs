@@ -14,6 +14,10 @@ namespace DataModels.CRMModels
         public string Title { get; set; }
         public string Status { get; set; }
         public string PracticeID { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string CRMID => StaffID;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string LocalStaffID => GetRowHash();
 
         public string GetRowHash()
         {

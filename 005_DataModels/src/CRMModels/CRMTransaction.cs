@@ -21,6 +21,14 @@ namespace DataModels.CRMModels
         public string EntryDate { get; set; }
         public string ClaimId { get; set; }
         public string SubType { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string sTransactionID => TransactionId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string sTransactionNumber => TransactionId;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string Status => SubType;
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string RData => "o_l";
 
         public string GetRowHash()
         {

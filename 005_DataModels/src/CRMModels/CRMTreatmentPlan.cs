@@ -19,6 +19,8 @@ namespace DataModels.CRMModels
         public string EntryDate { get; set; }
         public string ClaimId { get; set; }
         public string Status { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string ModifiedOn => GetRowHash();
 
         public string GetRowHash()
         {

@@ -20,6 +20,8 @@ namespace DataModels.CRMModels
         public string Microchip { get; set; }
         public DateTime? RecallDate { get; set; }
         public string PracticeId { get; set; }
+        [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
+        public string PatientCode => PatientId;
 
         public string GetRowHash()
         {

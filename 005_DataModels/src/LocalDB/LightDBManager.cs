@@ -2338,7 +2338,7 @@ namespace DataModels.LocalDB
         /// <summary>
         /// Returns (keyId, keySecret) as SecureString pair, or (null, null) if not found
         /// </summary>
-        public (SecureString, SecureString) GetSafeConfig()
+        public (SecureString accessKeyId, SecureString secretKey) GetSafeConfig()
         {
             lock (_dbLock)
             {

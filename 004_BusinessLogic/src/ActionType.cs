@@ -1,0 +1,7 @@
+namespace BusinessLogic
+{
+    public enum ActionType
+    {
+        SyncCRMDataCore
+    }
+}
