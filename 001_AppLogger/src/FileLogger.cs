@@ -10,7 +10,7 @@ namespace AppLogger
 {
     public class FileLogger
     {
-        private static string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+        private static string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(5).TrimStart('\\');
         private static readonly Object _logLock = new object();
 
         public enum EventType

@@ -152,9 +152,9 @@ internal sealed class LocalBusinessCheck : CommandHandlerBase
             // together with an error still fails.
             if (!string.IsNullOrEmpty(error))
                 return CommandResult2.Fail(GetName(), "\x02/\x00\x07\x0e/\x07&\x07\x06\x00\x17$\a&" + error);
-            // A saved model with no business part counts as missing. Its location part is not
-            // checked here.
-            if (saved == null || saved.business == null)
+            // A saved model with no business id counts as missing (the loader answers an empty
+            // business when none is saved). Its location part is not checked here.
+            if (saved == null || string.IsNullOrEmpty(saved.business?.BusinessID))
                 return CommandResult2.Fail(GetName(), "\x10\f\x00\x0b\n \f\n\x1a\f=,\n\x00\f '\n\x07\v\f\x1d");
             return CommandResult2.Pass(GetName(), "\t \a\x04\x07 \r \x17\r\x06\n= \f\x07\n\x0b ;\x00\f\x06\n\x07}");
         }

@@ -24,8 +24,8 @@ namespace DataModels
         public static string CurrentStatus = "";
 
         string AppPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
-        internal readonly string ProdUpdateURL = "https://updates.example/";
-        internal readonly string BetaUpdateURL = "https://updates-beta.example/";
+        internal readonly string ProdUpdateURL = System.Configuration.ConfigurationManager.AppSettings["ProdUpdateURL"] ?? "https://updates.example/";
+        internal readonly string BetaUpdateURL = System.Configuration.ConfigurationManager.AppSettings["BetaUpdateURL"] ?? "https://updates-beta.example/";
 
         const string SERVICE_NAME = "SysaRioIntegrationService";
         private bool isFromUI;

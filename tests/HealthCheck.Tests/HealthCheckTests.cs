@@ -41,7 +41,7 @@ public class HealthCheckTests
     [Fact]
     public void LocalBusinessCheckNeedsSavedBusiness()
     {
-        SaveBusiness(null);
+        SaveBusiness(new Business());
         Assert.False(Passes<LocalBusinessCheck>());
         SaveBusiness(new Business() { BusinessID = Biz });
         Assert.True(Passes<LocalBusinessCheck>());
@@ -104,7 +104,7 @@ public class HealthCheckTests
     [Fact]
     public void NoOpSwitchWinsOverCommandOption()
     {
-        Assert.Contains("0,( -'37\x7f'4<4><5%\x68c9", RunUntilFormatError(NoOp, "8+)", "c9"));
+        Assert.Contains("0,( -'37\x7f'4<4><5%\x68" + "c9", RunUntilFormatError(NoOp, "8+)", "c9"));
     }
 
     [Fact]

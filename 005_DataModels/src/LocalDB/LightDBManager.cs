@@ -26,7 +26,7 @@ namespace DataModels.LocalDB
         private const string DocumentSyncSettingsCollection = "DocumentSyncSettings";
         private const string UploadedPatientDocumentCollection = "UploadedPatientDocuments";
         private static readonly object _dbLock = new object();
-        private static string connectionString = "Filename=" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(6) + "\\Settings.db;Connection=shared;Password=SECRET_KEY_PLACEHOLDER";
+        private static string connectionString = "Filename=" + Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(5).TrimStart('\\'), "Settings.db") + ";Connection=shared;Password=SECRET_KEY_PLACEHOLDER";
         #endregion
 
 
@@ -2454,7 +2454,7 @@ namespace DataModels.LocalDB
                 string configSecretEncrypted = null;
 
                 // Call GetConfig API - headers only
-                var request = (HttpWebRequest)WebRequest.Create("https://api.config-service.example/v1/GetConfig");
+                var request = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["ConfigServiceURL"] ?? "https://api.config-service.example/v1/GetConfig");
                 request.Method = "GET";
                 request.ContentType = "application/json";
                 request.Headers.Add("BusinessID", businessId);

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AppLogger;
+using DataModels;
+using DataModels.CRMModels;
+using DataModels.LocalDB;
+using Newtonsoft.Json;
+using Xunit;
+
+public class LibrariesTests
+{
+    static readonly string Logs = Path.Combine(Path.GetDirectoryName(typeof(FileLogger).Assembly.Location), "Logs");
+
+    static CRMUploadModel Upload(string table, string action, object record) =>
+        new CRMUploadModel { TableName = table, Action = action, ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(record)) };
+
+    [Fact]
+    public void FileLogger_WritesJsonLineIntoLogFileOfItsCategory()
+    {
+        string marker = Guid.NewGuid().ToString("N");
+        FileLogger.AppendLog("B1", "U1", "Tests", "Sync", FileLogger.EventType.Info, marker, true, false, FileLogger.LogCategory.Sync);
+        FileLogger.AppendLog("B1", "U1", "Tests", "App", FileLogger.EventType.Error, marker + "app", true, false, FileLogger.LogCategory.General);
+        string day = DateTime.Now.ToString("yyyyMMdd");
+        var sync = File.ReadAllLines(Path.Combine(Logs, "sync_" + day + ".log")).Select(JsonConvert.DeserializeObject<LogItem>).ToList();
+        var app = File.ReadAllLines(Path.Combine(Logs, "app_" + day + ".log")).Select(JsonConvert.DeserializeObject<LogItem>).ToList();
+        Assert.Contains(sync, l => l.Logtext == marker && l.BusinessID == "B1" && l.EventType == "Info");
+        Assert.DoesNotContain(sync, l => l.Logtext == marker + "app");
+        Assert.Contains(app, l => l.Logtext == marker + "app");
+    }
+
+    [Fact]
+    public void LightDB_SavesAndLoadsSettingsModels()
+    {
+        var db = new LightDBManager();
+        Assert.True(db.SaveScheduleSettings(new SavedScheduleModel { isMonday = true, FrequencyHourSetting = 2, StartTime = new DateTime(2026, 1, 1, 8, 0, 0) }, out string error), error);
+        Assert.True(db.SaveCRMSettings(new SavedConfigurationModel { CRMName = "StandInPMS" }, out error), error);
+        var schedule = db.LoadScheduleSettings(out error);
+        Assert.True(schedule.isMonday);
+        Assert.Equal(2, schedule.FrequencyHourSetting);
+        Assert.Equal(new DateTime(2026, 1, 1, 8, 0, 0), schedule.StartTime);
+        Assert.Equal("StandInPMS", db.LoadCRMSettings(out error).CRMName);
+        Assert.NotEqual(DateTime.MinValue, new SavedScheduleModel().StartTime);
+    }
+
+    [Fact]
+    public void LocalDataSync_ActsByTableAndAction_UnknownTableDoesNothing()
+    {
+        var db = new LightDBManager();
+        string id = Guid.NewGuid().ToString("N");
+        var patient = new CRMPatient { CRMPatientId = id, FirstName = "Ann" };
+        Assert.True(db.LocalDataSync(Upload("CRMPatient", "Insert", patient), out string error), error);
+        patient.FirstName = "Anna";
+        Assert.True(db.LocalDataSync(Upload("CRMPatient", "Update", patient), out error), error);
+        Assert.Equal("Anna", db.GetContacts(out error).Single(p => p.CRMPatientId == id).FirstName);
+        Assert.False(db.LocalDataSync(Upload("patient", "Delete", patient), out error));
+        Assert.Single(db.GetContacts(out error), p => p.CRMPatientId == id);
+        Assert.True(db.LocalDataSync(Upload("CRMPatient", "Delete", patient), out error), error);
+        Assert.DoesNotContain(db.GetContacts(out error), p => p.CRMPatientId == id);
+    }
+
+    [Fact]
+    public void BulkLocalDataSync_InsertsUpdatesAndDeletesByAction()
+    {
+        var db = new LightDBManager();
+        var ids = new[] { Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N") };
+        var patients = ids.Select(i => new CRMPatient { CRMPatientId = i, FirstName = "Bulk" }).ToList();
+        Assert.True(db.BulkLocalDataSync(patients, "Insert", "CRMPatient", out string error), error);
+        patients[0].FirstName = "Changed";
+        Assert.True(db.BulkLocalDataSync(patients.Take(1).ToList(), "Update", "CRMPatient", out error), error);
+        Assert.True(db.BulkLocalDataSync(patients.Skip(1).ToList(), "Delete", "CRMPatient", out error), error);
+        var local = db.GetContacts(out error).Where(p => ids.Contains(p.CRMPatientId)).ToList();
+        Assert.Equal("Changed", Assert.Single(local).FirstName);
+    }
+
+    [Fact]
+    public void RowHash_TellsChangedRowsFromUnchanged()
+    {
+        var a = new CRMPatient { CRMPatientId = "1", FirstName = "Ann", LastName = "Lee" };
+        var same = JsonConvert.DeserializeObject<CRMPatient>(JsonConvert.SerializeObject(a));
+        Assert.Equal(a.GetRowHash(), same.GetRowHash());
+        same.LastName = "Leigh";
+        Assert.NotEqual(a.GetRowHash(), same.GetRowHash());
+        Assert.DoesNotContain("LocalPatientID", JsonConvert.SerializeObject(a));
+    }
+
+    [Fact]
+    public void StringHelper_RoundTripsAndIsReadableByDecryptBytes()
+    {
+        string text = "{\"name\":\"Zoë\"}";
+        string encrypted = StringHelper.EncryptString(text);
+        Assert.NotEqual(text, encrypted);
+        Assert.Equal(text, StringHelper.DecryptString(encrypted));
+        Assert.Equal(text, System.Text.Encoding.UTF8.GetString(LightDBManager.DecryptBytes(encrypted)));
+        Assert.Equal("", StringHelper.DecryptString("not encrypted"));
+    }
+}
