@@ -13,8 +13,7 @@ using Xunit;
 // Needs the stand-in server of tests/run.sh (port 5080, data folder in STUB_DATA_DIR).
 public class HealthCheckTests
 {
-    // The hidden literals of Types.cs, as they are: the default mode, the NoOpCheck switch, the
-    // command option and the pass status.
+    // Hidden literals of Types.cs, as they are: the default mode, the NoOpCheck switch, the pass status.
     const string Default = "\b-3<66", NoOp = "\x01?$\x03", Pass = "1)*)";
     static readonly string Url = WebApiClient.ApiBaseUrl, Biz = Guid.NewGuid().ToString("N");
     static readonly LightDBManager Db = new LightDBManager();
