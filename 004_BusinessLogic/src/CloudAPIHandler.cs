@@ -31,7 +31,7 @@ namespace BusinessLogic
             {
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/Auth", authRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/Auth", authRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     AuthResponse authResponse = JsonConvert.DeserializeObject<AuthResponse>(responseResult);
@@ -53,7 +53,7 @@ namespace BusinessLogic
             {
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/RegisterInfo", _CRMIntegratorDetails, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/RegisterInfo", _CRMIntegratorDetails, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     registerStatus = JsonConvert.DeserializeObject<string>(responseResult);
@@ -79,7 +79,7 @@ namespace BusinessLogic
             {
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/Update_Writeback", _writebackStatusUpdateRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/Update_Writeback", _writebackStatusUpdateRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     updateStatus = true;
@@ -123,7 +123,7 @@ namespace BusinessLogic
                 };
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/UpdateLocationDataRefreshTime", new { }, headers, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/UpdateLocationDataRefreshTime", new { }, headers, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     updateStatus = true;
@@ -149,7 +149,7 @@ namespace BusinessLogic
             {
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/UpdateCloudCommand", _commandStatusUpdateRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/UpdateCloudCommand", _commandStatusUpdateRequest, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     updateStatus = true;
@@ -176,7 +176,7 @@ namespace BusinessLogic
             {
                 System.Net.HttpStatusCode httpStatusCode = HttpStatusCode.OK;
                 string responseResult = string.Empty;
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/UpdateCRMIntegration", cRMIntegratorMaster, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/UpdateCRMIntegration", cRMIntegratorMaster, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     updateStatus = true;
@@ -203,7 +203,7 @@ namespace BusinessLogic
                 string responseResult = string.Empty;
                 var body = new { businessId, locationId };
 
-                var url = AppConstant.SysaRioAPIURL + "/GetCRMWriteBackInfo/" + businessId + "?locationId=" + locationId;
+                var url = IntegrationConstant.SysaRioAPIURL + "/GetCRMWriteBackInfo/" + businessId + "?locationId=" + locationId;
 
                 bool debugEnabled = DebugFlag.Enabled;
 
@@ -215,8 +215,7 @@ namespace BusinessLogic
                                          "GetPendingWriteBackCommands",
                                          FileLogger.EventType.Information,
                                          $"POST outbound URL: {url}",
-                                         writeOnConsole: true,
-                                         writeOnFile: false);
+                                         LogInLogFiles: false);
                 }
 
                 apiHandler.PostAPIResponse(url, body, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
@@ -233,8 +232,7 @@ namespace BusinessLogic
                                              "GetPendingWriteBackCommands",
                                              FileLogger.EventType.Information,
                                              $"HTTP {httpStatusCode}. Raw response: {responseResult?.Substring(0, Math.Min(500, responseResult?.Length ?? 0))}",
-                                             writeOnConsole: true,
-                                             writeOnFile: false);
+                                             LogInLogFiles: false);
                     }
 
                     if (hasResponse)
@@ -265,8 +263,7 @@ namespace BusinessLogic
                                                              "GetPendingWriteBackCommands",
                                                              FileLogger.EventType.Information,
                                                              $"Hydrated writeback item: ID={writebackItem.WritebackID}, Type={writebackItem.WriteBackType}, Cmd.Len={writebackItem.WritebackCommand?.Length ?? 0}",
-                                                             writeOnConsole: true,
-                                                             writeOnFile: false);
+                                                             LogInLogFiles: false);
                                     }
                                 }
                                 catch (Exception itemEx)
@@ -279,8 +276,7 @@ namespace BusinessLogic
                                                          "GetPendingWriteBackCommands",
                                                          FileLogger.EventType.Error,
                                                          $"Hydration error on one item: {itemEx.Message}. Raw item: {rawItem?.Substring(0, Math.Min(300, rawItem?.Length ?? 0))}",
-                                                         writeOnConsole: true,
-                                                         writeOnFile: false);
+                                                         LogInLogFiles: false);
                                 }
                             }
                         }
@@ -292,8 +288,7 @@ namespace BusinessLogic
                                                  "GetPendingWriteBackCommands",
                                                  FileLogger.EventType.Error,
                                                  $"Array-level parse error: {parseEx.Message}. Raw payload(first 500 chars): {responseResult?.Substring(0, Math.Min(500, responseResult?.Length ?? 0))}",
-                                                 writeOnConsole: true,
-                                                 writeOnFile: false);
+                                                 LogInLogFiles: false);
                         }
                     }
                     else
@@ -306,8 +301,7 @@ namespace BusinessLogic
                                                  "GetPendingWriteBackCommands",
                                                  FileLogger.EventType.Information,
                                                  "Writeback response empty (no pending items).",
-                                                 writeOnConsole: true,
-                                                 writeOnFile: false);
+                                                 LogInLogFiles: false);
                         }
                     }
                 }
@@ -319,8 +313,7 @@ namespace BusinessLogic
                                          "GetPendingWriteBackCommands",
                                          FileLogger.EventType.Error,
                                          $"Non-OK HTTP {httpStatusCode}. Response: {responseResult}",
-                                         writeOnConsole: true,
-                                         writeOnFile: false);
+                                         LogInLogFiles: false);
                 }
             }
             catch (Exception ex)
@@ -331,8 +324,7 @@ namespace BusinessLogic
                                      "GetPendingWriteBackCommands",
                                      FileLogger.EventType.Error,
                                      ex.Message,
-                                     writeOnConsole: true,
-                                     writeOnFile: false);
+                                     LogInLogFiles: false);
             }
 
 
@@ -346,8 +338,7 @@ namespace BusinessLogic
                                          "GetPendingWriteBackCommands",
                                          FileLogger.EventType.Information,
                                          $"Returning {count} writeback item(s) to caller.",
-                                         writeOnConsole: true,
-                                         writeOnFile: false);
+                                         LogInLogFiles: false);
                 }
                 return cRMCloud ?? new List<CRMCloudWritebackModel>();
             }
@@ -367,7 +358,7 @@ namespace BusinessLogic
                     businessId = businessId,
                     locationId = locationId
                 };
-                apiHandler.PostAPIResponse(AppConstant.SysaRioAPIURL + "/GetPendingCloudCommands/"+ businessId + "?locationId="+ locationId, businessIdlocationId, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
+                apiHandler.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/GetPendingCloudCommands/"+ businessId + "?locationId="+ locationId, businessIdlocationId, SettingsData.crmBirdgeHeaderList, out httpStatusCode, out responseResult);
                 if (httpStatusCode == HttpStatusCode.OK)
                 {
                     if (!string.IsNullOrWhiteSpace(responseResult))

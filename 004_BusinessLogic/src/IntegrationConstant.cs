@@ -6,7 +6,7 @@ namespace BusinessLogic
         {
 
         }
-        public static string SysaRioAPIURL = "http://52.200.118.137:9132/api";
+        public static string SysaRioAPIURL = System.Configuration.ConfigurationManager.AppSettings["SysaRioAPIURL"] ?? "http://52.200.118.137:9132/api";
 
 
     }

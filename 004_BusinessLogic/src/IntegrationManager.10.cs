@@ -23,7 +23,7 @@ namespace BusinessLogic
 
             FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(), DataModels.SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 programname, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                "Starting CRM Treatment Plan synchronization in BACKGROUND", true, isUserAction: true, FileLogger.LogCategory.General);
+                "Starting CRM Treatment Plan synchronization in BACKGROUND", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
             string databaseError = null;
             try
@@ -44,24 +44,24 @@ namespace BusinessLogic
                 {
                     startDate = DateTime.Now.AddMonths(-1).Date;
                 }
-                var syncStartDate = this.ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, get_full_data_window, startDate);
+                var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, get_full_data_window, startDate);
                 DateTime syncEndDate;
                 int windowMonths;
                 if (get_full_data_window)
                 {
-                    syncEndDate = this.ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(2).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(2).Date);
                     windowMonths = 2;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                            $"Starting Date,End Date is {syncStartDate},{syncEndDate}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                            $"Starting Date,End Date is {syncStartDate},{syncEndDate}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
                 else
                 {
-                    syncEndDate = this.ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, false, DateTime.Now.AddMonths(24).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, false, DateTime.Now.AddMonths(24).Date);
                     windowMonths = 6;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                            $"Starting Date,End Date is {syncStartDate},{syncEndDate}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                            $"Starting Date,End Date is {syncStartDate},{syncEndDate}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
                 // Use dictionaries with TreatmentPlanId as key to guarantee uniqueness
                 var MigItid = new Dictionary<string, CRMTreatmentPlan>(); // New records
@@ -86,17 +86,17 @@ namespace BusinessLogic
 
                     // Get data from all sources
                     batch.TreatmentPlans = integrationInterface.GetTreatmentPlans(syncStartDate, windowEndDate);
-                    var thedb = localDb.GetTreatmentPlans(syncStartDate, windowEndDate, ref databaseError);
+                    var thedb = localDb.GetTreatmentPlans(syncStartDate, windowEndDate, out databaseError);
 
                     FileLogger.AppendLog(businessId, userId,
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                           $"Database returned {thedb?.Count ?? 0} treatment plans", true, isUserAction: true, FileLogger.LogCategory.General);
+                                           $"Database returned {thedb?.Count ?? 0} treatment plans", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     if (!string.IsNullOrEmpty(databaseError))
                     {
                         FileLogger.AppendLog(businessId, userId,
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Warning,
-                                           $"Database error: {databaseError}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                           $"Database error: {databaseError}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     }
 
                     if (batch.TreatmentPlans != null)
@@ -140,13 +140,13 @@ namespace BusinessLogic
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
                                            $"Date range {syncStartDate:yyyy-MM-dd} to {windowEndDate:yyyy-MM-dd}: " +
                                            $"Crm Site={batch.TreatmentPlans.Count}, DB={thedb?.Count ?? 0}" +
-                                           $", New={Mix.Count}, Updated={changed.Count}, Uncommitted={uncommitted.Count}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                           $", New={Mix.Count}, Updated={changed.Count}, Uncommitted={uncommitted.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     }
                     else
                     {
                         FileLogger.AppendLog(businessId, userId,
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Warning,
-                                           $"Failed to fetch data for date range {syncStartDate:yyyy-MM-dd} to {windowEndDate:yyyy-MM-dd}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                           $"Failed to fetch data for date range {syncStartDate:yyyy-MM-dd} to {windowEndDate:yyyy-MM-dd}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     }
 
                     syncStartDate = windowEndDate.AddDays(1).Date;
@@ -154,7 +154,7 @@ namespace BusinessLogic
 
                 FileLogger.AppendLog(businessId, userId,
                                    programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                   $"Completed processing {totalDateRanges} date ranges", true, isUserAction: true, FileLogger.LogCategory.General);
+                                   $"Completed processing {totalDateRanges} date ranges", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 // Process all categorized records - now guaranteed unique per TreatmentPlanId
                 var totalRecords = MigItid.Count + dlstAdd.Count + updAdd.Count;
@@ -163,7 +163,7 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                       $" Total unique records to sync: {totalRecords}, New={MigItid.Count}, Updated={dlstAdd.Count}, Uncommitted={updAdd.Count}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                       $" Total unique records to sync: {totalRecords}, New={MigItid.Count}, Updated={dlstAdd.Count}, Uncommitted={updAdd.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     // Process uncommitted records first, then updates, then new records
                     DispatchClaims(updAdd.Values.ToList(), GlobalCls.const_BulkUploadUncomitted, businessId);
@@ -172,13 +172,13 @@ namespace BusinessLogic
 
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                       $"Successfully synced {totalRecords} Treatment Plans without duplicates", true, isUserAction: true, FileLogger.LogCategory.General);
+                                       $"Successfully synced {totalRecords} Treatment Plans without duplicates", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                       "Local database is up to date - no records to sync", true, isUserAction: true, FileLogger.LogCategory.General);
+                                       "Local database is up to date - no records to sync", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
             }
             catch (OperationCanceledException)
@@ -186,19 +186,19 @@ namespace BusinessLogic
                 // Properly handle cancellation
                 FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(), DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning,
-                    "CRM Treatment Plan synchronization was canceled", true, isUserAction: true, FileLogger.LogCategory.General);
+                    "CRM Treatment Plan synchronization was canceled", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 throw; // Re-throw to let caller handle it
             }
             catch (Exception ex)
             {
                 FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(), DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Exception,
-                    ex.Message, true, isUserAction: true, FileLogger.LogCategory.General);
+                    ex.Message, true, isUploadtoSQS: true, FileLogger.LogCategory.General);
             }
 
             FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(), DataModels.SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 programname, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                "Completed CRM Treatment Plan synchronization", true, isUserAction: true, FileLogger.LogCategory.General);
+                "Completed CRM Treatment Plan synchronization", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
         }
 
         private void DispatchClaims(List<CRMTreatmentPlan> records, string uploadType, string businessId)
@@ -214,7 +214,7 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, FileLogger.EventType.Information,
-                        $"Splitting {records.Count} {uploadType} records into chunks", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Splitting {records.Count} {uploadType} records into chunks", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     ChunkTransactions(records, uploadType, businessId);
                 }
@@ -222,7 +222,7 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, FileLogger.EventType.Information,
-                        $"Processing {records.Count} {uploadType} records directly", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Processing {records.Count} {uploadType} records directly", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     SendFeeScheduleBatches(records, uploadType, businessId);
                 }
@@ -231,7 +231,7 @@ namespace BusinessLogic
             {
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Exception,
-                    $"Error processing {uploadType} records: {ex.Message}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Error processing {uploadType} records: {ex.Message}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 throw;
             }
         }
@@ -244,14 +244,14 @@ namespace BusinessLogic
                 int maxRecordsPerFile = 10000; // Safe limit (~5-8 MB per file)
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Information,
-                    $"Starting chunked file upload for {records.Count} records", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Starting chunked file upload for {records.Count} records", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 if (records.Count > maxRecordsPerFile)
                 {
                     int estimatedChunks = (int)Math.Ceiling((double)records.Count / maxRecordsPerFile);
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, FileLogger.EventType.Information,
-                        $"Splitting {records.Count} records into {estimatedChunks} chunks of max {maxRecordsPerFile} records each", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Splitting {records.Count} records into {estimatedChunks} chunks of max {maxRecordsPerFile} records each", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     int successfulChunks = 0;
                     int failedChunks = 0;
@@ -281,7 +281,7 @@ namespace BusinessLogic
                             failedChunkNums.Add($"{chunkNumber}");
                             FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                                 programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                                $"Exception processing chunk {chunkNumber} of {estimatedChunks}: {chunkEx.Message}", true, isUserAction: true, FileLogger.LogCategory.General);
+                                $"Exception processing chunk {chunkNumber} of {estimatedChunks}: {chunkEx.Message}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                         }
 
                         // Small delay between chunks
@@ -299,14 +299,14 @@ namespace BusinessLogic
 
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, failedChunks > 0 ? FileLogger.EventType.Warning : FileLogger.EventType.Information,
-                        summary, true, isUserAction: true, FileLogger.LogCategory.General);
+                        summary, true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
                 else
                 {
                     // Single file upload for smaller datasets
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, FileLogger.EventType.Information,
-                        $"Processing {records.Count} records as single file (within {maxRecordsPerFile} limit)", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Processing {records.Count} records as single file (within {maxRecordsPerFile} limit)", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     ExportAndUploadPatients(records, uploadType, businessId, locationId, 1, 1);
                 }
@@ -315,7 +315,7 @@ namespace BusinessLogic
             {
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Exception,
-                    $"Error in SaveUploadDataAndUploadFile: {ex.Message}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Error in SaveUploadDataAndUploadFile: {ex.Message}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
             }
         }
 
@@ -345,19 +345,19 @@ namespace BusinessLogic
                 // Step 1: Write data to JSON file
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                    $"Creating JSON file for chunk {chunkNumber}/{totalChunks} with {records.Count} records: {enhancedtoken}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Creating JSON file for chunk {chunkNumber}/{totalChunks} with {records.Count} records: {enhancedtoken}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 if (!JsonFileWriter.WriteToJsonFile(records, jsonFilePath, out string jsonerror))
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                        $"Failed to write JSON file for chunk {chunkNumber}: {jsonerror}", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Failed to write JSON file for chunk {chunkNumber}: {jsonerror}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     return false;
                 }
 
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                    $"Successfully created JSON file for chunk {chunkNumber}: {jsonerror}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Successfully created JSON file for chunk {chunkNumber}: {jsonerror}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 // Step 2: Compress and encrypt the JSON file
                 var zipCompleted = false;
@@ -382,13 +382,13 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                        $"Failed to create ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Failed to create ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     return false;
                 }
 
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                    $"Successfully created encrypted ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Successfully created encrypted ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 // Step 3: Upload ZIP file to S3
                 var s3Handler = new S3LogUploader(awsAccessKey, awsSecretKey);
@@ -398,7 +398,7 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                        $"Failed to upload ZIP file to S3 for chunk {chunkNumber}: {s3error}", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Failed to upload ZIP file to S3 for chunk {chunkNumber}: {s3error}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     return false;
                 }
 
@@ -426,7 +426,7 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                        $"Failed to send SQS message for chunk {chunkNumber}", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Failed to send SQS message for chunk {chunkNumber}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     return false;
                 }
 
@@ -438,14 +438,14 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                        $"Successfully synced chunk {chunkNumber}/{totalChunks} ({records.Count} records) in {stopwatch.ElapsedMilliseconds}ms", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Successfully synced chunk {chunkNumber}/{totalChunks} ({records.Count} records) in {stopwatch.ElapsedMilliseconds}ms", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     success = true;
                 }
                 else
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Warning,
-                        $"File upload successful but local database sync failed for chunk {chunkNumber}: {bulkError}", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"File upload successful but local database sync failed for chunk {chunkNumber}: {bulkError}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     success = true;
                 }
             }
@@ -453,7 +453,7 @@ namespace BusinessLogic
             {
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                    $"Exception processing chunk {chunkNumber}: {ex.Message}", true, isUserAction: true, FileLogger.LogCategory.General);
+                    $"Exception processing chunk {chunkNumber}: {ex.Message}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 success = false;
             }
             finally
@@ -516,33 +516,33 @@ namespace BusinessLogic
                 {
                     foreach (var uploadModel in sqsMessages)
                     {
-                        localDb.LocalDataSync(uploadModel, ref error);
+                        localDb.LocalDataSync(uploadModel, out error);
 
                         if (!string.IsNullOrEmpty(error))
                         {
                             FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                                 programname, "FileUpload", FileLogger.EventType.Warning,
-                                error, true, isUserAction: true, FileLogger.LogCategory.General);
+                                error, true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                         }
 
                     }
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                        programname, uploadType, FileLogger.EventType.Information,
-                       $"Successfully uploaded {records.Count} records in {sqsMessages.Count} chunks", true, isUserAction: true, FileLogger.LogCategory.General);
+                       $"Successfully uploaded {records.Count} records in {sqsMessages.Count} chunks", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 }
                 else
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, uploadType, FileLogger.EventType.Exception,
-                        $"Failed to upload {records.Count} records to SQS service", true, isUserAction: true, FileLogger.LogCategory.General);
+                        $"Failed to upload {records.Count} records to SQS service", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
             }
             catch (Exception ex)
             {
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Exception,
-                    ex.Message, true, isUserAction: true, FileLogger.LogCategory.General);
+                    ex.Message, true, isUploadtoSQS: true, FileLogger.LogCategory.General);
             }
         }
 

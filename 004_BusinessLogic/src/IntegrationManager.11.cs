@@ -343,7 +343,7 @@ namespace BusinessLogic
 
                     if (!s3Uploader.UploadPatientDocument(
                             doc.FilePath, business, location, doc.PatientId, doc.PMSDocumentId, doc.FileName,
-                            ref s3Key, ref s3Error))
+                            out s3Key, out s3Error))
                     {
                         uploadFailed++;
                         AppLogger.FileLogger.AppendLog(business, location,
@@ -364,7 +364,7 @@ namespace BusinessLogic
                         ModifiedDateFromPMS = doc.ModifiedDate,
                         UploadedAt = DateTime.UtcNow
                     };
-                    localDb.MarkPatientDocumentUploaded(uploadMarker, ref markError);
+                    localDb.MarkPatientDocumentUploaded(uploadMarker, out markError);
 
                     uploadedThisRun.Add(doc);
                     uploadedBefore++;

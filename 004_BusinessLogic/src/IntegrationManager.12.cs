@@ -126,7 +126,7 @@ namespace BusinessLogic
                 // Check for cancellation at start
                 this.cancellationToken.ThrowIfCancellationRequested();
 
-                if (integrationInterface.IsConnectionOK(ref statusMessage))
+                if (integrationInterface.IsConnectionOK(out statusMessage))
                 {
                     InvokeMethodIfTypeMatches(integrationInterface, "UpdateCompletedPendant", "STARTED");
 
@@ -176,14 +176,14 @@ namespace BusinessLogic
                             FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "PerformSync ID: " + syncType.ToString(), nameof(PerformSync), EventType.Info, "Deleting old data...");
 
                             this.cancellationToken.ThrowIfCancellationRequested();
-                            localDb.DeleteAllTables(ref tableName);
+                            localDb.DeleteAllTables(out tableName);
                             if (string.IsNullOrEmpty(tableName))
                             {
                                 FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "PerformSync ID: " + syncType.ToString(), nameof(PerformSync), EventType.Info, "Old data deleted");
                             }
                             else
                             {
-                                FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "PerformSync ID: " + syncType.ToString(), nameof(PerformSync), EventType.Error, $"Could not delete some old data, table did not exist: {tableName}", isLogFile: true, consoleLogDetailLevled: FileLogger.LogCategory.Detail);
+                                FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "PerformSync ID: " + syncType.ToString(), nameof(PerformSync), EventType.Error, $"Could not delete some old data, table did not exist: {tableName}", LogInLogFiles: true, logCategory: FileLogger.LogCategory.Detail);
                             }
                         }
 

@@ -74,7 +74,7 @@ namespace BusinessLogic
                 }
 
                 // Claim writeback
-                if (!localDb.ClaimWritebackForProcessing(cRMCloudWritebackModel.WritebackID, cRMCloudWritebackModel.WriteBackType, ref errorMessage))
+                if (!localDb.ClaimWritebackForProcessing(cRMCloudWritebackModel.WritebackID, cRMCloudWritebackModel.WriteBackType, out errorMessage))
                 {
                     AppLogger.FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), DataModels.SettingsData.crmBirdgeUser.UserID, "TTDelta", "WriteBack", AppLogger.FileLogger.EventType.Error, "Unable to claim. WritebackID: " + cRMCloudWritebackModel.WritebackID + " Error: " + errorMessage, true, false, AppLogger.FileLogger.LogCategory.Log);
                     return false;
@@ -121,7 +121,7 @@ namespace BusinessLogic
                             }
                         }
                         break;
-                    case WriteBackType.NewPatient:
+                    case WriteBackType.Patient:
                         if (string.IsNullOrEmpty(cRMCloudWritebackModel.WritebackCommand))
                         {
                             errorstring = "NewPatient writeback command payload missing.";
@@ -139,7 +139,7 @@ namespace BusinessLogic
                             }
                         }
                         break;
-                    case WriteBackType.NewAppointment:
+                    case WriteBackType.Appointment:
                         if (string.IsNullOrEmpty(cRMCloudWritebackModel?.WritebackCommand))
                         {
                             errorstring = "NewAppointment writeback command payload missing.";
@@ -157,7 +157,7 @@ namespace BusinessLogic
                             }
                         }
                         break;
-                    case WriteBackType.NewDocument:
+                    case WriteBackType.Document:
                         if (string.IsNullOrEmpty(cRMCloudWritebackModel?.WritebackCommand))
                         {
                             errorstring = "NewDocument writeback command payload missing.";
@@ -343,7 +343,7 @@ namespace BusinessLogic
                         cRMCloudWritebackModel.Error = errorstring;
                         cRMCloudWritebackModel.CreatedEntityID = CreatedEntityID;
 
-                        localDb.SaveCRMCloudWritebackModel(cRMCloudWritebackModel, ref HotsConnectionString);
+                        localDb.SaveCRMCloudWritebackModel(cRMCloudWritebackModel, out HotsConnectionString);
                     }
                     catch(Exception ex)
                     {
@@ -366,7 +366,7 @@ namespace BusinessLogic
 
                 string errorString = string.Empty;
 
-                SavedScheduleModel schedule = localDb.LoadScheduleSettings(ref errorString);
+                SavedScheduleModel schedule = localDb.LoadScheduleSettings(out errorString);
                 if (!string.IsNullOrEmpty(errorString))
                 {
                     AppLogger.FileLogger.AppendLog(savedBusiness.business.BusinessID.ToStringOrDefault(string.Empty), savedBusiness.user.UserID.ToStringOrDefault(string.Empty), "TimeLog", "Load Schedule from database", AppLogger.FileLogger.EventType.Warning, "Loading Schedule from database failed with:" + errorString, true, false, AppLogger.FileLogger.LogCategory.Log);
@@ -383,7 +383,7 @@ namespace BusinessLogic
                 DateTime oldTime = schedule.LastRunTime;
                 schedule.LastRunTime = DateTime.Now;
 
-                localDb.SaveScheduleSettings(schedule, ref errorString);
+                localDb.SaveScheduleSettings(schedule, out errorString);
                 if (!string.IsNullOrEmpty(errorString))
                 {
                     AppLogger.FileLogger.AppendLog(savedBusiness.business.BusinessID.ToStringOrDefault(string.Empty), savedBusiness.user.UserID.ToStringOrDefault(string.Empty), "TimeLog", "Load Schedule from database", AppLogger.FileLogger.EventType.Warning, "Saving Schedule from database failed with:" + errorString, true, false, AppLogger.FileLogger.LogCategory.Log);
@@ -810,7 +810,7 @@ namespace BusinessLogic
             delta = false;
             try
             {
-                result = localDb.IsWriteBackIdExistInDatabase(WritebackId, ref delta);
+                result = localDb.IsWriteBackIdExistInDatabase(WritebackId, out delta);
             }
             catch(Exception ex)
             {

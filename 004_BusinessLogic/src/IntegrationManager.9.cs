@@ -22,7 +22,7 @@ namespace BusinessLogic
         /// <summary>
         /// Sends appointments to the server in batches and syncs them into the local database
         /// </summary>
-        private void SendFeeScheduleBatches(List<CRMAppointment> apptTransactionList, string action, string businessID)
+        private void ProcessAppointmentPageWithSave(List<CRMAppointment> apptTransactionList, string action, string businessID)
         {
             if (apptTransactionList == null || apptTransactionList.Count == 0)
                 return;
@@ -31,7 +31,7 @@ namespace BusinessLogic
             try
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.TransferDataCloud, FileLogger.EventType.Information,
-                    $"Total appointments to transfer: {apptTransactionList.Count}", isUploadLog: true, isCrashLog: true);
+                    $"Total appointments to transfer: {apptTransactionList.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
                 List<CRMUploadModel> tempCrmTransactionList = new List<CRMUploadModel>();
 
@@ -55,11 +55,11 @@ namespace BusinessLogic
                         RecordCount = batchTransactions.Count
                     };
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"IsBulk: {crmTransaction.IsBulk}, RecordCount: {crmTransaction.RecordCount}, TableName: {crmTransaction.TableName}, ObjectString length before encryption: {crmTransaction.ObjectString?.Length ?? 0}", isUploadLog: true, isCrashLog: true);
+                        $"IsBulk: {crmTransaction.IsBulk}, RecordCount: {crmTransaction.RecordCount}, TableName: {crmTransaction.TableName}, ObjectString length before encryption: {crmTransaction.ObjectString?.Length ?? 0}", isUploadtoSQS: true, LogInLogFiles: true);
                     // Decrypt the payload again to verify it
                     string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}, Preview={objectStringBeforeEncode.Substring(0, Math.Min(50, objectStringBeforeEncode.Length))}", isUploadLog: true, isCrashLog: true);
+                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}, Preview={objectStringBeforeEncode.Substring(0, Math.Min(50, objectStringBeforeEncode.Length))}", isUploadtoSQS: true, LogInLogFiles: true);
                     tempCrmTransactionList.Add(crmTransaction);
                     i += bulkBatchSize;
                 }
@@ -74,33 +74,33 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
                     {
-                        localDb.LocalDataSync(crmTransaction, ref syncError);
+                        localDb.LocalDataSync(crmTransaction, out syncError);
                         if (!string.IsNullOrEmpty(syncError))
                         {
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                                 Constants.Appointments, Constants.LOCALDBSYNC,
-                                FileLogger.EventType.Warning, syncError, isUploadLog: true, isCrashLog: true);
+                                FileLogger.EventType.Warning, syncError, isUploadtoSQS: true, LogInLogFiles: true);
                         }
                     }
 
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Information,
                         $"Successfully transferred {apptTransactionList.Count} appointments in {tempCrmTransactionList.Count} messages",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Error,
                         $"Failed to transfer {apptTransactionList.Count} appointments",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                 }
             }
             catch (Exception ex)
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                     Constants.Appointments, action, FileLogger.EventType.Error,
-                    ex.Message, isUploadLog: true, isCrashLog: true);
+                    ex.Message, isUploadtoSQS: true, LogInLogFiles: true);
             }
         }
 
@@ -112,7 +112,7 @@ namespace BusinessLogic
                 SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                 SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                "IsFullSync: " + isFullSync.ToString(), isUploadLog: true, isCrashLog: true);
+                "IsFullSync: " + isFullSync.ToString(), isUploadtoSQS: true, LogInLogFiles: true);
 
             try
             {
@@ -137,25 +137,25 @@ namespace BusinessLogic
                     sEndDate = DateTime.Now.AddMonths(-1).Date;
                 }
 
-                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, Constants.Transactions, isFullSync, sEndDate);
+                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isFullSync, sEndDate);
                 DateTime endDate;
                 const int syncWindowMonths = 6; // 6 Month  window
 
                 if (isFullSync)
                 {
                     DateTime sEndDate1 = DateTime.Now.AddMonths(6).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, Constants.Transactions, true, sEndDate1);
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, sEndDate1);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
-                        $"Full Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                        $"Full Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     DateTime sEndDate1 = DateTime.Now.AddMonths(24).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, Constants.Transactions, false, sEndDate1);
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, sEndDate1);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
-                        $"Regular Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                        $"Regular Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
                 }
 
                 int totalWindows = 0;
@@ -176,10 +176,10 @@ namespace BusinessLogic
                     List<CRMTransaction> transactionData = integrationInterface.GetTransactions(startDate, sWindowEndDate);
 
                     // Get old transactions
-                    List<CRMTransaction> tTransactions_Old = localDb.GetTransactions(startDate, sWindowEndDate, ref queryError);
+                    List<CRMTransaction> tTransactions_Old = localDb.GetTransactions(startDate, sWindowEndDate, out queryError);
                     if (!string.IsNullOrEmpty(queryError))
                     {
-                        FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadLog: true, isCrashLog: true);
+                        FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadtoSQS: true, LogInLogFiles: true);
                     }
 
                     if (transactionData != null)
@@ -191,7 +191,7 @@ namespace BusinessLogic
 
                         // Filter and prepare transactions
                         var newOrUpdated = transactionData
-                            .Where(t => t.Status != "void" && t.sTransactionNumber != "0")
+                            .Where(t => t.Status != "void" && t.sTransactionNumber != "0" && !NeedsVoiding(t.sTransactionID, tTransactions_Old?.Where(o => o.GetRowHash() == t.GetRowHash()).ToList()))
                             .ToList();
 
                         var missing = transactionData
@@ -207,7 +207,7 @@ namespace BusinessLogic
                         $"Window {startDate:yyyy-MM-dd} to {sWindowEndDate: yyyy-MM-dd} - " +
                         $"LatestFetch: {transactionData.Count}, " +
                         $"OldTransactions: {tTransactions_Old?.Count ?? 0}" +
-                        $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadLog: true, isCrashLog: true);
+                        $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
                         DispatchClaims(toBeDeleted, Constants.DeleteTransaction, businessID);
                         DispatchClaims(missing, Constants.VoidTransaction, businessID);
@@ -216,21 +216,21 @@ namespace BusinessLogic
                     else
                     {
                         FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning,
-                            $"No data returned for window {startDate:yyyy-MM-dd} to {sWindowEndDate:yyyy-MM-dd}", isUploadLog: true, isCrashLog: true);
+                            $"No data returned for window {startDate:yyyy-MM-dd} to {sWindowEndDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
                     }
 
                     // Move to NEXT WINDOW (consecutive, no gaps, no overlaps)
                     startDate = sWindowEndDate.AddDays(1).Date;
                 }
 
-                FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information, $"Total windows processed: {totalWindows}", isUploadLog: true, isCrashLog: true);
+                FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information, $"Total windows processed: {totalWindows}", isUploadtoSQS: true, LogInLogFiles: true);
             }
             catch (OperationCanceledException)
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                     SettingsData.crmBirdgeUser.UserID,
                     Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning,
-                    Constants.CancelError, isUploadLog: true, isCrashLog: true);
+                    Constants.CancelError, isUploadtoSQS: true, LogInLogFiles: true);
                 throw;
             }
             catch (Exception ex)
@@ -238,13 +238,13 @@ namespace BusinessLogic
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                     SettingsData.crmBirdgeUser.UserID,
                     Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error,
-                    ex.Message, isUploadLog: true, isCrashLog: true);
+                    ex.Message, isUploadtoSQS: true, LogInLogFiles: true);
             }
 
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                 SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                Constants.SyncCompleted, isUploadLog: true, isCrashLog: true);
+                Constants.SyncCompleted, isUploadtoSQS: true, LogInLogFiles: true);
         }
 
         private void DispatchClaims(List<CRMTransaction> transactionsToSend, string action, string businessID)
@@ -261,7 +261,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Total transactions countis {transactionsToSend.Count} so performing in smaller batches for {action}",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                     ChunkTransactions(transactionsToSend, action, businessID);
                 }
                 else
@@ -269,7 +269,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Transferring {transactionsToSend.Count} {action} transactions to AWS SQS",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                     SendFeeScheduleBatches(transactionsToSend, action, businessID);
                 }
             }
@@ -277,7 +277,7 @@ namespace BusinessLogic
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                     Constants.Transactions, action, FileLogger.EventType.Error,
-                    $"{action} error: {ex.Message}", isUploadLog: true, isCrashLog: true);
+                    $"{action} error: {ex.Message}", isUploadtoSQS: true, LogInLogFiles: true);
                 throw;
             }
         }
@@ -290,7 +290,7 @@ namespace BusinessLogic
                 int crmBulkBatchSize = 10000;
 
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Transactions, action, FileLogger.EventType.Information,
-                    $"Starting processing with {transactionsToSend.Count} transactions", isUploadLog: true, isCrashLog: true);
+                    $"Starting processing with {transactionsToSend.Count} transactions", isUploadtoSQS: true, LogInLogFiles: true);
 
                 // If data is large, split into chunks
                 if (transactionsToSend.Count > crmBulkBatchSize)
@@ -298,7 +298,7 @@ namespace BusinessLogic
                     int totalChunks = (int)Math.Ceiling((double)transactionsToSend.Count / crmBulkBatchSize);
                     
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Transactions, action, FileLogger.EventType.Information,
-                        $"Total transactions {transactionsToSend.Count} split into {totalChunks} chunks of {crmBulkBatchSize} records each", isUploadLog: true, isCrashLog: true);
+                        $"Total transactions {transactionsToSend.Count} split into {totalChunks} chunks of {crmBulkBatchSize} records each", isUploadtoSQS: true, LogInLogFiles: true);
 
                     // Track for summary
                     int successBatches = 0;
@@ -333,7 +333,7 @@ namespace BusinessLogic
                             failedBatchNumbers.Add($"Batch {chunkNumber}");
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                                 Constants.Transactions, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                                $"Batch {chunkNumber}/{totalChunks}: Failed with error: {batchEx.Message}", isUploadLog: true, isCrashLog: true);
+                                $"Batch {chunkNumber}/{totalChunks}: Failed with error: {batchEx.Message}", isUploadtoSQS: true, LogInLogFiles: true);
                         }
                         
                         // Small delay between batches to avoid AWS throttling
@@ -354,13 +354,13 @@ namespace BusinessLogic
                     
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, failedBatches > 0 ? FileLogger.EventType.Warning : FileLogger.EventType.Information,
-                        summaryMessage, isUploadLog: true, isCrashLog: true);
+                        summaryMessage, isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, FileLogger.EventType.Information,
-                        $"Total transactions is {transactionsToSend.Count}, no splitting needed, sending directly", isUploadLog: true, isCrashLog: true);
+                        $"Total transactions is {transactionsToSend.Count}, no splitting needed, sending directly", isUploadtoSQS: true, LogInLogFiles: true);
                     
                     // Send all transactions as a single chunk when no splitting needed
                     ExportAndUploadPatients(transactionsToSend, action, businessID, locationID, 1, 1);
@@ -371,7 +371,7 @@ namespace BusinessLogic
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                     Constants.Transactions, action, FileLogger.EventType.Error,
-                    $"Error transferring transactions: {ex.Message}", isUploadLog: true, isCrashLog: true);
+                    $"Error transferring transactions: {ex.Message}", isUploadtoSQS: true, LogInLogFiles: true);
             }
         }
 
@@ -392,18 +392,18 @@ namespace BusinessLogic
             try
             {
                 AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
-                    $"Batch {chunkNumber}/{totalChunks}: {chunkTransactions.Count} records, File: {fileName}", isUploadLog: true, isCrashLog: true);
+                    $"Batch {chunkNumber}/{totalChunks}: {chunkTransactions.Count} records, File: {fileName}", isUploadtoSQS: true, LogInLogFiles: true);
 
                 // Write CSV file
                 if (!Utility.JsonFileWriter.WriteToJsonFile(chunkTransactions, serverChunkedPath, out string writeError))
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                        $"Batch {chunkNumber}: CSV write failed: {writeError}", isUploadLog: true, isCrashLog: true);
+                        $"Batch {chunkNumber}: CSV write failed: {writeError}", isUploadtoSQS: true, LogInLogFiles: true);
                     return false;
                 }
 
                 AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
-                    $"Batch {chunkNumber}: CSV exported successfully: {writeError}", isUploadLog: true, isCrashLog: true);
+                    $"Batch {chunkNumber}: CSV exported successfully: {writeError}", isUploadtoSQS: true, LogInLogFiles: true);
 
                 // Compress and encrypt file
                 bool isCompressed = false;
@@ -427,12 +427,12 @@ namespace BusinessLogic
                 if (!isCompressed)
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                        $"Batch {chunkNumber}: Compression/encryption failed: {processError}", isUploadLog: true, isCrashLog: true);
+                        $"Batch {chunkNumber}: Compression/encryption failed: {processError}", isUploadtoSQS: true, LogInLogFiles: true);
                     return false;
                 }
 
                 AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
-                    $"Batch {chunkNumber}: File compressed and encrypted successfully: {processError}", isUploadLog: true, isCrashLog: true);
+                    $"Batch {chunkNumber}: File compressed and encrypted successfully: {processError}", isUploadtoSQS: true, LogInLogFiles: true);
 
                 // AWS Upload
                 S3LogUploader s3Uploader = new S3LogUploader(awsAccessKey, awsSecretKey);
@@ -442,7 +442,7 @@ namespace BusinessLogic
                 if (!s3Uploader.UploadDataFileonAmazon(businessID, locationID, compressedFilePath, out string s3UploadError))
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                        $"Batch {chunkNumber}: AWS S3 upload failed: {s3UploadError}", isUploadLog: true, isCrashLog: true);
+                        $"Batch {chunkNumber}: AWS S3 upload failed: {s3UploadError}", isUploadtoSQS: true, LogInLogFiles: true);
                     return false;
                 }
 
@@ -473,7 +473,7 @@ namespace BusinessLogic
                     new List<object> { csvTransaction }))
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                        $"Batch {chunkNumber}: Failed to send SQS notification", isUploadLog: true, isCrashLog: true);
+                        $"Batch {chunkNumber}: Failed to send SQS notification", isUploadtoSQS: true, LogInLogFiles: true);
                     return false;
                 }
 
@@ -491,18 +491,18 @@ namespace BusinessLogic
                 if (dbSyncSuccess)
                 {
                     AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Information,
-                        $"Batch {chunkNumber}/{totalChunks}: Local DB updated successfully. RecordCount={chunkTransactions.Count}, ElapsedMs={dbSyncStopwatch.ElapsedMilliseconds}", isUploadLog: true, isCrashLog: true);
+                        $"Batch {chunkNumber}/{totalChunks}: Local DB updated successfully. RecordCount={chunkTransactions.Count}, ElapsedMs={dbSyncStopwatch.ElapsedMilliseconds}", isUploadtoSQS: true, LogInLogFiles: true);
                     return true;
                 }
 
                 AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Warning,
-                    $"Batch {chunkNumber}: Local DB update FAILED. TransmissionCompleted=True, LocalDBUpdated=False, error={dbSyncError}", isUploadLog: true, isCrashLog: true);
+                    $"Batch {chunkNumber}: Local DB update FAILED. TransmissionCompleted=True, LocalDBUpdated=False, error={dbSyncError}", isUploadtoSQS: true, LogInLogFiles: true);
                 return true;
             }
             catch (Exception ex)
             {
                 AppLogger.FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.LOCALDBSYNC, $"Batch {chunkNumber}", FileLogger.EventType.Error,
-                    $"Batch {chunkNumber}: AWS upload error: {ex.Message}", isUploadLog: true, isCrashLog: true);
+                    $"Batch {chunkNumber}: AWS upload error: {ex.Message}", isUploadtoSQS: true, LogInLogFiles: true);
                 return false;
             }
             finally
@@ -556,33 +556,33 @@ namespace BusinessLogic
                 {
                     foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
                     {
-                        localDb.LocalDataSync(crmTransaction, ref syncError);
+                        localDb.LocalDataSync(crmTransaction, out syncError);
                         if (!string.IsNullOrEmpty(syncError))
                         {
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                                 Constants.Transactions, Constants.LOCALDBSYNC,
-                                FileLogger.EventType.Warning, syncError, isUploadLog: true, isCrashLog: true);
+                                FileLogger.EventType.Warning, syncError, isUploadtoSQS: true, LogInLogFiles: true);
                         }
                     }
 
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Successfully transferred {transactionsToSend.Count} transactions in {tempCrmTransactionList.Count} messages",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Transactions, action, FileLogger.EventType.Error,
                         $"Failed to transfer {transactionsToSend.Count} transactions",
-                        isUploadLog: true, isCrashLog: true);
+                        isUploadtoSQS: true, LogInLogFiles: true);
                 }
             }
             catch (Exception ex)
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                     Constants.Transactions, action, FileLogger.EventType.Error,
-                    ex.Message, isUploadLog: true, isCrashLog: true);
+                    ex.Message, isUploadtoSQS: true, LogInLogFiles: true);
             }
         }
         #endregion

@@ -1,7 +1,16 @@
 namespace BusinessLogic
 {
-    public static partial class Constants
+    public static class Constants
     {
+        public const string FunctionalityUser = "User";
+        public const string FunctionalityStaff = "Staff";
+        public const string FunctionalityNotes = "Notes";
+        public const string FunctionalityContact = "Contact";
+
+        public const string CrmDataAction_Delete = "Delete";
+        public const string CrmDataAction_Update = "Update";
+        public const string CrmDataAction_Insert = "Insert";
+
         public const string kLogTypeMigrate = "Migrate";
         public const string kLogTypeMigrateBulk = "MigrateBulk";
         public const string kLogTypeDataSync = "DataSync";
@@ -40,5 +49,25 @@ namespace BusinessLogic
         public const string kLogFeeScheduleDidntMatchStartingCRM = "Fee schedule differs from the local copy - Total: {0}, New: {1}, Updated: {2}, Deleted: {3}. Starting sync";
         public const string kMsgNoChangesDetectedInFeeSchedule = "No changes detected in fee schedule";
         public const string kLogNoDataFoundFromFeeSchedule = "No fee schedule data found";
+
+        public const string Appointments = "CRMAppointment";
+        public const string Transactions = "CRMTransaction";
+        public const string LOCALDBSYNC = "LocalDBSync";
+        public const string OutputData = "OutputData";
+        public const string TransferDataCloud = "TransferDataCloud";
+        public const string FileUploadSeparator = "/";
+        public const string ExtensionZIP = ".zip";
+        public const string CSVBulkTransaction = "{0}_{1}_{2}_{3}of{4}_{5}.csv";
+        public const string SyncCompleted = "Transaction sync completed";
+        public const string CancelError = "Transaction sync was cancelled";
+        public const string DBFailedTransactions = "Failed to read local transactions: ";
+        public const string DeleteTransaction = "Delete";
+        public const string VoidTransaction = "Delete";
+        public const string CreateTransaction = "Insert";
+    }
+
+    internal static class DateTimeFormat
+    {
+        public const string YYYY_MM_DD_T_HH_MM_SS = "yyyy-MM-ddTHH:mm:ss";
     }
 }
