@@ -63,7 +63,7 @@ namespace BusinessLogic
         public const string DBFailedTransactions = "Failed to read local transactions: ";
         public const string DeleteTransaction = "Delete";
         public const string VoidTransaction = "Delete";
-        public const string CreateTransaction = "Insert";
+        public const string CreateTransaction = "Update";
     }
 
     internal static class DateTimeFormat

@@ -190,8 +190,9 @@ namespace BusinessLogic
                         .ToDictionary(g => g.Key, g => g.First().sTransactionID) ?? new Dictionary<string, string>();
 
                         // Filter and prepare transactions
+                        var storedHashes = new HashSet<string>(tTransactions_Old?.Select(o => o.GetRowHash()) ?? Enumerable.Empty<string>());
                         var newOrUpdated = transactionData
-                            .Where(t => t.Status != "void" && t.sTransactionNumber != "0" && !NeedsVoiding(t.sTransactionID, tTransactions_Old?.Where(o => o.GetRowHash() == t.GetRowHash()).ToList()))
+                            .Where(t => t.Status != "void" && t.sTransactionNumber != "0" && !storedHashes.Contains(t.GetRowHash()))
                             .ToList();
 
                         var missing = transactionData
