@@ -712,7 +712,7 @@ public sealed class BaaUploadForm : Form
                              GetMacAddress());
                 // Legal page size with margins of 20 points left and right and 25 points top and
                 // bottom.
-                document = new Document(PageSize.LEGAL, 20f, 20f, 25f, 25f);
+                document = new Document(PageSize.Legal, 20f, 20f, 25f, 25f);
                 try
                 {
                     // CloseStream set to false keeps memoryStream open after document.Close, so
@@ -723,7 +723,7 @@ public sealed class BaaUploadForm : Form
                     boldFont = FontFactory.GetFont("Arial", 10);
                     font = FontFactory.GetFont("Arial", 12);
                     document.Add(new Paragraph("CUSTOMER BAA AGREEMENT", font) { Alignment = Element.ALIGN_CENTER });
-                    document.Add(Chunk.NEWLINE);
+                    document.Add(Chunk.Newline);
                     // Splitting on tabs and newlines and dropping empty entries turns each line of
                     // terms text into its own paragraph.
                     foreach (var splitedText in Auth_data.Split(new[] { "\t", "\n" }, StringSplitOptions.RemoveEmptyEntries))
@@ -753,7 +753,7 @@ public sealed class BaaUploadForm : Form
                         }
                     }
 
-                    document.Add(Chunk.NEWLINE);
+                    document.Add(Chunk.Newline);
 
                     // Two equal columns over 80% of the page width: the vendor signs on the left
                     // and the merchant on the right.
@@ -813,7 +813,7 @@ public sealed class BaaUploadForm : Form
                         Alignment = Element.ALIGN_LEFT
                     });
 
-                    document.Add(Chunk.NEWLINE);
+                    document.Add(Chunk.Newline);
                     document.Add(new Paragraph(auditLine, boldFont));
 
                     // Close finishes writing the PDF into memoryStream. Reading the bytes before
@@ -888,7 +888,7 @@ public sealed class BaaUploadForm : Form
             WebClient client = new WebClient();
             // Downloads a plain-text reply from a public IP lookup service. Any network failure
             // ends in the empty catch below.
-            externalIpString = client.DownloadString("https://checkip.example/");
+            externalIpString = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["CheckIpURL"] ?? "https://checkip.example/");
             // Keeps the first dotted group of four numbers in the reply. With no match, Value is
             // an empty string, so the result is empty rather than null.
             externalIpString = new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}").Match(externalIpString).Value;

@@ -708,7 +708,7 @@ public sealed partial class LoginForm : Form
                             // not opened.
                             if (baaLogin.ShowDialog(this) != DialogResult.OK)
                             {
-                                FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, GlobalConstants.ApplicationName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, "Form Close Detected", true, true, FileLogger.LogCategory.Application);
+                                FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, "Form Close Detected", true, true, FileLogger.LogCategory.Application);
                                 lock (updateLock) { m_PendingBackup = false; }
                                 ResetButtonState();
                                 return;
@@ -732,7 +732,7 @@ public sealed partial class LoginForm : Form
                 }
                 catch (Exception ex)
                 {
-                    FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, GlobalConstants.ApplicationName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "ERROR IN LOAD BAA FORM: " + ex.Message, true, true, FileLogger.LogCategory.Application);
+                    FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "ERROR IN LOAD BAA FORM: " + ex.Message, true, true, FileLogger.LogCategory.Application);
                     lock (updateLock) { m_PendingBackup = false; }
                     this.Enabled = true;
                     ResetButtonState();
@@ -875,7 +875,7 @@ public sealed partial class LoginForm : Form
             if (ini.IniReadValue(ObjectExtensions.ToStringOrDefault("config", string.Empty), ObjectExtensions.ToStringOrDefault("IsBetaAccount", string.Empty)).ToLower() == ObjectExtensions.ToStringOrDefault("true", string.Empty))
             {
                 SettingsData.isBeta = true;
-                SettingsData.APIURL = AppConstant.SysaRioAPIURL;
+                SettingsData.APIURL = IntegrationConstant.SysaRioAPIURL;
             }
         }
         catch

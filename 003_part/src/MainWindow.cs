@@ -20,6 +20,7 @@ using System.Windows.Forms;
 using BusinessLogic;
 using DataModels;
 using DataModels.CRMModels;
+using SysaRioModel = DataModels.SysaRioModel;
 using DataModels.LocalDB;
 using Utility;
 using AppLogger;
@@ -247,7 +248,7 @@ public sealed class MainWindow : Form
         {
             // A new controller is created for each poll and disposed by the using block, so every
             // call reads the state afresh.
-            using (var serviceController = new ServiceController(ProcessMonitorService.ServiceInstallName))
+            using (var serviceController = new ServiceController(LiveUpdateHelper.SERVICE_NAME))
             {
                 // Force status refresh.
                 serviceController.Refresh();
@@ -486,12 +487,14 @@ public sealed class MainWindow : Form
             // sync-table editor.
             savedConfigurationModel.SavedConnectionString = SettingsData.savedConfigurationModel.SavedConnectionString ?? string.Empty;
             savedConfigurationModel.DeltaSyncTables = SettingsData.savedConfigurationModel.DeltaSyncTables ?? string.Empty;
+            savedConfigurationModel.SyncWindows = SettingsData.savedConfigurationModel.SyncWindows;
         }
         // Only the controls are filled here; SaveLocalConfiguration later builds the
         // savedScheduleModel field from them.
         if (SettingsData.savedScheduleModel != null)
         {
             // Safely handle null savedScheduleModel
+            savedScheduleModel.LastRunTime = SettingsData.savedScheduleModel.LastRunTime;
             ckMonday.Checked = SettingsData.savedScheduleModel.isMonday;
             ckTuesday.Checked = SettingsData.savedScheduleModel.isTuesday;
             ckWednesday.Checked = SettingsData.savedScheduleModel.isWednesday;
@@ -1367,7 +1370,7 @@ public sealed class MainWindow : Form
             this.Cursor = Cursors.WaitCursor;
 
             // Start the service
-            using (var serviceController = new ServiceController(ProcessMonitorService.ServiceInstallName))
+            using (var serviceController = new ServiceController(LiveUpdateHelper.SERVICE_NAME))
             {
                 if (serviceController.Status == ServiceControllerStatus.Stopped ||
                     serviceController.Status == ServiceControllerStatus.Paused)
@@ -1440,7 +1443,7 @@ public sealed class MainWindow : Form
             this.Cursor = Cursors.WaitCursor;
 
             // Stop the service
-            using (var serviceController = new ServiceController(ProcessMonitorService.ServiceInstallName))
+            using (var serviceController = new ServiceController(LiveUpdateHelper.SERVICE_NAME))
             {
                 // Stops the service only from Running or Paused; any other state skips straight to
                 // the final refresh.
@@ -1507,7 +1510,7 @@ public sealed class MainWindow : Form
             this.Cursor = Cursors.WaitCursor;
 
             // Restart the service (stop then start)
-            using (var serviceController = new ServiceController(ProcessMonitorService.ServiceInstallName))
+            using (var serviceController = new ServiceController(LiveUpdateHelper.SERVICE_NAME))
             {
                 // Stop the service if it's running
                 if (serviceController.Status == ServiceControllerStatus.Running)
@@ -1868,6 +1871,7 @@ public sealed class MainWindow : Form
     private Button hiddenButton2;
     private Button hiddenButton3;
     private Button sendButton;
+    private Button btnXraySettings;
     private ProgressBar progressBarUpdate;
     private Label lblUpdateStatus;
 
@@ -1938,6 +1942,7 @@ public sealed class MainWindow : Form
         this.uploadButton = new Button();
         this.CloseButton = new Button();
         this.sendButton = new Button();
+        this.btnXraySettings = new Button();
         this.openFileDialog1 = new OpenFileDialog();
         this.folderBrowserDialog1 = new FolderBrowserDialog();
         this.notifyIcon1 = new NotifyIcon();
@@ -2587,6 +2592,11 @@ public sealed class MainWindow : Form
         this.sendButton.Text = core.CheckUpdatesLabel;
         this.sendButton.UseVisualStyleBackColor = false;
         this.sendButton.Click += new EventHandler(this.sendButton_Click);
+        this.btnXraySettings.Location = new Point(366, 495);
+        this.btnXraySettings.Name = "btnXraySettings";
+        this.btnXraySettings.Size = new Size(112, 38);
+        this.btnXraySettings.Text = "X-ray Settings";
+        this.btnXraySettings.Click += new EventHandler(this.btnXraySettings_Click);
         //
         // notifyIcon1
         //
@@ -2644,6 +2654,7 @@ public sealed class MainWindow : Form
         this.BackColor = Color.White;
         this.ClientSize = new Size(725, 579);
         this.Controls.Add(this.sendButton);
+        this.Controls.Add(this.btnXraySettings);
         this.Controls.Add(this.CloseButton);
         this.Controls.Add(this.uploadButton);
         this.Controls.Add(this.ckForceSync);

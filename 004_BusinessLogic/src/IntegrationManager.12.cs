@@ -105,13 +105,13 @@ namespace BusinessLogic
                 {
                     // Dispose of old token source if it exists
                     guiCancellation?.Dispose();
-                    guiCancellation = new CancellationTokenSource();
+                    guiCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                 }
                 else
                 {
                     // Dispose of old token source if it exists
                     syncCancelSource?.Dispose();
-                    syncCancelSource = new CancellationTokenSource();
+                    syncCancelSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                 }
 
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager) + ";" + nameof(PerformSync), EventType.Info, $"SyncID: {syncId} - Sync started with cancellation token from {(isGuiInitiated ? "GUI" : "Service")}");

@@ -27,7 +27,7 @@ namespace DataModels
         internal readonly string ProdUpdateURL = System.Configuration.ConfigurationManager.AppSettings["ProdUpdateURL"] ?? "https://updates.example/";
         internal readonly string BetaUpdateURL = System.Configuration.ConfigurationManager.AppSettings["BetaUpdateURL"] ?? "https://updates-beta.example/";
 
-        const string SERVICE_NAME = "SysaRioIntegrationService";
+        public const string SERVICE_NAME = "SysaRioIntegrationService";
         private bool isFromUI;
         public List<UpdateInfoItem> FilesToUpdate;
         private bool _downloadError;

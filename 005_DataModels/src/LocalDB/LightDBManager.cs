@@ -2311,7 +2311,7 @@ namespace DataModels.LocalDB
                     "CRMInsurancecompany", "CRMFeeSchedule", "CRMProcedureCode",
                     "CRMAppointment", "CRMPatient", "CRMUser", "CRMAccountReceivable",
                     "CRMAdjustmentType", "CRMOperatory", "CRMPaymentType",
-                    "CRMProvider", "CRMPractice","CRMDefinitions"
+                    "CRMProvider", "CRMPractice","CRMDefinitions", "CRMNotes", "CRMStaff", "CRMVeterinaryPatient", "CRMPerioChart"
                 };
 
               

@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DataModels;
+using DataModels.LocalDB;
+using Utility;
+using Xunit;
+
+// Drives the program's own forms on a UI thread of their own. The program's message boxes would
+// block: a timer on that thread records the text of each one and answers it.
+public class LoginFormTests
+{
+    static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory, Data = Environment.GetEnvironmentVariable("STUB_DATA_DIR");
+    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    readonly List<string> boxes = new List<string>();
+    DialogResult answer = DialogResult.OK;
+    Action<Form> onForm = f => { };
+    Func<string, bool> exitsAfter = text => false;
+
+    public LoginFormTests()
+    {
+        File.Delete(Path.Combine(Bin, "SysaRioSettings.ini"));
+        File.Delete(Path.Combine(Bin, "Settings.db"));
+        File.WriteAllText(Path.Combine(Data, "users.json"), "[" + User("ann", "B1") + "," + User("bob", "B2") + "," + User("cat", "B1") + "]");
+    }
+
+    static string User(string name, string biz) =>
+        $"{{\"UserName\":\"{name}\",\"Password\":\"pw-{name}\",\"BusinessID\":\"{biz}\",\"BusinessName\":\"Clinic {biz}\",\"LocationID\":\"L-{biz}\",\"LocationName\":\"Main\",\"APIKey\":\"key-{name}\"}}";
+    static T F<T>(object o, string name) => (T)o.GetType().GetField(name, Any).GetValue(o);
+    static string Jp(int id) => (string)typeof(LoginForm).Assembly.GetType("ResourceStrings").GetMethod("jp").Invoke(null, new object[] { id });
+    static void Main() => typeof(LoginForm).Assembly.EntryPoint.Invoke(null, null);
+
+    // One UI thread for every test: Mono's WindowsFormsSynchronizationContext posts to the thread
+    // that first created it, so a BackgroundWorker's completion reaches only that thread.
+    static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+
+    static LoginFormTests()
+    {
+        var thread = new Thread(() => { foreach (Action a in UiWork.GetConsumingEnumerable()) a(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+    }
+
+    void Ui(Action body)
+    {
+        Exception error = null;
+        var seen = new HashSet<Form>();
+        var done = new ManualResetEventSlim();
+        UiWork.Add(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.GetType().Name != "MessageBoxForm") onForm(f);
+                    else if (seen.Add(f))
+                    {
+                        boxes.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
+                        // Where the program would end the process after this message, end the test's work instead.
+                        if (exitsAfter(boxes.Last())) Thread.CurrentThread.Abort();
+                        f.DialogResult = answer;
+                    }
+            };
+            timer.Start();
+            try { body(); }
+            catch (ThreadAbortException) { Thread.ResetAbort(); }
+            catch (Exception ex) { error = ex; }
+            timer.Dispose();
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
+            done.Set();
+        });
+        done.Wait();
+        if (error != null) throw error;
+    }
+
+    static void Until(Func<bool> done)
+    {
+        for (DateTime end = DateTime.Now.AddSeconds(60); !done(); Thread.Sleep(20))
+        {
+            Assert.True(DateTime.Now < end, "timed out");
+            Application.DoEvents();
+        }
+    }
+
+    void Click(LoginForm form)
+    {
+        int n = boxes.Count;
+        F<Button>(form, "btnConnect").PerformClick();
+        Until(() => boxes.Count > n);
+    }
+
+    LoginForm Connect(string user, string password, bool remember = false)
+    {
+        var form = new LoginForm();
+        form.Show();
+        F<TextBox>(form, "txtbxUsername").Text = user;
+        F<TextBox>(form, "txtbxPassword").Text = password;
+        F<CheckBox>(form, "chkbxRememberMeInfo").Checked = remember;
+        Click(form);
+        return form;
+    }
+
+    [Fact]
+    public void Start_OpensSignInWindowWithBrandingFromItsFile()
+    {
+        string dir = Path.Combine(Bin, Jp(1185619042)), title = null;
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, Jp(1185619059)), "{\"AppName\":\"Smile Sync\"}");
+        typeof(AppBranding).GetField("settings", Any).SetValue(null, null);
+        onForm = f => { if (f is LoginForm) { title = f.Text; f.Close(); } };
+        try { Ui(Main); }
+        finally { Directory.Delete(dir, true); typeof(AppBranding).GetField("settings", Any).SetValue(null, null); }
+        Assert.Equal("Smile Sync Login", title);
+    }
+
+    [Fact]
+    public void SecondStart_WhileOneRuns_AsksWhatToDo()
+    {
+        answer = DialogResult.Cancel;
+        bool second = false;
+        onForm = f => { if (f is LoginForm && !second) { second = true; f.BeginInvoke(new Action(() => { Main(); f.Close(); })); } };
+        Ui(Main);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.Equal(new[] { Jp(1185620502) }, boxes);
+    }
+
+    [Fact]
+    public void Connect_EmptyUserNameOrPassword_RefusedBeforeAnyRequest()
+    {
+        Ui(() =>
+        {
+            var form = new LoginForm();
+            form.Show();
+            F<Button>(form, "btnConnect").PerformClick();
+            F<TextBox>(form, "txtbxUsername").Text = "ann";
+            F<Button>(form, "btnConnect").PerformClick();
+        });
+        Assert.Equal(new[] { "Please enter your username or email.", "Please enter your password." }, boxes);
+    }
+
+    [Fact]
+    public void Connect_WrongPassword_RefusedByServer_LockedAfterFiveFailures()
+    {
+        Ui(() =>
+        {
+            var form = Connect("cat", "wrong");
+            for (int i = 0; i < 5; i++) Click(form);
+        });
+        Assert.Equal("Invalid username or password. Please try again. 4 attempt(s) remaining.", boxes[0]);
+        Assert.StartsWith("Invalid credentials. Try again after ", boxes[4]);
+        Assert.Equal("Account temporarily locked. Please try again at " + boxes[4].Substring(37), boxes[5]);
+    }
+
+    [Fact]
+    public void Connect_RightPassword_SavesBusinessAndRemembersSignIn()
+    {
+        Ui(() =>
+        {
+            Connect("ann", "pw-ann", true).Close();
+            var next = new LoginForm();
+            next.Show();
+            Assert.Equal("ann", F<TextBox>(next, "txtbxUsername").Text);
+            Assert.Equal("pw-ann", F<TextBox>(next, "txtbxPassword").Text);
+        });
+        var saved = new LightDBManager().LoadSavedBusinessModel(out _);
+        Assert.Equal("B1", saved.business.BusinessID);
+        Assert.Equal("L-B1", saved.location.LocationID);
+        var ini = new INIHelper();
+        Assert.Equal("ann", StringHelper.DecryptString(ini.IniReadValue("config", "appkeyEnc")));
+        Assert.NotEqual("pw-ann", ini.IniReadValue("config", "passEnc"));
+    }
+
+    [Fact]
+    public void Connect_OtherBusinessThanEarlierSignIn_RefusedAsMismatch()
+    {
+        exitsAfter = text => text.StartsWith("Business ID mismatch");
+        Ui(() =>
+        {
+            Connect("ann", "pw-ann").Close();
+            Connect("bob", "pw-bob");
+        });
+        Assert.StartsWith("Business ID mismatch is detected. The business ID B1 ", boxes[1]);
+    }
+
+    [Fact]
+    public void Connect_RuntimeKeyRefusedByLicenceServer_StaysOnSignInWindow()
+    {
+        Ui(() =>
+        {
+            var form = Connect("ann", "pw-ann");
+            Assert.True(form.Visible && form.Enabled && F<Button>(form, "btnConnect").Text == "CONNECT");
+        });
+        Assert.Equal("Something went wrong with the program. Please contact " + SettingsData.AppSupportEmail + " with this error message: Integrations key endpoint returned no key.", boxes.Single());
+        Assert.Contains("\"businessId\":\"B1\"", File.ReadAllText(Path.Combine(Data, "status", "GetIntegrationsKey.jsonl")));
+    }
+
+    [Fact]
+    public void DailyUpdateCheck_OffersUpdateOfServer_LaterWritesNextCheckTime()
+    {
+        string update = Path.Combine(Data, "updates", "ReleaseNotes.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(update));
+        File.WriteAllText(update, "1.0.1");
+        answer = DialogResult.Yes;
+        bool offered = false;
+        onForm = f =>
+        {
+            if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
+            {
+                offered = true;
+                f.BeginInvoke(new Action(() => f.GetType().GetMethod("LaterButton_Click", Any).Invoke(f, new object[] { null, EventArgs.Empty })));
+            }
+        };
+        try { Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any()); }); }
+        finally { File.Delete(update); }
+        Assert.Equal(new[] { Jp(1185633626) }, boxes);
+        Assert.NotEmpty(new INIHelper().IniReadValue(Jp(1185617329), Jp(1185617056)));
+    }
+}
