@@ -13,7 +13,9 @@ trap 'kill $moto $api 2>/dev/null' EXIT
 for i in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:5000/ && curl -s -o /dev/null http://127.0.0.1:5080/ && break; sleep 0.5; done
 python3 - <<'PY' || exit 1
 import boto3
-boto3.client("sqs").create_queue(QueueName="DataUploadQueue.fifo", Attributes={"FifoQueue": "true"})
+# the SDK signs for us-east-1 once AWS_ENDPOINT_URL is set, so moto keeps the product's queue there
+for region in ["us-east-1", "us-east-2"]:
+    boto3.client("sqs", region_name=region).create_queue(QueueName="DataUploadQueue.fifo", Attributes={"FifoQueue": "true"})
 s3 = boto3.client("s3")
 for b in ["sysariopatientdocument", "crmdatalogs", "crmdatabaa", "sysariointegratordata", "sysariointegratorqueryresult"]:
     s3.create_bucket(Bucket=b, CreateBucketConfiguration={"LocationConstraint": "us-east-2"})
