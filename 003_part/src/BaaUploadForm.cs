@@ -393,14 +393,14 @@ public sealed class BaaUploadForm : Form
                 // the typed name in script, or plain white.
                 blackPanel1.DrawToBitmap(signatureBitmap, new Rectangle(0, 0, width, height));
                 // GeneratePdf reads this exact path back and deletes it in its finally block.
-                signatureBitmap.Save(Application.StartupPath + "\\BAASignature.bmp", ImageFormat.Bmp);
+                signatureBitmap.Save(Path.Combine(Application.StartupPath, "BAASignature.bmp"), ImageFormat.Bmp);
                 blackPanel1.BorderStyle = BorderStyle.FixedSingle;
 
                 // Save the vendor signature image used in the document
                 bitmap = AppBranding.GetSignatureImage();
                 using (bitmap)
                 {
-                    bitmap.Save(Application.StartupPath + "\\AppLogo.png", ImageFormat.Png);
+                    bitmap.Save(Path.Combine(Application.StartupPath, "AppLogo.png"), ImageFormat.Png);
                 }
             }
             catch (Exception ex)

@@ -1143,8 +1143,8 @@ public sealed class MainWindow : Form
                 liteDB.SaveServerEncryptedKeysToLiteDb(saved.business.BusinessID, saved.location.LocationID);
             }
 
-            // Runs a full sync with the user's force flag. The token lets PerformSync end with
-            // OperationCanceledException when the user presses Cancel.
+            // Runs a full sync with the user's force flag. The token stops PerformSync when the user
+            // presses Cancel; PerformSync returns quietly, so the check below reports it.
             integrationManager.PerformSync(
                 IntegrationManager.SyncType.Full,
                 forceSync,
@@ -1154,6 +1154,7 @@ public sealed class MainWindow : Form
                 null
                 , cancellationToken,
                 true);
+            cancellationToken.ThrowIfCancellationRequested();
 
             // Log success
             AppLogger.FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(),

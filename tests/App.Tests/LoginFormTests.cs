@@ -63,8 +63,8 @@ public class LoginFormTests
                     {
                         boxes.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
                         // Where the program would end the process after this message, end the test's work instead.
-                        if (exitsAfter(boxes.Last())) Thread.CurrentThread.Abort();
-                        f.DialogResult = answer;
+                        if (exitsAfter(boxes.Last())) new Thread(new ThreadStart(Thread.CurrentThread.Abort)).Start();
+                        else f.DialogResult = answer;
                     }
             };
             timer.Start();

@@ -28,7 +28,7 @@ public class MainWindowTests
 
     public MainWindowTests()
     {
-        File.Delete(Path.Combine(Bin, "Settings.db"));
+        foreach (string db in Directory.GetFiles(Bin, "Settings*.db")) File.Delete(db);
         File.Delete(Path.Combine(Bin, "SysaRioSettings.ini"));
         File.WriteAllText(Path.Combine(Stub, "users.json"), "[{\"UserName\":\"mw\",\"BusinessID\":\"B1\",\"LocationID\":\"L1\",\"APIKey\":\"key-mw\"}]");
         File.WriteAllText(Path.Combine(Stub, "aws.json"), "{\"AccessKeyId\":\"testing\",\"SecretAccessKey\":\"testing\"}");
@@ -50,6 +50,12 @@ public class MainWindowTests
         var seen = new HashSet<Form>();
         var thread = new Thread(() =>
         {
+            // Mono's WindowsFormsSynchronizationContext posts through one static control, made on the first UI thread: this thread's for now.
+            var post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            object before = post.GetValue(null);
+            var marshal = new Control();
+            marshal.CreateControl();
+            post.SetValue(null, marshal);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -72,6 +78,7 @@ public class MainWindowTests
             }
             catch (Exception ex) { error = ex; }
             timer.Dispose();
+            post.SetValue(null, before);
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
         });
         thread.SetApartmentState(ApartmentState.STA);
@@ -80,11 +87,12 @@ public class MainWindowTests
         if (error != null) throw error;
     }
 
+    static int tries; static bool Fail(string s) { if (++tries % 500 == 0) Console.WriteLine("DBG " + s); return false; }
     static void Until(Func<bool> done)
     {
         for (DateTime end = DateTime.Now.AddSeconds(90); !done(); Thread.Sleep(20))
         {
-            Assert.True(DateTime.Now < end, "timed out");
+            Assert.True(DateTime.Now < end, "timed out" + string.Join("/", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
             Application.DoEvents();
         }
     }
@@ -187,7 +195,8 @@ public class MainWindowTests
         Ui(w =>
         {
             var sync = F<Button>(w, "syncButton");
-            Box(() => { sync.PerformClick(); Until(() => (animated = sync.Text).StartsWith("Syncing")); });
+            sync.TextChanged += (s, e) => animated = animated ?? (sync.Text.StartsWith("Syncing") ? sync.Text : null);
+            Box(() => sync.PerformClick());
             Box(() => { sync.PerformClick(); sync.PerformClick(); });
         });
         Assert.Equal("Syncing. (click to cancel)", animated);
@@ -203,7 +212,7 @@ public class MainWindowTests
         Directory.CreateDirectory(Path.GetDirectoryName(update));
         File.WriteAllText(update, "new tool");
         answer = DialogResult.Yes;
-        try { Ui(w => { Box(() => F<Button>(w, "sendButton").PerformClick()); Until(() => boxes.Count > 1); }); }
+        try { Ui(w => { Box(() => F<Button>(w, "sendButton").PerformClick()); Until(() => boxes.Count > 1 || Fail(string.Join("/", boxes) + F<Label>(w, "lblUpdateStatus").Text)); }); }
         finally { File.Delete(update); }
         Assert.Equal("Updates were installed successfully.", boxes[1]);
         Assert.Equal("new tool", File.ReadAllText(Path.Combine(Bin, "Updates", "Tool.txt")));
