@@ -18,7 +18,10 @@ for region in ["us-east-1", "us-east-2"]:
     boto3.client("sqs", region_name=region).create_queue(QueueName="DataUploadQueue.fifo", Attributes={"FifoQueue": "true"})
 s3 = boto3.client("s3")
 for b in ["sysariopatientdocument", "crmdatalogs", "crmdatabaa", "sysariointegratordata", "sysariointegratorqueryresult"]:
-    s3.create_bucket(Bucket=b, CreateBucketConfiguration={"LocationConstraint": "us-east-2"})
+    try:
+        s3.create_bucket(Bucket=b, CreateBucketConfiguration={"LocationConstraint": "us-east-2"})
+    except s3.exceptions.BucketAlreadyOwnedByYou:
+        pass
 PY
 
 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \

@@ -87,12 +87,11 @@ public class MainWindowTests
         if (error != null) throw error;
     }
 
-    static int tries; static bool Fail(string s) { if (++tries % 500 == 0) Console.WriteLine("DBG " + s); return false; }
     static void Until(Func<bool> done)
     {
         for (DateTime end = DateTime.Now.AddSeconds(90); !done(); Thread.Sleep(20))
         {
-            Assert.True(DateTime.Now < end, "timed out" + string.Join("/", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
+            Assert.True(DateTime.Now < end, "timed out");
             Application.DoEvents();
         }
     }
@@ -212,10 +211,11 @@ public class MainWindowTests
         Directory.CreateDirectory(Path.GetDirectoryName(update));
         File.WriteAllText(update, "new tool");
         answer = DialogResult.Yes;
-        try { Ui(w => { Box(() => F<Button>(w, "sendButton").PerformClick()); Until(() => boxes.Count > 1 || Fail(string.Join("/", boxes) + F<Label>(w, "lblUpdateStatus").Text)); }); }
+        string got = null;
+        try { Ui(w => { Box(() => F<Button>(w, "sendButton").PerformClick()); Until(() => boxes.Count > 1); got = File.ReadAllText(Path.Combine(Bin, "Updates", "Tool.txt")); }); }
         finally { File.Delete(update); }
         Assert.Equal("Updates were installed successfully.", boxes[1]);
-        Assert.Equal("new tool", File.ReadAllText(Path.Combine(Bin, "Updates", "Tool.txt")));
+        Assert.Equal("new tool", got);
     }
 
     [Fact]
