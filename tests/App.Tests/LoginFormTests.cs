@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -35,26 +34,18 @@ public class LoginFormTests
     static string Jp(int id) => (string)typeof(LoginForm).Assembly.GetType("ResourceStrings").GetMethod("jp").Invoke(null, new object[] { id });
     static void Main() => typeof(LoginForm).Assembly.EntryPoint.Invoke(null, null);
 
-    // One UI thread for every test: Mono's WindowsFormsSynchronizationContext posts to the thread
-    // that first created it, so a BackgroundWorker's completion reaches only that thread.
-    static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
-
-    static LoginFormTests()
-    {
-        var thread = new Thread(() => { foreach (Action a in UiWork.GetConsumingEnumerable()) a(); }) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        // Mono's unload cannot end this thread once it has been aborted and reset: let it end itself.
-        AppDomain.CurrentDomain.DomainUnload += (s, e) => UiWork.CompleteAdding();
-    }
-
     void Ui(Action body)
     {
         Exception error = null;
         var seen = new HashSet<Form>();
-        var done = new ManualResetEventSlim();
-        UiWork.Add(() =>
+        var thread = new Thread(() =>
         {
+            // Mono's WindowsFormsSynchronizationContext posts through one static control, made on the first UI thread: this thread's for now.
+            var post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            object before = post.GetValue(null);
+            var marshal = new Control();
+            marshal.CreateControl();
+            post.SetValue(null, marshal);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var timers = new List<System.Windows.Forms.Timer>();
             EventHandler tick = null;
@@ -67,7 +58,7 @@ public class LoginFormTests
                     {
                         boxes.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
                         f.DialogResult = answer;
-                        // Where the program would end the process after this message, end the test's work
+                        // Where the program would end the process after this message, end this thread
                         // instead. Mono fires a timer no more once its tick has thrown: a new one goes on.
                         if (exitsAfter(boxes.Last())) { start(); Thread.CurrentThread.Abort(); }
                     }
@@ -76,13 +67,15 @@ public class LoginFormTests
             try { body(); }
             catch (ThreadAbortException) { Thread.ResetAbort(); }
             catch (Exception ex) { error = ex; }
-            // Mono can leave that abort pending past the program's handlers: it must not reach the next test.
+            // Mono can leave that abort pending past the program's handlers: it must not cut the cleanup short.
             try { Thread.ResetAbort(); } catch (ThreadStateException) { }
             timers.ForEach(t => t.Dispose());
+            post.SetValue(null, before);
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
-            done.Set();
         });
-        done.Wait();
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
         if (error != null) throw error;
     }
 
@@ -150,6 +143,62 @@ public class LoginFormTests
             F<Button>(form, "btnConnect").PerformClick();
         });
         Assert.Equal(new[] { "Please enter your username or email.", "Please enter your password." }, boxes);
+    }
+
+    [Fact]
+    public void Connect_WrongPassword_RefusedByServer_LockedAfterFiveFailures()
+    {
+        Ui(() =>
+        {
+            var form = Connect("cat", "wrong");
+            for (int i = 0; i < 5; i++) Click(form);
+        });
+        Assert.Equal("Invalid username or password. Please try again. 4 attempt(s) remaining.", boxes[0]);
+        Assert.StartsWith("Invalid credentials. Try again after ", boxes[4]);
+        Assert.Equal("Account temporarily locked. Please try again at " + boxes[4].Substring(37), boxes[5]);
+    }
+
+    [Fact]
+    public void Connect_RightPassword_SavesBusinessAndRemembersSignIn()
+    {
+        Ui(() =>
+        {
+            Connect("ann", "pw-ann", true).Close();
+            var next = new LoginForm();
+            next.Show();
+            Assert.Equal("ann", F<TextBox>(next, "txtbxUsername").Text);
+            Assert.Equal("pw-ann", F<TextBox>(next, "txtbxPassword").Text);
+        });
+        var saved = new LightDBManager().LoadSavedBusinessModel(out _);
+        Assert.Equal("B1", saved.business.BusinessID);
+        Assert.Equal("L-B1", saved.location.LocationID);
+        var ini = new INIHelper();
+        Assert.Equal("ann", StringHelper.DecryptString(ini.IniReadValue("config", "appkeyEnc")));
+        Assert.NotEqual("pw-ann", ini.IniReadValue("config", "passEnc"));
+    }
+
+    [Fact]
+    public void Connect_OtherBusinessThanEarlierSignIn_RefusedAsMismatch()
+    {
+        exitsAfter = text => text.StartsWith("Business ID mismatch");
+        Ui(() =>
+        {
+            Connect("ann", "pw-ann").Close();
+            Connect("bob", "pw-bob");
+        });
+        Assert.StartsWith("Business ID mismatch is detected. The business ID B1 ", boxes[1]);
+    }
+
+    [Fact]
+    public void Connect_RuntimeKeyRefusedByLicenceServer_StaysOnSignInWindow()
+    {
+        Ui(() =>
+        {
+            var form = Connect("ann", "pw-ann");
+            Assert.True(form.Visible && form.Enabled && F<Button>(form, "btnConnect").Text == "CONNECT");
+        });
+        Assert.Equal("Something went wrong with the program. Please contact " + SettingsData.AppSupportEmail + " with this error message: Integrations key endpoint returned no key.", boxes.Single());
+        Assert.Contains("\"businessId\":\"B1\"", File.ReadAllText(Path.Combine(Data, "status", "GetIntegrationsKey.jsonl")));
     }
 
     [Fact]
