@@ -54,7 +54,7 @@ internal static class core
     public const string CRMNameOption13 = "Dolphin";
     public const string CRMNameOption14 = "Orthotrac";
     public const string CRMNameOption15 = "MacPractice";
-    public const string CRMNameOption16 = "StandInPMS";
+    public const string CRMNameOption16 = "DentiMax";
 
     public const string ScheduleGroupTitle = "Sync Schedule";
     public const string MondayLabel = "Mon";

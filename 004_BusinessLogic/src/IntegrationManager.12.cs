@@ -221,7 +221,7 @@ namespace BusinessLogic
                             tablesForDeltaSync = syncTablesFromIni;
                         }
 
-                        var defaultTablesByKey = new[] { "ShowSnooze", "GetSnoozeStatus", "GetItems", "SetSnoozeSettings", "AddSnoozeLog", "EmployeePropertyList" };
+                        var defaultTablesByKey = new[] { "ShowSnooze", "GetSnoozeStatus", "GetItems", "appointment", "transaction", "EmployeePropertyList" };
 
                         bool isFullSync = string.IsNullOrWhiteSpace(tablesForDeltaSync);
 
@@ -262,16 +262,16 @@ namespace BusinessLogic
                             requestedTables.Add("GetItems");
 
 
-                        if (selectedTables.Contains("SetSnoozeSettings"))
-                            requestedTables.Add("SetSnoozeSettings");
+                        if (selectedTables.Contains("appointment"))
+                            requestedTables.Add("appointment");
 
 
-                        if (selectedTables.Contains("AddSnoozeLog"))
-                            requestedTables.Add("AddSnoozeLog");
+                        if (selectedTables.Contains("transaction"))
+                            requestedTables.Add("transaction");
 
 
-                        if (selectedTables.Contains("TipReport"))
-                            requestedTables.Add("TipReport");
+                        if (selectedTables.Contains("treatmentplan"))
+                            requestedTables.Add("treatmentplan");
 
                         if (selectedTables.Contains("EmployeePropertyList"))
                             requestedTables.Add("EmployeePropertyList");
@@ -301,14 +301,14 @@ namespace BusinessLogic
                             requestedTables.Add("SyncEmployee");
 
 
-                        if (selectedTables.Contains("EditPromotionsOnSQ"))
-                            requestedTables.Add("EditPromotionsOnSQ");
+                        if (selectedTables.Contains("note"))
+                            requestedTables.Add("note");
 
                         if (selectedTables.Contains("ProcessWebOrders"))
                             requestedTables.Add("ProcessWebOrders");
 
-                        if (selectedTables.Contains("EditPromoHeaderOnSQ"))
-                            requestedTables.Add("EditPromoHeaderOnSQ");
+                        if (selectedTables.Contains("perio_chart"))
+                            requestedTables.Add("perio_chart");
                         FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, nameof(IntegrationManager), nameof(PerformSync), EventType.Info, $"Requested Tables for Delta {Environment.NewLine}    {(isFullSync ? "Full Sync Enabled: INI values were empty" : "INI tables will be processed")}{Environment.NewLine}    Tables to process ({requestedTables.Count}): {string.Join(", ", requestedTables)}{Environment.NewLine}    key used to locate what we should run [{(isFullSync ? "iniFile]" : string.IsNullOrWhiteSpace(syncTablesFromIni) ? "setting file]" : "iniFile]")}");
 
                         if (selectedTables.Contains("ShowSnooze"))
@@ -331,17 +331,17 @@ namespace BusinessLogic
                             SyncContacts();
                         }
 
-                        if (selectedTables.Contains("SetSnoozeSettings"))
+                        if (selectedTables.Contains("appointment"))
                         {
                             SyncAppointments(true);
                         }
 
-                        if (selectedTables.Contains("AddSnoozeLog"))
+                        if (selectedTables.Contains("transaction"))
                         {
                             SyncTransactions(true);
                         }
 
-                        if (selectedTables.Contains("TipReport"))
+                        if (selectedTables.Contains("treatmentplan"))
                         {
                             SyncTreatmentPlans(true);
                         }
@@ -391,7 +391,7 @@ namespace BusinessLogic
                             SyncFeeSchedules();
                         }
 
-                        if (selectedTables.Contains("EditPromotionsOnSQ"))
+                        if (selectedTables.Contains("note"))
                         {
                             SyncNotes();
                         }
@@ -401,7 +401,7 @@ namespace BusinessLogic
                             SyncVeterinaryPatients();
                         }
 
-                        if (selectedTables.Contains("EditPromoHeaderOnSQ"))
+                        if (selectedTables.Contains("perio_chart"))
                         {
                             SyncPerioCharts(true);
                         }

@@ -132,7 +132,7 @@ public class MainWindowTests
     }
 
     [Fact]
-    public void EditSyncTables_ShowsSavedSelection_OkSavesTablesAndWindows()
+    public void EditSyncTables_ShowsSavedSelection_OkSavesTablesAndWindows_DeltaSyncHonoursThem()
     {
         Save(tables: "appointment,note");
         bool shown = false;
@@ -150,6 +150,14 @@ public class MainWindowTests
         var saved = new LightDBManager().LoadCRMSettings(out _);
         Assert.Equal("appointment", saved.DeltaSyncTables);
         Assert.Equal(2, saved.SyncWindows.AppointmentDeltaMonths);
+        // A delta sync then reads only appointments, 2 months back.
+        File.WriteAllText(Path.Combine(Pms, "CRMPatient.json"), "[{\"CRMPatientId\":\"1\",\"FirstName\":\"Ann\"}]");
+        File.WriteAllText(Path.Combine(Pms, "CRMAppointment.json"), Newtonsoft.Json.JsonConvert.SerializeObject(new[] { -45, -120 }.Select(d => new CRMAppointment { CRMAppointmentID = "A" + -d, CRMPatientId = "1", AppointmentDateTime = DateTime.Now.AddDays(d) })));
+        var db = new LightDBManager();
+        var (key, secret) = db.GetSafeConfig();
+        new BusinessLogic.IntegrationManager(saved, db.LoadSavedBusinessModel(out _)).PerformSync(BusinessLogic.IntegrationManager.SyncType.Delta, false, key, secret, null, null, default, true);
+        Assert.Equal("A45", Assert.Single(db.GetAllAppointments(out _)).CRMAppointmentID);
+        Assert.Empty(db.GetContacts(out _));
     }
 
     [Fact]
