@@ -133,6 +133,23 @@ public class SyncTests
     }
 
     [Fact]
+    public void XrayManager_SendsNewImagesOnceThroughItsAdapter()
+    {
+        var got = new List<string>();
+        var partner = new System.Net.HttpListener { Prefixes = { "http://127.0.0.1:5091/" } };
+        partner.Start();
+        new Thread(() => { try { while (true) { var c = partner.GetContext(); got.Add(new StreamReader(c.Request.InputStream).ReadToEnd()); c.Response.Close(); } } catch (System.Net.HttpListenerException) { } }).Start();
+        string dir = Directory.CreateDirectory(Path.Combine(Data, "xray")).FullName;
+        File.WriteAllText(Path.Combine(dir, "ImageUploadDataItemList.json"), "[{\"patient_number\":\"7\",\"image_name\":\"bw.png\"}]");
+        var xray = new XrayIntegrtionManager(new SavedConfigurationModelXray { XrayName = "StandInXray", PartnerURL = "http://127.0.0.1:5091/", XrayDataPath = dir }, new SavedBusinessModel());
+        xray.NewDataSync(dir);
+        xray.NewDataSync(dir);
+        partner.Stop();
+        Assert.Equal("7", JObject.Parse(Assert.Single(got))["patient_number"].ToString());
+        Assert.Equal(dir, xray.GetXrayConfiguration().XrayIntegrationDataLocation);
+    }
+
+    [Fact]
     public void IsConnectionOK_FalseWithReasonForMissingDataPath_ConfigComesFromAdapter()
     {
         var missing = Path.Combine(Data, "missing");
