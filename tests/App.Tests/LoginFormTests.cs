@@ -222,4 +222,27 @@ public class LoginFormTests
         Assert.Equal(new[] { Jp(1185633626) }, boxes);
         Assert.NotEmpty(new INIHelper().IniReadValue(Jp(1185617329), Jp(1185617056)));
     }
+
+    [Fact]
+    public void DailyUpdateCheck_UpdateNow_InstallerShippedWithTheUpdateCopiesItBesideTheProgram()
+    {
+        string dir = Path.Combine(Data, "updates"), notes = Path.Combine(dir, "ReleaseNotes.txt"), installer = Path.Combine(dir, "InstallUpdate.exe");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(notes, "1.0.2");
+        File.Copy(Path.Combine(Bin, "../../../../../stubs/InstallUpdate/bin/Debug/net48/InstallUpdate.exe"), installer, true);
+        bool offered = false;
+        onForm = f =>
+        {
+            if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
+            {
+                offered = true;
+                f.BeginInvoke(new Action(() => f.GetType().GetMethod("UpdateButton_Click", Any).Invoke(f, new object[] { null, EventArgs.Empty })));
+            }
+        };
+        string installed = Path.Combine(Bin, "ReleaseNotes.txt");
+        try { Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any() && File.Exists(installed)); }); }
+        finally { File.Delete(notes); File.Delete(installer); }
+        Assert.Equal("1.0.2", File.ReadAllText(installed));
+        File.Delete(installed);
+    }
 }
