@@ -1828,6 +1828,7 @@ public sealed class MainWindow : Form
     private Label lblDescription;
     private LinkLabel lnkStart;
     private LinkLabel lnkStop;
+    private LinkLabel lnkRestart;
     private GroupBox grpCRMConfiguration;
     private Label lblCRMName;
     public ComboBox cmbCRMName;
@@ -1899,6 +1900,7 @@ public sealed class MainWindow : Form
         ComponentResourceManager resources = new ComponentResourceManager(typeof(MainWindow));
         this.grpServiceStatus = new GroupBox();
         this.lnkStop = new LinkLabel();
+        this.lnkRestart = new LinkLabel();
         this.lnkStart = new LinkLabel();
         this.lblDescription = new Label();
         this.lblStatus = new Label();
@@ -1961,6 +1963,7 @@ public sealed class MainWindow : Form
         // grpServiceStatus
         //
         this.grpServiceStatus.BackColor = Color.FromArgb(248, 249, 250);
+        this.grpServiceStatus.Controls.Add(this.lnkRestart);
         this.grpServiceStatus.Controls.Add(this.lnkStop);
         this.grpServiceStatus.Controls.Add(this.lnkStart);
         this.grpServiceStatus.Controls.Add(this.lblDescription);
@@ -1976,6 +1979,22 @@ public sealed class MainWindow : Form
         this.grpServiceStatus.TabIndex = 0;
         this.grpServiceStatus.TabStop = false;
         this.grpServiceStatus.Text = core.ServiceStatusGroupTitle;
+        //
+        // lnkRestart
+        //
+        this.lnkRestart.ActiveLinkColor = Color.FromArgb(0, 90, 158);
+        this.lnkRestart.AutoSize = true;
+        this.lnkRestart.Font = new Font(core.UIFontName, 10F, FontStyle.Bold);
+        this.lnkRestart.LinkBehavior = LinkBehavior.HoverUnderline;
+        this.lnkRestart.LinkColor = Color.FromArgb(0, 120, 212);
+        this.lnkRestart.Location = new Point(430, 50);
+        this.lnkRestart.Name = "lnkRestart";
+        this.lnkRestart.Size = new Size(62, 17);
+        this.lnkRestart.TabIndex = 7;
+        this.lnkRestart.TabStop = true;
+        this.lnkRestart.Text = core.RestartLinkText;
+        this.lnkRestart.VisitedLinkColor = Color.FromArgb(0, 120, 212);
+        this.lnkRestart.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkRestart_LinkClicked);
         //
         // lnkStop
         //

@@ -30,6 +30,7 @@ internal static class core
     public const string ErrorStatusText = "Error reading service status";
     public const string StartLinkText = "Start";
     public const string StopLinkText = "Stop";
+    public const string RestartLinkText = "Restart";
 
     public const string CRMConfigurationGroupTitle = "PMS Configuration";
     public const string CRMNameCaption = "Practice management system:";
