@@ -201,6 +201,22 @@ public class LoginFormTests
         Assert.Contains("\"businessId\":\"B1\"", File.ReadAllText(Path.Combine(Data, "status", "GetIntegrationsKey.jsonl")));
     }
 
+    // Starts the sign-in window, whose daily check offers the server's update, presses the update
+    // dialog's button once it is up, and waits until the dialog has closed and done() holds.
+    void AnswerDailyUpdateCheck(string button, Func<bool> done)
+    {
+        bool offered = false;
+        onForm = f =>
+        {
+            if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
+            {
+                offered = true;
+                f.BeginInvoke(new Action(() => f.GetType().GetMethod(button, Any).Invoke(f, new object[] { null, EventArgs.Empty })));
+            }
+        };
+        Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any() && done()); });
+    }
+
     [Fact]
     public void DailyUpdateCheck_OffersUpdateOfServer_LaterWritesNextCheckTime()
     {
@@ -208,16 +224,7 @@ public class LoginFormTests
         Directory.CreateDirectory(Path.GetDirectoryName(update));
         File.WriteAllText(update, "1.0.1");
         answer = DialogResult.Yes;
-        bool offered = false;
-        onForm = f =>
-        {
-            if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
-            {
-                offered = true;
-                f.BeginInvoke(new Action(() => f.GetType().GetMethod("LaterButton_Click", Any).Invoke(f, new object[] { null, EventArgs.Empty })));
-            }
-        };
-        try { Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any()); }); }
+        try { AnswerDailyUpdateCheck("LaterButton_Click", () => true); }
         finally { File.Delete(update); }
         Assert.Equal(new[] { Jp(1185633626) }, boxes);
         Assert.NotEmpty(new INIHelper().IniReadValue(Jp(1185617329), Jp(1185617056)));
@@ -230,17 +237,8 @@ public class LoginFormTests
         Directory.CreateDirectory(dir);
         File.WriteAllText(notes, "1.0.2");
         File.Copy(Path.Combine(Bin, "../../../../../stubs/InstallUpdate/bin/Debug/net48/InstallUpdate.exe"), installer, true);
-        bool offered = false;
-        onForm = f =>
-        {
-            if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
-            {
-                offered = true;
-                f.BeginInvoke(new Action(() => f.GetType().GetMethod("UpdateButton_Click", Any).Invoke(f, new object[] { null, EventArgs.Empty })));
-            }
-        };
         string installed = Path.Combine(Bin, "ReleaseNotes.txt");
-        try { Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any() && File.Exists(installed)); }); }
+        try { AnswerDailyUpdateCheck("UpdateButton_Click", () => File.Exists(installed)); }
         finally { File.Delete(notes); File.Delete(installer); }
         Assert.Equal("1.0.2", File.ReadAllText(installed));
         File.Delete(installed);
