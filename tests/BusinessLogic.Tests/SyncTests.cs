@@ -138,7 +138,7 @@ public class SyncTests
         var got = new List<string>();
         var partner = new System.Net.HttpListener { Prefixes = { "http://127.0.0.1:5091/" } };
         partner.Start();
-        new Thread(() => { try { while (true) { var c = partner.GetContext(); got.Add(new StreamReader(c.Request.InputStream).ReadToEnd()); c.Response.Close(); } } catch (System.Net.HttpListenerException) { } }).Start();
+        new Thread(() => { try { while (true) { var c = partner.GetContext(); got.Add(new StreamReader(c.Request.InputStream).ReadToEnd()); c.Response.Close(); } } catch (Exception) { } }).Start();
         string dir = Directory.CreateDirectory(Path.Combine(Data, "xray")).FullName;
         File.WriteAllText(Path.Combine(dir, "ImageUploadDataItemList.json"), "[{\"patient_number\":\"7\",\"image_name\":\"bw.png\"}]");
         var xray = new XrayIntegrtionManager(new SavedConfigurationModelXray { XrayName = "StandInXray", PartnerURL = "http://127.0.0.1:5091/", XrayDataPath = dir }, new SavedBusinessModel());
