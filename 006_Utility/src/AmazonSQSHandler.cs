@@ -237,9 +237,9 @@ namespace Utility
 
                     sendRequest.MessageGroupId = BusinessID.Trim() + "_" + locationId + "_" + tableName;
                     sendRequest.MessageDeduplicationId = Guid.NewGuid().ToString("N");
-                    sendRequest.MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(U);
-                    this.Client.SendMessageAsync(sendRequest);
                 }
+                sendRequest.MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(U);
+                this.Client.SendMessageAsync(sendRequest).GetAwaiter().GetResult();
 
                 
             }

@@ -24,6 +24,7 @@ namespace Utility
                     }
                     if (CrmSubKey.GetValue("HardwareID") == null)
                     {
+                        CrmSubKey.Close();
                         CrmSubKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SysaRioIntegrator", true);
                         WindowsUUID = Guid.NewGuid().ToString();
                         CrmSubKey.SetValue("HardwareID", WindowsUUID);
@@ -32,6 +33,7 @@ namespace Utility
                     {
                         WindowsUUID = CrmSubKey.GetValue("HardwareID").ToString();
                     }
+                    CrmSubKey.Close();
                 }
                 catch (Exception ex)
                 {

@@ -49,7 +49,7 @@ namespace Utility
                     try
                     {
                         // Try to validate each item can be serialized
-                        JsonConvert.SerializeObject(data[i]);
+                        JsonConvert.SerializeObject(data[i], new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
                     }
                     catch (Exception ex)
                     {

@@ -268,7 +268,7 @@ namespace Utility
                         Key = keyName
                     };
 
-                    var metadataResponse = _s3Client.GetObjectMetadataAsync(metadataRequest).Result;
+                    var metadataResponse = _s3Client.GetObjectMetadataAsync(metadataRequest).GetAwaiter().GetResult();
 
                     // Copy current database to _previous location
                     var copyRequest = new CopyObjectRequest
@@ -367,7 +367,7 @@ namespace Utility
                         Key = keyName
                     };
 
-                    var metadataResponse = _s3Client.GetObjectMetadataAsync(metadataRequest).Result;
+                    var metadataResponse = _s3Client.GetObjectMetadataAsync(metadataRequest).GetAwaiter().GetResult();
 
                     string uploadDate = metadataResponse.Metadata["x-amz-meta-uploaddate"] ?? "Unknown";
                     long fileSize = metadataResponse.ContentLength;
@@ -408,10 +408,12 @@ namespace Utility
 
                 using (var response = _s3Client.GetObjectAsync(getObjectRequest).Result)
                 using (var responseStream = response.ResponseStream)
-                using (var fileStream = File.Create(localFilePath))
+                using (var fileStream = File.Create(localFilePath + ".download"))
                 {
                     responseStream.CopyTo(fileStream);
                 }
+                File.Copy(localFilePath + ".download", localFilePath, true);
+                File.Delete(localFilePath + ".download");
 
                 // ============================================
                 // Verify download was successful

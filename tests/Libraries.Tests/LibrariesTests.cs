@@ -2,16 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Amazon.S3;
+using Amazon.S3.Model;
+using Amazon.SQS;
+using Amazon.SQS.Model;
 using AppLogger;
 using DataModels;
 using DataModels.CRMModels;
 using DataModels.LocalDB;
 using Newtonsoft.Json;
+using Utility;
 using Xunit;
 
 public class LibrariesTests
 {
     static readonly string Logs = Path.Combine(Path.GetDirectoryName(typeof(FileLogger).Assembly.Location), "Logs");
+    static readonly System.Security.SecureString Testing = new System.Net.NetworkCredential("", "testing").SecurePassword;
 
     static CRMUploadModel Upload(string table, string action, object record) =>
         new CRMUploadModel { TableName = table, Action = action, ObjectString = StringHelper.EncryptString(JsonConvert.SerializeObject(record)) };
@@ -94,5 +100,34 @@ public class LibrariesTests
         Assert.Equal(text, StringHelper.DecryptString(encrypted));
         Assert.Equal(text, System.Text.Encoding.UTF8.GetString(LightDBManager.DecryptBytes(encrypted)));
         Assert.Equal("", StringHelper.DecryptString("not encrypted"));
+    }
+
+    [Fact]
+    public void JsonFileWriter_WritesItemsWithBackReference()
+    {
+        var parent = new Dictionary<string, object>();
+        parent["child"] = new Dictionary<string, object> { ["parent"] = parent };
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+        Assert.True(JsonFileWriter.WriteToJsonFile(new List<object> { parent }, file, out string message), message);
+    }
+
+    [Fact]
+    public void SQSHandler_SendsLogMessage_FailedSendIsReported()
+    {
+        var sqs = new AmazonSQSClient(Amazon.RegionEndpoint.USEast2);
+        string queue = sqs.CreateQueue("api-logs-queue").QueueUrl, marker = Guid.NewGuid().ToString("N");
+        var handler = new AmazonSQSHandler(Testing, Testing);
+        Assert.True(handler.SendDataToServerUsingSQS("B1", AmazonSQSHandler.SQSObjectType.Log, new LogItem { Logtext = marker }));
+        Assert.Contains(sqs.ReceiveMessage(new ReceiveMessageRequest(queue) { MaxNumberOfMessages = 10 }).Messages, m => m.Body.Contains(marker));
+        Assert.False(handler.SendDataToServerUsingSQS("B1", AmazonSQSHandler.SQSObjectType.Contact, new LogItem { Logtext = marker }));
+    }
+
+    [Fact]
+    public void DatabaseDownload_FallsBackToPreviousVersion()
+    {
+        string location = Guid.NewGuid().ToString("N"), file = Path.GetTempFileName();
+        new AmazonS3Client(Amazon.RegionEndpoint.USEast2).PutObject(new PutObjectRequest { BucketName = "sysariointegratordata", Key = "databases/B1/" + location + "/Settings_previous.db", ContentBody = "previous" });
+        Assert.True(new S3LogUploader(Testing, Testing).DownloadDatabaseFileFromAmazon("B1", location, file, out string error), error);
+        Assert.Equal("previous", File.ReadAllText(file));
     }
 }
