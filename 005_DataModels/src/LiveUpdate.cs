@@ -388,7 +388,7 @@ namespace DataModels
 
                         UpdateStatus += $"\nDownloading: {item.BinaryName}";
                         CurrentStatus = $"Downloading {fileIndex}/{totalFiles}";
-                        ProgressValue = 30 + 60 / totalFiles * fileIndex;
+                        ProgressValue = 30 + 60 * fileIndex / totalFiles;
 
                         // Construct zip filename
                         string mainPath = item.BinaryName;

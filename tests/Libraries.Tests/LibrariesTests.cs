@@ -88,6 +88,7 @@ public class LibrariesTests
         Assert.Equal(a.GetRowHash(), same.GetRowHash());
         same.LastName = "Leigh";
         Assert.NotEqual(a.GetRowHash(), same.GetRowHash());
+        Assert.NotEqual(new CRMVeterinaryPatient { PatientId = "1", WeightUnit = "kg" }.GetRowHash(), new CRMVeterinaryPatient { PatientId = "1", WeightUnit = "lb" }.GetRowHash());
         Assert.DoesNotContain("LocalPatientID", JsonConvert.SerializeObject(a));
     }
 

@@ -51,13 +51,13 @@ namespace DataModels.CRMModels
                 this.Zip.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.HomePhone.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Email.ToStringOrDefault(string.Empty).Trim() + "~" +
-                (this.Bdate.HasValue ? this.Bdate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) +
+                (this.Bdate.HasValue ? this.Bdate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
                 this.WorkPhone.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Cell.ToStringOrDefault(string.Empty).Trim() + "~" +
-                this.PatientStatus +
+                this.PatientStatus + "~" +
                 this.PrimaryProviderId.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.SecondaryProviderId.ToStringOrDefault(string.Empty).Trim() + "~" +
-                this.PrimaryInsuracneId +
+                this.PrimaryInsuracneId + "~" +
                 this.SecondaryInsuracneId.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.GuarantorId.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.preferred_communication_method.ToStringOrDefault(string.Empty).Trim() + "~" +

@@ -34,9 +34,12 @@ namespace DataModels.CRMModels
                 this.Sex.ToStringOrDefault(string.Empty).Trim() + "~" +
                 (this.Birthday.HasValue ? this.Birthday.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
                 this.Weight.ToString() + "~" +
+                this.WeightUnit.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.GuardianId.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.PatientStatus.ToStringOrDefault(string.Empty).Trim() + "~" +
+                (this.FirstVisitDate.HasValue ? this.FirstVisitDate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
                 this.Microchip.ToStringOrDefault(string.Empty).Trim() + "~" +
+                (this.RecallDate.HasValue ? this.RecallDate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
                 this.PracticeId.ToStringOrDefault(string.Empty).Trim());
         }
     }

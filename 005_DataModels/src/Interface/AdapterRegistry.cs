@@ -77,7 +77,8 @@ namespace DataModels.Interface
 
         public static BaseIntegrationInterface CreateCrm(string crmName, ref SavedConfigurationModel cfg)
         {
-            if (!_crmAdapters.TryGetValue(crmName ?? string.Empty, out var t))
+            Type t;
+            lock (_lock) if (!_crmAdapters.TryGetValue(crmName ?? string.Empty, out t))
                 throw new InvalidOperationException(
                     $"No PMS adapter registered for CRMName='{crmName}'. " +
                     $"Registered: [{string.Join(", ", _crmAdapters.Keys)}]");
@@ -97,7 +98,8 @@ namespace DataModels.Interface
             ref SavedConfigurationModelXray cfg)
         {
             var key = BuildXrayKey(xrayName, version);
-            if (!_xrayAdapters.TryGetValue(key, out var t) &&
+            Type t;
+            lock (_lock) if (!_xrayAdapters.TryGetValue(key, out t) &&
                 !_xrayAdapters.TryGetValue(BuildXrayKey(xrayName, null), out t))
             {
                 throw new InvalidOperationException(
