@@ -40,7 +40,7 @@ namespace BusinessLogic
 
                 using (var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    using (var streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.ASCII))
+                    using (var streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
                     {
                         apiresult = streamReader.ReadToEnd();
                     }
@@ -56,8 +56,8 @@ namespace BusinessLogic
                 try
                 {
                     var response = (HttpWebResponse)wex.Response;
-                    StatusCode = response.StatusCode;
-                    using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.ASCII))
+                    StatusCode = response?.StatusCode ?? HttpStatusCode.ServiceUnavailable;
+                    using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                     {
                         apiresult = streamReader.ReadToEnd();
                     }
@@ -91,7 +91,7 @@ namespace BusinessLogic
                 httpWebRequest.Headers.Add(sysaRioHeader.Key, sysaRioHeader.Value);
             }
             var jsonstring = JsonConvert.SerializeObject(data);
-            Byte[] byteArray = System.Text.Encoding.Default.GetBytes(jsonstring);
+            Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(jsonstring);
             httpWebRequest.ContentLength = byteArray.Length;
             httpWebRequest.ContentType = "application/json";
             using (Stream stream = httpWebRequest.GetRequestStream())
@@ -105,7 +105,7 @@ namespace BusinessLogic
 
                 using (var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    using (var streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.ASCII))
+                    using (var streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
                     {
                         responseText = streamReader.ReadToEnd();
 
@@ -118,12 +118,16 @@ namespace BusinessLogic
 
             catch (WebException wex)
             {
+                status = false;
                 try
                 {
                     var response = (HttpWebResponse)wex.Response;
-                    StatusCode = response.StatusCode;
+                    StatusCode = response?.StatusCode ?? HttpStatusCode.ServiceUnavailable;
                     responseText = wex.Message;
-                    responseText = new StreamReader(wex.Response.GetResponseStream(), Encoding.ASCII).ReadToEnd();
+                    using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                    {
+                        responseText = streamReader.ReadToEnd();
+                    }
                     FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, "Remote Communication", MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, responseText, true, true);
                 }
                 catch (Exception ex)

@@ -75,6 +75,18 @@ public class CloudApiTests
     }
 
     [Fact]
+    public void APIHandler_ReadsUtf8_ReportsUnansweredAndFailedCalls()
+    {
+        var api = new APIHandler();
+        var headers = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("BusinessId", Biz), new KeyValuePair<string, string>("ApiKey", Key) };
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "healthcheck", Biz, "commands")).FullName, "c1.json"), "{\"Command\":\"Café\"}");
+        Assert.Contains("Café", api.GetAPIResponse(IntegrationConstant.SysaRioAPIURL + "/healthcheck/commands", headers, out HttpStatusCode code));
+        api.GetAPIResponse("http://127.0.0.1:1/", headers, out code);
+        Assert.NotEqual(HttpStatusCode.OK, code);
+        Assert.False(api.PostAPIResponse(IntegrationConstant.SysaRioAPIURL + "/NoSuch", new { }, headers, out code, out _));
+    }
+
+    [Fact]
     public void Writebacks_RunThroughAdapter_AreAcknowledgedRecordedAndRunOnce()
     {
         var api = new CloudAPIHandler();
