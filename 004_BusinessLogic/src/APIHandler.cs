@@ -174,7 +174,7 @@ namespace BusinessLogic
 
         public static string GetPreSignedURL(string URL, string BucketName, string FolderName, string FileName, string UploadOrDownload)
         {
-            return GetPreSignedURL(URL+UploadOrDownload + "&bucket=" + BucketName + "&foldername=" + FolderName + "&filename=" + FileName);
+            return GetPreSignedURL(URL+UploadOrDownload + "&bucket=" + Uri.EscapeDataString(BucketName) + "&foldername=" + Uri.EscapeDataString(FolderName) + "&filename=" + Uri.EscapeDataString(FileName));
         }
 
 
