@@ -65,6 +65,7 @@ namespace BusinessLogic
             }
             catch (Exception ex)
             {
+                errorstring = ex.Message;
                 FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, MethodBase.GetCurrentMethod().Module.Name, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
             return registerStatus;
@@ -92,6 +93,7 @@ namespace BusinessLogic
             }
             catch (Exception ex)
             {
+                errorstring = ex.Message;
                 FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, MethodBase.GetCurrentMethod().Module.Name, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
             return updateStatus;
@@ -162,6 +164,7 @@ namespace BusinessLogic
             }
             catch (Exception ex)
             {
+                errorstring = ex.Message;
                 FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, MethodBase.GetCurrentMethod().Module.Name, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
             return updateStatus;
@@ -189,6 +192,7 @@ namespace BusinessLogic
             }
             catch (Exception ex)
             {
+                errorString = ex.Message;
                 FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, MethodBase.GetCurrentMethod().Module.Name, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
             return updateStatus;
