@@ -41,6 +41,7 @@ namespace BusinessLogic
 
             catch (Exception ex)
             {
+                errorreason = ex.Message;
                 FileLogger.AppendLog(BusinessID, UserID, "Assembly Manager", MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
 
