@@ -330,6 +330,11 @@ namespace BusinessLogic
                     errorstring += " InnerException - " + ex.InnerException.Message;
                 }
                 AppLogger.FileLogger.AppendLog(savedBusiness.business.BusinessID.ToStringOrDefault(string.Empty), savedBusiness.user.UserID.ToStringOrDefault(string.Empty), string.Empty, string.Empty, AppLogger.FileLogger.EventType.Error, "Unexpected Exception Occured. Error: " + errorstring, true, true, AppLogger.FileLogger.LogCategory.Log);
+                // A claimed writeback's failure is sent to cloud as well.
+                if (isclaimed)
+                {
+                    new CloudAPIHandler().UpdateWritebackStatus(new DataModels.SysaRioModel.WritebackStatusUpdateRequest() { Error = errorstring, WritebackID = cRMCloudWritebackModel.WritebackID, WritebackStatus = operationStatus, WritebackTime = DateTime.Now.ToString(DateTimeFormat.YYYY_MM_DD_T_HH_MM_SS), CreatedEntityID = CreatedEntityID }, out _);
+                }
                 return false;
             }
             finally

@@ -91,6 +91,10 @@ public class CloudApiTests
         id = Drop("writebacks", new { WriteBackType = "Appointment", WritebackCommand = JsonConvert.SerializeObject(new CRMNewApointmentWritebackModel { PatientId = "1", AppointmentDate = DateTime.Today, TimeHour = 9 }) });
         Assert.True(manager.PermormCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error), error);
         Assert.Equal(DateTime.Today.AddHours(9), Assert.Single(Pms<CRMAppointment>()).AppointmentDateTime);
+
+        id = Drop("writebacks", new { WriteBackType = "Payment", WritebackCommand = "not json" });
+        Assert.False(manager.PermormCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error));
+        Assert.DoesNotContain(api.GetPendingWriteBackCommands(Biz, Loc), w => w.WritebackID == id);
     }
 
     [Fact]
