@@ -59,7 +59,7 @@ namespace BusinessLogic
                     // Decrypt the payload again to verify it
                     string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}, Preview={objectStringBeforeEncode.Substring(0, Math.Min(50, objectStringBeforeEncode.Length))}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}", isUploadtoSQS: true, LogInLogFiles: true);
                     tempCrmTransactionList.Add(crmTransaction);
                     i += bulkBatchSize;
                 }

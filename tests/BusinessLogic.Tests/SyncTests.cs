@@ -64,6 +64,15 @@ public class SyncTests
         return Drain();
     }
 
+    // Lines of today's app log that hold the text.
+    static int Logged(string text)
+    {
+        string log = Path.Combine(Path.GetDirectoryName(typeof(IntegrationManager).Assembly.Location), "Logs", "app_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+        if (!File.Exists(log)) return 0;
+        using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return reader.ReadToEnd().Split('\n').Count(l => l.Contains(text));
+    }
+
     // One "Table:Action" per record; bulk messages carry RecordCount records.
     static string Sent(List<CRMUploadModel> msgs) => string.Join(" ", msgs.SelectMany(m => Enumerable.Repeat(m.TableName + ":" + m.Action, m.RecordCount)).OrderBy(s => s));
 
@@ -85,6 +94,7 @@ public class SyncTests
     public void FullSync_SendsEachRecordUnderItsTableAndFillsLocalCopies_SecondRunSendsNothing()
     {
         SmallPractice();
+        int plainAppointments = Logged("CRMAppointmentID\\\":\\\"A1");
         var sent = Sent(Sync(IntegrationManager.SyncType.Full, true));
         Assert.Equal("CRMAppointment:Insert CRMAppointment:Insert CRMInsurancecompany:Insert CRMNotes:Insert CRMPatient:Insert CRMPatient:Insert CRMPatient:Insert"
             + " CRMPractice:Insert CRMProvider:Insert CRMProvider:Insert CRMTransaction:Update CRMTransaction:Update CRMTreatmentPlan:Insert", sent);
@@ -97,6 +107,7 @@ public class SyncTests
         Assert.Single(db.GetInsurance(out _));
         Assert.Single(db.GetNotes(out _));
         Assert.Empty(db.GetStaff(out _));
+        Assert.Equal(plainAppointments, Logged("CRMAppointmentID\\\":\\\"A1"));
         Assert.Empty(Sync(IntegrationManager.SyncType.Full));
     }
 
