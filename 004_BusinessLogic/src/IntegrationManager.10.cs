@@ -99,7 +99,7 @@ namespace BusinessLogic
                                            $"Database error: {databaseError}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     }
 
-                    if (batch.TreatmentPlans != null)
+                    if (batch.TreatmentPlans != null && string.IsNullOrEmpty(databaseError))
                     {
                         var filter = new PlanFilter();
 

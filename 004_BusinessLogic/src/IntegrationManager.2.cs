@@ -36,7 +36,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localDefinitions = localDb.GetDefinitions(out string errMsg);
                 //Compare & perfform action 
-                if (externalDefinitions != null && externalDefinitions.Count > 0)
+                if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
@@ -125,7 +125,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localDefinitions = localDb.GetAdjustmentTypes(out string errMsg);
                 //Compare & perfform action 
-                if (externalDefinitions != null && externalDefinitions.Count > 0)
+                if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
@@ -214,7 +214,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localEntries = localDb.GetAccountReceivables(out string errMsg);
                 //Compare & perfform action 
-                if (externalEntries != null && externalEntries.Count > 0)
+                if (externalEntries != null && externalEntries.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
 
                     var localDict = localEntries.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);

@@ -38,8 +38,8 @@ namespace BusinessLogic
                 string userID = savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
 
                 userFilter.Users = integrationInterface.GetUsers();
-                List<CRMUser> localUsers = localDb.GetUsers(out string _);
-                if (userFilter.Users != null && userFilter.Users.Count > 0)
+                List<CRMUser> localUsers = localDb.GetUsers(out string localError);
+                if (userFilter.Users != null && userFilter.Users.Count > 0 && string.IsNullOrEmpty(localError))
                 {
                     UserChangeFilter changeFilter = new UserChangeFilter();
                     changeFilter.ExistingHashes = localUsers.ToDictionary(u => u.CRMID, u => u.LocalUserID);
@@ -122,7 +122,8 @@ namespace BusinessLogic
                 if (staffFilter.Staffs != null && staffFilter.Staffs.Count > 0)
                 {
                     StaffChangeFilter changeFilter = new StaffChangeFilter();
-                    List<CRMStaff> localStaffs = localDb.GetStaff(out string _);
+                    List<CRMStaff> localStaffs = localDb.GetStaff(out string localError);
+                    if (!string.IsNullOrEmpty(localError)) return;
                     changeFilter.ExistingHashes = localStaffs.ToDictionary(s => s.CRMID, s => s.LocalStaffID);
 
                     List<CRMStaff> insertList = staffFilter.Staffs.Where(changeFilter.IsNew).ToList();
@@ -204,7 +205,8 @@ namespace BusinessLogic
                 if (notes != null && notes.Count > 0)
                 {
                     NoteFilterSet noteFilter = new NoteFilterSet();
-                    List<CRMNote> localNotes = localDb.GetNotes(out string _);
+                    List<CRMNote> localNotes = localDb.GetNotes(out string localError);
+                    if (!string.IsNullOrEmpty(localError)) return;
                     noteFilter.KnownNoteHashes = new HashSet<string>(localNotes.Select(n => n.LocalNoteID));
                     noteFilter.OtherNoteHashes = new HashSet<string>(notes.Select(n => n.LocalNoteID));
 
@@ -282,8 +284,8 @@ namespace BusinessLogic
                 FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"this works ", true, true, FileLogger.LogCategory.Both);
 
                 contactState.Patients = integrationInterface.GetContacts();
-                var crmPatients = localDb.GetContacts(out string _);
-                if (contactState.Patients != null && contactState.Patients.Count > 0)
+                var crmPatients = localDb.GetContacts(out string localError);
+                if (contactState.Patients != null && contactState.Patients.Count > 0 && string.IsNullOrEmpty(localError))
                 {
                     PatientChangeFilter changeFilter = new PatientChangeFilter();
                     changeFilter.ExistingHashes = crmPatients.ToDictionary(p => p.CRMID, p => p.LocalPatientID);

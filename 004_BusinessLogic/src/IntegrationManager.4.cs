@@ -378,7 +378,7 @@ loggedInBusinessID,
                 // Determine which patients exist locally vs new patients to insert
                 var localVeterinaryPatients = localDb.GetVeterinaryPatients(out string veterinaryError);
 
-                if (veterinaryPatients != null && veterinaryPatients.Count > 0)
+                if (veterinaryPatients != null && veterinaryPatients.Count > 0 && string.IsNullOrEmpty(veterinaryError))
                 {
                     // Create a dictionary of local patients for faster lookup
                     var localPatientDict = localVeterinaryPatients.ToDictionary(p => p.PatientCode, p => p.GetRowHash());

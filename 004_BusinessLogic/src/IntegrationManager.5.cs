@@ -62,7 +62,7 @@ namespace BusinessLogic
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetProcedureCodes(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0)
+                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(p => p.code, p => p.GetRowHash());
@@ -536,7 +536,7 @@ namespace BusinessLogic
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetFeeSchedule(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0)
+                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(f => f.code, f => f.GetRowHash());

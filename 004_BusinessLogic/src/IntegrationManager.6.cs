@@ -252,7 +252,7 @@ namespace BusinessLogic
 
                 List<CRMInsuranceCompany> insuranceData = integrationInterface.GetInsuranceCompany();
                 List<CRMInsuranceCompany> localInsuranceList = localDb.GetInsurance(out string selectResponse);
-                if (insuranceData != null && insuranceData.Count > 0)
+                if (insuranceData != null && insuranceData.Count > 0 && string.IsNullOrEmpty(selectResponse))
                 {
                     Dictionary<string, string> existingInsuranceList = localInsuranceList.ToDictionary(x => x.InsAbbrev, x => x.InsCoNm);
 

@@ -85,7 +85,7 @@ namespace BusinessLogic
                 var globalClaimsList = integrationInterface.GetInsuranceClaims();
                 List<CRMInsuranceClaim> allServerClaims = localDb.GetClaims(out string claimsError);
 
-                if (globalClaimsList != null && globalClaimsList.Count > 0)
+                if (globalClaimsList != null && globalClaimsList.Count > 0 && string.IsNullOrEmpty(claimsError))
                 {
                     var serverXrefLookup = allServerClaims.ToDictionary(x => x.ServerID, x => x.XrefCode);
 

@@ -182,7 +182,7 @@ namespace BusinessLogic
                         FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadtoSQS: true, LogInLogFiles: true);
                     }
 
-                    if (transactionData != null)
+                    if (transactionData != null && string.IsNullOrEmpty(queryError))
                     {
                         // Build lookup dictionary for o_l transactions
                         var oldTransactionLookup = tTransactions_Old?.Where(t => t.RData == "o_l")

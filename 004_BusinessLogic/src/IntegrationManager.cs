@@ -130,7 +130,7 @@ namespace BusinessLogic
 
                 var localLocations = localDb.GetLocations(out var locationQueue);
 
-                if (addLocations != null && addLocations.Count > 0)
+                if (addLocations != null && addLocations.Count > 0 && string.IsNullOrEmpty(locationQueue))
                 {
 
                     var LocationpracticesLookup = localLocations.ToDictionary(p => p.ID, p => p.DataHash);
@@ -219,7 +219,7 @@ namespace BusinessLogic
 
                 var localOperatory = localDb.GetOperatory(out var locationQueue);
 
-                if (addOperatory != null && addOperatory.Count > 0)
+                if (addOperatory != null && addOperatory.Count > 0 && string.IsNullOrEmpty(locationQueue))
                 {
 
                     var LocationpracticesLookup = localOperatory.ToDictionary(p => p.ID, p => p.DataHash);
@@ -309,6 +309,7 @@ namespace BusinessLogic
                 if (addProvider != null && addProvider.Count > 0)
                 {
                     var localProvider = localDb.GetProviders(out var locationQueue);
+                    if (!string.IsNullOrEmpty(locationQueue)) return;
 
                     var LocationpracticesLookup = localProvider.ToDictionary(p => p.ID, p => p.DataHash);
 
@@ -397,7 +398,7 @@ namespace BusinessLogic
 
                 var localpaymentType = localDb.GetPaymentTypes(out var locationQueue);
 
-                if (addPayment != null && addPayment.Count > 0)
+                if (addPayment != null && addPayment.Count > 0 && string.IsNullOrEmpty(locationQueue))
                 {
 
                     var LocationpracticesLookup = localpaymentType.ToDictionary(p => p.ID, p => p.DataHash);
