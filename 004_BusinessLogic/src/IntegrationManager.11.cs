@@ -328,7 +328,6 @@ namespace BusinessLogic
             int uploadFailed = 0;
             var uploadedThisRun = new List<CRMPatientDocument>();
             string s3Key = null, s3Error = null;
-            string markError = null;
 
             foreach (var doc in candidates)
             {
@@ -355,16 +354,6 @@ namespace BusinessLogic
                     }
 
                     doc.S3Key = s3Key;
-
-                    var uploadMarker = new UploadedPatientDocument
-                    {
-                        PMSDocumentId = doc.PMSDocumentId,
-                        PatientId = doc.PatientId,
-                        S3Key = s3Key,
-                        ModifiedDateFromPMS = doc.ModifiedDate,
-                        UploadedAt = DateTime.UtcNow
-                    };
-                    localDb.MarkPatientDocumentUploaded(uploadMarker, out markError);
 
                     uploadedThisRun.Add(doc);
                     uploadedBefore++;
@@ -413,7 +402,7 @@ namespace BusinessLogic
 
         /// <summary>
         /// Packages a batch of uploaded document markers into JSON + encrypted ZIP, uploads it to S3
-        /// and sends its S3 location to the SQS queue.
+        /// and sends its S3 location to the SQS queue; once sent, marks the documents uploaded.
         /// </summary>
         private void DispatchClaims(List<CRMPatientDocument> documents, string business, string location)
         {
@@ -496,6 +485,19 @@ namespace BusinessLogic
                 if (sqsHandler.SendDataToServerUsingSQSMultipleObject(business,
                         AmazonSQSHandler.SQSObjectType.FileLocationOnS3, object_list_for_objects_to_send_in_aws_sqs))
                 {
+                    foreach (var doc in documents)
+                    {
+                        var uploadMarker = new UploadedPatientDocument
+                        {
+                            PMSDocumentId = doc.PMSDocumentId,
+                            PatientId = doc.PatientId,
+                            S3Key = doc.S3Key,
+                            ModifiedDateFromPMS = doc.ModifiedDate,
+                            UploadedAt = DateTime.UtcNow
+                        };
+                        localDb.MarkPatientDocumentUploaded(uploadMarker, out string markError);
+                    }
+
                     localDb.BulkLocalDataSync(documents, ApplicationConstants.CRMAction,
                         "CRMPatientDocuments", out string saveResponse);
 
