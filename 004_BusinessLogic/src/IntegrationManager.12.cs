@@ -431,16 +431,20 @@ namespace BusinessLogic
             }
             finally
             {
-                // Always reset the class-level token to a "none" value.
-                this.cancellationToken = CancellationToken.None;
+                // Reset the class-level token to a "none" value, unless a later sync has set its own.
+                if (this.cancellationToken == externalToken)
+                    this.cancellationToken = CancellationToken.None;
 
                 InvokeMethodIfTypeMatches(integrationInterface, "UpdateCompletedPendant", "COMPLETED");
 
-                // Reset sync flag (thread-safe)
+                // Reset sync flag (thread-safe), unless a GUI sync has taken over from this one: that one resets it
                 lock (syncLock)
                 {
-                    isDeltaRunning = false;
-                    isUploadRunning = false;
+                    if (isGuiInitiated || !isUploadRunning)
+                    {
+                        isDeltaRunning = false;
+                        isUploadRunning = false;
+                    }
                 }
                 TimeSpan duration = DateTime.Now - lastSyncTime;
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager) + ";" + nameof(PerformSync), EventType.Info, $"SyncID: {syncId} - Sync completed - reset flag. Duration: {duration.TotalMinutes:F1} minutes");
