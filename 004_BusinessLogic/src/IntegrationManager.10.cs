@@ -308,7 +308,8 @@ namespace BusinessLogic
                         programname, uploadType, FileLogger.EventType.Information,
                         $"Processing {records.Count} records as single file (within {maxRecordsPerFile} limit)", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
-                    ExportAndUploadPatients(records, uploadType, businessId, locationId, 1, 1);
+                    if (!ExportAndUploadPatients(records, uploadType, businessId, locationId, 1, 1))
+                        throw new InvalidOperationException($"Failed to upload {records.Count} {uploadType} records");
                 }
             }
             catch (Exception ex)
@@ -316,6 +317,7 @@ namespace BusinessLogic
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Exception,
                     $"Error in SaveUploadDataAndUploadFile: {ex.Message}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                throw;
             }
         }
 
@@ -533,9 +535,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
-                        programname, uploadType, FileLogger.EventType.Exception,
-                        $"Failed to upload {records.Count} records to SQS service", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                    throw new InvalidOperationException($"Failed to upload {records.Count} records to SQS service");
                 }
             }
             catch (Exception ex)
@@ -543,6 +543,7 @@ namespace BusinessLogic
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, uploadType, FileLogger.EventType.Exception,
                     ex.Message, true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                throw;
             }
         }
 
