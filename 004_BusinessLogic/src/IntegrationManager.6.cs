@@ -265,7 +265,7 @@ namespace BusinessLogic
                         .ToList();
 
                     var deleteList = localInsuranceList
-                        .Where(dbItem => !insuranceData.Any(item => item.InsAbbrev.Equals(dbItem.InsAbbrev, StringComparison.OrdinalIgnoreCase)))
+                        .Where(dbItem => !insuranceData.Any(item => item.InsAbbrev.Equals(dbItem.InsAbbrev)))
                         .ToList();
 
                     int totalCount = insertList.Count + updateList.Count + deleteList.Count;
