@@ -52,7 +52,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, userID, Strings.recordProcessingEnd, Strings.prefixProcessDefinitions, FileLogger.EventType.Error, Strings.suffixNoCRMDefinitions);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, Strings.recordProcessingEnd, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
@@ -91,6 +91,10 @@ namespace BusinessLogic
                     foreach (CRMUploadModel model in uploadModel)
                     {
                         localDb.LocalDataSync(model, out _errormessage);
+                        if (!string.IsNullOrEmpty(_errormessage))
+                        {
+                            FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _action, FileLogger.EventType.Warning, _errormessage);
+                        }
                     }
                 }
             }
@@ -141,7 +145,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, userID, Strings.recordProcessingEnd, Strings.prefixProcessTransactions, FileLogger.EventType.Error, Strings.suffixNoCRMTransactions);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, Strings.recordProcessingEnd, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
