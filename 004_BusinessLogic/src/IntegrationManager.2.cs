@@ -36,7 +36,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localDefinitions = localDb.GetDefinitions(out string errMsg);
                 //Compare & perfform action 
-                if (externalDefinitions != null && externalDefinitions.Count > 0)
+                if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
@@ -52,7 +52,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, userID, Strings.recordProcessingEnd, Strings.prefixProcessDefinitions, FileLogger.EventType.Error, Strings.suffixNoCRMDefinitions);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, Strings.recordProcessingEnd, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
@@ -91,6 +91,10 @@ namespace BusinessLogic
                     foreach (CRMUploadModel model in uploadModel)
                     {
                         localDb.LocalDataSync(model, out _errormessage);
+                        if (!string.IsNullOrEmpty(_errormessage))
+                        {
+                            FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Strings.messagebusWrite, _action, FileLogger.EventType.Warning, _errormessage);
+                        }
                     }
                 }
             }
@@ -125,7 +129,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localDefinitions = localDb.GetAdjustmentTypes(out string errMsg);
                 //Compare & perfform action 
-                if (externalDefinitions != null && externalDefinitions.Count > 0)
+                if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
                     var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
@@ -141,7 +145,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, userID, Strings.recordProcessingEnd, Strings.prefixProcessTransactions, FileLogger.EventType.Error, Strings.suffixNoCRMTransactions);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, Strings.recordProcessingEnd, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, ex.Message);
             }
@@ -214,7 +218,7 @@ namespace BusinessLogic
                 //Fetch list from db
                 var localEntries = localDb.GetAccountReceivables(out string errMsg);
                 //Compare & perfform action 
-                if (externalEntries != null && externalEntries.Count > 0)
+                if (externalEntries != null && externalEntries.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
 
                     var localDict = localEntries.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);

@@ -252,7 +252,7 @@ namespace BusinessLogic
 
                 List<CRMInsuranceCompany> insuranceData = integrationInterface.GetInsuranceCompany();
                 List<CRMInsuranceCompany> localInsuranceList = localDb.GetInsurance(out string selectResponse);
-                if (insuranceData != null && insuranceData.Count > 0)
+                if (insuranceData != null && insuranceData.Count > 0 && string.IsNullOrEmpty(selectResponse))
                 {
                     Dictionary<string, string> existingInsuranceList = localInsuranceList.ToDictionary(x => x.InsAbbrev, x => x.InsCoNm);
 
@@ -265,7 +265,7 @@ namespace BusinessLogic
                         .ToList();
 
                     var deleteList = localInsuranceList
-                        .Where(dbItem => !insuranceData.Any(item => item.InsAbbrev.Equals(dbItem.InsAbbrev, StringComparison.OrdinalIgnoreCase)))
+                        .Where(dbItem => !insuranceData.Any(item => item.InsAbbrev.Equals(dbItem.InsAbbrev)))
                         .ToList();
 
                     int totalCount = insertList.Count + updateList.Count + deleteList.Count;

@@ -59,7 +59,7 @@ namespace BusinessLogic
                     // Decrypt the payload again to verify it
                     string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}, Preview={objectStringBeforeEncode.Substring(0, Math.Min(50, objectStringBeforeEncode.Length))}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}", isUploadtoSQS: true, LogInLogFiles: true);
                     tempCrmTransactionList.Add(crmTransaction);
                     i += bulkBatchSize;
                 }
@@ -182,7 +182,7 @@ namespace BusinessLogic
                         FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadtoSQS: true, LogInLogFiles: true);
                     }
 
-                    if (transactionData != null)
+                    if (transactionData != null && string.IsNullOrEmpty(queryError))
                     {
                         // Build lookup dictionary for o_l transactions
                         var oldTransactionLookup = tTransactions_Old?.Where(t => t.RData == "o_l")
