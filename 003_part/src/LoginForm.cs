@@ -69,8 +69,8 @@ public sealed partial class LoginForm : Form
     private LightDBManager lightDBManager = new LightDBManager();
     private string message = String.Empty;
     /// <summary>
-    /// Replaced only when DoWork finishes with "ok". On any other result it keeps its earlier
-    /// value, which the completion handler then tests.
+    /// Replaced when DoWork finishes with "ok" and cleared when the auth server gives no details,
+    /// so the completion handler never tests a model left from an earlier attempt.
     /// </summary>
     private AuthDetails authmodel = new AuthDetails();
     private CloudAPIHandler cloudAPIHandler = new CloudAPIHandler();
@@ -444,6 +444,7 @@ public sealed partial class LoginForm : Form
         if (!authState.authenticated || authState.authDetails == null)
         {
             FileLogger.AppendLog(Application.ProductName, "", Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "Authentication result is null", true, false, FileLogger.LogCategory.Application);
+            authmodel = null;
             e.Result = "No response from auth server";
             return;
         }

@@ -178,6 +178,22 @@ public class LoginFormTests
     }
 
     [Fact]
+    public void Connect_AuthAnswersNoDetailsAfterSignInThatFailedLater_CountedAsFailure()
+    {
+        string url = BusinessLogic.IntegrationConstant.SysaRioAPIURL;
+        Ui(() =>
+        {
+            var form = Connect("ann", "pw-ann");
+            F<TextBox>(form, "txtbxPassword").Text = "wrong";
+            // The stand-in's licence endpoint answers the sign-in without auth details.
+            BusinessLogic.IntegrationConstant.SysaRioAPIURL = url + "/GetIntegrationsKey";
+            try { Click(form); }
+            finally { BusinessLogic.IntegrationConstant.SysaRioAPIURL = url; }
+        });
+        Assert.Equal("Invalid username or password. Please try again. 4 attempt(s) remaining.", boxes[1]);
+    }
+
+    [Fact]
     public void Connect_OtherBusinessThanEarlierSignIn_RefusedAsMismatch()
     {
         exitsAfter = text => text.StartsWith("Business ID mismatch");
