@@ -831,9 +831,9 @@ public sealed partial class LoginForm : Form
 
         }
 
-        // The update check starts on the thread pool and is not awaited, so form loading does not
-        // wait for it.
-        Task.Run(() => CheckForUpdatesDaily());
+        // Started on the UI thread so the update worker's completion, which opens the dialog, runs
+        // here too; the query itself runs on that worker, so form loading does not wait for it.
+        CheckForUpdatesDaily();
 
         try
         {

@@ -219,18 +219,21 @@ public class LoginFormTests
 
     // Starts the sign-in window, whose daily check offers the server's update, presses the update
     // dialog's button once it is up, and waits until the dialog has closed and done() holds.
-    void AnswerDailyUpdateCheck(string button, Func<bool> done)
+    // Tells whether the dialog ran on the sign-in window's thread.
+    bool AnswerDailyUpdateCheck(string button, Func<bool> done)
     {
-        bool offered = false;
+        bool offered = false, onSignInThread = false;
         onForm = f =>
         {
             if (f is UpdateNotifierForm && !offered && f.IsHandleCreated)
             {
                 offered = true;
+                onSignInThread = !f.InvokeRequired;
                 f.BeginInvoke(new Action(() => f.GetType().GetMethod(button, Any).Invoke(f, new object[] { null, EventArgs.Empty })));
             }
         };
         Ui(() => { new LoginForm().Show(); Until(() => offered && !Application.OpenForms.OfType<UpdateNotifierForm>().Any() && done()); });
+        return onSignInThread;
     }
 
     [Fact]
@@ -240,7 +243,7 @@ public class LoginFormTests
         Directory.CreateDirectory(Path.GetDirectoryName(update));
         File.WriteAllText(update, "1.0.1");
         answer = DialogResult.Yes;
-        try { AnswerDailyUpdateCheck("LaterButton_Click", () => true); }
+        try { Assert.True(AnswerDailyUpdateCheck("LaterButton_Click", () => true)); }
         finally { File.Delete(update); }
         Assert.Equal(new[] { Jp(1185633626) }, boxes);
         Assert.NotEmpty(new INIHelper().IniReadValue(Jp(1185617329), Jp(1185617056)));
