@@ -992,8 +992,10 @@ public sealed partial class LoginForm : Form
                 lock (updateLock) { updateInProgress = m_PendingBackup; }
                 if ((!updateInProgress))
                 {
-                    UpdateNotifierForm updater = new UpdateNotifierForm();
-                    updater.ShowDialog(this);
+                    using (UpdateNotifierForm updater = new UpdateNotifierForm())
+                    {
+                        updater.ShowDialog(this);
+                    }
                 }
             }
         }
