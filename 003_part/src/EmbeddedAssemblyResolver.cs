@@ -27,7 +27,7 @@ internal static class EmbeddedAssemblyResolver
    /// Maps a lookup key to a manifest resource name; the key is built in resolveEmbeddedAssemblies
    /// from the requested simple name.
    /// </summary>
-   private static readonly Dictionary<string, string> embeddedResources = new Dictionary<string, string>
+   private static readonly Dictionary<string, string> embeddedResources = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
    {
         { "BELRETROUtility.dll", "EmbeddedAssembly.utility.dll.dll" },
         { "DataModels.dll", "EmbeddedAssembly.datamodels.dll.dll" },
@@ -139,9 +139,9 @@ internal static class EmbeddedAssemblyResolver
 
    private static Assembly resolveEmbeddedAssemblies(Dictionary<string, string> resourceNames, Dictionary<string, string> symbolNames, AssemblyName targetName)
    {
-      // Key example: name "Foo" with culture "de" becomes "de.foo"; a neutral culture gives just
-      // "foo".
-      string name = targetName.Name.ToLowerInvariant();
+      // Key example: name "Foo" with culture "de" becomes "de.foo.dll"; a neutral culture gives
+      // just "foo.dll".
+      string name = targetName.Name.ToLowerInvariant() + ".dll";
 
       if (targetName.CultureInfo != null && !string.IsNullOrEmpty(targetName.CultureInfo.Name))
       {
