@@ -206,7 +206,7 @@ internal static class EmbeddedAssemblyResolver
             resolveSymbols[e.Name] = true;
          }
 
-         if (dependentName.Flags == AssemblyNameFlags.Retargetable)
+         if ((dependentName.Flags & AssemblyNameFlags.Retargetable) != 0)
          {
             resolvedAssembly = Assembly.Load(dependentName);
          }
