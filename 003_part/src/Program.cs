@@ -71,13 +71,16 @@ internal static class SingleInstanceStarter
                     try
                     {
                         mutex.ReleaseMutex();
-                        mutex.Dispose();
                     }
                     catch { }
+                    // Closed even when it was never held, so this copy keeps no handle to it
+                    mutex.Dispose();
                     // 3. Brief wait for process cleanup
                     Thread.Sleep(500);
                     // 4. Re-acquire the mutex so the new instance can start
                     mutex = new System.Threading.Mutex(true, appGuid, out createdNew);
+                    // The other copy still holds it: this one does not start beside it
+                    if (!createdNew) return;
                     // 5. Proceed with normal startup
                     LaunchApplication();
                     return; // LaunchApplication handles its own mutex release
