@@ -262,6 +262,7 @@ public sealed class BaaUploadForm : Form
                     // Draws a segment from the previous point to the current one. With the 3-pixel
                     // width and round joins, fast moves still look like one continuous line.
                     g.DrawLine(pen, startpoint, e.Location);
+                    pen.Dispose();
 
                     startpoint = e.Location;
                     // Invalidate asks for a repaint, so SignaturePanel_Paint shows the new segment
@@ -356,8 +357,13 @@ public sealed class BaaUploadForm : Form
             ErrorProvider.SetError(this.txtSignerTitle, "Title is required.");
             isValid = false;
         }
-        // The signature itself is not checked, so a blank pad or an empty typed panel still
-        // passes.
+        // In draw mode at least one stroke is needed; in typed mode the required name is the
+        // signature.
+        if (!_isAffiliateConnector && bitmap == null)
+        {
+            ErrorProvider.SetError(this.blackPanel1, "Signature is required.");
+            isValid = false;
+        }
         if (!chkAgree.Checked)
         {
             ErrorProvider.SetError(this.chkAgree, "Please agree to the Terms of Service before signing.");
@@ -394,6 +400,7 @@ public sealed class BaaUploadForm : Form
                 blackPanel1.DrawToBitmap(signatureBitmap, new Rectangle(0, 0, width, height));
                 // GeneratePdf reads this exact path back and deletes it in its finally block.
                 signatureBitmap.Save(Path.Combine(Application.StartupPath, "BAASignature.bmp"), ImageFormat.Bmp);
+                signatureBitmap.Dispose();
                 blackPanel1.BorderStyle = BorderStyle.FixedSingle;
 
                 // Save the vendor signature image used in the document
@@ -405,11 +412,15 @@ public sealed class BaaUploadForm : Form
             }
             catch (Exception ex)
             {
-                // A failed capture is only logged. GeneratePdf still runs, and its File.Exists
-                // checks leave the missing images out of the PDF.
+                // A failed capture is logged and nothing is generated or uploaded, so no agreement
+                // goes out without its images; the form stays open for another try.
                 FileLogger.AppendLog("API call failure during BAA sign upload. Error Message" + ex.Message.ToString(), string.Empty, "ClientSignature",
                                  MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error,
                                  "Image Processing issue for PDF Apps logo.", true, true, FileLogger.LogCategory.Application);
+                blackPanel1.BorderStyle = BorderStyle.FixedSingle;
+                DeleteImageFiles(Path.Combine(Application.StartupPath, "BAASignature.bmp"));
+                MessageBox.Show("Unable to complete the BAA signature. Please try again.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             // GeneratePdf returns nothing; its result comes back through UploadSucceeded, which is
@@ -488,12 +499,14 @@ public sealed class BaaUploadForm : Form
                 // Success here means an empty error message from the uploader.
                 if (string.IsNullOrEmpty(errorMessage))
                 {
-                    IsBAAUploaded = true;
                     // A record with IsBAAUploaded set to true is written to the local store, but
                     // only after a successful upload.
                     var classBAAFrom = new CRMModels.classBAAFrom();
                     classBAAFrom.IsBAAUploaded = true;
                     lightDBManager.SaveBAAFormSettings(classBAAFrom, out string errorMsg);
+                    // A record that could not be saved counts as a failure, so the form is not
+                    // closed as signed.
+                    IsBAAUploaded = string.IsNullOrEmpty(errorMsg);
                 }
                 else
                     IsBAAUploaded = false;
@@ -594,6 +607,7 @@ public sealed class BaaUploadForm : Form
             blackPanel1.Controls.Clear();
             // Setting the field to null makes SignaturePanel_Paint draw nothing, and the next
             // stroke creates a new bitmap.
+            bitmap?.Dispose();
             bitmap = null;
             blackPanel1.Invalidate();
             // Refresh repaints at once instead of waiting for the message queue, so the pad is
@@ -940,7 +954,8 @@ public sealed class BaaUploadForm : Form
                 {
                     // Shrinks the font by 0.5 pt per step, starting from 40 pt. Empty text
                     // measures 0 wide, so it stays at 40.
-                    font = new Font(font.FontFamily, font.Size - .5f, font.Style);
+                    using (Font larger = font)
+                        font = new Font(larger.FontFamily, larger.Size - .5f, larger.Style);
                 }
 
                 Graphics g = e.Graphics;
@@ -948,6 +963,8 @@ public sealed class BaaUploadForm : Form
                 // The y position is 72 / 2 − 50, which is −14, so the text box starts above the
                 // panel and the large script glyphs land across its middle.
                 g.DrawString(txtSignedName.Text, font, b, 20, blackPanel1.Height / 2 - 50);
+                b.Dispose();
+                font.Dispose();
             }
         }
         catch (Exception)

@@ -66,7 +66,7 @@ public class BaaUploadFormTests
                     change(form);
                     F<Button>(form, "btnSave").PerformClick();
                     var provider = F<ErrorProvider>(form, "ErrorProvider");
-                    foreach (Control c in new[] { "txtBusinessName", "txtZip", "txtEmail", "chkAgree" }.Select(n => F<Control>(form, n)))
+                    foreach (Control c in new[] { "txtBusinessName", "txtZip", "txtEmail", "chkAgree", "blackPanel1" }.Select(n => F<Control>(form, n)))
                         if (provider.GetError(c) != "") errors?.Add(c.Name, provider.GetError(c));
                 }
                 catch (Exception ex) { error = ex; }
@@ -106,6 +106,15 @@ public class BaaUploadFormTests
         Assert.Equal(new Dictionary<string, string> { ["txtBusinessName"] = "Business name is required.", ["txtZip"] = "Invalid zip code.", ["txtEmail"] = "Invalid email address.", ["chkAgree"] = "Please agree to the Terms of Service before signing." }, errors);
         Assert.Empty(boxes);
         Assert.Equal(before, Agreements(s3).Count);
+        Assert.False(Uploaded);
+    }
+
+    [Fact]
+    public void Submit_DrawModeWithNothingDrawn_RefusedAsUnsigned()
+    {
+        var errors = new Dictionary<string, string>();
+        Assert.Equal(DialogResult.Cancel, Submit(f => F<RadioButton>(f, "rbDrawSignature").Checked = true, errors));
+        Assert.Equal(new Dictionary<string, string> { ["blackPanel1"] = "Signature is required." }, errors);
         Assert.False(Uploaded);
     }
 
@@ -155,6 +164,16 @@ public class BaaUploadFormTests
         File.Delete(Path.Combine(Stub, "aws.json"));
         Assert.Equal(DialogResult.Cancel, Submit(f => { }));
         Assert.Equal(new[] { "Unable to upload the signed BAA document.", "Unable to complete the BAA signature. Please try again." }, boxes);
+        Assert.False(Uploaded);
+    }
+
+    [Fact]
+    public void Submit_SignatureImageNotSaved_FailsWithMessage_RecordsNothing()
+    {
+        string blocked = Directory.CreateDirectory(Path.Combine(Application.StartupPath, "BAASignature.bmp")).FullName;
+        try { Assert.Equal(DialogResult.Cancel, Submit(f => { })); }
+        finally { Directory.Delete(blocked); }
+        Assert.Equal(new[] { "Unable to complete the BAA signature. Please try again." }, boxes);
         Assert.False(Uploaded);
     }
 }
