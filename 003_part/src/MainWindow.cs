@@ -545,7 +545,8 @@ public sealed class MainWindow : Form
             string error;
             // Writes through a separate LightDBManager, not through
             // SettingsData.SaveConfiguration, so only the document sync setting is written.
-            lightDBManager.SaveDocumentSyncSettings(SettingsData.savedDocumentSyncModel, out error);
+            if (!lightDBManager.SaveDocumentSyncSettings(SettingsData.savedDocumentSyncModel, out error))
+                MessageBox.Show(this, core.DocumentSyncNotSaved + error, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
         catch (Exception ex)
         {
@@ -993,7 +994,7 @@ public sealed class MainWindow : Form
             {
                 cRMIntegratorDetails.SQSURL = sQSURL;
                 settingsData.SaveCRMIntegrationDetails(cRMIntegratorDetails);
-                MessageBox.Show(this, core.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + core.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(this, core.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {
@@ -1136,11 +1137,12 @@ public sealed class MainWindow : Form
             var (safeKeyId, safeKeyValue) = liteDB.GetSafeConfig();
 
             // If either part of the local key pair is missing, the server's encrypted keys are
-            // saved to LiteDB for the saved business and location.
+            // saved to LiteDB for the saved business and location, then read back for this sync.
             if (safeKeyId == null || safeKeyValue == null)
             {
                 var saved = liteDB.LoadSavedBusinessModel(out _);
                 liteDB.SaveServerEncryptedKeysToLiteDb(saved.business.BusinessID, saved.location.LocationID);
+                (safeKeyId, safeKeyValue) = liteDB.GetSafeConfig();
             }
 
             // Runs a full sync with the user's force flag. The token stops PerformSync when the user
@@ -1201,6 +1203,7 @@ public sealed class MainWindow : Form
     {
         XraySettingsForm settingsForm = new XraySettingsForm();
         settingsForm.ShowDialog();
+        settingsForm.Dispose();
     }
 
     /// <summary>
@@ -1343,7 +1346,7 @@ public sealed class MainWindow : Form
                 // The queue URL is attached to the details before they are stored locally.
                 cRMIntegratorDetails.SQSURL = sQSURL;
                 settingsData.SaveCRMIntegrationDetails(cRMIntegratorDetails);
-                MessageBox.Show(this, core.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + core.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(this, core.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {
@@ -1360,8 +1363,8 @@ public sealed class MainWindow : Form
     private void lnkStart_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
 
-        // Starts the service only from Stopped or Paused and then waits for Running; in any other
-        // state the click just refreshes the display.
+        // Starts the service from Stopped, or resumes it from Paused, and then waits for Running;
+        // in any other state the click just refreshes the display.
         try
         {
             // Disable link temporarily to prevent multiple clicks
@@ -1376,7 +1379,10 @@ public sealed class MainWindow : Form
                 if (serviceController.Status == ServiceControllerStatus.Stopped ||
                     serviceController.Status == ServiceControllerStatus.Paused)
                 {
-                    serviceController.Start();
+                    if (serviceController.Status == ServiceControllerStatus.Paused)
+                        serviceController.Continue();
+                    else
+                        serviceController.Start();
                     // Waits up to 30 seconds. If Running is not reached, this throws
                     // System.ServiceProcess.TimeoutException, which is reported below as a warning
                     // rather than an error.

@@ -115,11 +115,13 @@ internal static class core
     public const string SyncDataItemsCleared = "Sync data items cleared: every item will be synced.";
     public const string SyncDataItemsSaved = "Sync data items saved: ";
     public const string ErrorOpeningSyncDataEditor = "Error opening the sync data editor: ";
+    public const string DocumentSyncNotSaved = "The document sync setting was not saved: ";
 
     public const string ErrorAlreadyExists = "already exists";
     public const string ErrorConnectionAlreadyExists = "A connection for ";
     public const string ErrorOverrideConnection = " is already registered on another machine. Do you want to move it to this machine?";
     public const string ErrorValidatingSaveConnection = "Error while validating and saving the connection: ";
+    public const string ConnectionRegistered = "The connection was registered successfully.";
     public const string ErrorConnectionParse = "Could not connect to ";
     public const string ErrorConnectionFailed = ". Connection failed: ";
 

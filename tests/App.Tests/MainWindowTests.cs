@@ -185,6 +185,7 @@ public class MainWindowTests
         });
         Assert.Equal("Could not connect to OpenDental. Connection failed: PMS data path '" + Path.Combine(Pms, "missing") + "' does not exist.", boxes[0]);
         Assert.Equal("Error while validating and saving the connection: Invalid API key.", boxes[1]);
+        Assert.Equal("The connection was registered successfully.", boxes[2]);
         Assert.Equal("A connection for OpenDental is already registered on another machine. Do you want to move it to this machine?", boxes[3]);
         Assert.Equal(5, boxes.Count);
         var db = new LightDBManager();
