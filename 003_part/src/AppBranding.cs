@@ -399,6 +399,7 @@ public static class AppBranding
                 };
                 graphics.DrawString(signerName ?? string.Empty, font, brush, layoutRectangle, format);
                 graphics.DrawString(signerDesignation ?? string.Empty, font2, brush, layoutRectangle2, format);
+                format.Dispose();
             }
         }
         return bitmap;
