@@ -978,7 +978,7 @@ public sealed class MainWindow : Form
                 ScheduleInfo = JsonConvert.SerializeObject(savedScheduleModel)
             };
             // Returns the queue URL. statusInfo is empty on success and holds the server's message
-            // otherwise.
+            // or the exception's otherwise.
             sQSURL = cloudAPIHandler.RegisterConnector(cRMIntegratorDetails, out statusInfo);
             // Only an already-exists reply leads to the prompt; on Yes, the same details are sent
             // again with IsOverRider set. On No, statusInfo stays non-empty and the error box
