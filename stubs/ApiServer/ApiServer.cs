@@ -2,7 +2,7 @@
 // the vendor API (IntegrationConstant.SysaRioAPIURL: CloudAPIHandler, SysaRioReporter), the licence
 // server (RuntimeLoader, api/GetIntegrationsKey: always refuses), the config service
 // (LightDBManager, v1/GetConfig), the update server (LiveUpdateHelper) and check-ip (BaaUploadForm).
-// The health-check API of 002_part is HealthCheckApi.cs. All state lives in the data folder and is
+// The health-check API of HealthCheck is HealthCheckApi.cs. All state lives in the data folder and is
 // read on every request. Usage: ApiServer.exe <port> <dataDir>
 using System;
 using System.Collections.Generic;

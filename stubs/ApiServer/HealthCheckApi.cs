@@ -1,4 +1,4 @@
-// Stand-in for the health-check API of 002_part (`https://api.example/`, WebApiClient.ApiBaseUrl),
+// Stand-in for the health-check API of HealthCheck (`https://api.example/`, WebApiClient.ApiBaseUrl),
 // under any base URL on this host. Requests carry BusinessId, LocationId and ApiKey headers.
 //   GET  healthcheck             answers that the API is up (EndpointHealthCheck);
 //   GET  healthcheck/commands    the remote commands an operator dropped in
