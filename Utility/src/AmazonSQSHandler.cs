@@ -98,7 +98,7 @@ namespace Utility
                     var sendRequest = new SendMessageBatchRequest
                     {
                         QueueUrl = queueURL,
-                        Entries = batch.Select((u, idx) =>
+                        Entries = batch.Select((message, idx) =>
                         {
                             // Extract LocationID and TableName from the message itself
                             // This ensures tables with same PrimaryKey (like Document: LocationId+PmsDocumentId)
@@ -109,7 +109,7 @@ namespace Utility
                             try
                             {
                                 var crmModel = Newtonsoft.Json.JsonConvert.DeserializeObject<CRMUploadModel>(
-                                    Newtonsoft.Json.JsonConvert.SerializeObject(u));
+                                    Newtonsoft.Json.JsonConvert.SerializeObject(message));
                                 locationId = crmModel?.LocationID ?? "UNKNOWN";
                                 if (!string.IsNullOrWhiteSpace(crmModel?.TableName))
                                 {
@@ -124,7 +124,7 @@ namespace Utility
                             return new SendMessageBatchRequestEntry
                             {
                                 Id = Guid.NewGuid().ToString(),
-                                MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(u),
+                                MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(message),
                                 MessageGroupId = BusinessID.Trim() + "_" + locationId + "_" + tableName,
                                 MessageDeduplicationId = Guid.NewGuid().ToString("N")
                             };
@@ -135,8 +135,7 @@ namespace Utility
                 }
 
                 // Wait for all batches to complete
-                var allTasks = tasks.ToArray();
-                System.Threading.Tasks.Task.WaitAll(allTasks);
+                System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
 
                 // Check results
                 foreach (var task in tasks)
@@ -178,10 +177,10 @@ namespace Utility
             }
         }
 
-        public bool SendDataToServerUsingSQS(string BusinessID, SQSObjectType sQSObjectType, object U)
+        public bool SendDataToServerUsingSQS(string BusinessID, SQSObjectType sQSObjectType, object message)
         {
             bool result = true;
-            Console.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(U));
+            Console.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(message));
             try
             {
                 if (string.IsNullOrEmpty(BusinessID))
@@ -222,7 +221,7 @@ namespace Utility
                     try
                     {
                         var crmModel = Newtonsoft.Json.JsonConvert.DeserializeObject<CRMUploadModel>(
-                            Newtonsoft.Json.JsonConvert.SerializeObject(U));
+                            Newtonsoft.Json.JsonConvert.SerializeObject(message));
                         locationId = crmModel?.LocationID ?? "UNKNOWN";
                         if (!string.IsNullOrWhiteSpace(crmModel?.TableName))
                         {
@@ -238,7 +237,7 @@ namespace Utility
                     sendRequest.MessageGroupId = BusinessID.Trim() + "_" + locationId + "_" + tableName;
                     sendRequest.MessageDeduplicationId = Guid.NewGuid().ToString("N");
                 }
-                sendRequest.MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(U);
+                sendRequest.MessageBody = Newtonsoft.Json.JsonConvert.SerializeObject(message);
                 this.Client.SendMessageAsync(sendRequest).GetAwaiter().GetResult();
 
                 
