@@ -5,12 +5,12 @@ namespace Utility
 {
     public class HardWareInfo
     {
-        private static string WindowsUUID = "";
+        private static string HardwareID = "";
         public static String GetUUID()
         {
-            if(WindowsUUID.Length > 0)
+            if(HardwareID.Length > 0)
             {
-                return WindowsUUID;
+                return HardwareID;
             }
             try
             {
@@ -26,12 +26,12 @@ namespace Utility
                     {
                         CrmSubKey.Close();
                         CrmSubKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SysaRioIntegrator", true);
-                        WindowsUUID = Guid.NewGuid().ToString();
-                        CrmSubKey.SetValue("HardwareID", WindowsUUID);
+                        HardwareID = Guid.NewGuid().ToString();
+                        CrmSubKey.SetValue("HardwareID", HardwareID);
                     }
                     else
                     {
-                        WindowsUUID = CrmSubKey.GetValue("HardwareID").ToString();
+                        HardwareID = CrmSubKey.GetValue("HardwareID").ToString();
                     }
                     CrmSubKey.Close();
                 }
@@ -44,7 +44,7 @@ namespace Utility
             {
 
             }
-            return WindowsUUID;
+            return HardwareID;
         }
     }
 }
