@@ -19,7 +19,7 @@ namespace Utility
         {
             path = Path.Combine(AppPath, "SysaRioSettings.ini"); 
         }
-         private string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(5).TrimStart('\\');
+         private string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(5).TrimStart('\\');
 
         /// <summary>
         /// Write Data to the INI File
@@ -44,7 +44,7 @@ namespace Utility
         public string IniReadValue(string Section, string Key)
         {
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
             return temp.ToString();
         }
     }
