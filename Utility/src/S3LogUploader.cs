@@ -127,8 +127,7 @@ namespace Utility
                 // Move the temp file to the final location.
                 File.Move(tempPath, localPath);
 
-                string s3URL = UploadBAAFileonAmazon(BusinessID, LocationID, localPath, out ErrorString);
-                return s3URL;
+                return UploadBAAFileonAmazon(BusinessID, LocationID, localPath, out ErrorString);
             }
             catch (Exception ex)
             {
@@ -250,7 +249,6 @@ namespace Utility
                     return false;
                 }
 
-                string fileName = Path.GetFileName(filePath);
                 // Structure: databases/{BusinessID}/{LocationID}/Settings.db
                 string keyName = $"databases/{businessId}/{locationId}/Settings.db";
 
@@ -268,7 +266,7 @@ namespace Utility
                         Key = keyName
                     };
 
-                    var metadataResponse = _s3Client.GetObjectMetadataAsync(metadataRequest).GetAwaiter().GetResult();
+                    _s3Client.GetObjectMetadataAsync(metadataRequest).GetAwaiter().GetResult();
 
                     // Copy current database to _previous location
                     var copyRequest = new CopyObjectRequest
@@ -387,7 +385,7 @@ namespace Utility
                             Key = keyName
                         };
 
-                        var fallbackMetadata = _s3Client.GetObjectMetadataAsync(fallbackMetadataRequest).Result;
+                        _s3Client.GetObjectMetadataAsync(fallbackMetadataRequest).Wait();
                         Console.WriteLine("Main database not found, using backup version");
                     }
                     catch
