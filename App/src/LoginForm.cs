@@ -180,7 +180,7 @@ public sealed partial class LoginForm : Form
     /// Returns null on exception. The caller treats null the same as an agreement that was never
     /// uploaded, so a read error leads to the upload dialog.
     /// </summary>
-    private classBAAFrom GetBAAFormTable(out string Message)
+    private BAAForm GetBAAFormTable(out string Message)
     {
         lock (_dbLock)
         {
@@ -686,7 +686,7 @@ public sealed partial class LoginForm : Form
 
                 try
                 {
-                    classBAAFrom baaform = GetBAAFormTable(out message);
+                    BAAForm baaform = GetBAAFormTable(out message);
                     FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Info, "Form Loaded Successfully", true, false, FileLogger.LogCategory.Application);
 
                     // A null table, from a read error or a missing row, is handled the same way as

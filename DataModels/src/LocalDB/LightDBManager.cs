@@ -87,7 +87,7 @@ namespace DataModels.LocalDB
         }
 
         // Save BAA FormSettings
-        public bool SaveBAAFormSettings(classBAAFrom obSchedule, out string ErrorResponse)
+        public bool SaveBAAFormSettings(BAAForm obSchedule, out string ErrorResponse)
         {
             lock (_dbLock)
             {
@@ -98,7 +98,7 @@ namespace DataModels.LocalDB
                 {
                     using (var db = new LiteDatabase(connectionString))
                     {
-                        var collection = db.GetCollection<classBAAFrom>("BAAFormSetting", BsonAutoId.ObjectId);
+                        var collection = db.GetCollection<BAAForm>("BAAFormSetting", BsonAutoId.ObjectId);
                         collection.DeleteAll();
                         collection.Insert(obSchedule);
                         result = true;
@@ -275,18 +275,18 @@ namespace DataModels.LocalDB
         }
 
         // Load BAAFormSettings
-        public classBAAFrom LoadBAAFormTable(out string ErrorResponse)
+        public BAAForm LoadBAAFormTable(out string ErrorResponse)
         {
             lock (_dbLock)
             {
                 ErrorResponse = string.Empty;
-                var obSchedule = new classBAAFrom();
+                var obSchedule = new BAAForm();
 
                 try
                 {
                     using (var db = new LiteDatabase(connectionString))
                     {
-                        var collection = db.GetCollection<classBAAFrom>("BAAFormSetting", BsonAutoId.ObjectId);
+                        var collection = db.GetCollection<BAAForm>("BAAFormSetting", BsonAutoId.ObjectId);
 
                         if (collection != null && collection.Count() > 0)
                         {

@@ -1,8 +1,8 @@
 namespace DataModels.CRMModels
 {
-    public class classBAAFrom
+    public class BAAForm
     {
-        public classBAAFrom()
+        public BAAForm()
         {
             IsBAAUploaded = false;
         }
