@@ -87,7 +87,7 @@ namespace DataModels.LocalDB
         }
 
         // Save BAA FormSettings
-        public bool SaveBAAFormSettings(BAAForm obSchedule, out string ErrorResponse)
+        public bool SaveBAAFormSettings(BAAForm obBAAForm, out string ErrorResponse)
         {
             lock (_dbLock)
             {
@@ -100,7 +100,7 @@ namespace DataModels.LocalDB
                     {
                         var collection = db.GetCollection<BAAForm>("BAAFormSetting", BsonAutoId.ObjectId);
                         collection.DeleteAll();
-                        collection.Insert(obSchedule);
+                        collection.Insert(obBAAForm);
                         result = true;
                     }
                 }
@@ -280,7 +280,7 @@ namespace DataModels.LocalDB
             lock (_dbLock)
             {
                 ErrorResponse = string.Empty;
-                var obSchedule = new BAAForm();
+                var obBAAForm = new BAAForm();
 
                 try
                 {
@@ -290,7 +290,7 @@ namespace DataModels.LocalDB
 
                         if (collection != null && collection.Count() > 0)
                         {
-                            obSchedule = collection.FindAll().First();
+                            obBAAForm = collection.FindAll().First();
                         }
                     }
                 }
@@ -300,7 +300,7 @@ namespace DataModels.LocalDB
                     FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, "LoadBAAFormTable", MethodInfo.GetCurrentMethod().Name, EventType.Error, ex.Message, true, true, LogCategory.Application);
                 }
 
-                return obSchedule;
+                return obBAAForm;
             }
         }
 
