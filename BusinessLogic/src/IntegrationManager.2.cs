@@ -38,9 +38,9 @@ namespace BusinessLogic
                 //Compare & perfform action 
                 if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
-                    var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
+                    var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.DataHash);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
-                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
+                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.DataHash).ToList();
                     var toDelete = localDefinitions.Where(l => !externalDefinitions.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     ProcessDataSegment(toDelete, Strings.actionDelete,businessID);
                     ProcessDataSegment(toUpdate, Strings.actionUpdate,businessID);
@@ -131,9 +131,9 @@ namespace BusinessLogic
                 //Compare & perfform action 
                 if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
-                    var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
+                    var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.DataHash);
                     var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
-                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
+                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.DataHash).ToList();
                     var toDelete = localDefinitions.Where(l => !externalDefinitions.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     this.ProcessDataSegmentForAdjTypes(toDelete, Strings.actionDelete,businessID);
                     this.ProcessDataSegmentForAdjTypes(toUpdate, Strings.actionUpdate,businessID);
@@ -221,7 +221,7 @@ namespace BusinessLogic
                 if (externalEntries != null && externalEntries.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
 
-                    var localDict = localEntries.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
+                    var localDict = localEntries.ToDictionary(e => e.OriginalID, d => d.DataHash);
                     var toInsert = externalEntries.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
                     var toDelete = localEntries.Where(l => !externalEntries.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     var totalcount = toInsert.Count + toDelete.Count;

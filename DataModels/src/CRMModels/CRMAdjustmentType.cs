@@ -9,7 +9,7 @@ namespace DataModels.CRMModels
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
         public string OriginalID => AdjustmentTypeID;
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
-        public string TngApiReferenceRecID => GetRowHash();
+        public string DataHash => GetRowHash();
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
         public string ObjectString => StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(this));
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
