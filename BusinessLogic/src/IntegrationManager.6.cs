@@ -254,18 +254,18 @@ namespace BusinessLogic
                 List<CRMInsuranceCompany> localInsuranceList = localDb.GetInsurance(out string selectResponse);
                 if (insuranceData != null && insuranceData.Count > 0 && string.IsNullOrEmpty(selectResponse))
                 {
-                    Dictionary<string, string> existingInsuranceList = localInsuranceList.ToDictionary(x => x.InsAbbrev, x => x.InsCoNm);
+                    Dictionary<string, string> existingInsuranceList = localInsuranceList.ToDictionary(x => x.ID, x => x.DataHash);
 
                     var insertList = insuranceData
-                        .Where(item => !existingInsuranceList.ContainsKey(item.InsAbbrev))
+                        .Where(item => !existingInsuranceList.ContainsKey(item.ID))
                         .ToList();
 
                     var updateList = insuranceData
-                        .Where(item => existingInsuranceList.TryGetValue(item.InsAbbrev, out string existingName) && existingName != item.InsCoNm)
+                        .Where(item => existingInsuranceList.TryGetValue(item.ID, out string existingName) && existingName != item.DataHash)
                         .ToList();
 
                     var deleteList = localInsuranceList
-                        .Where(dbItem => !insuranceData.Any(item => item.InsAbbrev.Equals(dbItem.InsAbbrev)))
+                        .Where(dbItem => !insuranceData.Any(item => item.ID.Equals(dbItem.ID)))
                         .ToList();
 
                     int totalCount = insertList.Count + updateList.Count + deleteList.Count;

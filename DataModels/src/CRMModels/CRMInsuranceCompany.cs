@@ -17,9 +17,9 @@ namespace DataModels.CRMModels
         public string IndividualBenefit { get; set; }
         public string PracticeId { get; set; }
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
-        public string InsAbbrev => InsuranceCompanyId;
+        public string ID => InsuranceCompanyId;
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
-        public string InsCoNm => GetRowHash();
+        public string DataHash => GetRowHash();
 
         public string GetRowHash()
         {
