@@ -104,7 +104,7 @@ namespace BusinessLogic
                         var filter = new PlanFilter();
 
                         // Create lookup for existing records (local database)
-                        filter.ExistingHashes = thedb?.ToDictionary(x => x.TreatmentPlanId, x => x.ModifiedOn) ?? new Dictionary<string, string>();
+                        filter.ExistingHashes = thedb?.ToDictionary(x => x.TreatmentPlanId, x => x.DataHash) ?? new Dictionary<string, string>();
 
                         // Categorize records against the local lookup
                         var Mix = batch.TreatmentPlans.Where(filter.IsNew).ToList();

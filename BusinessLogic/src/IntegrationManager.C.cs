@@ -41,7 +41,7 @@ namespace BusinessLogic
             internal bool IsChanged(CRMTreatmentPlan plan)
             {
                 string hash;
-                return ExistingHashes.TryGetValue(plan.TreatmentPlanId, out hash) && hash != plan.ModifiedOn;
+                return ExistingHashes.TryGetValue(plan.TreatmentPlanId, out hash) && hash != plan.DataHash;
             }
         }
 

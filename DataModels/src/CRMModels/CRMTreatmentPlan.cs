@@ -20,7 +20,7 @@ namespace DataModels.CRMModels
         public string ClaimId { get; set; }
         public string Status { get; set; }
         [Newtonsoft.Json.JsonIgnore, LiteDB.BsonIgnore]
-        public string ModifiedOn => GetRowHash();
+        public string DataHash => GetRowHash();
 
         public string GetRowHash()
         {
