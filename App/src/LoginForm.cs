@@ -586,7 +586,7 @@ public sealed partial class LoginForm : Form
                 SettingsData.crmBirdgeHeaderList.Add(new KeyValuePair<string, string>("hardwareId", HardWareInfo.GetUUID()));
 
                 SettingsData.sysaRioBusiness = authmodel.Business;
-                SettingsData.sysaRioocationList = authmodel.location;
+                SettingsData.sysaRioLocation = authmodel.location;
                 SettingsData.isBeta = authmodel.isBetaAccount;
 
                 try
@@ -605,7 +605,7 @@ public sealed partial class LoginForm : Form
                 // A missing location ID ends the process before anything is saved or downloaded.
                 if (authmodel.location.LocationID != null)
                 {
-                    SettingsData.crmBirdgeLocation = SettingsData.sysaRioocationList;
+                    SettingsData.crmBirdgeLocation = SettingsData.sysaRioLocation;
                 }
                 else
                 {

@@ -38,7 +38,7 @@ namespace DataModels
 
         public static Business sysaRioBusiness = new Business();
         public static Location crmBirdgeLocation = new Location();
-        public static Location sysaRioocationList = new Location();
+        public static Location sysaRioLocation = new Location();
         public static List<KeyValuePair<string, string>> crmBirdgeHeaderList = new List<KeyValuePair<string, string>>();
         public static User crmBirdgeUser = new User();
         public static string jallaVelHardWareID = "";
