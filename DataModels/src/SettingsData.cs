@@ -46,20 +46,20 @@ namespace DataModels
         public void LoadConfiguration()
         {
             string error = "";
-            string _tmp = "";
+            string errors = "";
             savedConfigurationModel = objdb.LoadCRMSettings(out error);
-            _tmp += error;
+            errors += error;
             savedBusinessModel = objdb.LoadSavedBusinessModel(out error);
-            _tmp += error;
+            errors += error;
             savedCRMIntegratorDetails = objdb.LoadSavedCRMIntegratorDetails(out error);
-            _tmp += error;
+            errors += error;
             savedScheduleModel = objdb.LoadScheduleSettings(out error);
-            _tmp += error;
+            errors += error;
             savedDocumentSyncModel = objdb.LoadDocumentSyncSettings(out error);
-            _tmp += error;
-            if (!string.IsNullOrEmpty(_tmp))
+            errors += error;
+            if (!string.IsNullOrEmpty(errors))
             {
-                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, _tmp);
+                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, errors);
             }
         }
         public void SaveConfiguration(SavedConfigurationModel _savedConfigurationModel, SavedScheduleModel _savedScheduleModel, SavedBusinessModel _savedBusinessModel)
