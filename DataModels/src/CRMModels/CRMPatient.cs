@@ -51,7 +51,7 @@ namespace DataModels.CRMModels
                 this.Zip.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.HomePhone.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Email.ToStringOrDefault(string.Empty).Trim() + "~" +
-                (this.Bdate.HasValue ? this.Bdate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
+                (this.Bdate.HasValue ? this.Bdate.GetValueOrDefault().ToString("yyyy-MM-dd") : null) + "~" +
                 this.WorkPhone.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Cell.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.PatientStatus + "~" +

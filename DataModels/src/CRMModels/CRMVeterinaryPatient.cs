@@ -32,14 +32,14 @@ namespace DataModels.CRMModels
                 this.Breed.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Color.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.Sex.ToStringOrDefault(string.Empty).Trim() + "~" +
-                (this.Birthday.HasValue ? this.Birthday.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
+                (this.Birthday.HasValue ? this.Birthday.GetValueOrDefault().ToString("yyyy-MM-dd") : null) + "~" +
                 this.Weight.ToString() + "~" +
                 this.WeightUnit.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.GuardianId.ToStringOrDefault(string.Empty).Trim() + "~" +
                 this.PatientStatus.ToStringOrDefault(string.Empty).Trim() + "~" +
-                (this.FirstVisitDate.HasValue ? this.FirstVisitDate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
+                (this.FirstVisitDate.HasValue ? this.FirstVisitDate.GetValueOrDefault().ToString("yyyy-MM-dd") : null) + "~" +
                 this.Microchip.ToStringOrDefault(string.Empty).Trim() + "~" +
-                (this.RecallDate.HasValue ? this.RecallDate.GetValueOrDefault().ToString("yyyy-MM-dd") : (string)null) + "~" +
+                (this.RecallDate.HasValue ? this.RecallDate.GetValueOrDefault().ToString("yyyy-MM-dd") : null) + "~" +
                 this.PracticeId.ToStringOrDefault(string.Empty).Trim());
         }
     }
