@@ -2069,9 +2069,9 @@ namespace DataModels.LocalDB
                                 .FirstOrDefault();
 
                     // If a record was found, get its RowNumber; otherwise, default to "0".
-                    string candidateId = result != null ? result.RowNumber : "0";
+                    string maxRowNumber = result != null ? result.RowNumber : "0";
 
-                    resultTable.Rows.Add(candidateId);
+                    resultTable.Rows.Add(maxRowNumber);
                 }
             }
             catch (Exception ex)
