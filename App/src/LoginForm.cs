@@ -180,7 +180,7 @@ public sealed partial class LoginForm : Form
     /// Returns null on exception. The caller treats null the same as an agreement that was never
     /// uploaded, so a read error leads to the upload dialog.
     /// </summary>
-    private classBAAFrom GetBAAFormTable(out string Message)
+    private BAAForm GetBAAFormTable(out string Message)
     {
         lock (_dbLock)
         {
@@ -586,7 +586,7 @@ public sealed partial class LoginForm : Form
                 SettingsData.crmBirdgeHeaderList.Add(new KeyValuePair<string, string>("hardwareId", HardWareInfo.GetUUID()));
 
                 SettingsData.sysaRioBusiness = authmodel.Business;
-                SettingsData.sysaRioocationList = authmodel.location;
+                SettingsData.sysaRioLocation = authmodel.location;
                 SettingsData.isBeta = authmodel.isBetaAccount;
 
                 try
@@ -605,7 +605,7 @@ public sealed partial class LoginForm : Form
                 // A missing location ID ends the process before anything is saved or downloaded.
                 if (authmodel.location.LocationID != null)
                 {
-                    SettingsData.crmBirdgeLocation = SettingsData.sysaRioocationList;
+                    SettingsData.crmBirdgeLocation = SettingsData.sysaRioLocation;
                 }
                 else
                 {
@@ -686,7 +686,7 @@ public sealed partial class LoginForm : Form
 
                 try
                 {
-                    classBAAFrom baaform = GetBAAFormTable(out message);
+                    BAAForm baaform = GetBAAFormTable(out message);
                     FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Info, "Form Loaded Successfully", true, false, FileLogger.LogCategory.Application);
 
                     // A null table, from a read error or a missing row, is handled the same way as

@@ -38,7 +38,7 @@ namespace DataModels
 
         public static Business sysaRioBusiness = new Business();
         public static Location crmBirdgeLocation = new Location();
-        public static Location sysaRioocationList = new Location();
+        public static Location sysaRioLocation = new Location();
         public static List<KeyValuePair<string, string>> crmBirdgeHeaderList = new List<KeyValuePair<string, string>>();
         public static User crmBirdgeUser = new User();
         public static string jallaVelHardWareID = "";
@@ -46,20 +46,20 @@ namespace DataModels
         public void LoadConfiguration()
         {
             string error = "";
-            string _tmp = "";
+            string errors = "";
             savedConfigurationModel = objdb.LoadCRMSettings(out error);
-            _tmp += error;
+            errors += error;
             savedBusinessModel = objdb.LoadSavedBusinessModel(out error);
-            _tmp += error;
+            errors += error;
             savedCRMIntegratorDetails = objdb.LoadSavedCRMIntegratorDetails(out error);
-            _tmp += error;
+            errors += error;
             savedScheduleModel = objdb.LoadScheduleSettings(out error);
-            _tmp += error;
+            errors += error;
             savedDocumentSyncModel = objdb.LoadDocumentSyncSettings(out error);
-            _tmp += error;
-            if (!string.IsNullOrEmpty(_tmp))
+            errors += error;
+            if (!string.IsNullOrEmpty(errors))
             {
-                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, _tmp);
+                FileLogger.AppendLog(ObjectExtensions.ToStringOrDefault(SettingsData.sysaRioBusiness.BusinessID, ""), ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeUser.UserID, ""), System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, errors);
             }
         }
         public void SaveConfiguration(SavedConfigurationModel _savedConfigurationModel, SavedScheduleModel _savedScheduleModel, SavedBusinessModel _savedBusinessModel)

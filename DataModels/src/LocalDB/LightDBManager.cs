@@ -87,7 +87,7 @@ namespace DataModels.LocalDB
         }
 
         // Save BAA FormSettings
-        public bool SaveBAAFormSettings(classBAAFrom obSchedule, out string ErrorResponse)
+        public bool SaveBAAFormSettings(BAAForm obBAAForm, out string ErrorResponse)
         {
             lock (_dbLock)
             {
@@ -98,9 +98,9 @@ namespace DataModels.LocalDB
                 {
                     using (var db = new LiteDatabase(connectionString))
                     {
-                        var collection = db.GetCollection<classBAAFrom>("BAAFormSetting", BsonAutoId.ObjectId);
+                        var collection = db.GetCollection<BAAForm>("BAAFormSetting", BsonAutoId.ObjectId);
                         collection.DeleteAll();
-                        collection.Insert(obSchedule);
+                        collection.Insert(obBAAForm);
                         result = true;
                     }
                 }
@@ -275,22 +275,22 @@ namespace DataModels.LocalDB
         }
 
         // Load BAAFormSettings
-        public classBAAFrom LoadBAAFormTable(out string ErrorResponse)
+        public BAAForm LoadBAAFormTable(out string ErrorResponse)
         {
             lock (_dbLock)
             {
                 ErrorResponse = string.Empty;
-                var obSchedule = new classBAAFrom();
+                var obBAAForm = new BAAForm();
 
                 try
                 {
                     using (var db = new LiteDatabase(connectionString))
                     {
-                        var collection = db.GetCollection<classBAAFrom>("BAAFormSetting", BsonAutoId.ObjectId);
+                        var collection = db.GetCollection<BAAForm>("BAAFormSetting", BsonAutoId.ObjectId);
 
                         if (collection != null && collection.Count() > 0)
                         {
-                            obSchedule = collection.FindAll().First();
+                            obBAAForm = collection.FindAll().First();
                         }
                     }
                 }
@@ -300,7 +300,7 @@ namespace DataModels.LocalDB
                     FileLogger.AppendLog(SettingsData.sysaRioBusiness.BusinessID, SettingsData.crmBirdgeUser.UserID, "LoadBAAFormTable", MethodInfo.GetCurrentMethod().Name, EventType.Error, ex.Message, true, true, LogCategory.Application);
                 }
 
-                return obSchedule;
+                return obBAAForm;
             }
         }
 
@@ -2069,9 +2069,9 @@ namespace DataModels.LocalDB
                                 .FirstOrDefault();
 
                     // If a record was found, get its RowNumber; otherwise, default to "0".
-                    string candidateId = result != null ? result.RowNumber : "0";
+                    string maxRowNumber = result != null ? result.RowNumber : "0";
 
-                    resultTable.Rows.Add(candidateId);
+                    resultTable.Rows.Add(maxRowNumber);
                 }
             }
             catch (Exception ex)
