@@ -1,6 +1,6 @@
 /*
  * The auth thread's work: sends the sign-in to the vendor API and keeps its answer, or the
- * exception, for btnConnect_Click's DoWork to read after Join.
+ * exception, for ConnectWorker_DoWork to read after Join.
  */
 using System;
 using DataModels.SysaRioModel;

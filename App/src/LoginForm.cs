@@ -3,8 +3,8 @@
  * per-username lockout, then runs a BackgroundWorker whose DoWork authenticates on a separate
  * thread with a 30-second cap. RunWorkerCompleted, back on the form, turns the result into
  * settings, saved business and location data, runtime downloads, sync reporting, an optional
- * agreement upload dialog and finally the main window. The m_PendingBackup flag, guarded by
- * updateLock, marks a sign-in in progress; every exit path must clear it. A daily update check
+ * agreement upload dialog and finally the main window. The m_ConnectInProgress flag, guarded by
+ * connectLock, marks a sign-in in progress; every exit path must clear it. A daily update check
  * runs alongside, and its dialog is held back while that flag is set.
  */
 using System;
@@ -40,12 +40,12 @@ public sealed partial class LoginForm : Form
     /// It blocks a second click and holds back the update dialog. Every early return and catch
     /// clears it, either directly or through ResetButtonState.
     /// </summary>
-    private bool m_PendingBackup = false;
+    private bool m_ConnectInProgress = false;
     /// <summary>
-    /// Guards every read and write of m_PendingBackup, because the click handler, the completion
+    /// Guards every read and write of m_ConnectInProgress, because the click handler, the completion
     /// handler and the update-check completion all touch it.
     /// </summary>
-    private readonly object updateLock = new object();
+    private readonly object connectLock = new object();
     private IContainer components;
     private Button btnConnect;
     private Panel pnlT;
@@ -80,7 +80,7 @@ public sealed partial class LoginForm : Form
     /// reloaded after the new model is saved, so later checks on it still show the state from
     /// before this login.
     /// </summary>
-    private SavedBusinessModel omdl = new SavedBusinessModel();
+    private SavedBusinessModel previousBusinessModel = new SavedBusinessModel();
     /// <summary>
     /// Filled by the out parameter of CheckUpdates. It is reset to an empty list when the check
     /// throws, so the completion handler never sees stale entries from a failed run.
@@ -132,7 +132,7 @@ public sealed partial class LoginForm : Form
             CreateHeaderDesign();
         }
 
-        omdl = GetSavedBusinessModel(out message);
+        previousBusinessModel = GetSavedBusinessModel(out message);
     }
 
     /// <summary>
@@ -256,23 +256,23 @@ public sealed partial class LoginForm : Form
     /// <summary>
     /// Runs on the UI thread. Its order is: claim the in-progress flag, check the lockout, validate
     /// the fields, disable the form, then hand off to a BackgroundWorker. Each early return before
-    /// the worker starts must clear m_PendingBackup itself.
+    /// the worker starts must clear m_ConnectInProgress itself.
     /// </summary>
     private void btnConnect_Click(object sender, EventArgs e)
     {
         try
         {
             // 1. Check if already connecting
-            lock (updateLock)
+            lock (connectLock)
             {
                 // A second click while a sign-in is running is logged and dropped, so only one
                 // worker runs at a time.
-                if (m_PendingBackup)
+                if (m_ConnectInProgress)
                 {
                     FileLogger.AppendLog(Application.ProductName, "", Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, "Connect button click ignored - already connecting", true, true, FileLogger.LogCategory.Application);
                     return;
                 }
-                m_PendingBackup = true;
+                m_ConnectInProgress = true;
             }
 
             string username = username_or_email();
@@ -280,7 +280,7 @@ public sealed partial class LoginForm : Form
             // Check rate limit
             if (IsRateLimited(username))
             {
-                lock (updateLock) { m_PendingBackup = false; }
+                lock (connectLock) { m_ConnectInProgress = false; }
                 // Gives the end of the 15-minute lock. For example, a lock that started at 2:00 PM
                 // shows "02:15 PM" in the "hh:mm tt" format.
                 DateTime retryTime = GetRetryTime(username);
@@ -292,14 +292,14 @@ public sealed partial class LoginForm : Form
             // Validation
             if (string.IsNullOrWhiteSpace(txtbxUsername.Text))
             {
-                lock (updateLock) { m_PendingBackup = false; }
+                lock (connectLock) { m_ConnectInProgress = false; }
                 MessageBox.Show("Please enter your username or email.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 txtbxUsername.Focus();
                 return;
             }
             if (string.IsNullOrWhiteSpace(txtbxPassword.Text))
             {
-                lock (updateLock) { m_PendingBackup = false; }
+                lock (connectLock) { m_ConnectInProgress = false; }
                 MessageBox.Show("Please enter your password.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 txtbxPassword.Focus();
                 return;
@@ -323,16 +323,13 @@ public sealed partial class LoginForm : Form
 
             // 3. Run in background thread
             BackgroundWorker worker = new BackgroundWorker();
-            // Both lines pick a btnConnect_Click overload by delegate type. DoWork binds to the
-            // DoWorkEventArgs version and RunWorkerCompleted to the RunWorkerCompletedEventArgs
-            // version. The designer's Click binds to the EventArgs version.
-            worker.DoWork += btnConnect_Click;
-            worker.RunWorkerCompleted += btnConnect_Click;
+            worker.DoWork += ConnectWorker_DoWork;
+            worker.RunWorkerCompleted += ConnectWorker_RunWorkerCompleted;
             worker.RunWorkerAsync();
         }
         catch (Exception ex)
         {
-            lock (updateLock) { m_PendingBackup = false; }
+            lock (connectLock) { m_ConnectInProgress = false; }
             this.Enabled = true; // Operational UI stays enabled for retry
             FileLogger.AppendLog(Application.ProductName, "", Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "Login button error: " + ex.Message, true, true, FileLogger.LogCategory.Application);
             ResetButtonState();
@@ -355,7 +352,7 @@ public sealed partial class LoginForm : Form
                 return;
             }
 
-            lock (updateLock) { m_PendingBackup = false; }
+            lock (connectLock) { m_ConnectInProgress = false; }
 
             this.Enabled = true;
 
@@ -378,7 +375,7 @@ public sealed partial class LoginForm : Form
     /// failures; "ok" means authDetails was stored in authmodel. The completion handler matches
     /// these exact strings, so renaming one breaks that handling.
     /// </summary>
-    private void btnConnect_Click(object sender, DoWorkEventArgs e)
+    private void ConnectWorker_DoWork(object sender, DoWorkEventArgs e)
     {
         AuthWorkState authState = new AuthWorkState();
         authState.owner = this;
@@ -459,7 +456,7 @@ public sealed partial class LoginForm : Form
     /// result, including "No response from auth server", falls through to the test on authmodel.
     /// That test either continues the sign-in or records a failed attempt toward the lockout.
     /// </summary>
-    private void btnConnect_Click(object sender, RunWorkerCompletedEventArgs e)
+    private void ConnectWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         try
         {
@@ -470,7 +467,7 @@ public sealed partial class LoginForm : Form
 
                 if (result == "Authentication timed out")
                 {
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     // The form is re-enabled before ResetButtonState so the message box below has
                     // an active owner window.
@@ -481,7 +478,7 @@ public sealed partial class LoginForm : Form
 
                 if (result.StartsWith(ObjectExtensions.ToStringOrDefault("Error:", string.Empty)))
                 {
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     string errorDetail = result.Substring(6);
@@ -493,7 +490,7 @@ public sealed partial class LoginForm : Form
 
                 if (result == "No credentials")
                 {
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     return;
@@ -514,7 +511,7 @@ public sealed partial class LoginForm : Form
 
                 if (authmodel.isAccountLocked)
                 {
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     MessageBox.Show("Your account appears to be locked. Please contact " + SettingsData.AppSupportEmail, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -560,14 +557,14 @@ public sealed partial class LoginForm : Form
                 // The comparison runs only when an earlier login saved both a business ID and a
                 // location ID. On a first login the check is skipped. IDs are compared in
                 // lowercase, so "ABC" and "abc" match.
-                if ((ObjectExtensions.ToStringOrDefault(omdl.business.BusinessID, string.Empty) != string.Empty) && (ObjectExtensions.ToStringOrDefault(omdl.location.LocationID, string.Empty) != string.Empty))
+                if ((ObjectExtensions.ToStringOrDefault(previousBusinessModel.business.BusinessID, string.Empty) != string.Empty) && (ObjectExtensions.ToStringOrDefault(previousBusinessModel.location.LocationID, string.Empty) != string.Empty))
                 {
-                    if (ObjectExtensions.ToStringOrDefault(authmodel.BusinessId, string.Empty).ToLower() != ObjectExtensions.ToStringOrDefault(omdl.business.BusinessID, string.Empty).ToLower())
+                    if (ObjectExtensions.ToStringOrDefault(authmodel.BusinessId, string.Empty).ToLower() != ObjectExtensions.ToStringOrDefault(previousBusinessModel.business.BusinessID, string.Empty).ToLower())
                     {
-                        lock (updateLock) { m_PendingBackup = false; }
+                        lock (connectLock) { m_ConnectInProgress = false; }
                         this.Enabled = true;
                         ResetButtonState();
-                        MessageBox.Show("Business ID mismatch is detected. The business ID " + omdl.business.BusinessID + " received for the account didn't match with the business ID - " + omdl.business.BusinessName + ". Please contact " + SettingsData.AppSupportEmail, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show("Business ID mismatch is detected. The business ID " + previousBusinessModel.business.BusinessID + " received for the account didn't match with the business ID - " + previousBusinessModel.business.BusinessName + ". Please contact " + SettingsData.AppSupportEmail, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         // A mismatch ends the process, so the new business data is never saved
                         // over the stored one.
                         Environment.Exit(0);
@@ -610,7 +607,7 @@ public sealed partial class LoginForm : Form
                 else
                 {
                     FileLogger.AppendLog(authmodel.LocationId, authmodel.LocationId, ObjectExtensions.ToStringOrDefault("VisitConfirmation_Login", string.Empty), MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "Location ID is NULL", true, true, FileLogger.LogCategory.Application);
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     MessageBox.Show("Location ID is not found. Please contact " + SettingsData.AppSupportEmail, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -655,7 +652,7 @@ public sealed partial class LoginForm : Form
                 {
                     FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "VisitConfirmation files missing: " + RuntimeLoader.LastError, true, true, FileLogger.LogCategory.Application);
 
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     MessageBox.Show("Something went wrong with the program. Please contact " + SettingsData.AppSupportEmail + " with this error message: " + RuntimeLoader.LastError, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -664,10 +661,10 @@ public sealed partial class LoginForm : Form
 
                 FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Info, "RuntimeLoader Download Call Completed Successfully (Enc Key + QuarivanSchedulerService.exe)", true, false, FileLogger.LogCategory.Application);
 
-                // omdl still holds what was loaded in the constructor, so an empty saved API key
+                // previousBusinessModel still holds what was loaded in the constructor, so an empty saved API key
                 // marks this as the first login on this machine. The first login goes to
                 // SendAuthInBackground and later ones to ReportAuthInBackground.
-                if (string.IsNullOrEmpty(omdl?.location?.APIKey))
+                if (string.IsNullOrEmpty(previousBusinessModel?.location?.APIKey))
                 {
                     FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Info, "Scheduling for Once-A-Day update since this is first login - Call", true, false, FileLogger.LogCategory.Application);
                     SysaRioReporter.SendAuthInBackground(authmodel, null);
@@ -710,7 +707,7 @@ public sealed partial class LoginForm : Form
                             if (baaLogin.ShowDialog(this) != DialogResult.OK)
                             {
                                 FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Warning, "Form Close Detected", true, true, FileLogger.LogCategory.Application);
-                                lock (updateLock) { m_PendingBackup = false; }
+                                lock (connectLock) { m_ConnectInProgress = false; }
                                 ResetButtonState();
                                 return;
                             }
@@ -734,7 +731,7 @@ public sealed partial class LoginForm : Form
                 catch (Exception ex)
                 {
                     FileLogger.AppendLog(authmodel.BusinessId, authmodel.LocationId, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "ERROR IN LOAD BAA FORM: " + ex.Message, true, true, FileLogger.LogCategory.Application);
-                    lock (updateLock) { m_PendingBackup = false; }
+                    lock (connectLock) { m_ConnectInProgress = false; }
                     this.Enabled = true;
                     ResetButtonState();
                     MessageBox.Show("Error loading form. Please Contact customer support.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -742,7 +739,7 @@ public sealed partial class LoginForm : Form
             }
             else
             {
-                lock (updateLock) { m_PendingBackup = false; }
+                lock (connectLock) { m_ConnectInProgress = false; }
                 this.Enabled = true;
                 // The count is incremented first and then read back. For example, the third
                 // failure gives fails = 3 and the message shows "2 attempt(s) remaining". At 5 the
@@ -767,7 +764,7 @@ public sealed partial class LoginForm : Form
         catch (Exception ex)
         {
             FileLogger.AppendLog(Application.ProductName, "", Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "Connect button completion error: " + ex.Message + "\nStackTrace: " + ex.StackTrace, true, false, FileLogger.LogCategory.Application);
-            lock (updateLock) { m_PendingBackup = false; }
+            lock (connectLock) { m_ConnectInProgress = false; }
             this.Enabled = true;
             ResetButtonState();
             MessageBox.Show("An error occurred during login. Please try again.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -919,7 +916,7 @@ public sealed partial class LoginForm : Form
         catch (Exception ex)
         {
             FileLogger.AppendLog(string.Empty, string.Empty, Application.ProductName, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error, "Error opening application: " + ex.Message + "\nStackTrace: " + ex.StackTrace, true, false, FileLogger.LogCategory.Application);
-            lock (updateLock) { m_PendingBackup = false; }
+            lock (connectLock) { m_ConnectInProgress = false; }
             // On error the hidden login form is shown again and reset so the user can retry.
             Show();
             this.Enabled = true;
@@ -950,7 +947,7 @@ public sealed partial class LoginForm : Form
 
             if (nextUpdateTime.Date <= DateTime.Now.Date)
             {
-                BackgroundWorkerprepration();
+                StartUpdateCheckWorker();
             }
         }
         catch
@@ -962,7 +959,7 @@ public sealed partial class LoginForm : Form
     /// The update query runs on a BackgroundWorker. Its results are passed to the completion
     /// handler through m_UpdateAvailable and UpdateFiles.
     /// </summary>
-    private void BackgroundWorkerprepration()
+    private void StartUpdateCheckWorker()
     {
         try
         {
@@ -986,11 +983,11 @@ public sealed partial class LoginForm : Form
         {
             if (m_UpdateAvailable && UpdateFiles != null && UpdateFiles.Count > 0)
             {
-                bool updateInProgress = false;
-                // The flag is copied under updateLock and the lock is released before the dialog
+                bool connectInProgress = false;
+                // The flag is copied under connectLock and the lock is released before the dialog
                 // opens, so the lock is not held while ShowDialog blocks.
-                lock (updateLock) { updateInProgress = m_PendingBackup; }
-                if ((!updateInProgress))
+                lock (connectLock) { connectInProgress = m_ConnectInProgress; }
+                if ((!connectInProgress))
                 {
                     using (UpdateNotifierForm updater = new UpdateNotifierForm())
                     {
@@ -1105,8 +1102,7 @@ public sealed partial class LoginForm : Form
         }
 
         LoginAttempt attempt = _attemptTracker[username];
-        int num = attempt.FailedAttempts;
-        attempt.FailedAttempts = num + 1;
+        attempt.FailedAttempts++;
         _attemptTracker[username].LastAttemptTime = DateTime.Now;
 
         // Each failure at or beyond the fifth resets FirstAttemptTime to now, so the 15-minute
@@ -1147,8 +1143,8 @@ public sealed partial class LoginForm : Form
     }
 
     /// <summary>
-    /// Designer layout for a fixed-size dialog of 325 by 434. It wires Click to the EventArgs
-    /// overload of btnConnect_Click and Load to LoginForm_Load. Remember Me starts checked, and
+    /// Designer layout for a fixed-size dialog of 325 by 434. It wires Click to btnConnect_Click
+    /// and Load to LoginForm_Load. Remember Me starts checked, and
     /// lbAppKeyInfo starts hidden.
     /// </summary>
     private void InitializeComponent()
