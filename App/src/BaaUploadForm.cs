@@ -50,7 +50,7 @@ public sealed class BaaUploadForm : Form
     /// Stays true only between a MouseDown in draw mode and the next MouseUp or MouseLeave;
     /// MouseMove draws only while it is set.
     /// </summary>
-    private bool Draw;
+    private bool isDrawing;
     /// <summary>
     /// Written by GeneratePdf with the upload result and read by BtnSave_Click. Cancel resets it to
     /// false. If PDF building throws before the upload, it keeps its earlier value.
@@ -60,7 +60,7 @@ public sealed class BaaUploadForm : Form
     /// Holds the end of the last drawn segment, so each MouseMove joins on from where the previous
     /// one stopped.
     /// </summary>
-    private Point startpoint = new Point();
+    private Point lastPoint = new Point();
     private System.ComponentModel.IContainer components;
     private Panel blackPanel1;
     private LinkLabel llBAA;
@@ -103,7 +103,7 @@ public sealed class BaaUploadForm : Form
     /// True means typed-signature mode and false means draw mode. It starts true to match the type
     /// option, which is checked by default, and is flipped by RbDrawSignature_CheckedChanged.
     /// </summary>
-    private bool _isAffiliateConnector = true;
+    private bool _isTypedSignature = true;
 
     /// <summary>
     /// Never null: it starts as an empty instance and is only replaced when the constructor gets a
@@ -200,12 +200,12 @@ public sealed class BaaUploadForm : Form
     private void SignaturePanel_MouseDown(object sender, MouseEventArgs e)
     {
         // Only allow drawing when the draw mode is selected
-        if (!_isAffiliateConnector)
+        if (!_isTypedSignature)
         {
             // In typed mode nothing is set, so MouseMove draws nothing and typed text is the only
             // signature.
-            Draw = true;
-            startpoint = e.Location;
+            isDrawing = true;
+            lastPoint = e.Location;
         }
     }
 
@@ -218,7 +218,7 @@ public sealed class BaaUploadForm : Form
     {
         // Ending the stroke here stops a stray line being drawn from the exit point to the point
         // where the mouse comes back in.
-        Draw = false;
+        isDrawing = false;
     }
 
     /// <summary>
@@ -228,7 +228,7 @@ public sealed class BaaUploadForm : Form
     /// <param name="e"></param>
     private void SignaturePanel_MouseUp(object sender, MouseEventArgs e)
     {
-        Draw = false;
+        isDrawing = false;
     }
 
     /// <summary>
@@ -240,7 +240,7 @@ public sealed class BaaUploadForm : Form
     {
         try
         {
-            if (Draw)
+            if (isDrawing)
             {
                 // The bitmap is sized once, to the panel's size at the first stroke. A new 32-bit
                 // bitmap starts transparent, so the white panel background shows through around
@@ -261,10 +261,10 @@ public sealed class BaaUploadForm : Form
 
                     // Draws a segment from the previous point to the current one. With the 3-pixel
                     // width and round joins, fast moves still look like one continuous line.
-                    g.DrawLine(pen, startpoint, e.Location);
+                    g.DrawLine(pen, lastPoint, e.Location);
                     pen.Dispose();
 
-                    startpoint = e.Location;
+                    lastPoint = e.Location;
                     // Invalidate asks for a repaint, so SignaturePanel_Paint shows the new segment
                     // right away.
                     blackPanel1.Invalidate();
@@ -359,7 +359,7 @@ public sealed class BaaUploadForm : Form
         }
         // In draw mode at least one stroke is needed; in typed mode the required name is the
         // signature.
-        if (!_isAffiliateConnector && bitmap == null)
+        if (!_isTypedSignature && bitmap == null)
         {
             ErrorProvider.SetError(this.blackPanel1, "Signature is required.");
             isValid = false;
@@ -391,7 +391,7 @@ public sealed class BaaUploadForm : Form
                 blackPanel1.BorderStyle = BorderStyle.None;
 
                 // Save BAA signature bitmap 
-                Image bitmap;
+                Image vendorSignature;
                 int width = blackPanel1.Size.Width;
                 int height = blackPanel1.Size.Height;
                 Bitmap signatureBitmap = new Bitmap(width, height);
@@ -404,17 +404,17 @@ public sealed class BaaUploadForm : Form
                 blackPanel1.BorderStyle = BorderStyle.FixedSingle;
 
                 // Save the vendor signature image used in the document
-                bitmap = AppBranding.GetSignatureImage();
-                using (bitmap)
+                vendorSignature = AppBranding.GetSignatureImage();
+                using (vendorSignature)
                 {
-                    bitmap.Save(Path.Combine(Application.StartupPath, "AppLogo.png"), ImageFormat.Png);
+                    vendorSignature.Save(Path.Combine(Application.StartupPath, "AppLogo.png"), ImageFormat.Png);
                 }
             }
             catch (Exception ex)
             {
                 // A failed capture is logged and nothing is generated or uploaded, so no agreement
                 // goes out without its images; the form stays open for another try.
-                FileLogger.AppendLog("API call failure during BAA sign upload. Error Message" + ex.Message.ToString(), string.Empty, "ClientSignature",
+                FileLogger.AppendLog("API call failure during BAA sign upload. Error Message" + ex.Message, string.Empty, "ClientSignature",
                                  MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error,
                                  "Image Processing issue for PDF Apps logo.", true, true, FileLogger.LogCategory.Application);
                 blackPanel1.BorderStyle = BorderStyle.FixedSingle;
@@ -682,10 +682,10 @@ public sealed class BaaUploadForm : Form
             string oneLine;
             PdfPCell cell;
             PdfPCell cell1;
-            iTextSharp.text.Font boldFont;
+            iTextSharp.text.Font bodyFont;
             PdfPTable table;
 
-            string hostName;
+            string businessName;
             System.Text.StringBuilder mailBody = new System.Text.StringBuilder();
             // Both paths must match the file names written in BtnSave_Click, because the images
             // are read back from them.
@@ -696,9 +696,9 @@ public sealed class BaaUploadForm : Form
             DateTime currentTime = DateTime.Now;
             // Formats in 12-hour time with milliseconds and an AM/PM marker.
             string currentTimeStr = currentTime.ToString("MM-dd-yyyy - hh:mm:ss.fff tt");
-            hostName = txtBusinessName.Text;
+            businessName = txtBusinessName.Text;
             TimeZone localZone = TimeZone.CurrentTimeZone;
-            string mailBodyText = "<p>Date & Time: " + currentTimeStr + "</p><p>Business Name: " + hostName + "</p><p>BAA Location: " + LogoFilePath
+            string mailBodyText = "<p>Date & Time: " + currentTimeStr + "</p><p>Business Name: " + businessName + "</p><p>BAA Location: " + LogoFilePath
                  + "</p><p>Client Signature Location: " + ClientSignatureFilePath + "</p><p>Signed Name: " + txtSignedName.Text
                  + "</p><p>Title: " + txtSignerTitle.Text + "</p>";
 
@@ -716,7 +716,7 @@ public sealed class BaaUploadForm : Form
             {
                 // The agreement body is the same terms text the preview link shows, with the
                 // business name filled in.
-                var Auth_data = GetToSFromAppFolder(hostName);
+                var termsText = GetToSFromAppFolder(businessName);
                 // This audit line is built once and printed alone on the second page. It calls the
                 // public-IP lookup, which may block on the network.
                 string auditLine = string.Format("Date: {0}, Time Zone: {1}, IP Address: {2}, Machine Name: {3}, MAC Address: {4}",
@@ -733,14 +733,14 @@ public sealed class BaaUploadForm : Form
                     // ToArray below can read the finished PDF.
                     PdfWriter.GetInstance(document, memoryStream).CloseStream = false;
                     document.Open();
-                    // boldFont is 10 pt and font is 12 pt. The names do not describe the weights.
-                    boldFont = FontFactory.GetFont("Arial", 10);
+                    // bodyFont (10 pt) sets the body text; font (12 pt) sets the title and headings.
+                    bodyFont = FontFactory.GetFont("Arial", 10);
                     font = FontFactory.GetFont("Arial", 12);
                     document.Add(new Paragraph("CUSTOMER BAA AGREEMENT", font) { Alignment = Element.ALIGN_CENTER });
                     document.Add(Chunk.Newline);
                     // Splitting on tabs and newlines and dropping empty entries turns each line of
                     // terms text into its own paragraph.
-                    foreach (var splitedText in Auth_data.Split(new[] { "\t", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+                    foreach (var splitedText in termsText.Split(new[] { "\t", "\n" }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         oneLine = splitedText.Trim();
                         if (!string.IsNullOrEmpty(oneLine))
@@ -758,7 +758,7 @@ public sealed class BaaUploadForm : Form
                             }
                             else
                             {
-                                document.Add(new Paragraph(oneLine, boldFont)
+                                document.Add(new Paragraph(oneLine, bodyFont)
                                 {
                                     SpacingBefore = 2f,
                                     SpacingAfter = 2f
@@ -790,10 +790,10 @@ public sealed class BaaUploadForm : Form
                         logoImg.ScaleToFit(180f, 60f); // Adjust width/height
                         cell.AddElement(logoImg);
                     }
-                    cell.AddElement(new Paragraph("Name: " + AppBranding.GetBaaSignerName(), boldFont));
-                    cell.AddElement(new Paragraph("Title: " + AppBranding.GetBaaSignerDesignation(), boldFont));
+                    cell.AddElement(new Paragraph("Name: " + AppBranding.GetBaaSignerName(), bodyFont));
+                    cell.AddElement(new Paragraph("Title: " + AppBranding.GetBaaSignerDesignation(), bodyFont));
                     currentTime = DateTime.Now;
-                    cell.AddElement(new Paragraph("Date: " + currentTime.ToString("MM-dd-yyyy - hh:mm:ss.fff tt"), boldFont));
+                    cell.AddElement(new Paragraph("Date: " + currentTime.ToString("MM-dd-yyyy - hh:mm:ss.fff tt"), bodyFont));
                     table.AddCell(cell);
 
                     // MERCHANT SIGN
@@ -801,7 +801,7 @@ public sealed class BaaUploadForm : Form
                     {
                         Border = 0
                     };
-                    cell1.AddElement(new Paragraph(hostName, font));
+                    cell1.AddElement(new Paragraph(businessName, font));
                     if (System.IO.File.Exists(ClientSignatureFilePath))
                     {
                         var ClientBmp = iTextSharp.text.Image.GetInstance(ClientSignatureFilePath);
@@ -810,12 +810,12 @@ public sealed class BaaUploadForm : Form
                         ClientBmp.ScaleToFit(180f, 60f); // Adjust width/height
                         cell1.AddElement(ClientBmp);
                     }
-                    cell1.AddElement(new Paragraph("Name: " + txtSignedName.Text?.Trim(), boldFont));
-                    cell1.AddElement(new Paragraph("Title: " + txtSignerTitle.Text?.Trim(), boldFont));
+                    cell1.AddElement(new Paragraph("Name: " + txtSignedName.Text?.Trim(), bodyFont));
+                    cell1.AddElement(new Paragraph("Title: " + txtSignerTitle.Text?.Trim(), bodyFont));
                     // Each signer's date is read separately when its cell is built, so the two can
                     // differ by a few milliseconds.
                     currentTime = DateTime.Now;
-                    cell1.AddElement(new Paragraph("Date: " + currentTime.ToString("MM-dd-yyyy - hh:mm:ss.fff tt"), boldFont));
+                    cell1.AddElement(new Paragraph("Date: " + currentTime.ToString("MM-dd-yyyy - hh:mm:ss.fff tt"), bodyFont));
                     table.AddCell(cell1);
 
                     document.Add(table);
@@ -828,7 +828,7 @@ public sealed class BaaUploadForm : Form
                     });
 
                     document.Add(Chunk.Newline);
-                    document.Add(new Paragraph(auditLine, boldFont));
+                    document.Add(new Paragraph(auditLine, bodyFont));
 
                     // Close finishes writing the PDF into memoryStream. Reading the bytes before
                     // this point would give an incomplete file.
@@ -933,7 +933,7 @@ public sealed class BaaUploadForm : Form
     private void TxtSignedName_TextChanged(object sender, EventArgs e)
     {
         // In draw mode the typed name is not painted, so no repaint is needed.
-        if (_isAffiliateConnector)
+        if (_isTypedSignature)
             blackPanel1.Refresh();
     }
 
@@ -944,7 +944,7 @@ public sealed class BaaUploadForm : Form
         {
             // In draw mode this handler draws nothing, and only SignaturePanel_Paint shows
             // strokes.
-            if (_isAffiliateConnector)
+            if (_isTypedSignature)
             {
                 // Bigger Test For BAA Sign or Inidcate Signature
                 Font font = new Font("Segoe Script", 40, FontStyle.Regular);
@@ -980,7 +980,7 @@ public sealed class BaaUploadForm : Form
     {
         // Only the draw option is wired. Both options share one panel, so this handler fires
         // whenever either of them is selected, and the mode always follows the draw option.
-        _isAffiliateConnector = !rbDrawSignature.Checked;
+        _isTypedSignature = !rbDrawSignature.Checked;
         // Clearing on every switch means a capture never mixes drawn strokes with typed text.
         ClearContent();
     }
