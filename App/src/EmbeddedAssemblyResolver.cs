@@ -14,14 +14,14 @@ using System.Reflection;
 internal static class EmbeddedAssemblyResolver
 {
    /// <summary>
-   /// Guards resolveSymbols, because AssemblyResolve can be raised on several threads at once.
+   /// Guards failedNames, because AssemblyResolve can be raised on several threads at once.
    /// </summary>
-   private static readonly object symbolLock = new object();
+   private static readonly object failedNamesLock = new object();
    /// <summary>
    /// Negative cache keyed by the full requested name; a present key makes OnAssemblyResolve return
    /// null without searching again.
    /// </summary>
-   private static readonly Dictionary<string, bool> resolveSymbols = new Dictionary<string, bool>();
+   private static readonly Dictionary<string, bool> failedNames = new Dictionary<string, bool>();
 
    /// <summary>
    /// Maps a lookup key to a manifest resource name; the key is built in resolveEmbeddedAssemblies
@@ -88,11 +88,11 @@ internal static class EmbeddedAssemblyResolver
       // 81920-byte chunks; the loop ends only when Read returns 0, so partial reads are copied as
       // they arrive.
       byte[] buffer = new byte[81920];
-      int loadedSymbols;
+      int bytesRead;
 
-      while ((loadedSymbols = inputStream.Read(buffer, 0, buffer.Length)) != 0)
+      while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
       {
-         outputStream.Write(buffer, 0, loadedSymbols);
+         outputStream.Write(buffer, 0, bytesRead);
       }
    }
 
@@ -120,7 +120,7 @@ internal static class EmbeddedAssemblyResolver
       return currentAssembly.GetManifestResourceStream(resourceName);
    }
 
-   private static Stream getEmbeddedResourceBytes(Dictionary<string, string> resourceNames, string name)
+   private static Stream getMappedResourceStream(Dictionary<string, string> resourceNames, string name)
    {
       if (resourceNames.TryGetValue(name, out string resourceName))
       {
@@ -149,14 +149,14 @@ internal static class EmbeddedAssemblyResolver
       }
 
       byte[] assemblyBytes;
-      using (Stream resourceStream = getEmbeddedResourceBytes(resourceNames, name))
+      using (Stream resourceStream = getMappedResourceStream(resourceNames, name))
       {
          // A missing map entry yields a null stream, and the resolver then reports failure.
          if (resourceStream == null) return null;
          assemblyBytes = ReadStreamToEnd(resourceStream);
       }
 
-      Stream symbols = getEmbeddedResourceBytes(symbolNames, name);
+      Stream symbols = getMappedResourceStream(symbolNames, name);
       try
       {
          if (symbols != null)
@@ -177,10 +177,10 @@ internal static class EmbeddedAssemblyResolver
 
    public static Assembly OnAssemblyResolve(object sender, ResolveEventArgs e)
    {
-      lock (symbolLock)
+      lock (failedNamesLock)
       {
          // Fast exit for names that already failed once.
-         if (resolveSymbols.ContainsKey(e.Name))
+         if (failedNames.ContainsKey(e.Name))
          {
             return null;
          }
@@ -198,12 +198,12 @@ internal static class EmbeddedAssemblyResolver
       resolvedAssembly = resolveEmbeddedAssemblies(embeddedResources, embeddedSymbols, dependentName);
       if (resolvedAssembly == null)
       {
-         lock (symbolLock)
+         lock (failedNamesLock)
          {
             // Recorded before the Retargetable fallback, because Assembly.Load can raise
             // AssemblyResolve again for the same name; the cached entry then makes that nested
             // call return null instead of recursing.
-            resolveSymbols[e.Name] = true;
+            failedNames[e.Name] = true;
          }
 
          if ((dependentName.Flags & AssemblyNameFlags.Retargetable) != 0)
@@ -218,13 +218,13 @@ internal static class EmbeddedAssemblyResolver
    /// <summary>
    /// 0 until the handler is attached, 1 afterwards.
    /// </summary>
-   private static int bindAssembli = 0;
+   private static int handlerAttached = 0;
 
    public static void RegisterAssemblyResolver()
    {
       // Interlocked.Exchange lets only the first caller attach the handler, even when calls run
       // concurrently.
-      if (System.Threading.Interlocked.Exchange(ref bindAssembli, 1) == 1) return;
+      if (System.Threading.Interlocked.Exchange(ref handlerAttached, 1) == 1) return;
 
       AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
    }
