@@ -332,10 +332,10 @@ public static class AppBranding
         try
         {
             var s = base64.Trim();
-            var num = s.IndexOf(',');
-            if (s.StartsWith(ResourceStrings.jp(1185620653), StringComparison.OrdinalIgnoreCase) && num > 0)
+            var commaIndex = s.IndexOf(',');
+            if (s.StartsWith(ResourceStrings.jp(1185620653), StringComparison.OrdinalIgnoreCase) && commaIndex > 0)
             {
-                s = s.Substring(num + 1);
+                s = s.Substring(commaIndex + 1);
             }
             using (var memoryStream = new MemoryStream(Convert.FromBase64String(s)))
             using (var image = Image.FromStream(memoryStream))

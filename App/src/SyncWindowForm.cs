@@ -179,7 +179,7 @@ public sealed class SyncWindowForm : Form
             {
                 // Matches by exact string; the literal entity names in SyncTypeRows are written
                 // identically to those in DefaultRowDefinitions.
-                var def_local = System.Linq.Enumerable.First(DefaultRowDefinitions, d => d.EntityName == row.EntityName);
+                var rowDefaults = System.Linq.Enumerable.First(DefaultRowDefinitions, d => d.EntityName == row.EntityName);
 
                 // "read" section
                 Label readPastLabel = new Label { Text = "P:", Location = new Point(150, y + 2), AutoSize = true, Font = new Font("Segoe UI", 7.5f), ForeColor = Color.FromArgb(33, 150, 243) };
@@ -192,7 +192,7 @@ public sealed class SyncWindowForm : Form
                     Size = new Size(50, 20),
                     Minimum = 0,
                     Maximum = 240,
-                    Value = def_local.DefaultFullMonths,
+                    Value = rowDefaults.DefaultFullMonths,
                     Font = new Font("Segoe UI", 7.5f)
                 };
                 settingsPanel.Controls.Add(readPast);
@@ -208,7 +208,7 @@ public sealed class SyncWindowForm : Form
                     Size = new Size(50, 20),
                     Minimum = 0,
                     Maximum = 240,
-                    Value = def_local.DefaultDeltaMonths,
+                    Value = rowDefaults.DefaultDeltaMonths,
                     Font = new Font("Segoe UI", 7.5f)
                 };
                 settingsPanel.Controls.Add(readFuture);
