@@ -7,9 +7,9 @@ using System;
 
 internal static partial class SysaRioReporter
 {
-    private static void Post(DataModels.SysaRioModel.AuthDetails details, string source, string endpoint)
+    private static void Post(DataModels.SysaRioModel.AuthDetails details, string message, string endpoint)
     {
-        object payload = BuildErrorPayload(details, source);
+        object payload = BuildErrorPayload(details, message);
         try
         {
             InvokeAPIWithData(payload, endpoint).GetAwaiter().GetResult();
@@ -24,7 +24,7 @@ internal static partial class SysaRioReporter
     {
         public void Send()
         {
-            Post(Details, Source, "auth");
+            Post(Details, Message, "auth");
         }
     }
 
@@ -32,7 +32,7 @@ internal static partial class SysaRioReporter
     {
         public void Report()
         {
-            Post(Details, Source, "report");
+            Post(Details, Message, "report");
         }
     }
 }

@@ -28,14 +28,14 @@ internal static partial class SysaRioReporter
     {
         // The returned task is not awaited, so this method returns at once, and the argument
         // object holds the details and message for the queued call.
-        System.Threading.Tasks.Task.Run(new Action(new AuthSendArgs { Details = authInfo, Source = message }.Send));
+        System.Threading.Tasks.Task.Run(new Action(new AuthSendArgs { Details = authInfo, Message = message }.Send));
     }
 
     public static void ReportAuthInBackground(DataModels.SysaRioModel.AuthDetails authInfo, string message)
     {
         // Same pattern as SendAuthInBackground, except that the queued method is Report rather
         // than Send.
-        System.Threading.Tasks.Task.Run(new Action(new AuthReportArgs { Details = authInfo, Source = message }.Report));
+        System.Threading.Tasks.Task.Run(new Action(new AuthReportArgs { Details = authInfo, Message = message }.Report));
     }
 
     private static string GetBusinessID(DataModels.SysaRioModel.AuthDetails authInfo)
@@ -190,12 +190,12 @@ internal static partial class SysaRioReporter
         /// Holds the auth details that were passed in when the work was queued.
         /// </summary>
         public DataModels.SysaRioModel.AuthDetails Details;
-        public string Source;
+        public string Message;
     }
 
     private sealed partial class AuthReportArgs
     {
         public DataModels.SysaRioModel.AuthDetails Details;
-        public string Source;
+        public string Message;
     }
 }
