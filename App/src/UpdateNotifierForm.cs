@@ -34,7 +34,7 @@ public sealed class UpdateNotifierForm : Form
         {
             base.Icon = icon;
         }
-        iconPictureBox.Image = GlyphIconFactory.RenderGlyphBitmap('\uE777', 35, new Color?(Color.FromArgb(33, 33, 33)));
+        iconPictureBox.Image = GlyphIconFactory.RenderGlyphBitmap('\uE777', 35, Color.FromArgb(33, 33, 33));
     }
 
     public static int StartupAttempts = 1;
@@ -48,7 +48,6 @@ public sealed class UpdateNotifierForm : Form
     private void UpdateButton_Click(object sender, EventArgs e)
     {
         statusTimer.Enabled = true;
-        updateButton.Visible = false;
         updateButton.Visible = false;
         laterButton.Visible = false;
         statusLabel.Text = ResourceStrings.jp(1185633727);
@@ -106,20 +105,14 @@ public sealed class UpdateNotifierForm : Form
     {
         try
         {
-            try
+            statusLabel.Text = DataModels.LiveUpdateHelper.CurrentStatus;
+            if (DataModels.LiveUpdateHelper.CurrentStatus.ToLower().Contains(ResourceStrings.jp(1185633599)))
             {
-                statusLabel.Text = DataModels.LiveUpdateHelper.CurrentStatus;
-                if (DataModels.LiveUpdateHelper.CurrentStatus.ToLower().Contains(ResourceStrings.jp(1185633599)))
-                {
-                    statusLabel.Text = DataModels.LiveUpdateHelper.DownLoadStatus;
-                }
-                else
-                {
-                    statusLabel.Text = string.Empty;
-                }
+                statusLabel.Text = DataModels.LiveUpdateHelper.DownLoadStatus;
             }
-            catch
+            else
             {
+                statusLabel.Text = string.Empty;
             }
         }
         catch
