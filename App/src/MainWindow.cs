@@ -257,16 +257,16 @@ public sealed class MainWindow : Form
                 var controllerStatus = serviceController.Status;
 
                 // Update environment indicator - service is installed/detected.
-                lblEnvironment.Text = core.AppEnvironment;
+                lblEnvironment.Text = MainWindowText.AppEnvironment;
 
                 // Update status display based on ServiceControllerStatus enum.
                 switch (controllerStatus)
                 {
                     // Running: only Stop is offered.
                     case ServiceControllerStatus.Running:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.FromArgb(76, 175, 80); // Success Green
-                        lblDescription.Text = core.RunningStatusText;
+                        lblDescription.Text = MainWindowText.RunningStatusText;
                         lblDescription.ForeColor = Color.FromArgb(76, 175, 80);
 
                         // Force link colors to apply
@@ -279,9 +279,9 @@ public sealed class MainWindow : Form
 
                     // Stopped: only Start is offered.
                     case ServiceControllerStatus.Stopped:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.FromArgb(244, 67, 54); // Error Red
-                        lblDescription.Text = core.StoppedStatusText;
+                        lblDescription.Text = MainWindowText.StoppedStatusText;
                         lblDescription.ForeColor = Color.FromArgb(244, 67, 54);
 
                         // Force link colors to apply
@@ -295,9 +295,9 @@ public sealed class MainWindow : Form
                     // StartPending: both links are off while the state changes, so no conflicting
                     // command can be sent until a later poll sees a settled state.
                     case ServiceControllerStatus.StartPending:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.FromArgb(255, 152, 0); // Warning Amber
-                        lblDescription.Text = core.StartingStatusText;
+                        lblDescription.Text = MainWindowText.StartingStatusText;
                         lblDescription.ForeColor = Color.FromArgb(255, 152, 0);
 
                         // Force link colors to apply
@@ -311,9 +311,9 @@ public sealed class MainWindow : Form
                     // StopPending gets the same treatment as StartPending: amber text and both
                     // links disabled.
                     case ServiceControllerStatus.StopPending:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.FromArgb(255, 152, 0); // Warning Amber
-                        lblDescription.Text = core.StoppingStatusText;
+                        lblDescription.Text = MainWindowText.StoppingStatusText;
                         lblDescription.ForeColor = Color.FromArgb(255, 152, 0);
 
                         // Force link colors to apply
@@ -327,9 +327,9 @@ public sealed class MainWindow : Form
                     // Paused: both links are enabled, because lnkStart_LinkClicked and
                     // lnkStop_LinkClicked both act on a paused service.
                     case ServiceControllerStatus.Paused:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.Gray;
-                        lblDescription.Text = core.PausedStatusText;
+                        lblDescription.Text = MainWindowText.PausedStatusText;
                         lblDescription.ForeColor = Color.Gray;
 
                         // Force link colors to apply
@@ -343,7 +343,7 @@ public sealed class MainWindow : Form
                     // Covers the remaining states, ContinuePending and PausePending. The enum name
                     // itself is shown as the description.
                     default:
-                        lblStatus.Text = core.StatusLabel;
+                        lblStatus.Text = MainWindowText.StatusDot;
                         lblStatus.ForeColor = Color.Gray;
                         lblDescription.Text = controllerStatus.ToString();
                         lblDescription.ForeColor = Color.Gray;
@@ -361,15 +361,15 @@ public sealed class MainWindow : Form
         catch (InvalidOperationException)
         {
             // Service not installed or not accessible.
-            lblStatus.Text = core.StatusLabel;
+            lblStatus.Text = MainWindowText.StatusDot;
             // Gray marks the not-installed case, distinct from the dark red used for read errors
             // below.
             lblStatus.ForeColor = Color.Gray;
-            lblDescription.Text = core.NotInstalledStatusText;
+            lblDescription.Text = MainWindowText.NotInstalledStatusText;
             lblDescription.ForeColor = Color.Gray;
             // This branch also resets lblEnvironment; the general error branch below leaves
             // whatever the last successful poll wrote there.
-            lblEnvironment.Text = core.AppEnvironment;
+            lblEnvironment.Text = MainWindowText.AppEnvironment;
 
             // Force link colors to apply
             lnkStart.Enabled = false;
@@ -381,11 +381,11 @@ public sealed class MainWindow : Form
         catch (Exception)
         {
             // Error reading service status.
-            lblStatus.Text = core.StatusLabel;
+            lblStatus.Text = MainWindowText.StatusDot;
             // Any other exception is swallowed after this dark red display, so the next timer tick
             // simply tries again.
             lblStatus.ForeColor = Color.DarkRed;
-            lblDescription.Text = core.ErrorStatusText;
+            lblDescription.Text = MainWindowText.ErrorStatusText;
             lblDescription.ForeColor = Color.DarkRed;
 
             // Force link colors to apply
@@ -546,7 +546,7 @@ public sealed class MainWindow : Form
             // Writes through a separate LightDBManager, not through
             // SettingsData.SaveConfiguration, so only the document sync setting is written.
             if (!lightDBManager.SaveDocumentSyncSettings(SettingsData.savedDocumentSyncModel, out error))
-                MessageBox.Show(this, core.DocumentSyncNotSaved + error, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(this, MainWindowText.DocumentSyncNotSaved + error, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
         catch (Exception ex)
         {
@@ -915,8 +915,8 @@ public sealed class MainWindow : Form
                     }
                     // Confirm to user
                     string message = string.IsNullOrEmpty(form.GetSyncTypeFilter())
-                        ? core.SyncDataItemsCleared
-                        : core.SyncDataItemsSaved + form.GetSyncTypeFilter();
+                        ? MainWindowText.SyncDataItemsCleared
+                        : MainWindowText.SyncDataItemsSaved + form.GetSyncTypeFilter();
                     // An empty filter is reported as cleared; otherwise the saved filter text is
                     // added to the confirmation.
                     MessageBox.Show(this, message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -927,7 +927,7 @@ public sealed class MainWindow : Form
         {
             // Any exception, whether from the editor or from the save, shows up in this single
             // error box.
-            MessageBox.Show(this, core.ErrorOpeningSyncDataEditor + ex.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(this, MainWindowText.ErrorOpeningSyncDataEditor + ex.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 
@@ -983,7 +983,7 @@ public sealed class MainWindow : Form
             // Only an already-exists reply leads to the prompt; on Yes, the same details are sent
             // again with IsOverRider set. On No, statusInfo stays non-empty and the error box
             // below appears.
-            if (((statusInfo.Length > 0) && statusInfo.Contains(core.ErrorAlreadyExists)) && MessageBox.Show(this, core.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + core.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (((statusInfo.Length > 0) && statusInfo.Contains(MainWindowText.ErrorAlreadyExists)) && MessageBox.Show(this, MainWindowText.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + MainWindowText.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 cRMIntegratorDetails.IsOverRider = true;
                 sQSURL = cloudAPIHandler.RegisterConnector(cRMIntegratorDetails, out statusInfo);
@@ -994,19 +994,19 @@ public sealed class MainWindow : Form
             {
                 cRMIntegratorDetails.SQSURL = sQSURL;
                 settingsData.SaveCRMIntegrationDetails(cRMIntegratorDetails);
-                MessageBox.Show(this, core.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(this, MainWindowText.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {
                 // Shows the server's reply after a rejected or declined registration.
-                MessageBox.Show(this, core.ErrorValidatingSaveConnection + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, MainWindowText.ErrorValidatingSaveConnection + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
         else
         {
             // Reached when the connection test fails; the CRM name and the reason are both
             // included in the message.
-            MessageBox.Show(this, core.ErrorConnectionParse + savedConfigurationModel.CRMName + core.ErrorConnectionFailed + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            MessageBox.Show(this, MainWindowText.ErrorCouldNotConnect + savedConfigurationModel.CRMName + MainWindowText.ErrorConnectionFailed + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
     }
 
@@ -1045,16 +1045,16 @@ public sealed class MainWindow : Form
 
         // Restore button to original state
         syncButton.Enabled = true;
-        syncButton.Text = core.SyncNow;
+        syncButton.Text = MainWindowText.SyncNow;
         // The button comes back LightSteelBlue, not the branding color applied at startup.
         syncButton.BackColor = Color.LightSteelBlue;
 
         // Show completion message
-        if (e.Cancelled || (e.Error == null && e.Result != null && e.Result.ToString() == core.Sync_Cancelled))
+        if (e.Cancelled || (e.Error == null && e.Result != null && e.Result.ToString() == MainWindowText.Sync_Cancelled))
         {
             // The short-circuit order matters: when e.Cancelled is true, e.Result is never read,
             // because reading Result of a cancelled run throws InvalidOperationException.
-            MessageBox.Show(core.SyncCancelledMessage,
+            MessageBox.Show(MainWindowText.SyncCancelledMessage,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Information);
@@ -1062,7 +1062,7 @@ public sealed class MainWindow : Form
         else if (e.Error != null)
         {
             // Error holds whatever PerformSyncOperation threw, apart from cancellation.
-            MessageBox.Show(core.SyncErrorPrefix + e.Error.Message,
+            MessageBox.Show(MainWindowText.SyncErrorPrefix + e.Error.Message,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
@@ -1070,7 +1070,7 @@ public sealed class MainWindow : Form
         else
         {
             // Shown only for a run that ended without error or cancellation.
-            MessageBox.Show(core.SyncCompleted,
+            MessageBox.Show(MainWindowText.SyncCompleted,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Information);
@@ -1093,14 +1093,14 @@ public sealed class MainWindow : Form
 
             // The completed handler reads this only when there was neither an error nor a
             // cancellation.
-            e.Result = core.Sync_Success;
+            e.Result = MainWindowText.Sync_Success;
         }
         catch (OperationCanceledException)
         {
             // Setting Cancel makes e.Cancelled true in the completed handler, which therefore
             // reports cancellation without reading this Result.
             e.Cancel = true;
-            e.Result = core.Sync_Cancelled;
+            e.Result = MainWindowText.Sync_Cancelled;
         }
     }
 
@@ -1234,7 +1234,7 @@ public sealed class MainWindow : Form
         _cancellationTokenSource = new CancellationTokenSource();
 
         // Update button to Cancel state (red)
-        syncButton.Text = core.CancelLoadingLabel;
+        syncButton.Text = MainWindowText.CancelSyncLabel;
         // Red marks the button as a cancel button while the sync runs.
         syncButton.BackColor = Color.FromArgb(220, 38, 38); // Error Red
         syncButton.Enabled = true; // Keep enabled for cancel functionality
@@ -1279,7 +1279,7 @@ public sealed class MainWindow : Form
             _cancellationTokenSource.Cancel();
 
             // Update button state
-            syncButton.Text = core.CancellingLabel;
+            syncButton.Text = MainWindowText.CancellingLabel;
             // Stays disabled until Sync_RunWorkerCompleted enables it again, so no new sync can
             // start while the old one is still stopping.
             syncButton.Enabled = false;
@@ -1336,7 +1336,7 @@ public sealed class MainWindow : Form
             // Only an already-exists reply leads to the Yes/No prompt. On Yes the request is sent
             // again with IsOverRider set; on No, statusInfo stays non-empty and the failure box
             // follows.
-            if (((statusInfo.Length > 0) && statusInfo.Contains(core.ErrorAlreadyExists)) && MessageBox.Show(this, core.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + core.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (((statusInfo.Length > 0) && statusInfo.Contains(MainWindowText.ErrorAlreadyExists)) && MessageBox.Show(this, MainWindowText.ErrorConnectionAlreadyExists + savedConfigurationModel.CRMName + MainWindowText.ErrorOverrideConnection, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 cRMIntegratorDetails.IsOverRider = true;
                 sQSURL = cloudAPIHandler.RegisterConnector(cRMIntegratorDetails, out statusInfo);
@@ -1346,17 +1346,17 @@ public sealed class MainWindow : Form
                 // The queue URL is attached to the details before they are stored locally.
                 cRMIntegratorDetails.SQSURL = sQSURL;
                 settingsData.SaveCRMIntegrationDetails(cRMIntegratorDetails);
-                MessageBox.Show(this, core.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(this, MainWindowText.ConnectionRegistered, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {
                 // Shows the server's reply after a rejected or declined registration.
-                MessageBox.Show(this, core.ErrorValidatingSaveConnection + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, MainWindowText.ErrorValidatingSaveConnection + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
         else
         {
-            MessageBox.Show(this, core.ErrorConnectionParse + savedConfigurationModel.CRMName + core.ErrorConnectionFailed + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            MessageBox.Show(this, MainWindowText.ErrorCouldNotConnect + savedConfigurationModel.CRMName + MainWindowText.ErrorConnectionFailed + statusInfo, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
     }
 
@@ -1388,7 +1388,7 @@ public sealed class MainWindow : Form
                     // rather than an error.
                     serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
-                    MessageBox.Show(core.AppRunned,
+                    MessageBox.Show(MainWindowText.ServiceStarted,
                                   SettingsData.AppBrandName,
                                   MessageBoxButtons.OK,
                                   MessageBoxIcon.Information);
@@ -1399,7 +1399,7 @@ public sealed class MainWindow : Form
         {
             // A timeout still gets a message, because the service may finish starting after the
             // wait has ended.
-            MessageBox.Show(core.AppStarted,
+            MessageBox.Show(MainWindowText.ServiceStartTimeout,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Warning);
@@ -1408,14 +1408,14 @@ public sealed class MainWindow : Form
         {
             // InvalidOperationException covers a missing service and a refused start; the system's
             // reason is included in the message.
-            MessageBox.Show(core.FailedToStart + ex.Message + core.RetryStart,
+            MessageBox.Show(MainWindowText.FailedToStart + ex.Message + MainWindowText.PleaseTryAgain,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
         }
         catch (Exception ex)
         {
-            MessageBox.Show(core.UnexpectedError + ex.Message,
+            MessageBox.Show(MainWindowText.UnexpectedError + ex.Message,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
@@ -1434,7 +1434,7 @@ public sealed class MainWindow : Form
     private void lnkStop_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
         // Confirm stop action
-        var result = MessageBox.Show(core.StopConfirm,
+        var result = MessageBox.Show(MainWindowText.StopConfirm,
                                    SettingsData.AppBrandName,
                                    MessageBoxButtons.YesNo,
                                    MessageBoxIcon.Question);
@@ -1461,7 +1461,7 @@ public sealed class MainWindow : Form
                     // Waits up to 30 seconds for Stopped; a timeout lands in the warning branch.
                     serviceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
-                    MessageBox.Show(core.ServiceStopped,
+                    MessageBox.Show(MainWindowText.ServiceStopped,
                                   SettingsData.AppBrandName,
                                   MessageBoxButtons.OK,
                                   MessageBoxIcon.Information);
@@ -1470,21 +1470,21 @@ public sealed class MainWindow : Form
         }
         catch (System.ServiceProcess.TimeoutException)
         {
-            MessageBox.Show(core.ServiceStopTimeout,
+            MessageBox.Show(MainWindowText.ServiceStopTimeout,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Warning);
         }
         catch (InvalidOperationException ex)
         {
-            MessageBox.Show(core.ServiceStopError + ex.Message + core.RetryStart,
+            MessageBox.Show(MainWindowText.ServiceStopError + ex.Message + MainWindowText.PleaseTryAgain,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
         }
         catch (Exception ex)
         {
-            MessageBox.Show(core.ServiceControlError + ex.Message,
+            MessageBox.Show(MainWindowText.ServiceControlError + ex.Message,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
@@ -1504,7 +1504,7 @@ public sealed class MainWindow : Form
     private void lnkRestart_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
         // Confirm restart action
-        var result = MessageBox.Show(core.RestartConfirm,
+        var result = MessageBox.Show(MainWindowText.RestartConfirm,
                                    SettingsData.AppBrandName,
                                    MessageBoxButtons.YesNo,
                                    MessageBoxIcon.Question);
@@ -1533,7 +1533,7 @@ public sealed class MainWindow : Form
                 // A timeout in either wait lands in the TimeoutException branch.
                 serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
-                MessageBox.Show(core.ServiceRestartedInfo,
+                MessageBox.Show(MainWindowText.ServiceRestartedInfo,
                               SettingsData.AppBrandName,
                               MessageBoxButtons.OK,
                               MessageBoxIcon.Information);
@@ -1542,21 +1542,21 @@ public sealed class MainWindow : Form
         catch (System.ServiceProcess.TimeoutException)
         {
 
-            MessageBox.Show(core.ServiceRestartedCheckInfo,
+            MessageBox.Show(MainWindowText.ServiceRestartedCheckInfo,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Warning);
         }
         catch (InvalidOperationException ex)
         {
-            MessageBox.Show(core.ServiceRestartshowdowmditialiseError + ex.Message + core.RetryStart,
+            MessageBox.Show(MainWindowText.ServiceRestartFailed + ex.Message + MainWindowText.PleaseTryAgain,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
         }
         catch (Exception ex)
         {
-            MessageBox.Show(core.ServiceRestartError + ex.Message,
+            MessageBox.Show(MainWindowText.ServiceRestartError + ex.Message,
                           SettingsData.AppBrandName,
                           MessageBoxButtons.OK,
                           MessageBoxIcon.Error);
@@ -1612,7 +1612,7 @@ public sealed class MainWindow : Form
     private void sendButton_Click(object sender, EventArgs e)
     {
         // Asks first; any answer other than Yes returns before any control changes.
-        if (MessageBox.Show(core.CheckUpdatesConfirm, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+        if (MessageBox.Show(MainWindowText.CheckUpdatesConfirm, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             return;
 
         try
@@ -1620,7 +1620,7 @@ public sealed class MainWindow : Form
             // The button stays disabled until ResetUpdateControls, so a second check cannot start
             // while one is running.
             sendButton.Enabled = false;
-            sendButton.Text = core.CheckingUpdatesLabel;
+            sendButton.Text = MainWindowText.CheckingUpdatesLabel;
             this.Cursor = Cursors.WaitCursor;
 
             progressBarUpdate.Visible = true;
@@ -1628,7 +1628,7 @@ public sealed class MainWindow : Form
             progressBarUpdate.MarqueeAnimationSpeed = 30;
 
             lblUpdateStatus.Visible = true;
-            lblUpdateStatus.Text = core.UpdateStartingStatus;
+            lblUpdateStatus.Text = MainWindowText.UpdateStartingStatus;
             lblUpdateStatus.ForeColor = Color.FromArgb(0, 120, 212);
 
             // WorkerReportsProgress has to be true, otherwise every ReportProgress call in the
@@ -1641,7 +1641,7 @@ public sealed class MainWindow : Form
         }
         catch (Exception ex)
         {
-            MessageBox.Show(core.UpdateErrorPrefix + ex.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(MainWindowText.UpdateErrorPrefix + ex.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             // Puts the controls back if setting up or starting the worker threw.
             ResetUpdateControls();
         }
@@ -1666,28 +1666,28 @@ public sealed class MainWindow : Form
         {
             // Progress steps run 0, 10, 20 and 40 here, and 50 to 100 inside CheckAndApplyUpdates;
             // only their messages appear on screen.
-            worker.ReportProgress(0, core.UpdateInitializingStatus);
+            worker.ReportProgress(0, MainWindowText.UpdateInitializingStatus);
             LightDBManager liteDB = new LightDBManager();
             string error = string.Empty;
 
-            worker.ReportProgress(10, core.UpdateLoadingBusinessStatus);
+            worker.ReportProgress(10, MainWindowText.UpdateLoadingBusinessStatus);
             SavedBusinessModel businessModel = liteDB.LoadSavedBusinessModel(out error);
             // An update check needs a saved business with a non-empty ID; without one, the
             // no-business status is reported and the result is false.
             if (businessModel.business != null && !string.IsNullOrEmpty(businessModel.business.BusinessID))
             {
-                worker.ReportProgress(20, core.UpdateBusinessFoundStatus);
+                worker.ReportProgress(20, MainWindowText.UpdateBusinessFoundStatus);
                 // The half-second pause keeps the business-found status on screen for a moment
                 // before the next message replaces it.
                 Thread.Sleep(500);
-                worker.ReportProgress(40, core.UpdateConnectingStatus);
+                worker.ReportProgress(40, MainWindowText.UpdateConnectingStatus);
                 // The result is true only when updates were found and installed.
                 bool updated = CheckAndApplyUpdates(businessModel, worker);
                 e.Result = updated;
             }
             else
             {
-                worker.ReportProgress(100, core.UpdateNoBusinessStatus);
+                worker.ReportProgress(100, MainWindowText.UpdateNoBusinessStatus);
                 e.Result = false;
             }
         }
@@ -1695,9 +1695,9 @@ public sealed class MainWindow : Form
         {
             // Any exception becomes a false result; the error text is sent as progress and written
             // to the log.
-            worker.ReportProgress(100, core.UpdateErrorStatus + ex.Message);
+            worker.ReportProgress(100, MainWindowText.UpdateErrorStatus + ex.Message);
             e.Result = false;
-            AppLogger.FileLogger.AppendLog(string.Empty, string.Empty, core.UpdateLogModule, core.UpdateLogAction, AppLogger.FileLogger.EventType.Error, core.UpdateLogErrorPrefix + ex.Message, true, false, AppLogger.FileLogger.LogCategory.Application);
+            AppLogger.FileLogger.AppendLog(string.Empty, string.Empty, MainWindowText.UpdateLogModule, MainWindowText.UpdateLogAction, AppLogger.FileLogger.EventType.Error, MainWindowText.UpdateLogErrorPrefix + ex.Message, true, false, AppLogger.FileLogger.LogCategory.Application);
         }
     }
 
@@ -1706,10 +1706,10 @@ public sealed class MainWindow : Form
         // Error is checked first, because reading Result while Error is set throws.
         if (e.Error != null)
         {
-            lblUpdateStatus.Text = core.UpdateFailedStatus;
+            lblUpdateStatus.Text = MainWindowText.UpdateFailedStatus;
             lblUpdateStatus.ForeColor = Color.FromArgb(244, 67, 54);
             Thread.Sleep(1000);
-            MessageBox.Show(core.UpdateFailedMessage + e.Error.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(MainWindowText.UpdateFailedMessage + e.Error.Message, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             ResetUpdateControls();
             return;
         }
@@ -1717,23 +1717,23 @@ public sealed class MainWindow : Form
         // Result is a boxed bool, and null counts as false.
         if ((bool)(e.Result ?? false))
         {
-            lblUpdateStatus.Text = core.UpdateCompletedStatus;
+            lblUpdateStatus.Text = MainWindowText.UpdateCompletedStatus;
             lblUpdateStatus.ForeColor = Color.FromArgb(76, 175, 80);
             progressBarUpdate.Style = ProgressBarStyle.Continuous;
             progressBarUpdate.Value = 100;
             Thread.Sleep(1000);
-            MessageBox.Show(core.UpdateInstalledMessage, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(MainWindowText.UpdateInstalledMessage, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             ResetUpdateControls();
             return;
         }
 
         // A false result covers both "no updates found" and a check that failed inside the worker.
-        lblUpdateStatus.Text = core.NoUpdatesStatus;
+        lblUpdateStatus.Text = MainWindowText.NoUpdatesStatus;
         lblUpdateStatus.ForeColor = Color.FromArgb(64, 64, 64);
         progressBarUpdate.Style = ProgressBarStyle.Continuous;
         progressBarUpdate.Value = 100;
         Thread.Sleep(1000);
-        MessageBox.Show(core.NoUpdatesMessage, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        MessageBox.Show(MainWindowText.NoUpdatesMessage, SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Information);
         ResetUpdateControls();
     }
 
@@ -1742,7 +1742,7 @@ public sealed class MainWindow : Form
         // Returns the update area to its idle state; every path through the update flow ends by
         // calling this.
         sendButton.Enabled = true;
-        sendButton.Text = core.CheckUpdatesLabel;
+        sendButton.Text = MainWindowText.CheckUpdatesLabel;
         this.Cursor = Cursors.Default;
         progressBarUpdate.Visible = false;
         progressBarUpdate.Value = 0;
@@ -1762,20 +1762,20 @@ public sealed class MainWindow : Form
             {
                 // The INI value is lowercased before the comparison. Any read failure is
                 // swallowed, and beta mode keeps its previous value.
-                if (iniHelper.IniReadValue(core.UpdateIniSection, core.BetaIniKey).ToLower() == core.BetaIniValue)
+                if (iniHelper.IniReadValue(MainWindowText.UpdateIniSection, MainWindowText.BetaIniKey).ToLower() == MainWindowText.BetaIniValue)
                 {
                     // This line only ever turns beta mode on; it never turns it off.
                     SettingsData.isBeta = true;
-                    worker.ReportProgress(50, core.BetaModeStatus);
+                    worker.ReportProgress(50, MainWindowText.BetaModeStatus);
                 }
             }
             catch
             {
             }
 
-            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), core.LiveUpdateLogModule, core.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Info, core.UpdateCheckStartedLog, true, false, AppLogger.FileLogger.LogCategory.Application);
+            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), MainWindowText.LiveUpdateLogModule, MainWindowText.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Info, MainWindowText.UpdateCheckStartedLog, true, false, AppLogger.FileLogger.LogCategory.Application);
 
-            worker.ReportProgress(60, core.UpdateCheckingStatus);
+            worker.ReportProgress(60, MainWindowText.UpdateCheckingStatus);
             LiveUpdateHelper updateHelper = new LiveUpdateHelper(false);
             List<string> updates = new List<string>();
             // The out parameter replaces the empty list, and its Count decides whether anything is
@@ -1783,29 +1783,29 @@ public sealed class MainWindow : Form
             updateHelper.CheckUpdates(out updates);
             if (updates.Count > 0)
             {
-                worker.ReportProgress(70, string.Format(core.UpdatesFoundFormat, updates.Count));
+                worker.ReportProgress(70, string.Format(MainWindowText.UpdatesFoundFormat, updates.Count));
                 Thread.Sleep(500);
-                worker.ReportProgress(80, core.InstallingUpdatesStatus);
+                worker.ReportProgress(80, MainWindowText.InstallingUpdatesStatus);
                 // Before installing, the next check time is written as the current time plus one
-                // day, formatted with core.UpdateDateFormat.
-                iniHelper.IniWriteValue(core.UpdateIniSection, core.NextUpdateCheckKey, DateTime.Now.AddDays(1).ToString(core.UpdateDateFormat));
+                // day, formatted with MainWindowText.UpdateDateFormat.
+                iniHelper.IniWriteValue(MainWindowText.UpdateIniSection, MainWindowText.NextUpdateCheckKey, DateTime.Now.AddDays(1).ToString(MainWindowText.UpdateDateFormat));
                 updateHelper.MakeUpdates();
-                worker.ReportProgress(100, core.UpdateCompletedStatus);
+                worker.ReportProgress(100, MainWindowText.UpdateCompletedStatus);
                 updated = true;
             }
             else
             {
-                worker.ReportProgress(100, core.UpToDateStatus);
+                worker.ReportProgress(100, MainWindowText.UpToDateStatus);
             }
 
-            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), core.LiveUpdateLogModule, core.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Info, core.UpdateCheckFinishedLog, true, false, AppLogger.FileLogger.LogCategory.Application);
+            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), MainWindowText.LiveUpdateLogModule, MainWindowText.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Info, MainWindowText.UpdateCheckFinishedLog, true, false, AppLogger.FileLogger.LogCategory.Application);
         }
         catch (Exception ex)
         {
             // Any failure ends the check with updated still false; the message goes to both the
             // status label and the log.
-            worker.ReportProgress(100, core.UpdateErrorStatus + ex.Message);
-            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), core.LiveUpdateLogModule, core.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Error, core.UpdateLogErrorPrefix + ex.Message, true, false, AppLogger.FileLogger.LogCategory.Application);
+            worker.ReportProgress(100, MainWindowText.UpdateErrorStatus + ex.Message);
+            AppLogger.FileLogger.AppendLog(businessModel.business.BusinessID.ToStringOrDefault(), businessModel.user.UserID.ToStringOrDefault(), MainWindowText.LiveUpdateLogModule, MainWindowText.LiveUpdateLogAction, AppLogger.FileLogger.EventType.Error, MainWindowText.UpdateLogErrorPrefix + ex.Message, true, false, AppLogger.FileLogger.LogCategory.Application);
         }
         return updated;
     }
@@ -1816,9 +1816,9 @@ public sealed class MainWindow : Form
     private void SyncButtonTimer_Tick(object sender, EventArgs e)
     {
         // The count runs 1, 2, 3, 0, 1 and so on, so the text shows one, two, three, then no extra
-        // dots before the trailing LoadingDot.
+        // dots before the trailing CancelHint.
         _syncButtonDotCount = (_syncButtonDotCount + 1) % 4;
-        syncButton.Text = core.LoadingLabel + new string('.', _syncButtonDotCount) + core.LoadingDot;
+        syncButton.Text = MainWindowText.SyncingLabel + new string('.', _syncButtonDotCount) + MainWindowText.CancelHint;
     }
 
     #endregion
@@ -1898,7 +1898,7 @@ public sealed class MainWindow : Form
 
     /// <summary>
     /// Builds the three group boxes, the bottom button row and the hidden update progress controls,
-    /// with texts, fonts and list items taken from core. The constructor, branding and
+    /// with texts, fonts and list items taken from MainWindowText. The constructor, branding and
     /// RefreshProcessStatus later replace several of these values.
     /// </summary>
     private void InitializeComponent()
@@ -1977,20 +1977,20 @@ public sealed class MainWindow : Form
         this.grpServiceStatus.Controls.Add(this.lblStatusCaption);
         this.grpServiceStatus.Controls.Add(this.lblEnvironment);
         this.grpServiceStatus.Controls.Add(this.lblEnvironmentCaption);
-        this.grpServiceStatus.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.grpServiceStatus.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.grpServiceStatus.ForeColor = Color.FromArgb(0, 120, 212);
         this.grpServiceStatus.Location = new Point(12, 12);
         this.grpServiceStatus.Name = "grpServiceStatus";
         this.grpServiceStatus.Size = new Size(701, 90);
         this.grpServiceStatus.TabIndex = 0;
         this.grpServiceStatus.TabStop = false;
-        this.grpServiceStatus.Text = core.ServiceStatusGroupTitle;
+        this.grpServiceStatus.Text = MainWindowText.ServiceStatusGroupTitle;
         //
         // lnkRestart
         //
         this.lnkRestart.ActiveLinkColor = Color.FromArgb(0, 90, 158);
         this.lnkRestart.AutoSize = true;
-        this.lnkRestart.Font = new Font(core.UIFontName, 10F, FontStyle.Bold);
+        this.lnkRestart.Font = new Font(MainWindowText.UIFontName, 10F, FontStyle.Bold);
         this.lnkRestart.LinkBehavior = LinkBehavior.HoverUnderline;
         this.lnkRestart.LinkColor = Color.FromArgb(0, 120, 212);
         this.lnkRestart.Location = new Point(430, 50);
@@ -1998,7 +1998,7 @@ public sealed class MainWindow : Form
         this.lnkRestart.Size = new Size(62, 17);
         this.lnkRestart.TabIndex = 7;
         this.lnkRestart.TabStop = true;
-        this.lnkRestart.Text = core.RestartLinkText;
+        this.lnkRestart.Text = MainWindowText.RestartLinkText;
         this.lnkRestart.VisitedLinkColor = Color.FromArgb(0, 120, 212);
         this.lnkRestart.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkRestart_LinkClicked);
         //
@@ -2006,7 +2006,7 @@ public sealed class MainWindow : Form
         //
         this.lnkStop.ActiveLinkColor = Color.FromArgb(185, 28, 28);
         this.lnkStop.AutoSize = true;
-        this.lnkStop.Font = new Font(core.UIFontName, 10F, FontStyle.Bold);
+        this.lnkStop.Font = new Font(MainWindowText.UIFontName, 10F, FontStyle.Bold);
         this.lnkStop.LinkBehavior = LinkBehavior.HoverUnderline;
         this.lnkStop.LinkColor = Color.FromArgb(220, 38, 38);
         this.lnkStop.Location = new Point(350, 50);
@@ -2014,7 +2014,7 @@ public sealed class MainWindow : Form
         this.lnkStop.Size = new Size(44, 17);
         this.lnkStop.TabIndex = 6;
         this.lnkStop.TabStop = true;
-        this.lnkStop.Text = core.StopLinkText;
+        this.lnkStop.Text = MainWindowText.StopLinkText;
         this.lnkStop.VisitedLinkColor = Color.FromArgb(220, 38, 38);
         this.lnkStop.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkStop_LinkClicked);
         //
@@ -2022,7 +2022,7 @@ public sealed class MainWindow : Form
         //
         this.lnkStart.ActiveLinkColor = Color.FromArgb(21, 128, 61);
         this.lnkStart.AutoSize = true;
-        this.lnkStart.Font = new Font(core.UIFontName, 10F, FontStyle.Bold);
+        this.lnkStart.Font = new Font(MainWindowText.UIFontName, 10F, FontStyle.Bold);
         this.lnkStart.LinkBehavior = LinkBehavior.HoverUnderline;
         this.lnkStart.LinkColor = Color.FromArgb(22, 163, 74);
         this.lnkStart.Location = new Point(270, 50);
@@ -2030,64 +2030,64 @@ public sealed class MainWindow : Form
         this.lnkStart.Size = new Size(46, 17);
         this.lnkStart.TabIndex = 5;
         this.lnkStart.TabStop = true;
-        this.lnkStart.Text = core.StartLinkText;
+        this.lnkStart.Text = MainWindowText.StartLinkText;
         this.lnkStart.VisitedLinkColor = Color.FromArgb(22, 163, 74);
         this.lnkStart.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkStart_LinkClicked);
         //
         // lblDescription
         //
         this.lblDescription.AutoSize = true;
-        this.lblDescription.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.lblDescription.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.lblDescription.ForeColor = Color.Gray;
         this.lblDescription.Location = new Point(130, 50);
         this.lblDescription.Name = "lblDescription";
         this.lblDescription.Size = new Size(69, 14);
         this.lblDescription.TabIndex = 4;
-        this.lblDescription.Text = core.StatusUnknownText;
+        this.lblDescription.Text = MainWindowText.StatusUnknownText;
         //
         // lblStatus
         //
         this.lblStatus.AutoSize = true;
-        this.lblStatus.Font = new Font(core.UIFontName, 14F, FontStyle.Bold);
+        this.lblStatus.Font = new Font(MainWindowText.UIFontName, 14F, FontStyle.Bold);
         this.lblStatus.ForeColor = Color.Gray;
         this.lblStatus.Location = new Point(110, 46);
         this.lblStatus.Name = "lblStatus";
         this.lblStatus.Size = new Size(21, 23);
         this.lblStatus.TabIndex = 3;
-        this.lblStatus.Text = core.StatusLabel;
+        this.lblStatus.Text = MainWindowText.StatusDot;
         //
         // lblStatusCaption
         //
         this.lblStatusCaption.AutoSize = true;
-        this.lblStatusCaption.Font = new Font(core.UIFontName, 9F);
+        this.lblStatusCaption.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblStatusCaption.ForeColor = Color.FromArgb(51, 51, 51);
         this.lblStatusCaption.Location = new Point(15, 50);
         this.lblStatusCaption.Name = "lblStatusCaption";
         this.lblStatusCaption.Size = new Size(53, 14);
         this.lblStatusCaption.TabIndex = 2;
-        this.lblStatusCaption.Text = core.StatusCaption;
+        this.lblStatusCaption.Text = MainWindowText.StatusCaption;
         //
         // lblEnvironment
         //
         this.lblEnvironment.AutoSize = true;
-        this.lblEnvironment.Font = new Font(core.UIFontName, 9F);
+        this.lblEnvironment.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblEnvironment.ForeColor = Color.FromArgb(0, 82, 155);
         this.lblEnvironment.Location = new Point(110, 26);
         this.lblEnvironment.Name = "lblEnvironment";
         this.lblEnvironment.Size = new Size(123, 14);
         this.lblEnvironment.TabIndex = 1;
-        this.lblEnvironment.Text = core.AppEnvironment;
+        this.lblEnvironment.Text = MainWindowText.AppEnvironment;
         //
         // lblEnvironmentCaption
         //
         this.lblEnvironmentCaption.AutoSize = true;
-        this.lblEnvironmentCaption.Font = new Font(core.UIFontName, 9F);
+        this.lblEnvironmentCaption.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblEnvironmentCaption.ForeColor = Color.FromArgb(51, 51, 51);
         this.lblEnvironmentCaption.Location = new Point(15, 26);
         this.lblEnvironmentCaption.Name = "lblEnvironmentCaption";
         this.lblEnvironmentCaption.Size = new Size(57, 14);
         this.lblEnvironmentCaption.TabIndex = 0;
-        this.lblEnvironmentCaption.Text = core.EnvironmentCaption;
+        this.lblEnvironmentCaption.Text = MainWindowText.EnvironmentCaption;
         //
         // grpCRMConfiguration
         //
@@ -2105,46 +2105,46 @@ public sealed class MainWindow : Form
         this.grpCRMConfiguration.Controls.Add(this.txtPMSDBUser);
         this.grpCRMConfiguration.Controls.Add(this.lblPMSDBPass);
         this.grpCRMConfiguration.Controls.Add(this.txtPMSDBPass);
-        this.grpCRMConfiguration.Font = new Font(core.UIFontName, 9.75F, FontStyle.Bold);
+        this.grpCRMConfiguration.Font = new Font(MainWindowText.UIFontName, 9.75F, FontStyle.Bold);
         this.grpCRMConfiguration.Location = new Point(12, 108);
         this.grpCRMConfiguration.Name = "grpCRMConfiguration";
         this.grpCRMConfiguration.Size = new Size(701, 190);
         this.grpCRMConfiguration.TabIndex = 1;
         this.grpCRMConfiguration.TabStop = false;
-        this.grpCRMConfiguration.Text = core.CRMConfigurationGroupTitle;
+        this.grpCRMConfiguration.Text = MainWindowText.CRMConfigurationGroupTitle;
         //
         // lblCRMName
         //
         this.lblCRMName.AutoSize = true;
-        this.lblCRMName.Font = new Font(core.UIFontName, 9F);
+        this.lblCRMName.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblCRMName.ForeColor = Color.Black;
         this.lblCRMName.Location = new Point(15, 30);
         this.lblCRMName.Name = "lblCRMName";
         this.lblCRMName.Size = new Size(139, 14);
         this.lblCRMName.TabIndex = 0;
-        this.lblCRMName.Text = core.CRMNameCaption;
+        this.lblCRMName.Text = MainWindowText.CRMNameCaption;
         //
         // cmbCRMName
         //
         this.cmbCRMName.DropDownStyle = ComboBoxStyle.DropDownList;
-        this.cmbCRMName.Font = new Font(core.UIFontName, 9F);
+        this.cmbCRMName.Font = new Font(MainWindowText.UIFontName, 9F);
         this.cmbCRMName.Items.AddRange(new object[] {
-            core.CRMNameOption01,
-            core.CRMNameOption02,
-            core.CRMNameOption03,
-            core.CRMNameOption04,
-            core.CRMNameOption05,
-            core.CRMNameOption06,
-            core.CRMNameOption07,
-            core.CRMNameOption08,
-            core.CRMNameOption09,
-            core.CRMNameOption10,
-            core.CRMNameOption11,
-            core.CRMNameOption12,
-            core.CRMNameOption13,
-            core.CRMNameOption14,
-            core.CRMNameOption15,
-            core.CRMNameOption16});
+            MainWindowText.CRMNameOption01,
+            MainWindowText.CRMNameOption02,
+            MainWindowText.CRMNameOption03,
+            MainWindowText.CRMNameOption04,
+            MainWindowText.CRMNameOption05,
+            MainWindowText.CRMNameOption06,
+            MainWindowText.CRMNameOption07,
+            MainWindowText.CRMNameOption08,
+            MainWindowText.CRMNameOption09,
+            MainWindowText.CRMNameOption10,
+            MainWindowText.CRMNameOption11,
+            MainWindowText.CRMNameOption12,
+            MainWindowText.CRMNameOption13,
+            MainWindowText.CRMNameOption14,
+            MainWindowText.CRMNameOption15,
+            MainWindowText.CRMNameOption16});
         this.cmbCRMName.Location = new Point(220, 27);
         this.cmbCRMName.Name = "cmbCRMName";
         this.cmbCRMName.Size = new Size(465, 22);
@@ -2154,21 +2154,21 @@ public sealed class MainWindow : Form
         // lblCRMVersion
         //
         this.lblCRMVersion.AutoSize = true;
-        this.lblCRMVersion.Font = new Font(core.UIFontName, 9F);
+        this.lblCRMVersion.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblCRMVersion.ForeColor = Color.Black;
         this.lblCRMVersion.Location = new Point(105, 62);
         this.lblCRMVersion.Name = "lblCRMVersion";
         this.lblCRMVersion.Size = new Size(53, 14);
         this.lblCRMVersion.TabIndex = 2;
-        this.lblCRMVersion.Text = core.CRMVersionCaption;
+        this.lblCRMVersion.Text = MainWindowText.CRMVersionCaption;
         //
         // cmbCRMVersion
         //
         this.cmbCRMVersion.DropDownStyle = ComboBoxStyle.DropDownList;
-        this.cmbCRMVersion.Font = new Font(core.UIFontName, 9F);
+        this.cmbCRMVersion.Font = new Font(MainWindowText.UIFontName, 9F);
         this.cmbCRMVersion.FormattingEnabled = true;
         this.cmbCRMVersion.Items.AddRange(new object[] {
-            core.DefaultCRMVersion});
+            MainWindowText.DefaultCRMVersion});
         this.cmbCRMVersion.Location = new Point(220, 60);
         this.cmbCRMVersion.Name = "cmbCRMVersion";
         this.cmbCRMVersion.Size = new Size(465, 22);
@@ -2178,19 +2178,19 @@ public sealed class MainWindow : Form
         // lblCRMDataPath
         //
         this.lblCRMDataPath.AutoSize = true;
-        this.lblCRMDataPath.Font = new Font(core.UIFontName, 9F);
+        this.lblCRMDataPath.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblCRMDataPath.ForeColor = Color.Black;
         this.lblCRMDataPath.Location = new Point(88, 94);
         this.lblCRMDataPath.Name = "lblCRMDataPath";
         this.lblCRMDataPath.Size = new Size(70, 14);
         this.lblCRMDataPath.TabIndex = 4;
-        this.lblCRMDataPath.Text = core.DataPathCaption;
+        this.lblCRMDataPath.Text = MainWindowText.DataPathCaption;
         //
         // txtCRMDataPath
         //
         this.txtCRMDataPath.BackColor = Color.White;
         this.txtCRMDataPath.BorderStyle = BorderStyle.FixedSingle;
-        this.txtCRMDataPath.Font = new Font(core.UIFontName, 9F);
+        this.txtCRMDataPath.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtCRMDataPath.Location = new Point(220, 91);
         this.txtCRMDataPath.Name = "txtCRMDataPath";
         this.txtCRMDataPath.Size = new Size(436, 22);
@@ -2210,20 +2210,20 @@ public sealed class MainWindow : Form
         // lblDBName
         //
         this.lblDBName.AutoSize = true;
-        this.lblDBName.Font = new Font(core.UIFontName, 9F);
+        this.lblDBName.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblDBName.ForeColor = Color.Black;
         this.lblDBName.Location = new Point(48, 126);
         this.lblDBName.Name = "lblDBName";
         this.lblDBName.Size = new Size(108, 14);
         this.lblDBName.TabIndex = 7;
-        this.lblDBName.Text = core.DatabaseNameCaption;
+        this.lblDBName.Text = MainWindowText.DatabaseNameCaption;
         this.lblDBName.Visible = false;
         //
         // txtDBName
         //
         this.txtDBName.BackColor = Color.White;
         this.txtDBName.BorderStyle = BorderStyle.FixedSingle;
-        this.txtDBName.Font = new Font(core.UIFontName, 9F);
+        this.txtDBName.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtDBName.Location = new Point(220, 123);
         this.txtDBName.Name = "txtDBName";
         this.txtDBName.Size = new Size(465, 22);
@@ -2233,20 +2233,20 @@ public sealed class MainWindow : Form
         // lblDBUser
         //
         this.lblDBUser.AutoSize = true;
-        this.lblDBUser.Font = new Font(core.UIFontName, 9F);
+        this.lblDBUser.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblDBUser.ForeColor = Color.Black;
         this.lblDBUser.Location = new Point(97, 158);
         this.lblDBUser.Name = "lblDBUser";
         this.lblDBUser.Size = new Size(57, 14);
         this.lblDBUser.TabIndex = 9;
-        this.lblDBUser.Text = core.DBUserCaption;
+        this.lblDBUser.Text = MainWindowText.DBUserCaption;
         this.lblDBUser.Visible = false;
         //
         // txtPMSDBUser
         //
         this.txtPMSDBUser.BackColor = Color.White;
         this.txtPMSDBUser.BorderStyle = BorderStyle.FixedSingle;
-        this.txtPMSDBUser.Font = new Font(core.UIFontName, 9F);
+        this.txtPMSDBUser.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtPMSDBUser.Location = new Point(220, 155);
         this.txtPMSDBUser.Name = "txtPMSDBUser";
         this.txtPMSDBUser.Size = new Size(150, 22);
@@ -2256,20 +2256,20 @@ public sealed class MainWindow : Form
         // lblPMSDBPass
         //
         this.lblPMSDBPass.AutoSize = true;
-        this.lblPMSDBPass.Font = new Font(core.UIFontName, 9F);
+        this.lblPMSDBPass.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblPMSDBPass.ForeColor = Color.Black;
         this.lblPMSDBPass.Location = new Point(376, 158);
         this.lblPMSDBPass.Name = "lblPMSDBPass";
         this.lblPMSDBPass.Size = new Size(90, 14);
         this.lblPMSDBPass.TabIndex = 11;
-        this.lblPMSDBPass.Text = core.DBPasswordCaption;
+        this.lblPMSDBPass.Text = MainWindowText.DBPasswordCaption;
         this.lblPMSDBPass.Visible = false;
         //
         // txtPMSDBPass
         //
         this.txtPMSDBPass.BackColor = Color.White;
         this.txtPMSDBPass.BorderStyle = BorderStyle.FixedSingle;
-        this.txtPMSDBPass.Font = new Font(core.UIFontName, 9F);
+        this.txtPMSDBPass.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtPMSDBPass.Location = new Point(487, 155);
         this.txtPMSDBPass.Name = "txtPMSDBPass";
         this.txtPMSDBPass.PasswordChar = '*';
@@ -2298,131 +2298,131 @@ public sealed class MainWindow : Form
         this.grpSchedule.Controls.Add(this.lblHours);
         this.grpSchedule.Controls.Add(this.cmbDelayMins);
         this.grpSchedule.Controls.Add(this.lblMinutes);
-        this.grpSchedule.Font = new Font(core.UIFontName, 9.75F, FontStyle.Bold);
+        this.grpSchedule.Font = new Font(MainWindowText.UIFontName, 9.75F, FontStyle.Bold);
         this.grpSchedule.Location = new Point(12, 307);
         this.grpSchedule.Name = "grpSchedule";
         this.grpSchedule.Size = new Size(701, 180);
         this.grpSchedule.TabIndex = 2;
         this.grpSchedule.TabStop = false;
-        this.grpSchedule.Text = core.ScheduleGroupTitle;
+        this.grpSchedule.Text = MainWindowText.ScheduleGroupTitle;
         //
         // lblEditSyncTables
         //
         this.lblEditSyncTables.AutoSize = true;
         this.lblEditSyncTables.Cursor = Cursors.Hand;
-        this.lblEditSyncTables.Font = new Font(core.IconFontName, 14F);
+        this.lblEditSyncTables.Font = new Font(MainWindowText.IconFontName, 14F);
         this.lblEditSyncTables.ForeColor = Color.FromArgb(100, 100, 100);
         this.lblEditSyncTables.Location = new Point(670, 0);
         this.lblEditSyncTables.Name = "lblEditSyncTables";
         this.lblEditSyncTables.Size = new Size(33, 25);
         this.lblEditSyncTables.TabIndex = 0;
-        this.lblEditSyncTables.Text = core.EditSyncTablesGlyph;
+        this.lblEditSyncTables.Text = MainWindowText.EditSyncTablesGlyph;
         this.lblEditSyncTables.Click += new EventHandler(this.btnEditSyncTables_Click);
         //
         // ckMonday
         //
         this.ckMonday.AutoSize = true;
-        this.ckMonday.Font = new Font(core.UIFontName, 9F);
+        this.ckMonday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckMonday.Location = new Point(180, 30);
         this.ckMonday.Name = "ckMonday";
         this.ckMonday.Size = new Size(52, 18);
         this.ckMonday.TabIndex = 0;
-        this.ckMonday.Text = core.MondayLabel;
+        this.ckMonday.Text = MainWindowText.MondayLabel;
         this.ckMonday.UseVisualStyleBackColor = true;
         //
         // ckTuesday
         //
         this.ckTuesday.AutoSize = true;
-        this.ckTuesday.Font = new Font(core.UIFontName, 9F);
+        this.ckTuesday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckTuesday.Location = new Point(248, 30);
         this.ckTuesday.Name = "ckTuesday";
         this.ckTuesday.Size = new Size(48, 18);
         this.ckTuesday.TabIndex = 1;
-        this.ckTuesday.Text = core.TuesdayLabel;
+        this.ckTuesday.Text = MainWindowText.TuesdayLabel;
         this.ckTuesday.UseVisualStyleBackColor = true;
         //
         // ckWednesday
         //
         this.ckWednesday.AutoSize = true;
-        this.ckWednesday.Font = new Font(core.UIFontName, 9F);
+        this.ckWednesday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckWednesday.Location = new Point(311, 30);
         this.ckWednesday.Name = "ckWednesday";
         this.ckWednesday.Size = new Size(54, 18);
         this.ckWednesday.TabIndex = 2;
-        this.ckWednesday.Text = core.WednesdayLabel;
+        this.ckWednesday.Text = MainWindowText.WednesdayLabel;
         this.ckWednesday.UseVisualStyleBackColor = true;
         //
         // ckThursday
         //
         this.ckThursday.AutoSize = true;
-        this.ckThursday.Font = new Font(core.UIFontName, 9F);
+        this.ckThursday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckThursday.Location = new Point(381, 30);
         this.ckThursday.Name = "ckThursday";
         this.ckThursday.Size = new Size(49, 18);
         this.ckThursday.TabIndex = 3;
-        this.ckThursday.Text = core.ThursdayLabel;
+        this.ckThursday.Text = MainWindowText.ThursdayLabel;
         this.ckThursday.UseVisualStyleBackColor = true;
         //
         // ckFriday
         //
         this.ckFriday.AutoSize = true;
-        this.ckFriday.Font = new Font(core.UIFontName, 9F);
+        this.ckFriday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckFriday.Location = new Point(446, 30);
         this.ckFriday.Name = "ckFriday";
         this.ckFriday.Size = new Size(41, 18);
         this.ckFriday.TabIndex = 4;
-        this.ckFriday.Text = core.FridayLabel;
+        this.ckFriday.Text = MainWindowText.FridayLabel;
         this.ckFriday.UseVisualStyleBackColor = true;
         //
         // ckSaturday
         //
         this.ckSaturday.AutoSize = true;
-        this.ckSaturday.Font = new Font(core.UIFontName, 9F);
+        this.ckSaturday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckSaturday.Location = new Point(501, 30);
         this.ckSaturday.Name = "ckSaturday";
         this.ckSaturday.Size = new Size(47, 18);
         this.ckSaturday.TabIndex = 5;
-        this.ckSaturday.Text = core.SaturdayLabel;
+        this.ckSaturday.Text = MainWindowText.SaturdayLabel;
         this.ckSaturday.UseVisualStyleBackColor = true;
         //
         // ckSunday
         //
         this.ckSunday.AutoSize = true;
-        this.ckSunday.Font = new Font(core.UIFontName, 9F);
+        this.ckSunday.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckSunday.Location = new Point(563, 30);
         this.ckSunday.Name = "ckSunday";
         this.ckSunday.Size = new Size(50, 18);
         this.ckSunday.TabIndex = 6;
-        this.ckSunday.Text = core.SundayLabel;
+        this.ckSunday.Text = MainWindowText.SundayLabel;
         this.ckSunday.UseVisualStyleBackColor = true;
         //
         // ckbEnableDocumentSync
         //
         this.ckbEnableDocumentSync.AutoSize = true;
-        this.ckbEnableDocumentSync.Font = new Font(core.UIFontName, 9F);
+        this.ckbEnableDocumentSync.Font = new Font(MainWindowText.UIFontName, 9F);
         this.ckbEnableDocumentSync.Location = new Point(100, 151);
         this.ckbEnableDocumentSync.Name = "ckbEnableDocumentSync";
         this.ckbEnableDocumentSync.Size = new Size(191, 18);
         this.ckbEnableDocumentSync.TabIndex = 20;
-        this.ckbEnableDocumentSync.Text = core.EnableDocumentSyncLabel;
+        this.ckbEnableDocumentSync.Text = MainWindowText.EnableDocumentSyncLabel;
         this.ckbEnableDocumentSync.UseVisualStyleBackColor = true;
         this.ckbEnableDocumentSync.CheckedChanged += new EventHandler(this.ckbEnableDocumentSync_CheckedChanged);
         //
         // lblStartAt
         //
         this.lblStartAt.AutoSize = true;
-        this.lblStartAt.Font = new Font(core.UIFontName, 9F);
+        this.lblStartAt.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblStartAt.ForeColor = Color.Black;
         this.lblStartAt.Location = new Point(196, 72);
         this.lblStartAt.Name = "lblStartAt";
         this.lblStartAt.Size = new Size(63, 14);
         this.lblStartAt.TabIndex = 7;
-        this.lblStartAt.Text = core.StartAtCaption;
+        this.lblStartAt.Text = MainWindowText.StartAtCaption;
         //
         // txtStartAt
         //
-        this.txtStartAt.CustomFormat = core.TimeFormat;
-        this.txtStartAt.Font = new Font(core.UIFontName, 9F);
+        this.txtStartAt.CustomFormat = MainWindowText.TimeFormat;
+        this.txtStartAt.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtStartAt.Format = DateTimePickerFormat.Custom;
         this.txtStartAt.Location = new Point(275, 69);
         this.txtStartAt.Name = "txtStartAt";
@@ -2433,19 +2433,19 @@ public sealed class MainWindow : Form
         // lblStopAt
         //
         this.lblStopAt.AutoSize = true;
-        this.lblStopAt.Font = new Font(core.UIFontName, 9F);
+        this.lblStopAt.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblStopAt.ForeColor = Color.Black;
         this.lblStopAt.Location = new Point(381, 72);
         this.lblStopAt.Name = "lblStopAt";
         this.lblStopAt.Size = new Size(21, 14);
         this.lblStopAt.TabIndex = 9;
-        this.lblStopAt.Text = core.StopAtCaption;
+        this.lblStopAt.Text = MainWindowText.StopAtCaption;
         this.lblStopAt.Click += new EventHandler(this.lblStopAt_Click);
         //
         // txtStopAt
         //
-        this.txtStopAt.CustomFormat = core.TimeFormat;
-        this.txtStopAt.Font = new Font(core.UIFontName, 9F);
+        this.txtStopAt.CustomFormat = MainWindowText.TimeFormat;
+        this.txtStopAt.Font = new Font(MainWindowText.UIFontName, 9F);
         this.txtStopAt.Format = DateTimePickerFormat.Custom;
         this.txtStopAt.Location = new Point(412, 69);
         this.txtStopAt.Name = "txtStopAt";
@@ -2457,45 +2457,45 @@ public sealed class MainWindow : Form
         // lblFrequency
         //
         this.lblFrequency.AutoSize = true;
-        this.lblFrequency.Font = new Font(core.UIFontName, 9F);
+        this.lblFrequency.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblFrequency.ForeColor = Color.Black;
         this.lblFrequency.Location = new Point(99, 115);
         this.lblFrequency.Name = "lblFrequency";
         this.lblFrequency.Size = new Size(111, 14);
         this.lblFrequency.TabIndex = 11;
-        this.lblFrequency.Text = core.FrequencyCaption;
+        this.lblFrequency.Text = MainWindowText.FrequencyCaption;
         this.lblFrequency.Click += new EventHandler(this.lblFrequency_Click);
         //
         // cmbDelayHours
         //
         this.cmbDelayHours.DropDownStyle = ComboBoxStyle.DropDownList;
-        this.cmbDelayHours.Font = new Font(core.UIFontName, 9F);
+        this.cmbDelayHours.Font = new Font(MainWindowText.UIFontName, 9F);
         this.cmbDelayHours.Items.AddRange(new object[] {
-            core.DelayOption01,
-            core.DelayOption02,
-            core.DelayOption03,
-            core.DelayOption04,
-            core.DelayOption05,
-            core.DelayOption06,
-            core.DelayOption07,
-            core.DelayOption08,
-            core.DelayOption09,
-            core.DelayOption10,
-            core.DelayOption11,
-            core.DelayOption12,
-            core.DelayOption13,
-            core.DelayOption14,
-            core.DelayOption15,
-            core.DelayOption16,
-            core.DelayOption17,
-            core.DelayOption18,
-            core.DelayOption19,
-            core.DelayOption20,
-            core.DelayOption21,
-            core.DelayOption22,
-            core.DelayOption23,
-            core.DelayOption24,
-            core.DelayOption25});
+            MainWindowText.DelayOption0,
+            MainWindowText.DelayOption1,
+            MainWindowText.DelayOption2,
+            MainWindowText.DelayOption3,
+            MainWindowText.DelayOption4,
+            MainWindowText.DelayOption5,
+            MainWindowText.DelayOption6,
+            MainWindowText.DelayOption7,
+            MainWindowText.DelayOption8,
+            MainWindowText.DelayOption9,
+            MainWindowText.DelayOption10,
+            MainWindowText.DelayOption11,
+            MainWindowText.DelayOption12,
+            MainWindowText.DelayOption13,
+            MainWindowText.DelayOption14,
+            MainWindowText.DelayOption15,
+            MainWindowText.DelayOption16,
+            MainWindowText.DelayOption17,
+            MainWindowText.DelayOption18,
+            MainWindowText.DelayOption19,
+            MainWindowText.DelayOption20,
+            MainWindowText.DelayOption21,
+            MainWindowText.DelayOption22,
+            MainWindowText.DelayOption23,
+            MainWindowText.DelayOption24});
         this.cmbDelayHours.Location = new Point(237, 112);
         this.cmbDelayHours.Name = "cmbDelayHours";
         this.cmbDelayHours.Size = new Size(110, 22);
@@ -2504,26 +2504,26 @@ public sealed class MainWindow : Form
         // lblHours
         //
         this.lblHours.AutoSize = true;
-        this.lblHours.Font = new Font(core.UIFontName, 9F);
+        this.lblHours.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblHours.ForeColor = Color.Black;
         this.lblHours.Location = new Point(353, 115);
         this.lblHours.Name = "lblHours";
         this.lblHours.Size = new Size(44, 14);
         this.lblHours.TabIndex = 13;
-        this.lblHours.Text = core.HoursCaption;
+        this.lblHours.Text = MainWindowText.HoursCaption;
         //
         // cmbDelayMins
         //
         this.cmbDelayMins.DropDownStyle = ComboBoxStyle.DropDownList;
-        this.cmbDelayMins.Font = new Font(core.UIFontName, 9F);
+        this.cmbDelayMins.Font = new Font(MainWindowText.UIFontName, 9F);
         this.cmbDelayMins.Items.AddRange(new object[] {
-            core.DelayOption01,
-            core.DelayOption02,
-            core.DelayOption06,
-            core.DelayOption11,
-            core.DelayOption16,
-            core.DelayOption26,
-            core.DelayOption27});
+            MainWindowText.DelayOption0,
+            MainWindowText.DelayOption1,
+            MainWindowText.DelayOption5,
+            MainWindowText.DelayOption10,
+            MainWindowText.DelayOption15,
+            MainWindowText.DelayOption30,
+            MainWindowText.DelayOption45});
         this.cmbDelayMins.Location = new Point(411, 112);
         this.cmbDelayMins.Name = "cmbDelayMins";
         this.cmbDelayMins.Size = new Size(110, 22);
@@ -2532,13 +2532,13 @@ public sealed class MainWindow : Form
         // lblMinutes
         //
         this.lblMinutes.AutoSize = true;
-        this.lblMinutes.Font = new Font(core.UIFontName, 9F);
+        this.lblMinutes.Font = new Font(MainWindowText.UIFontName, 9F);
         this.lblMinutes.ForeColor = Color.Black;
         this.lblMinutes.Location = new Point(527, 115);
         this.lblMinutes.Name = "lblMinutes";
         this.lblMinutes.Size = new Size(56, 14);
         this.lblMinutes.TabIndex = 15;
-        this.lblMinutes.Text = core.MinutesCaption;
+        this.lblMinutes.Text = MainWindowText.MinutesCaption;
         //
         // syncButton
         //
@@ -2546,26 +2546,26 @@ public sealed class MainWindow : Form
         this.syncButton.Cursor = Cursors.Hand;
         this.syncButton.FlatAppearance.BorderColor = Color.FromArgb(56, 142, 60);
         this.syncButton.FlatStyle = FlatStyle.Flat;
-        this.syncButton.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.syncButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.syncButton.ForeColor = Color.White;
         this.syncButton.ImageAlign = ContentAlignment.MiddleLeft;
         this.syncButton.Location = new Point(12, 495);
         this.syncButton.Name = "syncButton";
         this.syncButton.Size = new Size(171, 38);
         this.syncButton.TabIndex = 3;
-        this.syncButton.Text = core.SyncNow;
+        this.syncButton.Text = MainWindowText.SyncNow;
         this.syncButton.UseVisualStyleBackColor = false;
         this.syncButton.Click += new EventHandler(this.syncButton_Click);
         //
         // ckForceSync
         //
         this.ckForceSync.AutoSize = true;
-        this.ckForceSync.Font = new Font(core.UIFontName, 8.25F);
+        this.ckForceSync.Font = new Font(MainWindowText.UIFontName, 8.25F);
         this.ckForceSync.Location = new Point(12, 546);
         this.ckForceSync.Name = "ckForceSync";
         this.ckForceSync.Size = new Size(118, 17);
         this.ckForceSync.TabIndex = 4;
-        this.ckForceSync.Text = core.ForceSyncLabel;
+        this.ckForceSync.Text = MainWindowText.ForceSyncLabel;
         this.ckForceSync.UseVisualStyleBackColor = true;
         //
         // uploadButton
@@ -2574,14 +2574,14 @@ public sealed class MainWindow : Form
         this.uploadButton.Cursor = Cursors.Hand;
         this.uploadButton.FlatAppearance.BorderColor = Color.FromArgb(25, 118, 210);
         this.uploadButton.FlatStyle = FlatStyle.Flat;
-        this.uploadButton.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.uploadButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.uploadButton.ForeColor = Color.White;
         this.uploadButton.ImageAlign = ContentAlignment.MiddleLeft;
         this.uploadButton.Location = new Point(484, 495);
         this.uploadButton.Name = "uploadButton";
         this.uploadButton.Size = new Size(108, 38);
         this.uploadButton.TabIndex = 5;
-        this.uploadButton.Text = core.RegisterButtonText;
+        this.uploadButton.Text = MainWindowText.RegisterButtonText;
         this.uploadButton.UseVisualStyleBackColor = false;
         this.uploadButton.Click += new EventHandler(this.uploadButton_Click);
         //
@@ -2591,14 +2591,14 @@ public sealed class MainWindow : Form
         this.CloseButton.Cursor = Cursors.Hand;
         this.CloseButton.FlatAppearance.BorderColor = Color.FromArgb(117, 117, 117);
         this.CloseButton.FlatStyle = FlatStyle.Flat;
-        this.CloseButton.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.CloseButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.CloseButton.ForeColor = Color.White;
         this.CloseButton.ImageAlign = ContentAlignment.MiddleLeft;
         this.CloseButton.Location = new Point(605, 495);
         this.CloseButton.Name = "CloseButton";
         this.CloseButton.Size = new Size(108, 38);
         this.CloseButton.TabIndex = 6;
-        this.CloseButton.Text = core.CloseButtonText;
+        this.CloseButton.Text = MainWindowText.CloseButtonText;
         this.CloseButton.UseVisualStyleBackColor = false;
         this.CloseButton.Click += new EventHandler(this.CloseButton_Click);
         //
@@ -2608,14 +2608,14 @@ public sealed class MainWindow : Form
         this.sendButton.Cursor = Cursors.Hand;
         this.sendButton.FlatAppearance.BorderColor = Color.FromArgb(0, 100, 180);
         this.sendButton.FlatStyle = FlatStyle.Flat;
-        this.sendButton.Font = new Font(core.UIFontName, 9F, FontStyle.Bold);
+        this.sendButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
         this.sendButton.ForeColor = Color.White;
         this.sendButton.ImageAlign = ContentAlignment.MiddleLeft;
         this.sendButton.Location = new Point(189, 495);
         this.sendButton.Name = "sendButton";
         this.sendButton.Size = new Size(171, 38);
         this.sendButton.TabIndex = 11;
-        this.sendButton.Text = core.CheckUpdatesLabel;
+        this.sendButton.Text = MainWindowText.CheckUpdatesLabel;
         this.sendButton.UseVisualStyleBackColor = false;
         this.sendButton.Click += new EventHandler(this.sendButton_Click);
         this.btnXraySettings.Location = new Point(366, 495);
@@ -2626,7 +2626,7 @@ public sealed class MainWindow : Form
         //
         // notifyIcon1
         //
-        this.notifyIcon1.Text = core.TrayToolTipText;
+        this.notifyIcon1.Text = MainWindowText.TrayToolTipText;
         this.notifyIcon1.Visible = true;
         //
         // hiddenButton1
@@ -2665,7 +2665,7 @@ public sealed class MainWindow : Form
         // lblUpdateStatus
         //
         this.lblUpdateStatus.AutoSize = true;
-        this.lblUpdateStatus.Font = new Font(core.UIFontName, 8.25F);
+        this.lblUpdateStatus.Font = new Font(MainWindowText.UIFontName, 8.25F);
         this.lblUpdateStatus.ForeColor = Color.FromArgb(64, 64, 64);
         this.lblUpdateStatus.Location = new Point(189, 566);
         this.lblUpdateStatus.Name = "lblUpdateStatus";
@@ -2694,13 +2694,13 @@ public sealed class MainWindow : Form
         this.Controls.Add(this.progressBarUpdate);
         this.Controls.Add(this.lblUpdateStatus);
         this.DoubleBuffered = true;
-        this.Font = new Font(core.UIFontName, 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+        this.Font = new Font(MainWindowText.UIFontName, 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
         this.FormBorderStyle = FormBorderStyle.FixedSingle;
-        this.Icon = ((Icon)(resources.GetObject(core.FormIconResourceKey)));
+        this.Icon = ((Icon)(resources.GetObject(MainWindowText.FormIconResourceKey)));
         this.MaximizeBox = false;
         this.Name = "MainWindow";
         this.StartPosition = FormStartPosition.CenterScreen;
-        this.Text = core.FormTitle;
+        this.Text = MainWindowText.FormTitle;
         this.Load += new EventHandler(this.MainWindow_Load);
         this.grpServiceStatus.ResumeLayout(false);
         this.grpServiceStatus.PerformLayout();

@@ -5,7 +5,7 @@
  * is looked for in the registration server's reply, and the two sync results are compared with the
  * worker's result.
  */
-internal static class core
+internal static class MainWindowText
 {
     public const string FormTitle = "Connector";
     public const string FormIconResourceKey = "$this.Icon";
@@ -19,7 +19,7 @@ internal static class core
     public const string EnvironmentCaption = "Environment:";
     public const string AppEnvironment = "Production";
     public const string StatusCaption = "Status:";
-    public const string StatusLabel = "\u25CF";
+    public const string StatusDot = "\u25CF";
     public const string StatusUnknownText = "Unknown";
     public const string RunningStatusText = "Running";
     public const string StoppedStatusText = "Stopped";
@@ -71,42 +71,42 @@ internal static class core
     public const string FrequencyCaption = "Every:";
     public const string HoursCaption = "hours";
     public const string MinutesCaption = "minutes";
-    public const string DelayOption01 = "0";
-    public const string DelayOption02 = "1";
-    public const string DelayOption03 = "2";
-    public const string DelayOption04 = "3";
-    public const string DelayOption05 = "4";
-    public const string DelayOption06 = "5";
-    public const string DelayOption07 = "6";
-    public const string DelayOption08 = "7";
-    public const string DelayOption09 = "8";
-    public const string DelayOption10 = "9";
-    public const string DelayOption11 = "10";
-    public const string DelayOption12 = "11";
-    public const string DelayOption13 = "12";
-    public const string DelayOption14 = "13";
-    public const string DelayOption15 = "14";
-    public const string DelayOption16 = "15";
-    public const string DelayOption17 = "16";
-    public const string DelayOption18 = "17";
-    public const string DelayOption19 = "18";
-    public const string DelayOption20 = "19";
-    public const string DelayOption21 = "20";
-    public const string DelayOption22 = "21";
-    public const string DelayOption23 = "22";
-    public const string DelayOption24 = "23";
-    public const string DelayOption25 = "24";
-    public const string DelayOption26 = "30";
-    public const string DelayOption27 = "45";
+    public const string DelayOption0 = "0";
+    public const string DelayOption1 = "1";
+    public const string DelayOption2 = "2";
+    public const string DelayOption3 = "3";
+    public const string DelayOption4 = "4";
+    public const string DelayOption5 = "5";
+    public const string DelayOption6 = "6";
+    public const string DelayOption7 = "7";
+    public const string DelayOption8 = "8";
+    public const string DelayOption9 = "9";
+    public const string DelayOption10 = "10";
+    public const string DelayOption11 = "11";
+    public const string DelayOption12 = "12";
+    public const string DelayOption13 = "13";
+    public const string DelayOption14 = "14";
+    public const string DelayOption15 = "15";
+    public const string DelayOption16 = "16";
+    public const string DelayOption17 = "17";
+    public const string DelayOption18 = "18";
+    public const string DelayOption19 = "19";
+    public const string DelayOption20 = "20";
+    public const string DelayOption21 = "21";
+    public const string DelayOption22 = "22";
+    public const string DelayOption23 = "23";
+    public const string DelayOption24 = "24";
+    public const string DelayOption30 = "30";
+    public const string DelayOption45 = "45";
 
     public const string SyncNow = "Sync Now";
     public const string ForceSyncLabel = "Force full sync";
     public const string RegisterButtonText = "Register";
     public const string CloseButtonText = "Close";
-    public const string CancelLoadingLabel = "Cancel";
+    public const string CancelSyncLabel = "Cancel";
     public const string CancellingLabel = "Cancelling...";
-    public const string LoadingLabel = "Syncing";
-    public const string LoadingDot = " (click to cancel)";
+    public const string SyncingLabel = "Syncing";
+    public const string CancelHint = " (click to cancel)";
     public const string Sync_Success = "Success";
     public const string Sync_Cancelled = "Cancelled";
     public const string SyncCompleted = "Sync completed successfully.";
@@ -122,13 +122,13 @@ internal static class core
     public const string ErrorOverrideConnection = " is already registered on another machine. Do you want to move it to this machine?";
     public const string ErrorValidatingSaveConnection = "Error while validating and saving the connection: ";
     public const string ConnectionRegistered = "The connection was registered successfully.";
-    public const string ErrorConnectionParse = "Could not connect to ";
+    public const string ErrorCouldNotConnect = "Could not connect to ";
     public const string ErrorConnectionFailed = ". Connection failed: ";
 
-    public const string AppRunned = "Service started successfully.";
-    public const string AppStarted = "Service is starting; it did not reach the running state within 30 seconds.";
+    public const string ServiceStarted = "Service started successfully.";
+    public const string ServiceStartTimeout = "Service is starting; it did not reach the running state within 30 seconds.";
     public const string FailedToStart = "Failed to start the service: ";
-    public const string RetryStart = " Please try again.";
+    public const string PleaseTryAgain = " Please try again.";
     public const string UnexpectedError = "Unexpected error: ";
     public const string StopConfirm = "Are you sure you want to stop the service?";
     public const string ServiceStopped = "Service stopped successfully.";
@@ -138,7 +138,7 @@ internal static class core
     public const string RestartConfirm = "Are you sure you want to restart the service?";
     public const string ServiceRestartedInfo = "Service restarted successfully.";
     public const string ServiceRestartedCheckInfo = "Service restart is taking longer than expected. Please check its status.";
-    public const string ServiceRestartshowdowmditialiseError = "Failed to restart the service: ";
+    public const string ServiceRestartFailed = "Failed to restart the service: ";
     public const string ServiceRestartError = "Error restarting the service: ";
 
     public const string CheckUpdatesLabel = "Check Updates";
