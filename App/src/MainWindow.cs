@@ -137,8 +137,8 @@ public sealed class MainWindow : Form
     {
         // Set glyph icons on the buttons
         GlyphIconFactory.ApplyGlyphIcon(syncButton, '\uE117');
-        GlyphIconFactory.ApplyGlyphIcon(sendButton, '\uE777');
-        GlyphIconFactory.ApplyGlyphIcon(uploadButton, '\uE74E');
+        GlyphIconFactory.ApplyGlyphIcon(checkUpdatesButton, '\uE777');
+        GlyphIconFactory.ApplyGlyphIcon(registerButton, '\uE74E');
         GlyphIconFactory.ApplyGlyphIcon(CloseButton, '\uE8BB');
 
         // Glyph image for the browse picture box
@@ -188,8 +188,8 @@ public sealed class MainWindow : Form
         // The sync button's color changes during a sync and is set to LightSteelBlue on
         // completion, so this branding color lasts only until the first manual sync ends.
         syncButton.BackColor = buttonColor;
-        sendButton.BackColor = buttonColor;
-        uploadButton.BackColor = buttonColor;
+        checkUpdatesButton.BackColor = buttonColor;
+        registerButton.BackColor = buttonColor;
     }
 
     #region Service Monitoring Methods
@@ -427,7 +427,7 @@ public sealed class MainWindow : Form
             // Set CRM name - check if it matches any item in dropdown list
             txtCRMDataPath.Text = cRMDataPath;
             // If the text matches an item, it becomes the selection and fires
-            // comboBox1_SelectedIndexChanged, which rebuilds the version list and the path fields.
+            // cmbCRMName_SelectedIndexChanged, which rebuilds the version list and the path fields.
             // txtCRMDataPath is filled just before this so that handler's fallback DataPath is the
             // saved path.
             cmbCRMName.Text = SettingsData.savedConfigurationModel.CRMName;
@@ -561,7 +561,7 @@ public sealed class MainWindow : Form
     /// </summary>
     /// <param name="sender">The sender object.</param>
     /// <param name="e">The event arguments.</param>
-    private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+    private void cmbCRMName_SelectedIndexChanged(object sender, EventArgs e)
     {
         // The new CRM name goes into the model before IntegrationManager is rebuilt, so the
         // data-path configuration is looked up for the CRM just chosen.
@@ -1297,7 +1297,7 @@ public sealed class MainWindow : Form
     /// <summary>
     /// Handles the register button click: validates the connection and registers the connector.
     /// </summary>
-    private void uploadButton_Click(object sender, EventArgs e)
+    private void registerButton_Click(object sender, EventArgs e)
     {
         // Same registration flow as RegisterConnectionBtn_Click, except that nothing is saved
         // before the connection test, so a failed test leaves the stored configuration unchanged.
@@ -1605,11 +1605,11 @@ public sealed class MainWindow : Form
     }
 
     /// <summary>
-    /// Handles send button click event: checks for and installs application updates.
+    /// Handles the check-updates button click: checks for and installs application updates.
     /// </summary>
     /// <param name="sender">The sender object.</param>
     /// <param name="e">The event arguments.</param>
-    private void sendButton_Click(object sender, EventArgs e)
+    private void checkUpdatesButton_Click(object sender, EventArgs e)
     {
         // Asks first; any answer other than Yes returns before any control changes.
         if (MessageBox.Show(MainWindowText.CheckUpdatesConfirm, SettingsData.AppBrandName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
@@ -1619,8 +1619,8 @@ public sealed class MainWindow : Form
         {
             // The button stays disabled until ResetUpdateControls, so a second check cannot start
             // while one is running.
-            sendButton.Enabled = false;
-            sendButton.Text = MainWindowText.CheckingUpdatesLabel;
+            checkUpdatesButton.Enabled = false;
+            checkUpdatesButton.Text = MainWindowText.CheckingUpdatesLabel;
             this.Cursor = Cursors.WaitCursor;
 
             progressBarUpdate.Visible = true;
@@ -1741,8 +1741,8 @@ public sealed class MainWindow : Form
     {
         // Returns the update area to its idle state; every path through the update flow ends by
         // calling this.
-        sendButton.Enabled = true;
-        sendButton.Text = MainWindowText.CheckUpdatesLabel;
+        checkUpdatesButton.Enabled = true;
+        checkUpdatesButton.Text = MainWindowText.CheckUpdatesLabel;
         this.Cursor = Cursors.Default;
         progressBarUpdate.Visible = false;
         progressBarUpdate.Value = 0;
@@ -1870,7 +1870,7 @@ public sealed class MainWindow : Form
     private Label lblMinutes;
     private Button syncButton;
     private CheckBox ckForceSync;
-    private Button uploadButton;
+    private Button registerButton;
     private Button CloseButton;
     private OpenFileDialog openFileDialog1;
     private FolderBrowserDialog folderBrowserDialog1;
@@ -1878,7 +1878,7 @@ public sealed class MainWindow : Form
     private Button hiddenButton1;
     private Button hiddenButton2;
     private Button hiddenButton3;
-    private Button sendButton;
+    private Button checkUpdatesButton;
     private Button btnXraySettings;
     private ProgressBar progressBarUpdate;
     private Label lblUpdateStatus;
@@ -1948,9 +1948,9 @@ public sealed class MainWindow : Form
         this.lblMinutes = new Label();
         this.syncButton = new Button();
         this.ckForceSync = new CheckBox();
-        this.uploadButton = new Button();
+        this.registerButton = new Button();
         this.CloseButton = new Button();
-        this.sendButton = new Button();
+        this.checkUpdatesButton = new Button();
         this.btnXraySettings = new Button();
         this.openFileDialog1 = new OpenFileDialog();
         this.folderBrowserDialog1 = new FolderBrowserDialog();
@@ -2149,7 +2149,7 @@ public sealed class MainWindow : Form
         this.cmbCRMName.Name = "cmbCRMName";
         this.cmbCRMName.Size = new Size(465, 22);
         this.cmbCRMName.TabIndex = 1;
-        this.cmbCRMName.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
+        this.cmbCRMName.SelectedIndexChanged += new EventHandler(this.cmbCRMName_SelectedIndexChanged);
         //
         // lblCRMVersion
         //
@@ -2568,22 +2568,22 @@ public sealed class MainWindow : Form
         this.ckForceSync.Text = MainWindowText.ForceSyncLabel;
         this.ckForceSync.UseVisualStyleBackColor = true;
         //
-        // uploadButton
+        // registerButton
         //
-        this.uploadButton.BackColor = SystemColors.Highlight;
-        this.uploadButton.Cursor = Cursors.Hand;
-        this.uploadButton.FlatAppearance.BorderColor = Color.FromArgb(25, 118, 210);
-        this.uploadButton.FlatStyle = FlatStyle.Flat;
-        this.uploadButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
-        this.uploadButton.ForeColor = Color.White;
-        this.uploadButton.ImageAlign = ContentAlignment.MiddleLeft;
-        this.uploadButton.Location = new Point(484, 495);
-        this.uploadButton.Name = "uploadButton";
-        this.uploadButton.Size = new Size(108, 38);
-        this.uploadButton.TabIndex = 5;
-        this.uploadButton.Text = MainWindowText.RegisterButtonText;
-        this.uploadButton.UseVisualStyleBackColor = false;
-        this.uploadButton.Click += new EventHandler(this.uploadButton_Click);
+        this.registerButton.BackColor = SystemColors.Highlight;
+        this.registerButton.Cursor = Cursors.Hand;
+        this.registerButton.FlatAppearance.BorderColor = Color.FromArgb(25, 118, 210);
+        this.registerButton.FlatStyle = FlatStyle.Flat;
+        this.registerButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
+        this.registerButton.ForeColor = Color.White;
+        this.registerButton.ImageAlign = ContentAlignment.MiddleLeft;
+        this.registerButton.Location = new Point(484, 495);
+        this.registerButton.Name = "registerButton";
+        this.registerButton.Size = new Size(108, 38);
+        this.registerButton.TabIndex = 5;
+        this.registerButton.Text = MainWindowText.RegisterButtonText;
+        this.registerButton.UseVisualStyleBackColor = false;
+        this.registerButton.Click += new EventHandler(this.registerButton_Click);
         //
         // CloseButton
         //
@@ -2602,22 +2602,22 @@ public sealed class MainWindow : Form
         this.CloseButton.UseVisualStyleBackColor = false;
         this.CloseButton.Click += new EventHandler(this.CloseButton_Click);
         //
-        // sendButton
+        // checkUpdatesButton
         //
-        this.sendButton.BackColor = SystemColors.Highlight;
-        this.sendButton.Cursor = Cursors.Hand;
-        this.sendButton.FlatAppearance.BorderColor = Color.FromArgb(0, 100, 180);
-        this.sendButton.FlatStyle = FlatStyle.Flat;
-        this.sendButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
-        this.sendButton.ForeColor = Color.White;
-        this.sendButton.ImageAlign = ContentAlignment.MiddleLeft;
-        this.sendButton.Location = new Point(189, 495);
-        this.sendButton.Name = "sendButton";
-        this.sendButton.Size = new Size(171, 38);
-        this.sendButton.TabIndex = 11;
-        this.sendButton.Text = MainWindowText.CheckUpdatesLabel;
-        this.sendButton.UseVisualStyleBackColor = false;
-        this.sendButton.Click += new EventHandler(this.sendButton_Click);
+        this.checkUpdatesButton.BackColor = SystemColors.Highlight;
+        this.checkUpdatesButton.Cursor = Cursors.Hand;
+        this.checkUpdatesButton.FlatAppearance.BorderColor = Color.FromArgb(0, 100, 180);
+        this.checkUpdatesButton.FlatStyle = FlatStyle.Flat;
+        this.checkUpdatesButton.Font = new Font(MainWindowText.UIFontName, 9F, FontStyle.Bold);
+        this.checkUpdatesButton.ForeColor = Color.White;
+        this.checkUpdatesButton.ImageAlign = ContentAlignment.MiddleLeft;
+        this.checkUpdatesButton.Location = new Point(189, 495);
+        this.checkUpdatesButton.Name = "checkUpdatesButton";
+        this.checkUpdatesButton.Size = new Size(171, 38);
+        this.checkUpdatesButton.TabIndex = 11;
+        this.checkUpdatesButton.Text = MainWindowText.CheckUpdatesLabel;
+        this.checkUpdatesButton.UseVisualStyleBackColor = false;
+        this.checkUpdatesButton.Click += new EventHandler(this.checkUpdatesButton_Click);
         this.btnXraySettings.Location = new Point(366, 495);
         this.btnXraySettings.Name = "btnXraySettings";
         this.btnXraySettings.Size = new Size(112, 38);
@@ -2679,10 +2679,10 @@ public sealed class MainWindow : Form
         this.AutoScaleMode = AutoScaleMode.Font;
         this.BackColor = Color.White;
         this.ClientSize = new Size(725, 579);
-        this.Controls.Add(this.sendButton);
+        this.Controls.Add(this.checkUpdatesButton);
         this.Controls.Add(this.btnXraySettings);
         this.Controls.Add(this.CloseButton);
-        this.Controls.Add(this.uploadButton);
+        this.Controls.Add(this.registerButton);
         this.Controls.Add(this.ckForceSync);
         this.Controls.Add(this.syncButton);
         this.Controls.Add(this.grpSchedule);

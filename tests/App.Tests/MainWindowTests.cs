@@ -175,13 +175,13 @@ public class MainWindowTests
         answer = DialogResult.Yes;
         Ui(w =>
         {
-            Box(() => F<Button>(w, "uploadButton").PerformClick());
+            Box(() => F<Button>(w, "registerButton").PerformClick());
             w.txtCRMDataPath.Text = Pms;
             SettingsData.crmBirdgeHeaderList[0] = new KeyValuePair<string, string>("app_key", "wrong");
-            Box(() => F<Button>(w, "uploadButton").PerformClick());
+            Box(() => F<Button>(w, "registerButton").PerformClick());
             SettingsData.crmBirdgeHeaderList[0] = new KeyValuePair<string, string>("app_key", "key-mw");
-            Box(() => F<Button>(w, "uploadButton").PerformClick());
-            Box(() => F<Button>(w, "uploadButton").PerformClick());
+            Box(() => F<Button>(w, "registerButton").PerformClick());
+            Box(() => F<Button>(w, "registerButton").PerformClick());
         });
         Assert.Equal("Could not connect to OpenDental. Connection failed: PMS data path '" + Path.Combine(Pms, "missing") + "' does not exist.", boxes[0]);
         Assert.Equal("Error while validating and saving the connection: Invalid API key.", boxes[1]);
@@ -221,7 +221,7 @@ public class MainWindowTests
         File.WriteAllText(update, "new tool");
         answer = DialogResult.Yes;
         string got = null;
-        try { Ui(w => { Box(() => F<Button>(w, "sendButton").PerformClick()); Until(() => boxes.Count > 1); got = File.ReadAllText(Path.Combine(Bin, "Updates", "Tool.txt")); }); }
+        try { Ui(w => { Box(() => F<Button>(w, "checkUpdatesButton").PerformClick()); Until(() => boxes.Count > 1); got = File.ReadAllText(Path.Combine(Bin, "Updates", "Tool.txt")); }); }
         finally { File.Delete(update); }
         Assert.Equal("Updates were installed successfully.", boxes[1]);
         Assert.Equal("new tool", got);
