@@ -22,13 +22,13 @@ internal static class SingleInstanceStarter
     private static Mutex mutex;
 
     [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
-    private static extern bool SetForegroundWindowOnce(IntPtr hWnd);
+    private static extern bool SetForegroundWindow(IntPtr hWnd);
 
     [DllImport("user32.dll", EntryPoint = "ShowWindow")]
-    private static extern bool ShowWindowOnce(IntPtr hWnd, int nCmdShow);
+    private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
     [DllImport("user32.dll", EntryPoint = "IsIconic")]
-    private static extern bool IsIconicOnce(IntPtr hWnd);
+    private static extern bool IsIconic(IntPtr hWnd);
 
     /// <summary>
     /// Call before Application.Run so the shared settings carry the app's name and support contacts.
@@ -180,9 +180,9 @@ internal static class SingleInstanceStarter
                     IntPtr windowHandle = process.MainWindowHandle;
                     // A minimized window is restored first, because bringing it to the foreground
                     // alone would leave it minimized.
-                    if (IsIconicOnce(windowHandle))
-                        ShowWindowOnce(windowHandle, 9); // SW_RESTORE = 9
-                    SetForegroundWindowOnce(windowHandle);
+                    if (IsIconic(windowHandle))
+                        ShowWindow(windowHandle, 9); // SW_RESTORE = 9
+                    SetForegroundWindow(windowHandle);
                     break;
                 }
             }
