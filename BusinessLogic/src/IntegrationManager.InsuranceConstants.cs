@@ -2,7 +2,7 @@ namespace BusinessLogic
 {
     public partial class IntegrationManager
     {
-        // Fee schedule and insurance company sync (IntegrationManager.6.cs)
+        // Fee schedule and insurance company sync (IntegrationManager.FeeSchedulesAndInsuranceCompanies.cs)
         private const string MODULE_NAME = "FeeScheduleAndInsurance";
         private const string TABLE_NAME = "CRMInsurancecompany";
         private const string DELETE = "Delete";
@@ -27,7 +27,7 @@ namespace BusinessLogic
         private const string EXCEPTION_BATCH = "Batch {0}/{1} exception: {2}";
         private const string BATCH_PROCESSING_COLLECTION_SUMMARY = "Insurance collection batch processing summary:";
 
-        // Insurance claim sync (IntegrationManager.7.cs)
+        // Insurance claim sync (IntegrationManager.InsuranceClaims.cs)
         private const string CRMLOGIDENTITY = "InsuranceClaims";
     }
 }
