@@ -39,7 +39,7 @@ namespace BusinessLogic
         /// <param name="batchNumber">Current batch number for file naming</param>
         /// <param name="totalBatches">Total number of batches for context</param>
         /// <returns>True if the server upload succeeds</returns>
-        private bool ExportAndUploadPatients(List<CRMFeeSchedule> records, string FILE_ACTION_NAME, string businessID, string locationID, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMFeeSchedule> records, string FILE_ACTION_NAME, string businessID, string locationID, int batchNumber, int totalBatches)
         {
             string jsonFilePath = null;
             string zipFilePath = null;
@@ -180,7 +180,7 @@ namespace BusinessLogic
         /// Sends the fee schedule data to the server in batches of 50 records
         /// </summary>
         /// <param name="feeScheduleList">List of fee schedules to send</param>
-        private void SendFeeScheduleBatches(List<CRMFeeSchedule> feeScheduleList, string FILE_ACTION_NAME, string businessID)
+        private void DirectUpload(List<CRMFeeSchedule> feeScheduleList, string FILE_ACTION_NAME, string businessID)
         {
             string errorMessage = string.Empty;
             try
@@ -275,13 +275,13 @@ namespace BusinessLogic
                             string.Format(FOUND_INSURANCE_CHANGE, totalCount, insertList.Count, updateList.Count, deleteList.Count), true);
 
                         // 1. First delete the inactive records
-                        DispatchClaims(deleteList, DELETE, businessID);
+                        UploadChanges(deleteList, DELETE, businessID);
 
                         // 2. Then process updates
-                        DispatchClaims(updateList, UPDATE, businessID);
+                        UploadChanges(updateList, UPDATE, businessID);
 
                         // 3. Finally process inserts
-                        DispatchClaims(insertList, INSERT, businessID);
+                        UploadChanges(insertList, INSERT, businessID);
                         FileLogger.AppendLog(businessID, userID, MODULE_NAME, GET_INSURANCE_FROM_DATABASE, EventType.Information, string.Format(NEW_INSURANCE_SEND_DATABASE, totalCount), true);
                     }
                     else
@@ -313,7 +313,7 @@ namespace BusinessLogic
         /// <param name="insurenseList"></param>
         /// <param name="FILE_ACTION_NAME"></param>
         /// <param name="businessID"></param>
-        private void DispatchClaims(List<CRMInsuranceCompany> insurenseList, string FILE_ACTION_NAME, string businessID)
+        private void UploadChanges(List<CRMInsuranceCompany> insurenseList, string FILE_ACTION_NAME, string businessID)
         {
             if (insurenseList == null || insurenseList.Count == 0)
                 return;
@@ -327,13 +327,13 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, MODULE_NAME, FILE_ACTION_NAME, EventType.Information,
                         string.Format(LARGE_INSURANCE_START, FILE_ACTION_NAME, insurenseList.Count), true);
-                    ChunkTransactions(insurenseList, FILE_ACTION_NAME, businessID);
+                    BulkUpload(insurenseList, FILE_ACTION_NAME, businessID);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, MODULE_NAME, FILE_ACTION_NAME, EventType.Information,
                         $"Starting auto batch insurance collection upload for {FILE_ACTION_NAME} with {insurenseList.Count} records", true);
-                    SendFeeScheduleBatches(insurenseList, FILE_ACTION_NAME, businessID);
+                    DirectUpload(insurenseList, FILE_ACTION_NAME, businessID);
                 }
             }
             catch (Exception ex)
@@ -349,7 +349,7 @@ namespace BusinessLogic
         /// <param name="insuranceList">List of insurance records to process</param>
         /// <param name="FILE_ACTION_NAME">Action name for logging</param>
         /// <param name="businessID">Business ID for identification</param>
-        private void ChunkTransactions(List<CRMInsuranceCompany> insuranceList, string FILE_ACTION_NAME, string businessID)
+        private void BulkUpload(List<CRMInsuranceCompany> insuranceList, string FILE_ACTION_NAME, string businessID)
         {
             try
             {
@@ -377,7 +377,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            if (ExportAndUploadPatients(currentBatch, FILE_ACTION_NAME, businessID, locationID, currentBatchNumber, totalBatches))
+                            if (UploadBatchFile(currentBatch, FILE_ACTION_NAME, businessID, locationID, currentBatchNumber, totalBatches))
                             {
                                 successfulBatches++;
                             }
@@ -423,7 +423,7 @@ namespace BusinessLogic
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, MODULE_NAME, FILE_ACTION_NAME, EventType.Information,
                         $"Processing {insuranceList.Count} records as single batch", true);
 
-                    ExportAndUploadPatients(insuranceList, FILE_ACTION_NAME, businessID, locationID, 1, 1);
+                    UploadBatchFile(insuranceList, FILE_ACTION_NAME, businessID, locationID, 1, 1);
                 }
             }
             catch (Exception ex)
@@ -443,7 +443,7 @@ namespace BusinessLogic
         /// <param name="batchNumber">Current batch number</param>
         /// <param name="totalBatches">Total number of batches</param>
         /// <returns>True if the server upload succeeds</returns>
-        private bool ExportAndUploadPatients(List<CRMInsuranceCompany> records, string FILE_ACTION_NAME, string businessID, string locationID, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMInsuranceCompany> records, string FILE_ACTION_NAME, string businessID, string locationID, int batchNumber, int totalBatches)
         {
             string jsonFilePath = null;
             string zipFilePath = null;

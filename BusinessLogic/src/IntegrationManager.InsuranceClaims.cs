@@ -17,7 +17,7 @@ namespace BusinessLogic
 {
     public partial class IntegrationManager
     {
-        private void SendFeeScheduleBatches(List<CRMInsuranceCompany> mTargetData, string action, string businessId)
+        private void DirectUpload(List<CRMInsuranceCompany> mTargetData, string action, string businessId)
         {
             string error = null;
             try
@@ -113,9 +113,9 @@ namespace BusinessLogic
                             $"Sync analysis completed: {totalOperations} claims to sync [{newClaimsQueue.Count} new, {existingClaimsMissingSRL.Count} existing missing SRL and orphaned {orphanedServerClaims.Count}]"
                             , true, true, FileLogger.LogCategory.cruial);
 
-                        DispatchClaims(orphanedServerClaims, DELETE, businessId);
-                        DispatchClaims(existingClaimsMissingSRL, UPDATE, businessId);
-                        DispatchClaims(newClaimsQueue, INSERT, businessId);
+                        UploadChanges(orphanedServerClaims, DELETE, businessId);
+                        UploadChanges(existingClaimsMissingSRL, UPDATE, businessId);
+                        UploadChanges(newClaimsQueue, INSERT, businessId);
 
                         FileLogger.AppendLog(businessId, userId, CRMLOGIDENTITY, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, $"Insurance claims sync completed - processed {totalOperations} claims across 3 phases", true, true, FileLogger.LogCategory.cruial);
                     }
@@ -147,7 +147,7 @@ namespace BusinessLogic
         /// <param name="claims">List of claims to process</param>
         /// <param name="category">Sync action, also used for logging</param>
         /// <param name="businessId">Business ID</param>
-        private void DispatchClaims(List<CRMInsuranceClaim> claims, string category, string businessId)
+        private void UploadChanges(List<CRMInsuranceClaim> claims, string category, string businessId)
         {
             if (claims == null || claims.Count == 0)
                 return;
@@ -161,13 +161,13 @@ namespace BusinessLogic
                 {
                     // Large dataset - use batching
                     FileLogger.AppendLog(businessId, SettingsData.crmBirdgeUser.UserID, CRMLOGIDENTITY, category, FileLogger.EventType.Information, $"Large {category} dataset detected: {claims.Count} records. Using batching.", true, true, LogCategory.cruial);
-                    ChunkTransactions(claims, category, businessId);
+                    BulkUpload(claims, category, businessId);
                 }
                 else
                 {
                     // Small dataset - use regular chunked processing
                     FileLogger.AppendLog(businessId, SettingsData.crmBirdgeUser.UserID, CRMLOGIDENTITY, category, FileLogger.EventType.Information, $"Processing {category} with {claims.Count} records using chunked approach", true, true, LogCategory.cruial);
-                    SendFeeScheduleBatches(claims, category, businessId);
+                    DirectUpload(claims, category, businessId);
                 }
             }
             catch (Exception ex)
@@ -183,7 +183,7 @@ namespace BusinessLogic
         /// <param name="allClaims">All insurance claims to process</param>
         /// <param name="category">Sync action, also used for logging</param>
         /// <param name="businessId">Business ID</param>
-        private void ChunkTransactions(List<CRMInsuranceClaim> allClaims, string category, string businessId)
+        private void BulkUpload(List<CRMInsuranceClaim> allClaims, string category, string businessId)
         {
             try
             {
@@ -214,7 +214,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            bool batchSuccess = ExportAndUploadPatients(batchData, category, businessId, locationId, currentBatch, totalBatches);
+                            bool batchSuccess = UploadBatchFile(batchData, category, businessId, locationId, currentBatch, totalBatches);
                             if (batchSuccess)
                             {
                                 successfulBatches++;
@@ -256,7 +256,7 @@ namespace BusinessLogic
                     // Small dataset - no batching needed
                     FileLogger.AppendLog(businessId, SettingsData.crmBirdgeUser.UserID, CRMLOGIDENTITY, category,
                         FileLogger.EventType.Information, $"Dataset has {allClaims.Count} records (<= batch size). Processing as single batch.", true, true, FileLogger.LogCategory.cruial);
-                    ExportAndUploadPatients(allClaims, category, businessId, locationId, 1, 1);
+                    UploadBatchFile(allClaims, category, businessId, locationId, 1, 1);
                 }
             }
             catch (Exception ex)
@@ -276,7 +276,7 @@ namespace BusinessLogic
         /// <param name="batchNumber">Current batch number</param>
         /// <param name="totalBatches">Total number of batches</param>
         /// <returns>True if batch was processed successfully</returns>
-        private bool ExportAndUploadPatients(List<CRMInsuranceClaim> batchData, string category, string businessId, string locationId, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMInsuranceClaim> batchData, string category, string businessId, string locationId, int batchNumber, int totalBatches)
         {
             string batchFilePath = null;
 
@@ -425,7 +425,7 @@ namespace BusinessLogic
             }
         }
 
-        private void SendFeeScheduleBatches(List<CRMInsuranceClaim> claims, string action, string businessId)
+        private void DirectUpload(List<CRMInsuranceClaim> claims, string action, string businessId)
         {
             string error = null;
             try

@@ -381,7 +381,7 @@ namespace BusinessLogic
                     $"BulkPatientDocSyncingProcess Patient {patientId}: {uploadedThisRun.Count} document(s) uploaded to S3, sending batch marker to SQS",
                     true, true, AppLogger.FileLogger.LogCategory.ERROR);
 
-                DispatchClaims(uploadedThisRun, business, location);
+                UploadPatientDocumentBatch(uploadedThisRun, business, location);
             }
 
             DeleteEmptyDirectory(mediaFolder, patientId);
@@ -404,7 +404,7 @@ namespace BusinessLogic
         /// Packages a batch of uploaded document markers into JSON + encrypted ZIP, uploads it to S3
         /// and sends its S3 location to the SQS queue; once sent, marks the documents uploaded.
         /// </summary>
-        private void DispatchClaims(List<CRMPatientDocument> documents, string business, string location)
+        private void UploadPatientDocumentBatch(List<CRMPatientDocument> documents, string business, string location)
         {
             string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
             string guidPart = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -20,7 +20,7 @@ namespace BusinessLogic
     {
         #region Private methods
 
-        private bool ExportAndUploadPatients(List<CRMPatient> records, string query, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMPatient> records, string query, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
         {
             Stopwatch sw = null;
 

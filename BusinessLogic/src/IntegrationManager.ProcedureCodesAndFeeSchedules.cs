@@ -90,9 +90,9 @@ namespace BusinessLogic
                     if (totalChanges > 0)
                     {
                         // Sync order: Deletes first, then Updates, then Inserts
-                        DispatchClaims(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
-                        DispatchClaims(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
-                        DispatchClaims(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
+                        UploadChanges(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
+                        UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
                         AppLogger.FileLogger.AppendLog(
                             businessId,
@@ -166,7 +166,7 @@ namespace BusinessLogic
         /// <param name="codes">List of procedure codes to sync</param>
         /// <param name="operation">Operation type (Insert, Update, Delete)</param>
         /// <param name="businessId">Business ID</param>
-        private void DispatchClaims(List<CRMProcedureCode> codes, string operation, string businessId)
+        private void UploadChanges(List<CRMProcedureCode> codes, string operation, string businessId)
         {
             if (codes == null || codes.Count == 0)
                 return;
@@ -187,7 +187,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogBulkDataSync, operation, codes.Count),
                         LogInLogFiles: true);
                     
-                    ChunkTransactions(codes, operation, businessId);
+                    BulkUpload(codes, operation, businessId);
                 }
                 else
                 {
@@ -200,7 +200,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogDirectAPISync, operation, codes.Count),
                         LogInLogFiles: true);
                     
-                    SendFeeScheduleBatches(codes, operation, businessId);
+                    DirectUpload(codes, operation, businessId);
                 }
             }
             catch (Exception ex)
@@ -221,7 +221,7 @@ namespace BusinessLogic
         /// Syncs procedure codes by compressing, encrypting, and uploading to S3, then sending SQS message.
         /// Used for large datasets (>1000 records).
         /// </summary>
-        private void ChunkTransactions(
+        private void BulkUpload(
             List<CRMProcedureCode> codes,
             string operation,
             string businessId)
@@ -418,7 +418,7 @@ namespace BusinessLogic
         /// <summary>
         /// Syncs procedure codes directly through SQS messages for small datasets (<=1000 records).
         /// </summary>
-        private void SendFeeScheduleBatches(List<CRMProcedureCode> codes, string operation, string businessId)
+        private void DirectUpload(List<CRMProcedureCode> codes, string operation, string businessId)
         {
             try
             {
@@ -564,9 +564,9 @@ namespace BusinessLogic
                             LogInLogFiles: true);
 
                         // Sync order: Deletes first, then Updates, then Inserts
-                        DispatchClaims(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
-                        DispatchClaims(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
-                        DispatchClaims(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
+                        UploadChanges(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
+                        UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
                         AppLogger.FileLogger.AppendLog(
                             businessId,
@@ -640,7 +640,7 @@ namespace BusinessLogic
         /// <param name="feeSchedules">List of fee schedules to sync</param>
         /// <param name="operation">Operation type (Insert, Update, Delete)</param>
         /// <param name="businessId">Business ID</param>
-        private void DispatchClaims(List<CRMFeeSchedule> feeSchedules, string operation, string businessId)
+        private void UploadChanges(List<CRMFeeSchedule> feeSchedules, string operation, string businessId)
         {
             if (feeSchedules == null || feeSchedules.Count == 0)
                 return;
@@ -661,7 +661,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogBulkDataSync, operation, feeSchedules.Count),
                         LogInLogFiles: true);
                     
-                    ChunkTransactions(feeSchedules, operation, businessId);
+                    BulkUpload(feeSchedules, operation, businessId);
                 }
                 else
                 {
@@ -674,7 +674,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogDirectAPISync, operation, feeSchedules.Count),
                         LogInLogFiles: true);
                     
-                    SendFeeScheduleBatches(feeSchedules, operation, businessId);
+                    DirectUpload(feeSchedules, operation, businessId);
                 }
             }
             catch (Exception ex)
@@ -694,7 +694,7 @@ namespace BusinessLogic
         /// <summary>
         /// Syncs fee schedules in batches for large datasets.
         /// </summary>
-        private void ChunkTransactions(
+        private void BulkUpload(
             List<CRMFeeSchedule> feeSchedules,
             string operation,
             string businessId)
@@ -740,7 +740,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            if (ExportAndUploadPatients(batch, operation, businessId, locationId, currentBatch, totalBatches))
+                            if (UploadBatchFile(batch, operation, businessId, locationId, currentBatch, totalBatches))
                             {
                                 successCount++;
                             }
@@ -800,7 +800,7 @@ namespace BusinessLogic
                         $"Processing {feeSchedules.Count} records as single bulk upload",
                         LogInLogFiles: true);
                     
-                    ExportAndUploadPatients(feeSchedules, operation, businessId, locationId, 1, 1);
+                    UploadBatchFile(feeSchedules, operation, businessId, locationId, 1, 1);
                 }
             }
             catch (Exception ex)

@@ -210,9 +210,9 @@ namespace BusinessLogic
                         $"OldTransactions: {tTransactions_Old?.Count ?? 0}" +
                         $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
-                        DispatchClaims(toBeDeleted, Constants.DeleteTransaction, businessID);
-                        DispatchClaims(missing, Constants.VoidTransaction, businessID);
-                        DispatchClaims(newOrUpdated, Constants.CreateTransaction, businessID);
+                        UploadChanges(toBeDeleted, Constants.DeleteTransaction, businessID);
+                        UploadChanges(missing, Constants.VoidTransaction, businessID);
+                        UploadChanges(newOrUpdated, Constants.CreateTransaction, businessID);
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace BusinessLogic
                 Constants.SyncCompleted, isUploadtoSQS: true, LogInLogFiles: true);
         }
 
-        private void DispatchClaims(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void UploadChanges(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             if (transactionsToSend == null || transactionsToSend.Count == 0)
                 return;
@@ -263,7 +263,7 @@ namespace BusinessLogic
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Total transactions countis {transactionsToSend.Count} so performing in smaller batches for {action}",
                         isUploadtoSQS: true, LogInLogFiles: true);
-                    ChunkTransactions(transactionsToSend, action, businessID);
+                    BulkUpload(transactionsToSend, action, businessID);
                 }
                 else
                 {
@@ -271,7 +271,7 @@ namespace BusinessLogic
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Transferring {transactionsToSend.Count} {action} transactions to AWS SQS",
                         isUploadtoSQS: true, LogInLogFiles: true);
-                    SendFeeScheduleBatches(transactionsToSend, action, businessID);
+                    DirectUpload(transactionsToSend, action, businessID);
                 }
             }
             catch (Exception ex)
@@ -283,7 +283,7 @@ namespace BusinessLogic
             }
         }
 
-        private void ChunkTransactions(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void BulkUpload(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             try
             {
@@ -317,7 +317,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            bool batchSuccess = ExportAndUploadPatients(chunkTransactions, action, businessID, locationID, chunkNumber, totalChunks);
+                            bool batchSuccess = UploadBatchFile(chunkTransactions, action, businessID, locationID, chunkNumber, totalChunks);
                             if (batchSuccess)
                             {
                                 successBatches++;
@@ -364,7 +364,7 @@ namespace BusinessLogic
                         $"Total transactions is {transactionsToSend.Count}, no splitting needed, sending directly", isUploadtoSQS: true, LogInLogFiles: true);
                     
                     // Send all transactions as a single chunk when no splitting needed
-                    ExportAndUploadPatients(transactionsToSend, action, businessID, locationID, 1, 1);
+                    UploadBatchFile(transactionsToSend, action, businessID, locationID, 1, 1);
                 }
                
             }
@@ -377,7 +377,7 @@ namespace BusinessLogic
         }
 
         // Exports one chunk to a file, uploads it compressed and encrypted to AWS and syncs the local database
-        private bool ExportAndUploadPatients(List<CRMTransaction> chunkTransactions, string action, string businessID, string locationID, int chunkNumber, int totalChunks)
+        private bool UploadBatchFile(List<CRMTransaction> chunkTransactions, string action, string businessID, string locationID, int chunkNumber, int totalChunks)
         {
             // Create unique filename for each chunk with batch numbering and unique ID
             string chunkID = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -520,7 +520,7 @@ namespace BusinessLogic
         /// <summary>
         /// Sends transactions to the server in batches and syncs them into the local database
         /// </summary>
-        private void SendFeeScheduleBatches(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void DirectUpload(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             string syncError = null;
             try

@@ -166,9 +166,9 @@ namespace BusinessLogic
                                        $" Total unique records to sync: {totalRecords}, New={MigItid.Count}, Updated={dlstAdd.Count}, Uncommitted={updAdd.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     // Process uncommitted records first, then updates, then new records
-                    DispatchClaims(updAdd.Values.ToList(), GlobalCls.const_BulkUploadUncomitted, businessId);
-                    DispatchClaims(dlstAdd.Values.ToList(), GlobalCls.const_BulkUploadUpdate, businessId);
-                    DispatchClaims(MigItid.Values.ToList(), GlobalCls.const_BulkUploadInserts, businessId);
+                    UploadChanges(updAdd.Values.ToList(), GlobalCls.const_BulkUploadUncomitted, businessId);
+                    UploadChanges(dlstAdd.Values.ToList(), GlobalCls.const_BulkUploadUpdate, businessId);
+                    UploadChanges(MigItid.Values.ToList(), GlobalCls.const_BulkUploadInserts, businessId);
 
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
@@ -201,7 +201,7 @@ namespace BusinessLogic
                 "Completed CRM Treatment Plan synchronization", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
         }
 
-        private void DispatchClaims(List<CRMTreatmentPlan> records, string uploadType, string businessId)
+        private void UploadChanges(List<CRMTreatmentPlan> records, string uploadType, string businessId)
         {
             if (records == null || records.Count == 0) return;
 
@@ -216,7 +216,7 @@ namespace BusinessLogic
                         programname, uploadType, FileLogger.EventType.Information,
                         $"Splitting {records.Count} {uploadType} records into chunks", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
-                    ChunkTransactions(records, uploadType, businessId);
+                    BulkUpload(records, uploadType, businessId);
                 }
                 else
                 {
@@ -224,7 +224,7 @@ namespace BusinessLogic
                         programname, uploadType, FileLogger.EventType.Information,
                         $"Processing {records.Count} {uploadType} records directly", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
-                    SendFeeScheduleBatches(records, uploadType, businessId);
+                    DirectUpload(records, uploadType, businessId);
                 }
             }
             catch (Exception ex)
@@ -236,7 +236,7 @@ namespace BusinessLogic
             }
         }
 
-        private void ChunkTransactions(List<CRMTreatmentPlan> records, string uploadType, string businessId)
+        private void BulkUpload(List<CRMTreatmentPlan> records, string uploadType, string businessId)
         {
             try
             {
@@ -265,7 +265,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            if (ExportAndUploadPatients(chunk, uploadType, businessId, locationId, chunkNumber, estimatedChunks))
+                            if (UploadBatchFile(chunk, uploadType, businessId, locationId, chunkNumber, estimatedChunks))
                             {
                                 successfulChunks++;
                             }
@@ -308,7 +308,7 @@ namespace BusinessLogic
                         programname, uploadType, FileLogger.EventType.Information,
                         $"Processing {records.Count} records as single file (within {maxRecordsPerFile} limit)", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
-                    if (!ExportAndUploadPatients(records, uploadType, businessId, locationId, 1, 1))
+                    if (!UploadBatchFile(records, uploadType, businessId, locationId, 1, 1))
                         throw new InvalidOperationException($"Failed to upload {records.Count} {uploadType} records");
                 }
             }
@@ -321,7 +321,7 @@ namespace BusinessLogic
             }
         }
 
-        private bool ExportAndUploadPatients(List<CRMTreatmentPlan> records, string uploadType, string businessId, string locationId, int chunkNumber, int totalChunks)
+        private bool UploadBatchFile(List<CRMTreatmentPlan> records, string uploadType, string businessId, string locationId, int chunkNumber, int totalChunks)
         {
             bool success = false;
 
@@ -480,7 +480,7 @@ namespace BusinessLogic
             return success;
         }
 
-        private void SendFeeScheduleBatches(List<CRMTreatmentPlan> records, string uploadType, string businessId)
+        private void DirectUpload(List<CRMTreatmentPlan> records, string uploadType, string businessId)
         {
             string error = null;
             try

@@ -49,13 +49,13 @@ namespace BusinessLogic
                     List<CRMUser> deleteList = localUsers.Where(userFilter.IsNewUser).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Update
-                    DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                    UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -71,7 +71,7 @@ namespace BusinessLogic
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Constants.FunctionalityUser, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, "SyncUsers process is completed", true, true, FileLogger.LogCategory.Both);
         }
 
-        private void DispatchClaims(List<CRMUser> users, string action, string businessID)
+        private void UploadChanges(List<CRMUser> users, string action, string businessID)
         {
             UserUploadBuilder builder = new UserUploadBuilder();
             builder.BusinessId = businessID;
@@ -131,13 +131,13 @@ namespace BusinessLogic
                     List<CRMStaff> deleteList = localStaffs.Where(staffFilter.IsNewStaff).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Update
-                    DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                    UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace BusinessLogic
 
         }
 
-        private void DispatchClaims(List<CRMStaff> staffs, string action, string businessID)
+        private void UploadChanges(List<CRMStaff> staffs, string action, string businessID)
         {
             StaffUploadBuilder builder = new StaffUploadBuilder();
             builder.BusinessId = businessID;
@@ -214,10 +214,10 @@ namespace BusinessLogic
                     List<CRMNote> deleteList = localNotes.Where(noteFilter.IsNotInSecondSet).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ namespace BusinessLogic
 
         }
 
-        private void DispatchClaims(List<CRMNote> notes, string action, string businessID)
+        private void UploadChanges(List<CRMNote> notes, string action, string businessID)
         {
             NoteUploadBuilder builder = new NoteUploadBuilder();
             builder.BusinessId = businessID;
@@ -300,13 +300,13 @@ namespace BusinessLogic
                     if (recordCount > 0)
                     {
                         // Delete
-                        DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                        UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                         // Update
-                        DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                        UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                         // Insert
-                        DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                        UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
 
                         FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"{recordCount} contact(s) found to sync.", true, true, FileLogger.LogCategory.Both);
                     }
@@ -334,7 +334,7 @@ namespace BusinessLogic
             }
         }
 
-        private void DispatchClaims(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void UploadChanges(List<CRMPatient> patients, string columnIdentifier, string businessID)
         {
             if (patients == null || patients.Count == 0)
             {
@@ -348,7 +348,7 @@ namespace BusinessLogic
                 if (patients.Count > 1000)
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Patient process will split into batches with 1000 records, Total Record count {patients.Count}", true, true, FileLogger.LogCategory.Both);
-                    ChunkTransactions(patients, columnIdentifier, businessID);
+                    BulkUpload(patients, columnIdentifier, businessID);
                     
                 }
                 else if (patients.Count <= 1000)
@@ -371,7 +371,7 @@ namespace BusinessLogic
 
 
 
-        private void ChunkTransactions(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void BulkUpload(List<CRMPatient> patients, string columnIdentifier, string businessID)
         {
             try
             {
@@ -397,7 +397,7 @@ namespace BusinessLogic
 
                             try
                             {
-                                bool batchSuccess = ExportAndUploadPatients(batch, columnIdentifier, businessID, locationId, currentBatchNumber, totalBatches);
+                                bool batchSuccess = UploadBatchFile(batch, columnIdentifier, businessID, locationId, currentBatchNumber, totalBatches);
 
                                 if (batchSuccess)
                                 {
@@ -437,7 +437,7 @@ namespace BusinessLogic
                     else
                     {
                         // Process normally without batching
-                        ExportAndUploadPatients(patients, columnIdentifier, businessID, locationId, 1, 1);
+                        UploadBatchFile(patients, columnIdentifier, businessID, locationId, 1, 1);
                     }               
             }
             catch (Exception ex)
