@@ -15,7 +15,7 @@ namespace BusinessLogic
 {
     public partial class IntegrationManager
     {
-        private void SyncAppointments(bool fullPull)
+        private void SyncAppointments(bool isDelta)
         {
             cancellationToken.ThrowIfCancellationRequested();
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), LandenorCRMConstants.ModuleAction.CRMAppointmentModule, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.InfoLog, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk, true, true, FileLogger.LogCategory.GENERAL);
@@ -29,14 +29,14 @@ namespace BusinessLogic
                 }
                 string ourUserID = savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
                 // === STEP 1: DETERMINE THE DEFAULT START OF THE WINDOW ===
-                DateTime fullPullStart;
-                if (!fullPull)
+                DateTime defaultStart;
+                if (!isDelta)
                 {
-                    fullPullStart = new DateTime(DateTime.Now.AddYears(-3).Year, 1, 1);  // Jan 1, three years back
+                    defaultStart = new DateTime(DateTime.Now.AddYears(-3).Year, 1, 1);  // Jan 1, three years back
                 }
                 else
                 {
-                    fullPullStart = DateTime.Now.AddMonths(-1).Date;                        // one month back
+                    defaultStart = DateTime.Now.AddMonths(-1).Date;                        // one month back
                 }
 
                 //// === STEP 2: PRE-LOAD ALL APPOINTMENTS IN THE FULL RANGE ===
@@ -45,19 +45,19 @@ namespace BusinessLogic
                 DateTime processingStart = ResolveSyncStartDate(
                       savedConfiguration.SyncWindows,               // UI/config
                       "Appointment",
-                      fullPull,
-                      fullPullStart
+                      isDelta,
+                      defaultStart
                   );
 
                 DateTime processingEnd;
                 int monthsPerSection;
 
-                if (fullPull == true)
+                if (isDelta)
                 {
                     processingEnd = ResolveFutureSyncDate(
                         savedConfiguration.SyncWindows,
                         "Appointment",
-                        fullPull,
+                        isDelta,
                         DateTime.Now.AddMonths(6).Date
                     );
 
@@ -77,7 +77,7 @@ namespace BusinessLogic
                     processingEnd = ResolveFutureSyncDate(
                         savedConfiguration.SyncWindows,
                         "Appointment",
-                        fullPull,
+                        isDelta,
                         DateTime.Now.AddMonths(24).Date
                     );
 

@@ -104,7 +104,7 @@ namespace BusinessLogic
             }
         }
 
-        private void SyncTransactions(bool isFullSync)
+        private void SyncTransactions(bool isDelta)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -112,7 +112,7 @@ namespace BusinessLogic
                 SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                 SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                "IsFullSync: " + isFullSync.ToString(), isUploadtoSQS: true, LogInLogFiles: true);
+                "IsFullSync: " + isDelta.ToString(), isUploadtoSQS: true, LogInLogFiles: true);
 
             try
             {
@@ -124,35 +124,35 @@ namespace BusinessLogic
 
                 string userID = savedBusiness.user.UserID.ToStringOrDefault();
 
-                DateTime sEndDate;
+                DateTime defaultStart;
                 DateTime startDate;
 
-                if (!isFullSync)
+                if (!isDelta)
                 {
                     DateTime yearsBack = DateTime.Now.AddYears(-5);
-                    sEndDate = new DateTime(yearsBack.Year, 1, 1);
+                    defaultStart = new DateTime(yearsBack.Year, 1, 1);
                 }
                 else
                 {
-                    sEndDate = DateTime.Now.AddMonths(-1).Date;
+                    defaultStart = DateTime.Now.AddMonths(-1).Date;
                 }
 
-                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isFullSync, sEndDate);
+                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isDelta, defaultStart);
                 DateTime endDate;
                 const int syncWindowMonths = 6; // 6 Month  window
 
-                if (isFullSync)
+                if (isDelta)
                 {
-                    DateTime sEndDate1 = DateTime.Now.AddMonths(6).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, sEndDate1);
+                    DateTime defaultEnd = DateTime.Now.AddMonths(6).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Full Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
-                    DateTime sEndDate1 = DateTime.Now.AddMonths(24).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, sEndDate1);
+                    DateTime defaultEnd = DateTime.Now.AddMonths(24).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Regular Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);

@@ -16,7 +16,7 @@ namespace BusinessLogic
 {
     public partial class IntegrationManager
     {
-        private void SyncTreatmentPlans(bool get_full_data_window)
+        private void SyncTreatmentPlans(bool isDelta)
         {
             // Check for cancellation at the start
             cancellationToken.ThrowIfCancellationRequested();
@@ -36,7 +36,7 @@ namespace BusinessLogic
 
                 // Determine sync range - from years back to current or future date for active treatments
                 DateTime startDate;
-                if (!get_full_data_window)
+                if (!isDelta)
                 {
                     startDate = new DateTime(DateTime.Now.AddYears(-5).Year, 1, 1);
                 }
@@ -44,10 +44,10 @@ namespace BusinessLogic
                 {
                     startDate = DateTime.Now.AddMonths(-1).Date;
                 }
-                var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, get_full_data_window, startDate);
+                var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, isDelta, startDate);
                 DateTime syncEndDate;
                 int windowMonths;
-                if (get_full_data_window)
+                if (isDelta)
                 {
                     syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(2).Date);
                     windowMonths = 2;
