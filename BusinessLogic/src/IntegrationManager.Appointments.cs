@@ -151,9 +151,9 @@ namespace BusinessLogic
 
 
                 /* = STEP 3: WALK THROUGH THE WINDOWS AND SORT THE APPOINTMENTS ===*/
-                Dictionary<string, CRMAppointment> pastAppointments = new Dictionary<string, CRMAppointment>();
-                Dictionary<string, CRMAppointment> futureAppointments = new Dictionary<string, CRMAppointment>();
-                Dictionary<string, CRMAppointment> lateOperations = new Dictionary<string, CRMAppointment>();
+                Dictionary<string, CRMAppointment> newAppointments = new Dictionary<string, CRMAppointment>();
+                Dictionary<string, CRMAppointment> changedAppointments = new Dictionary<string, CRMAppointment>();
+                Dictionary<string, CRMAppointment> removedAppointments = new Dictionary<string, CRMAppointment>();
                 int batchCounter = 0;
 
                 while (processingStart <= processingEnd)
@@ -192,59 +192,59 @@ namespace BusinessLogic
 
                         }
 
-                        var sectionPastAppointments = validSectionAppointments
+                        var sectionNewAppointments = validSectionAppointments
                             .Where(a => !appointmentDictionary.ContainsKey(a.CRMAppointmentID))
                             .ToList();
-                        var sectionFutureAppointments = validSectionAppointments
+                        var sectionChangedAppointments = validSectionAppointments
                             .Where(a => appointmentDictionary.TryGetValue(a.CRMAppointmentID, out var existing)
                                         && existing.GetRowHash() != a.GetRowHash())
                             .ToList();
 
-                        List<CRMAppointment> necessaryLateOperations = new List<CRMAppointment>();
+                        List<CRMAppointment> localSectionAppointments = new List<CRMAppointment>();
                         if (allAppointments != null)
                         {
-                            necessaryLateOperations = allAppointments
+                            localSectionAppointments = allAppointments
                                 .Where(a => a.AptDateTime >= processingStart && a.AptDateTime <= sectionEnd)
                                 .ToList();
                         }
 
-                        var sectionLateOperations = necessaryLateOperations
+                        var sectionRemovedAppointments = localSectionAppointments
                             .Where(a => !validSectionAppointments.Any(b => b.CRMAppointmentID == a.CRMAppointmentID))
                             .ToList();
 
                         FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk, FileLogger.EventType.InfoLog,
-                       $"[Batch] Counts — totalLateOps:{necessaryLateOperations.Count} past:{sectionPastAppointments.Count} future:{sectionFutureAppointments.Count} lateOps:{sectionLateOperations.Count}",
+                       $"[Batch] Counts — totalLateOps:{localSectionAppointments.Count} past:{sectionNewAppointments.Count} future:{sectionChangedAppointments.Count} lateOps:{sectionRemovedAppointments.Count}",
                     true, true, FileLogger.LogCategory.GENERAL);
 
 
                         // Add unique appointments from current batch to our collection
-                        foreach (var appointment in sectionPastAppointments)
+                        foreach (var appointment in sectionNewAppointments)
                         {
-                            if (!pastAppointments.ContainsKey(appointment.CRMAppointmentID))
+                            if (!newAppointments.ContainsKey(appointment.CRMAppointmentID))
                             {
-                                pastAppointments[appointment.CRMAppointmentID] = appointment;
+                                newAppointments[appointment.CRMAppointmentID] = appointment;
                             }
                         }
-                        foreach (var appointment in sectionFutureAppointments)
+                        foreach (var appointment in sectionChangedAppointments)
                         {
-                            if (!pastAppointments.ContainsKey(appointment.CRMAppointmentID))
+                            if (!newAppointments.ContainsKey(appointment.CRMAppointmentID))
                             {
-                                futureAppointments[appointment.CRMAppointmentID] = appointment;
+                                changedAppointments[appointment.CRMAppointmentID] = appointment;
                             }
                         }
-                        foreach (var appointment in sectionLateOperations)
+                        foreach (var appointment in sectionRemovedAppointments)
                         {
-                            if (!pastAppointments.ContainsKey(appointment.CRMAppointmentID))
+                            if (!newAppointments.ContainsKey(appointment.CRMAppointmentID))
                             {
-                                if (!futureAppointments.ContainsKey(appointment.CRMAppointmentID))
+                                if (!changedAppointments.ContainsKey(appointment.CRMAppointmentID))
                                 {
-                                    lateOperations[appointment.CRMAppointmentID] = appointment;
+                                    removedAppointments[appointment.CRMAppointmentID] = appointment;
                                 }
                             }
                         }
 
                         FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk, FileLogger.EventType.InfoLog,
-                       $"[Progress] Completed batch {batchCounter} - Accumulated counts: past ({pastAppointments.Count}), future ({futureAppointments.Count}), lateOps ({lateOperations.Count})",
+                       $"[Progress] Completed batch {batchCounter} - Accumulated counts: past ({newAppointments.Count}), future ({changedAppointments.Count}), lateOps ({removedAppointments.Count})",
                     true, true, FileLogger.LogCategory.GENERAL);
 
 
@@ -266,57 +266,57 @@ namespace BusinessLogic
                     true, true, FileLogger.LogCategory.GENERAL);
 
                 // Log results before processing            
-                var totalAppointmentsCount = pastAppointments.Count + futureAppointments.Count + lateOperations.Count;
+                var totalAppointmentsCount = newAppointments.Count + changedAppointments.Count + removedAppointments.Count;
                 FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,
                     FileLogger.EventType.InfoLog,
-                    $"Pulled {totalAppointmentsCount} total appointments to process → Past: {pastAppointments.Count}, Upcoming: {futureAppointments.Count}, Before: {lateOperations.Count}",
+                    $"Pulled {totalAppointmentsCount} total appointments to process → Past: {newAppointments.Count}, Upcoming: {changedAppointments.Count}, Before: {removedAppointments.Count}",
                       true, true, FileLogger.LogCategory.GENERAL);
 
 
                 if (totalAppointmentsCount > 0)
                 {
-                    if (pastAppointments.Count > 0)
+                    if (newAppointments.Count > 0)
                     {
-                        string pastIdsStr = string.Join("; ", pastAppointments.Keys.Take(5));
+                        string newIds = string.Join("; ", newAppointments.Keys.Take(5));
                         FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,
                                         FileLogger.EventType.InfoLog,
-                       $"[Sample] Past appointment IDs: {pastIdsStr}",
+                       $"[Sample] Past appointment IDs: {newIds}",
                      true, true, FileLogger.LogCategory.GENERAL);
 
                     }
 
-                    if (futureAppointments.Count > 0)
+                    if (changedAppointments.Count > 0)
                     {
-                        string upcomingIdsStr = string.Join("; ", futureAppointments.Keys.Take(5));
+                        string changedIds = string.Join("; ", changedAppointments.Keys.Take(5));
                         FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,
                                         FileLogger.EventType.InfoLog,
-                       $"[Sample] Upcoming appointment IDs: {upcomingIdsStr}",
+                       $"[Sample] Upcoming appointment IDs: {changedIds}",
                      true, true, FileLogger.LogCategory.GENERAL);
 
                     }
 
-                    if (lateOperations.Count > 0)
+                    if (removedAppointments.Count > 0)
                     {
-                        string beforeIdsStr = string.Join("; ", lateOperations.Keys.Take(5));
+                        string removedIds = string.Join("; ", removedAppointments.Keys.Take(5));
                         FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,
                                         FileLogger.EventType.InfoLog,
-                       $"[Sample] Before window appointment IDs: {beforeIdsStr}",
+                       $"[Sample] Before window appointment IDs: {removedIds}",
                      true, true, FileLogger.LogCategory.GENERAL);
                     }
 
                     // / STEP 4: PROCESS EACH GROUP SEPARATELY (SYNCHRONOUS) ===
-                    // Process in this EXACT order: Before → Upcoming → Past
+                    // Process in this EXACT order: removed → changed → new
 
-                    // Process Before appointments
-                    this.ProcessAppointmentGroup(lateOperations.Values.ToList(), "Delete", ourBusinessID);
-
-
-                    // Process Upcoming appointments
-                    this.ProcessAppointmentGroup(futureAppointments.Values.ToList(), "Update", ourBusinessID);
+                    // Process removed appointments
+                    this.ProcessAppointmentGroup(removedAppointments.Values.ToList(), "Delete", ourBusinessID);
 
 
-                    // Process Past appointments
-                    this.ProcessAppointmentGroup(pastAppointments.Values.ToList(), "Insert", ourBusinessID);
+                    // Process changed appointments
+                    this.ProcessAppointmentGroup(changedAppointments.Values.ToList(), "Update", ourBusinessID);
+
+
+                    // Process new appointments
+                    this.ProcessAppointmentGroup(newAppointments.Values.ToList(), "Insert", ourBusinessID);
 
                     // Final summary of all processing
                     FileLogger.AppendLog(ourBusinessID, ourUserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, LandenorCRMConstants.Activity.GetCRMAppointmentsBulk,
@@ -351,12 +351,12 @@ namespace BusinessLogic
         }
 
         /// <summary>
-        /// Process a group of appointments (past, upcoming, or before) completely before proceeding to next group
+        /// Process a group of appointments (removed, changed or new) completely before proceeding to next group
         /// </summary>
         /// <param name="appointments">List of appointments to process</param>
-        /// <param name="timeDescription">Description of this group (for dictionary naming and logging)</param>
+        /// <param name="action">Sync action of this group, also used for logging</param>
         /// <param name="businessID">Business ID for logging</param>
-        private void ProcessAppointmentGroup(List<CRMAppointment> appointments, string timeDescription, string businessID)
+        private void ProcessAppointmentGroup(List<CRMAppointment> appointments, string action, string businessID)
         {
             if (appointments == null || appointments.Count == 0) return;
 
@@ -370,28 +370,28 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                  timeDescription, FileLogger.EventType.InfoLog,
-                  $"[Chunked] Processing {timeDescription} group in chunks due to large size ({appointments.Count})",
+                  action, FileLogger.EventType.InfoLog,
+                  $"[Chunked] Processing {action} group in chunks due to large size ({appointments.Count})",
                    true, true, FileLogger.LogCategory.GENERAL);
 
-                    ProcessLargeAppointmentSet(appointments, timeDescription, businessID);
+                    ProcessLargeAppointmentSet(appointments, action, businessID);
                 }
                 else
                 {
                     // For smaller sets, process directly
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                   timeDescription, FileLogger.EventType.InfoLog,
-                   $"[Direct] Processing {timeDescription} group directly ({appointments.Count})",
+                   action, FileLogger.EventType.InfoLog,
+                   $"[Direct] Processing {action} group directly ({appointments.Count})",
                    true, true, FileLogger.LogCategory.GENERAL);
 
-                    ProcessAppointmentPageWithSave(appointments, timeDescription, businessID);
+                    ProcessAppointmentPageWithSave(appointments, action, businessID);
                 }
             }
             catch (Exception ex)
             {
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, timeDescription, FileLogger.EventType.ErrorLog,
-                                  timeDescription + " - failed to process group: " + ex.Message,
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, LandenorCRMConstants.ModuleAction.CRMAppointmentModule, action, FileLogger.EventType.ErrorLog,
+                                  action + " - failed to process group: " + ex.Message,
                                    true, true, FileLogger.LogCategory.GENERAL);
                 throw;
             }
@@ -399,7 +399,7 @@ namespace BusinessLogic
 
         private void ProcessLargeAppointmentSet(
              List<CRMAppointment> appointments,
-             string timeDescription,
+             string action,
              string businessID)
         {
             try
@@ -415,7 +415,7 @@ namespace BusinessLogic
                     businessID,
                     userId,
                     LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                    timeDescription,
+                    action,
                     FileLogger.EventType.InfoLog,
                     $"[Page] Received {appointments.Count} records",
                     true, true, category);
@@ -429,7 +429,7 @@ namespace BusinessLogic
                         businessID,
                         userId,
                         LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                        timeDescription,
+                        action,
                         FileLogger.EventType.InfoLog,
                         $"[Chunked] Processing {appointments.Count} records in {totalPages} pages of up to {pageSize}",
                         true, true, category);
@@ -450,7 +450,7 @@ namespace BusinessLogic
                         {
                             bool ok = SaveAppointmentDataToS3(
                                 batch,
-                                timeDescription,
+                                action,
                                 businessID,
                                 locationId,
                                 pageNum,
@@ -496,7 +496,7 @@ namespace BusinessLogic
                         businessID,
                         userId,
                         LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                        timeDescription,
+                        action,
                         eventType,
                         summary,
                         true, true, category);
@@ -507,12 +507,12 @@ namespace BusinessLogic
                         businessID,
                         userId,
                         LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                        timeDescription,
+                        action,
                         FileLogger.EventType.InfoLog,
                         $"[Direct] Processing {appointments.Count} records as a single page",
                         true, true, category);
 
-                    SaveAppointmentDataToS3(appointments, timeDescription, businessID, locationId, 1, 1);
+                    SaveAppointmentDataToS3(appointments, action, businessID, locationId, 1, 1);
                 }
             }
             catch (Exception ex)
@@ -521,7 +521,7 @@ namespace BusinessLogic
                     businessID,
                     SettingsData.crmBirdgeUser.UserID,
                     LandenorCRMConstants.ModuleAction.CRMAppointmentModule,
-                    timeDescription,
+                    action,
                     FileLogger.EventType.ErrorLog,
                     $"[Chunked] ProcessLargeAppointmentSet fatal: {ex.Message}",
                     true, true, FileLogger.LogCategory.GENERAL);
@@ -534,7 +534,7 @@ namespace BusinessLogic
         /// </summary>
         private bool SaveAppointmentDataToS3(
             List<CRMAppointment> chunk,
-            string chunkType,
+            string action,
             string businessId,
             string locationId,
             int pageNumber,
@@ -544,8 +544,8 @@ namespace BusinessLogic
             string uniqueId = Guid.NewGuid().ToString("N").Substring(0, 8);
             string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             string fileName = totalPages > 1
-                ? $"{locationId}_{chunkType}_{timestamp}_Page{pageNumber}of{totalPages}_{uniqueId}.json"
-                : $"{locationId}_{chunkType}_{timestamp}_{uniqueId}.json";
+                ? $"{locationId}_{action}_{timestamp}_Page{pageNumber}of{totalPages}_{uniqueId}.json"
+                : $"{locationId}_{action}_{timestamp}_{uniqueId}.json";
             string jsonFilePath = Path.Combine(appDirectory, fileName);
             string zipFilePath = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(fileName) + ".zip");
             string pageActivity = $"Page {pageNumber}";
@@ -632,7 +632,7 @@ namespace BusinessLogic
                     UploadID = Guid.NewGuid().ToString(),
                     BusinessID = businessId,
                     LocationID = locationId,
-                    Action = chunkType,
+                    Action = action,
                     HardwareID = string.Empty,
                     FileName = s3Key,
                     ObjectString = string.Empty,
@@ -656,7 +656,7 @@ namespace BusinessLogic
                 // 5) Sync the local store
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 string syncMessage;
-                bool synced = localDb.BulkLocalDataSync<CRMAppointment>(chunk, chunkType, tableName, out syncMessage);
+                bool synced = localDb.BulkLocalDataSync<CRMAppointment>(chunk, action, tableName, out syncMessage);
                 stopwatch.Stop();
 
                 if (synced)
