@@ -64,9 +64,9 @@ namespace BusinessLogic
                                             $"Starting Date,End Date is {syncStartDate},{syncEndDate}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                 }
                 // Use dictionaries with TreatmentPlanId as key to guarantee uniqueness
-                var MigItid = new Dictionary<string, CRMTreatmentPlan>(); // New records
-                var dlstAdd = new Dictionary<string, CRMTreatmentPlan>(); // Updated records
-                var updAdd = new Dictionary<string, CRMTreatmentPlan>(); // Uncommitted records
+                var newPlans = new Dictionary<string, CRMTreatmentPlan>(); // New records
+                var updatedPlans = new Dictionary<string, CRMTreatmentPlan>(); // Updated records
+                var uncommittedPlans = new Dictionary<string, CRMTreatmentPlan>(); // Uncommitted records
 
                 int totalDateRanges = 0;
                 while (syncStartDate <= syncEndDate)
@@ -86,11 +86,11 @@ namespace BusinessLogic
 
                     // Get data from all sources
                     batch.TreatmentPlans = integrationInterface.GetTreatmentPlans(syncStartDate, windowEndDate);
-                    var thedb = localDb.GetTreatmentPlans(syncStartDate, windowEndDate, out databaseError);
+                    var localPlans = localDb.GetTreatmentPlans(syncStartDate, windowEndDate, out databaseError);
 
                     FileLogger.AppendLog(businessId, userId,
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                           $"Database returned {thedb?.Count ?? 0} treatment plans", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                                           $"Database returned {localPlans?.Count ?? 0} treatment plans", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     if (!string.IsNullOrEmpty(databaseError))
                     {
@@ -104,43 +104,43 @@ namespace BusinessLogic
                         var filter = new PlanFilter();
 
                         // Create lookup for existing records (local database)
-                        filter.ExistingHashes = thedb?.ToDictionary(x => x.TreatmentPlanId, x => x.ModifiedOn) ?? new Dictionary<string, string>();
+                        filter.ExistingHashes = localPlans?.ToDictionary(x => x.TreatmentPlanId, x => x.ModifiedOn) ?? new Dictionary<string, string>();
 
                         // Categorize records against the local lookup
-                        var Mix = batch.TreatmentPlans.Where(filter.IsNew).ToList();
+                        var added = batch.TreatmentPlans.Where(filter.IsNew).ToList();
                         var changed = batch.TreatmentPlans.Where(filter.IsChanged).ToList();
-                        var uncommitted = thedb?.Where(batch.IsNewTreatmentPlan).ToList() ?? new List<CRMTreatmentPlan>();
+                        var uncommitted = localPlans?.Where(batch.IsNewTreatmentPlan).ToList() ?? new List<CRMTreatmentPlan>();
 
                         // Process each list and add to appropriate dictionary
-                        foreach (var record in Mix)
+                        foreach (var record in added)
                         {
-                            if (!MigItid.ContainsKey(record.TreatmentPlanId))
+                            if (!newPlans.ContainsKey(record.TreatmentPlanId))
                             {
-                                MigItid[record.TreatmentPlanId] = record;
+                                newPlans[record.TreatmentPlanId] = record;
                             }
                         }
 
                         foreach (var record in changed)
                         {
-                            if (!MigItid.ContainsKey(record.TreatmentPlanId) && !dlstAdd.ContainsKey(record.TreatmentPlanId))
+                            if (!newPlans.ContainsKey(record.TreatmentPlanId) && !updatedPlans.ContainsKey(record.TreatmentPlanId))
                             {
-                                dlstAdd[record.TreatmentPlanId] = record;
+                                updatedPlans[record.TreatmentPlanId] = record;
                             }
                         }
 
                         foreach (var record in uncommitted)
                         {
-                            if (!MigItid.ContainsKey(record.TreatmentPlanId) && !updAdd.ContainsKey(record.TreatmentPlanId))
+                            if (!newPlans.ContainsKey(record.TreatmentPlanId) && !uncommittedPlans.ContainsKey(record.TreatmentPlanId))
                             {
-                                updAdd[record.TreatmentPlanId] = record;
+                                uncommittedPlans[record.TreatmentPlanId] = record;
                             }
                         }
 
                         FileLogger.AppendLog(businessId, userId,
                                            programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
                                            $"Date range {syncStartDate:yyyy-MM-dd} to {windowEndDate:yyyy-MM-dd}: " +
-                                           $"Crm Site={batch.TreatmentPlans.Count}, DB={thedb?.Count ?? 0}" +
-                                           $", New={Mix.Count}, Updated={changed.Count}, Uncommitted={uncommitted.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                                           $"Crm Site={batch.TreatmentPlans.Count}, DB={localPlans?.Count ?? 0}" +
+                                           $", New={added.Count}, Updated={changed.Count}, Uncommitted={uncommitted.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     }
                     else
                     {
@@ -157,18 +157,18 @@ namespace BusinessLogic
                                    $"Completed processing {totalDateRanges} date ranges", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 // Process all categorized records - now guaranteed unique per TreatmentPlanId
-                var totalRecords = MigItid.Count + dlstAdd.Count + updAdd.Count;
+                var totalRecords = newPlans.Count + updatedPlans.Count + uncommittedPlans.Count;
 
                 if (totalRecords > 0)
                 {
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
-                                       $" Total unique records to sync: {totalRecords}, New={MigItid.Count}, Updated={dlstAdd.Count}, Uncommitted={updAdd.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                                       $" Total unique records to sync: {totalRecords}, New={newPlans.Count}, Updated={updatedPlans.Count}, Uncommitted={uncommittedPlans.Count}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                     // Process uncommitted records first, then updates, then new records
-                    UploadChanges(updAdd.Values.ToList(), GlobalCls.const_BulkUploadUncomitted, businessId);
-                    UploadChanges(dlstAdd.Values.ToList(), GlobalCls.const_BulkUploadUpdate, businessId);
-                    UploadChanges(MigItid.Values.ToList(), GlobalCls.const_BulkUploadInserts, businessId);
+                    UploadChanges(uncommittedPlans.Values.ToList(), GlobalCls.const_BulkUploadUncomitted, businessId);
+                    UploadChanges(updatedPlans.Values.ToList(), GlobalCls.const_BulkUploadUpdate, businessId);
+                    UploadChanges(newPlans.Values.ToList(), GlobalCls.const_BulkUploadInserts, businessId);
 
                     FileLogger.AppendLog(businessId, userId,
                                        programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
@@ -326,28 +326,28 @@ namespace BusinessLogic
             bool success = false;
 
             // Generate metadata
-            string ticket_identify = System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            string uniqueId = System.Guid.NewGuid().ToString("N").Substring(0, 8);
             string timestamp = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
-            string enhancedtoken;
+            string jsonFileName;
 
             if (totalChunks > 1)
             {
-                enhancedtoken = $"{locationId}_{uploadType}_{timestamp}_Chunk{chunkNumber}of{totalChunks}_{ticket_identify}.json";
+                jsonFileName = $"{locationId}_{uploadType}_{timestamp}_Chunk{chunkNumber}of{totalChunks}_{uniqueId}.json";
             }
             else
             {
-                enhancedtoken = $"{locationId}_{uploadType}_{timestamp}_{ticket_identify}.json";
+                jsonFileName = $"{locationId}_{uploadType}_{timestamp}_{uniqueId}.json";
             }
 
-            string jsonFilePath = Path.Combine(appDirectory, enhancedtoken);
-            string zipFilePath = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(enhancedtoken) + ".zip");
+            string jsonFilePath = Path.Combine(appDirectory, jsonFileName);
+            string zipFilePath = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(jsonFileName) + ".zip");
 
             try
             {
                 // Step 1: Write data to JSON file
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                    $"Creating JSON file for chunk {chunkNumber}/{totalChunks} with {records.Count} records: {enhancedtoken}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                    $"Creating JSON file for chunk {chunkNumber}/{totalChunks} with {records.Count} records: {jsonFileName}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 if (!JsonFileWriter.WriteToJsonFile(records, jsonFilePath, out string jsonerror))
                 {
@@ -363,13 +363,13 @@ namespace BusinessLogic
 
                 // Step 2: Compress and encrypt the JSON file
                 var zipCompleted = false;
-                string ziberroer;
+                string zipError;
                 using (SecureString credential = BuildSecureCredential(businessId, locationId))
                 {
                     string password = this.SecureStringToPlainText(credential);
                     try
                     {
-                        zipCompleted = ZipEncryptionHelper.CompressAndEncryptFile(jsonFilePath, zipFilePath, password, out ziberroer);
+                        zipCompleted = ZipEncryptionHelper.CompressAndEncryptFile(jsonFilePath, zipFilePath, password, out zipError);
                     }
                     finally
                     {
@@ -384,13 +384,13 @@ namespace BusinessLogic
                 {
                     FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                         programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Exception,
-                        $"Failed to create ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                        $"Failed to create ZIP file for chunk {chunkNumber}: {zipError}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
                     return false;
                 }
 
                 FileLogger.AppendLog(businessId, DataModels.SettingsData.crmBirdgeUser.UserID,
                     programname, $"Chunk_{chunkNumber}", FileLogger.EventType.Information,
-                    $"Successfully created encrypted ZIP file for chunk {chunkNumber}: {ziberroer}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
+                    $"Successfully created encrypted ZIP file for chunk {chunkNumber}: {zipError}", true, isUploadtoSQS: true, FileLogger.LogCategory.General);
 
                 // Step 3: Upload ZIP file to S3
                 var s3Handler = new S3LogUploader(awsAccessKey, awsSecretKey);
