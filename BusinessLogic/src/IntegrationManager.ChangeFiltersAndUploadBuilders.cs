@@ -9,12 +9,12 @@ namespace BusinessLogic
 {
     public partial class IntegrationManager
     {
-        private sealed class UserNewFilter
+        private sealed class UserListFilter
         {
             public List<CRMUser> Users;
 
             // A local user that the CRM no longer lists
-            internal bool IsNewUser(CRMUser user)
+            internal bool IsNotListed(CRMUser user)
             {
                 return !Users.Any(u => u.CRMID == user.CRMID);
             }
@@ -36,12 +36,12 @@ namespace BusinessLogic
             }
         }
 
-        private sealed class StaffNewFilter
+        private sealed class StaffListFilter
         {
             public List<CRMStaff> Staffs;
 
             // A local staff member that the CRM no longer lists
-            internal bool IsNewStaff(CRMStaff staff)
+            internal bool IsNotListed(CRMStaff staff)
             {
                 return !Staffs.Any(s => s.CRMID == staff.CRMID);
             }
@@ -65,17 +65,17 @@ namespace BusinessLogic
 
         private sealed class NoteFilterSet
         {
-            public HashSet<string> KnownNoteHashes;
-            public HashSet<string> OtherNoteHashes;
+            public HashSet<string> LocalNoteHashes;
+            public HashSet<string> CrmNoteHashes;
 
-            internal bool IsNotInFirstSet(CRMNote note)
+            internal bool IsNew(CRMNote note)
             {
-                return !KnownNoteHashes.Contains(note.LocalNoteID);
+                return !LocalNoteHashes.Contains(note.LocalNoteID);
             }
 
-            internal bool IsNotInSecondSet(CRMNote note)
+            internal bool IsNotListed(CRMNote note)
             {
-                return !OtherNoteHashes.Contains(note.LocalNoteID);
+                return !CrmNoteHashes.Contains(note.LocalNoteID);
             }
         }
 
@@ -84,7 +84,7 @@ namespace BusinessLogic
             public List<CRMPatient> Patients;
 
             // A local patient that the CRM no longer lists
-            internal bool IsNewPatient(CRMPatient patient)
+            internal bool IsNotListed(CRMPatient patient)
             {
                 return !Patients.Any(p => p.CRMID == patient.CRMID);
             }

@@ -23,7 +23,7 @@ namespace BusinessLogic
             public List<CRMTreatmentPlan> TreatmentPlans;
 
             // A local plan that the PMS no longer lists in this window
-            internal bool IsNewTreatmentPlan(CRMTreatmentPlan local)
+            internal bool IsNotListed(CRMTreatmentPlan local)
             {
                 return !TreatmentPlans.Any(p => p.TreatmentPlanId == local.TreatmentPlanId);
             }

@@ -109,7 +109,7 @@ namespace BusinessLogic
                         // Categorize records against the local lookup
                         var added = batch.TreatmentPlans.Where(filter.IsNew).ToList();
                         var changed = batch.TreatmentPlans.Where(filter.IsChanged).ToList();
-                        var uncommitted = localPlans?.Where(batch.IsNewTreatmentPlan).ToList() ?? new List<CRMTreatmentPlan>();
+                        var uncommitted = localPlans?.Where(batch.IsNotListed).ToList() ?? new List<CRMTreatmentPlan>();
 
                         // Process each list and add to appropriate dictionary
                         foreach (var record in added)

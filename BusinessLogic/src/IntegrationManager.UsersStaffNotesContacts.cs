@@ -23,7 +23,7 @@ namespace BusinessLogic
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Constants.FunctionalityUser, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, "SyncUsers process is started", true, true, FileLogger.LogCategory.Both);
             try
             {
-                UserNewFilter userFilter = new UserNewFilter();
+                UserListFilter userFilter = new UserListFilter();
 
                 // Check Cancellation Request
                 cancellationToken.ThrowIfCancellationRequested();
@@ -46,7 +46,7 @@ namespace BusinessLogic
 
                     List<CRMUser> insertList = userFilter.Users.Where(changeFilter.IsNew).ToList();
                     List<CRMUser> updateList = userFilter.Users.Where(changeFilter.IsChanged).ToList();
-                    List<CRMUser> deleteList = localUsers.Where(userFilter.IsNewUser).ToList();
+                    List<CRMUser> deleteList = localUsers.Where(userFilter.IsNotListed).ToList();
 
                     // Delete
                     UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
@@ -107,7 +107,7 @@ namespace BusinessLogic
 
             try
             {
-                StaffNewFilter staffFilter = new StaffNewFilter();
+                StaffListFilter staffFilter = new StaffListFilter();
 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -128,7 +128,7 @@ namespace BusinessLogic
 
                     List<CRMStaff> insertList = staffFilter.Staffs.Where(changeFilter.IsNew).ToList();
                     List<CRMStaff> updateList = staffFilter.Staffs.Where(changeFilter.IsChanged).ToList();
-                    List<CRMStaff> deleteList = localStaffs.Where(staffFilter.IsNewStaff).ToList();
+                    List<CRMStaff> deleteList = localStaffs.Where(staffFilter.IsNotListed).ToList();
 
                     // Delete
                     UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
@@ -207,11 +207,11 @@ namespace BusinessLogic
                     NoteFilterSet noteFilter = new NoteFilterSet();
                     List<CRMNote> localNotes = localDb.GetNotes(out string localError);
                     if (!string.IsNullOrEmpty(localError)) return;
-                    noteFilter.KnownNoteHashes = new HashSet<string>(localNotes.Select(n => n.LocalNoteID));
-                    noteFilter.OtherNoteHashes = new HashSet<string>(notes.Select(n => n.LocalNoteID));
+                    noteFilter.LocalNoteHashes = new HashSet<string>(localNotes.Select(n => n.LocalNoteID));
+                    noteFilter.CrmNoteHashes = new HashSet<string>(notes.Select(n => n.LocalNoteID));
 
-                    List<CRMNote> insertList = notes.Where(noteFilter.IsNotInFirstSet).ToList();
-                    List<CRMNote> deleteList = localNotes.Where(noteFilter.IsNotInSecondSet).ToList();
+                    List<CRMNote> insertList = notes.Where(noteFilter.IsNew).ToList();
+                    List<CRMNote> deleteList = localNotes.Where(noteFilter.IsNotListed).ToList();
 
                     // Delete
                     UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
@@ -292,7 +292,7 @@ namespace BusinessLogic
 
                     List<CRMPatient> insertList = contactState.Patients.Where(changeFilter.IsNew).ToList();
                     List<CRMPatient> updateList = contactState.Patients.Where(changeFilter.IsChanged).ToList();  
-                    List<CRMPatient> deleteList = crmPatients.Where(contactState.IsNewPatient).ToList();
+                    List<CRMPatient> deleteList = crmPatients.Where(contactState.IsNotListed).ToList();
 
                     int recordCount = insertList.Count + updateList.Count + deleteList.Count;
                     FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"{recordCount} contact(s) found to sync. {insertList.Count} contact(s) to insert, {updateList.Count} contact(s) to update and {deleteList.Count} contact(s) to delete.", true, true, FileLogger.LogCategory.Both);
