@@ -23,15 +23,15 @@ namespace BusinessLogic
             string syncId = Guid.NewGuid().ToString().Substring(0, 8); // Short ID for logging
             bool lockAcquired = false;
 
-            // Use lock for thread-safe check and set of isDeltaRunning
+            // Use lock for thread-safe check and set of isSyncRunning
             lock (syncLock)
             {
-                FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(PerformSync), EventType.Info, $"SyncID: {syncId} - Lock Check: _isSyncRunning = {isDeltaRunning}, _isCurrentSyncGuiInitiated = {isUploadRunning}, Requested by GUI = {isGuiInitiated}");
+                FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(PerformSync), EventType.Info, $"SyncID: {syncId} - Lock Check: _isSyncRunning = {isSyncRunning}, _isCurrentSyncGuiInitiated = {isCurrentSyncGuiInitiated}, Requested by GUI = {isGuiInitiated}");
 
-                if (isDeltaRunning)
+                if (isSyncRunning)
                 {
                     // If a sync is running and this is a GUI-initiated request, cancel the current sync and allow the new one
-                    if (isGuiInitiated && !isUploadRunning)
+                    if (isGuiInitiated && !isCurrentSyncGuiInitiated)
                     {
                         FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager), EventType.Warning, $"SyncID: {syncId} - Sync already in progress but cancelling it as requested from GUI");
 
@@ -46,7 +46,7 @@ namespace BusinessLogic
                         if (!isGuiInitiated)
                         {
                             TimeSpan syncDuration = DateTime.Now - lastSyncTime;
-                            FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(PerformSync), EventType.Warning, $"SyncID: {syncId} - Sync already in progress for {syncDuration.TotalMinutes:F1} minutes. IsGuiInitiatedSync = {isUploadRunning}");
+                            FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(PerformSync), EventType.Warning, $"SyncID: {syncId} - Sync already in progress for {syncDuration.TotalMinutes:F1} minutes. IsGuiInitiatedSync = {isCurrentSyncGuiInitiated}");
 
                         }
                         else
@@ -69,18 +69,18 @@ namespace BusinessLogic
                 return;
             }
 
-            if (isGuiInitiated && isDeltaRunning)
+            if (isGuiInitiated && isSyncRunning)
             {
                 FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager) + ";" + nameof(PerformSync), EventType.Info, $"SyncID: {syncId} - Previous sync still cleaning up, brief wait before continuing...");
 
 
                 // Wait a bit for the previous sync to fully release resources
-                for (int i = 0; i < 10 && isDeltaRunning; i++)
+                for (int i = 0; i < 10 && isSyncRunning; i++)
                 {
                     Thread.Sleep(500); // Sleep for 500ms, 10 times = max 5 seconds
                 }
 
-                if (isDeltaRunning)
+                if (isSyncRunning)
                 {
                     FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager) + ";" + nameof(PerformSync), EventType.Warning, $"SyncID: {syncId} - Sync still running after wait, proceeding anyway");
                 }
@@ -89,15 +89,15 @@ namespace BusinessLogic
             lock (syncLock)
             {
                 // Double-check in case state changed during the wait
-                if (isDeltaRunning && !isGuiInitiated)
+                if (isSyncRunning && !isGuiInitiated)
                 {
                     FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID, "IntegrationManager", nameof(IntegrationManager) + ";" + nameof(PerformSync), EventType.Warning, $"SyncID: {syncId} - Sync already in progress, skipping");
 
                     return;
                 }
 
-                isDeltaRunning = true;
-                isUploadRunning = isGuiInitiated;
+                isSyncRunning = true;
+                isCurrentSyncGuiInitiated = isGuiInitiated;
                 lastSyncTime = DateTime.Now;
 
                 // Initialize the appropriate CancellationTokenSource based on sync source
@@ -440,10 +440,10 @@ namespace BusinessLogic
                 // Reset sync flag (thread-safe), unless a GUI sync has taken over from this one: that one resets it
                 lock (syncLock)
                 {
-                    if (isGuiInitiated || !isUploadRunning)
+                    if (isGuiInitiated || !isCurrentSyncGuiInitiated)
                     {
-                        isDeltaRunning = false;
-                        isUploadRunning = false;
+                        isSyncRunning = false;
+                        isCurrentSyncGuiInitiated = false;
                     }
                 }
                 TimeSpan duration = DateTime.Now - lastSyncTime;

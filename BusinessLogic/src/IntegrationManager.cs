@@ -71,7 +71,7 @@ namespace BusinessLogic
 
 
         static readonly object syncLock = new object();
-        static volatile bool isDeltaRunning = false, isUploadRunning = false;
+        static volatile bool isSyncRunning = false, isCurrentSyncGuiInitiated = false;
         static DateTime lastSyncTime = DateTime.MinValue;
 
 
