@@ -284,15 +284,15 @@ namespace BusinessLogic
                 FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"this works ", true, true, FileLogger.LogCategory.Both);
 
                 contactState.Patients = integrationInterface.GetContacts();
-                var crmPatients = localDb.GetContacts(out string localError);
+                var localPatients = localDb.GetContacts(out string localError);
                 if (contactState.Patients != null && contactState.Patients.Count > 0 && string.IsNullOrEmpty(localError))
                 {
                     PatientChangeFilter changeFilter = new PatientChangeFilter();
-                    changeFilter.ExistingHashes = crmPatients.ToDictionary(p => p.CRMID, p => p.LocalPatientID);
+                    changeFilter.ExistingHashes = localPatients.ToDictionary(p => p.CRMID, p => p.LocalPatientID);
 
                     List<CRMPatient> insertList = contactState.Patients.Where(changeFilter.IsNew).ToList();
                     List<CRMPatient> updateList = contactState.Patients.Where(changeFilter.IsChanged).ToList();  
-                    List<CRMPatient> deleteList = crmPatients.Where(contactState.IsNotListed).ToList();
+                    List<CRMPatient> deleteList = localPatients.Where(contactState.IsNotListed).ToList();
 
                     int recordCount = insertList.Count + updateList.Count + deleteList.Count;
                     FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"{recordCount} contact(s) found to sync. {insertList.Count} contact(s) to insert, {updateList.Count} contact(s) to update and {deleteList.Count} contact(s) to delete.", true, true, FileLogger.LogCategory.Both);
