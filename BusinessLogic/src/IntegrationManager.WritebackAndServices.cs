@@ -30,10 +30,10 @@ namespace BusinessLogic
         /// <param name="cRMCloudWritebackModel">writeback type dependes upon model</param>
         /// <param name="errorstring"></param>
         /// <returns> returns success or failure message</returns>
-        public bool PermormCloudWriteback(DataModels.CRMModels.CRMCloudWritebackModel cRMCloudWritebackModel, out string errorstring)
+        public bool PerformCloudWriteback(DataModels.CRMModels.CRMCloudWritebackModel cRMCloudWritebackModel, out string errorstring)
         {
             string errorMessage = string.Empty;
-            string HotsConnectionString = string.Empty;
+            string saveError = string.Empty;
             errorstring = string.Empty;
 
             bool operationStatus = false;
@@ -50,7 +50,7 @@ namespace BusinessLogic
             CRMPerioChartWritebackModel cRMPerioChartWritebackModel;
 
             bool isclaimed = false;
-            bool isDelta = false;
+            bool isCompleted = false;
             string CreatedEntityID = string.Empty;
             
             try
@@ -60,16 +60,16 @@ namespace BusinessLogic
                     errorstring = "Writeback not supported";
                     return false;
                 }
-                var isWritebackPresent = CheckWriteBackExists(cRMCloudWritebackModel.WritebackID, out isDelta);
+                var isWritebackPresent = CheckWriteBackExists(cRMCloudWritebackModel.WritebackID, out isCompleted);
 
-                AppLogger.FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), DataModels.SettingsData.crmBirdgeUser.UserID, "TTDelta", "TTDelta", AppLogger.FileLogger.EventType.Debug, "IsWritebackPresent: " + isWritebackPresent.ToString() + " isDelta: " + isDelta.ToString(), true, true, AppLogger.FileLogger.LogCategory.Log);
+                AppLogger.FileLogger.AppendLog(DataModels.SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), DataModels.SettingsData.crmBirdgeUser.UserID, "TTDelta", "TTDelta", AppLogger.FileLogger.EventType.Debug, "IsWritebackPresent: " + isWritebackPresent.ToString() + " isDelta: " + isCompleted.ToString(), true, true, AppLogger.FileLogger.LogCategory.Log);
 
                 if (isWritebackPresent)
                 {
-                    if (isDelta)
+                    if (isCompleted)
                     {
                         errorstring = "Writeback already completed.";
-                        return isDelta;
+                        return isCompleted;
                     }
                 }
 
@@ -92,7 +92,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            paymentWritebackModel = JsonConvert.DeserializeObject<PaymentWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as PaymentWritebackModel;
+                            paymentWritebackModel = JsonConvert.DeserializeObject<PaymentWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (paymentWritebackModel != null && !string.IsNullOrEmpty(paymentWritebackModel.CRMContactID))
                             {
                                 operationStatus = PerformPaymentWriteback(paymentWritebackModel, out errorstring);
@@ -110,7 +110,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            adjustmentWriteBackModel = JsonConvert.DeserializeObject<AdjustmentWriteBackModel>(cRMCloudWritebackModel.WritebackCommand) as AdjustmentWriteBackModel;
+                            adjustmentWriteBackModel = JsonConvert.DeserializeObject<AdjustmentWriteBackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (adjustmentWriteBackModel != null && !string.IsNullOrEmpty(adjustmentWriteBackModel.CRMContactID))
                             {
                                 operationStatus = PerformAdjustmentWriteback(adjustmentWriteBackModel, out errorstring);
@@ -128,7 +128,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMNewPatientWritebackModel = JsonConvert.DeserializeObject<CRMNewPatientWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMNewPatientWritebackModel;
+                            cRMNewPatientWritebackModel = JsonConvert.DeserializeObject<CRMNewPatientWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMNewPatientWritebackModel != null && !string.IsNullOrEmpty(cRMNewPatientWritebackModel.LastName))
                             {
                                 operationStatus = PerformNewPatientWriteback(cRMNewPatientWritebackModel, out errorstring, out CreatedEntityID);
@@ -146,7 +146,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMNewApointmentWritebackModel = JsonConvert.DeserializeObject<CRMNewApointmentWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMNewApointmentWritebackModel;
+                            cRMNewApointmentWritebackModel = JsonConvert.DeserializeObject<CRMNewApointmentWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMNewApointmentWritebackModel != null && !string.IsNullOrEmpty(cRMNewApointmentWritebackModel.PatientId))
                             {
                                 operationStatus = PerformNewAppointmentWriteback(cRMNewApointmentWritebackModel, out errorstring, out CreatedEntityID);
@@ -164,7 +164,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMDocumentWritebackModel = JsonConvert.DeserializeObject<CRMDocumentWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMDocumentWritebackModel;
+                            cRMDocumentWritebackModel = JsonConvert.DeserializeObject<CRMDocumentWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMDocumentWritebackModel != null && !string.IsNullOrEmpty(cRMDocumentWritebackModel.PatientId))
                             {
                                 try
@@ -190,7 +190,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMUpdatePatientWritebackModel = JsonConvert.DeserializeObject<CRMUpdatePatientWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMUpdatePatientWritebackModel;
+                            cRMUpdatePatientWritebackModel = JsonConvert.DeserializeObject<CRMUpdatePatientWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMUpdatePatientWritebackModel != null && !string.IsNullOrEmpty(cRMUpdatePatientWritebackModel.PatientId))
                             {
                                 operationStatus = PerformUpdatePatientWriteback(cRMUpdatePatientWritebackModel, out errorstring);
@@ -209,7 +209,7 @@ namespace BusinessLogic
                         else
                         {
                             cRMUpdateAppointmentWritebackModel =
-                                JsonConvert.DeserializeObject<CRMUpdateAppointmentWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMUpdateAppointmentWritebackModel;
+                                JsonConvert.DeserializeObject<CRMUpdateAppointmentWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMUpdateAppointmentWritebackModel != null &&
                                 !string.IsNullOrEmpty(cRMUpdateAppointmentWritebackModel.AppointmentId))
                             {
@@ -228,7 +228,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMNotesWritebackModel = JsonConvert.DeserializeObject<CRMNotesWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMNotesWritebackModel;
+                            cRMNotesWritebackModel = JsonConvert.DeserializeObject<CRMNotesWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMNotesWritebackModel != null && !string.IsNullOrEmpty(cRMNotesWritebackModel.NoteType))
                             {
                                 operationStatus = PerformNotesWriteback(cRMNotesWritebackModel, out errorstring, out CreatedEntityID);
@@ -246,7 +246,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMTreatmentPlanWritebackModel = JsonConvert.DeserializeObject<CRMTreatmentPlanWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMTreatmentPlanWritebackModel;
+                            cRMTreatmentPlanWritebackModel = JsonConvert.DeserializeObject<CRMTreatmentPlanWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMTreatmentPlanWritebackModel != null && !string.IsNullOrEmpty(cRMTreatmentPlanWritebackModel.PatientId))
                             {
                                 operationStatus = PerformTreatmentPlanWriteback(cRMTreatmentPlanWritebackModel, out errorstring, out CreatedEntityID);
@@ -264,7 +264,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMProcedureWritebackModel = JsonConvert.DeserializeObject<CRMProcedureWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMProcedureWritebackModel;
+                            cRMProcedureWritebackModel = JsonConvert.DeserializeObject<CRMProcedureWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMProcedureWritebackModel != null && !string.IsNullOrEmpty(cRMProcedureWritebackModel.PatientId))
                             {
                                 operationStatus = PerformProcedureWriteback(cRMProcedureWritebackModel, out errorstring, out CreatedEntityID);
@@ -282,7 +282,7 @@ namespace BusinessLogic
                         }
                         else
                         {
-                            cRMPerioChartWritebackModel = JsonConvert.DeserializeObject<CRMPerioChartWritebackModel>(cRMCloudWritebackModel.WritebackCommand) as CRMPerioChartWritebackModel;
+                            cRMPerioChartWritebackModel = JsonConvert.DeserializeObject<CRMPerioChartWritebackModel>(cRMCloudWritebackModel.WritebackCommand);
                             if (cRMPerioChartWritebackModel != null && !string.IsNullOrEmpty(cRMPerioChartWritebackModel.PatientId))
                             {
                                 operationStatus = PerformPerioChartWriteback(cRMPerioChartWritebackModel, out errorstring, out CreatedEntityID);
@@ -348,7 +348,7 @@ namespace BusinessLogic
                         cRMCloudWritebackModel.Error = errorstring;
                         cRMCloudWritebackModel.CreatedEntityID = CreatedEntityID;
 
-                        localDb.SaveCRMCloudWritebackModel(cRMCloudWritebackModel, out HotsConnectionString);
+                        localDb.SaveCRMCloudWritebackModel(cRMCloudWritebackModel, out saveError);
                     }
                     catch(Exception ex)
                     {
@@ -807,15 +807,15 @@ namespace BusinessLogic
         /// This method checks and gets writeback exist.
         /// </summary>
         /// <param name="WritebackId"></param>
-        /// <param name="delta"></param>
+        /// <param name="completed"></param>
         /// <returns></returns>
-        private bool CheckWriteBackExists(string WritebackId, out bool delta)
+        private bool CheckWriteBackExists(string WritebackId, out bool completed)
         {
             bool result = false;
-            delta = false;
+            completed = false;
             try
             {
-                result = localDb.IsWriteBackIdExistInDatabase(WritebackId, out delta);
+                result = localDb.IsWriteBackIdExistInDatabase(WritebackId, out completed);
             }
             catch(Exception ex)
             {

@@ -92,20 +92,20 @@ public class CloudApiTests
         var api = new CloudAPIHandler();
         string id = Drop("writebacks", new { WriteBackType = "Patient", WritebackCommand = JsonConvert.SerializeObject(new CRMNewPatientWritebackModel { FirstName = "Ann", LastName = "Lee" }) });
         var patient = Assert.Single(api.GetPendingWriteBackCommands(Biz, Loc), w => w.WritebackID == id);
-        Assert.True(manager.PermormCloudWriteback(patient, out string error), error);
+        Assert.True(manager.PerformCloudWriteback(patient, out string error), error);
         Assert.Equal("1", Assert.Single(Pms<CRMPatient>(), p => p.LastName == "Lee").CRMPatientId);
         Assert.DoesNotContain(api.GetPendingWriteBackCommands(Biz, Loc), w => w.WritebackID == id);
         Assert.True(db.IsWriteBackIdExistInDatabase(id, out bool done) && done);
-        manager.PermormCloudWriteback(patient, out error);
+        manager.PerformCloudWriteback(patient, out error);
         Assert.Equal("Writeback already completed.", error);
         Assert.Single(Pms<CRMPatient>());
 
         id = Drop("writebacks", new { WriteBackType = "Appointment", WritebackCommand = JsonConvert.SerializeObject(new CRMNewApointmentWritebackModel { PatientId = "1", AppointmentDate = DateTime.Today, TimeHour = 9 }) });
-        Assert.True(manager.PermormCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error), error);
+        Assert.True(manager.PerformCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error), error);
         Assert.Equal(DateTime.Today.AddHours(9), Assert.Single(Pms<CRMAppointment>()).AppointmentDateTime);
 
         id = Drop("writebacks", new { WriteBackType = "Payment", WritebackCommand = "not json" });
-        Assert.False(manager.PermormCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error));
+        Assert.False(manager.PerformCloudWriteback(api.GetPendingWriteBackCommands(Biz, Loc).Single(w => w.WritebackID == id), out error));
         Assert.DoesNotContain(api.GetPendingWriteBackCommands(Biz, Loc), w => w.WritebackID == id);
     }
 
