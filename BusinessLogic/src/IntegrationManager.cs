@@ -126,30 +126,30 @@ namespace BusinessLogic
 
                 string user = SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty);
 
-                var addLocations = integrationInterface.GetLocations();
+                var crmLocations = integrationInterface.GetLocations();
 
-                var localLocations = localDb.GetLocations(out var locationQueue);
+                var localLocations = localDb.GetLocations(out var localError);
 
-                if (addLocations != null && addLocations.Count > 0 && string.IsNullOrEmpty(locationQueue))
+                if (crmLocations != null && crmLocations.Count > 0 && string.IsNullOrEmpty(localError))
                 {
 
-                    var LocationpracticesLookup = localLocations.ToDictionary(p => p.ID, p => p.DataHash);
+                    var localHashes = localLocations.ToDictionary(p => p.ID, p => p.DataHash);
 
-                    var UpdatedLocations = addLocations
-                        .Where(a => a.IsModify && LocationpracticesLookup.ContainsKey(a.ID) && a.DataHash != LocationpracticesLookup[a.ID])
+                    var updated = crmLocations
+                        .Where(a => a.IsModify && localHashes.ContainsKey(a.ID) && a.DataHash != localHashes[a.ID])
                         .ToList();
 
-                    var NewLocations = addLocations
-                        .Where(a => a.IsModify && !LocationpracticesLookup.ContainsKey(a.ID))
+                    var added = crmLocations
+                        .Where(a => a.IsModify && !localHashes.ContainsKey(a.ID))
                         .ToList();
 
-                    var DeleteLocations = localLocations
-                        .Where(a => !addLocations.Any(p => p.ID == a.ID))
+                    var removed = localLocations
+                        .Where(a => !crmLocations.Any(p => p.ID == a.ID))
                         .ToList();
 
-                    CRMUploadLocations(DeleteLocations, LocationType.LocationDelete, businessId);
-                    CRMUploadLocations(UpdatedLocations, LocationType.LocationUpdate, businessId);
-                    CRMUploadLocations(NewLocations, LocationType.NewLocation, businessId);
+                    CRMUploadLocations(removed, LocationType.LocationDelete, businessId);
+                    CRMUploadLocations(updated, LocationType.LocationUpdate, businessId);
+                    CRMUploadLocations(added, LocationType.NewLocation, businessId);
                 }
                 else
                 {
@@ -166,29 +166,25 @@ namespace BusinessLogic
 
         }
 
-        private void CRMUploadLocations(List<CRMPractice> locationsList, string uploadTypeString, string businessCode)
+        private void CRMUploadLocations(List<CRMPractice> locationsList, string uploadType, string businessCode)
         {
-            var _LocsList = locationsList;
-            string uploadType = uploadTypeString;
-            string businessCodeVar = businessCode;
-
             if (locationsList == null || locationsList.Count == 0)
             {
                 return;
             }
 
-            string locationQueueVar = null;
+            string errorMessage = null;
 
             try
             {
 
-                var _crmUploadAppointmentsList = _LocsList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
-                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCodeVar, AmazonSQSHandler.SQSObjectType.Locations, _crmUploadAppointmentsList.Cast<object>().ToList()))
+                var uploads = locationsList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
+                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCode, AmazonSQSHandler.SQSObjectType.Locations, uploads.Cast<object>().ToList()))
                 {
                     // Upload successful, sync each item to the local database
-                    foreach (var crmUpload in _crmUploadAppointmentsList)
+                    foreach (var crmUpload in uploads)
                     {
-                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out errorMessage);
                     }
                 }
             }
@@ -215,30 +211,30 @@ namespace BusinessLogic
 
                 string user = SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty);
 
-                var addOperatory = integrationInterface.GetOperatory();
+                var crmOperatories = integrationInterface.GetOperatory();
 
-                var localOperatory = localDb.GetOperatory(out var locationQueue);
+                var localOperatories = localDb.GetOperatory(out var localError);
 
-                if (addOperatory != null && addOperatory.Count > 0 && string.IsNullOrEmpty(locationQueue))
+                if (crmOperatories != null && crmOperatories.Count > 0 && string.IsNullOrEmpty(localError))
                 {
 
-                    var LocationpracticesLookup = localOperatory.ToDictionary(p => p.ID, p => p.DataHash);
+                    var localHashes = localOperatories.ToDictionary(p => p.ID, p => p.DataHash);
 
-                    var UpdatedLocations = addOperatory
-                        .Where(a => a.IsModify && LocationpracticesLookup.ContainsKey(a.ID) && a.DataHash != LocationpracticesLookup[a.ID])
+                    var updated = crmOperatories
+                        .Where(a => a.IsModify && localHashes.ContainsKey(a.ID) && a.DataHash != localHashes[a.ID])
                         .ToList();
 
-                    var NewLocations = addOperatory
-                        .Where(a => a.IsModify && !LocationpracticesLookup.ContainsKey(a.ID))
+                    var added = crmOperatories
+                        .Where(a => a.IsModify && !localHashes.ContainsKey(a.ID))
                         .ToList();
 
-                    var DeleteLocations = localOperatory
-                        .Where(a => !addOperatory.Any(p => p.ID == a.ID))
+                    var removed = localOperatories
+                        .Where(a => !crmOperatories.Any(p => p.ID == a.ID))
                         .ToList();
 
-                    CRMUploadOperatory(DeleteLocations, LocationType.LocationDelete, businessId);
-                    CRMUploadOperatory(UpdatedLocations, LocationType.LocationUpdate, businessId);
-                    CRMUploadOperatory(NewLocations, LocationType.NewLocation, businessId);
+                    CRMUploadOperatory(removed, LocationType.LocationDelete, businessId);
+                    CRMUploadOperatory(updated, LocationType.LocationUpdate, businessId);
+                    CRMUploadOperatory(added, LocationType.NewLocation, businessId);
                 }
                 else
                 {
@@ -255,29 +251,25 @@ namespace BusinessLogic
 
         }
 
-        private void CRMUploadOperatory(List<CRMOperatory> operatoryList, string uploadTypeString, string businessCode)
+        private void CRMUploadOperatory(List<CRMOperatory> operatoryList, string uploadType, string businessCode)
         {
-            var _opsList = operatoryList;
-            string uploadType = uploadTypeString;
-            string businessCodeVar = businessCode;
-
             if (operatoryList == null || operatoryList.Count == 0)
             {
                 return;
             }
 
-            string locationQueueVar = null;
+            string errorMessage = null;
 
             try
             {
 
-                var _crmUploadAppointmentsList = _opsList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
-                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCodeVar, AmazonSQSHandler.SQSObjectType.Locations, _crmUploadAppointmentsList.Cast<object>().ToList()))
+                var uploads = operatoryList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
+                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCode, AmazonSQSHandler.SQSObjectType.Locations, uploads.Cast<object>().ToList()))
                 {
                     // Upload successful, sync each item to the local database
-                    foreach (var crmUpload in _crmUploadAppointmentsList)
+                    foreach (var crmUpload in uploads)
                     {
-                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out errorMessage);
                     }
                 }
             }
@@ -304,30 +296,30 @@ namespace BusinessLogic
 
                 string user = SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty);
 
-                var addProvider = integrationInterface.GetProviders();
+                var crmProviders = integrationInterface.GetProviders();
 
-                if (addProvider != null && addProvider.Count > 0)
+                if (crmProviders != null && crmProviders.Count > 0)
                 {
-                    var localProvider = localDb.GetProviders(out var locationQueue);
-                    if (!string.IsNullOrEmpty(locationQueue)) return;
+                    var localProviders = localDb.GetProviders(out var localError);
+                    if (!string.IsNullOrEmpty(localError)) return;
 
-                    var LocationpracticesLookup = localProvider.ToDictionary(p => p.ID, p => p.DataHash);
+                    var localHashes = localProviders.ToDictionary(p => p.ID, p => p.DataHash);
 
-                    var UpdatedLocations = addProvider
-                        .Where(a => a.IsModify && LocationpracticesLookup.ContainsKey(a.ID) && a.DataHash != LocationpracticesLookup[a.ID])
+                    var updated = crmProviders
+                        .Where(a => a.IsModify && localHashes.ContainsKey(a.ID) && a.DataHash != localHashes[a.ID])
                         .ToList();
 
-                    var NewLocations = addProvider
-                        .Where(a => a.IsModify && !LocationpracticesLookup.ContainsKey(a.ID))
+                    var added = crmProviders
+                        .Where(a => a.IsModify && !localHashes.ContainsKey(a.ID))
                         .ToList();
 
-                    var DeleteLocations = localProvider
-                        .Where(a => !addProvider.Any(p => p.ID == a.ID))
+                    var removed = localProviders
+                        .Where(a => !crmProviders.Any(p => p.ID == a.ID))
                         .ToList();
 
-                    CRMUploadProvider(DeleteLocations, LocationType.LocationDelete, businessId);
-                    CRMUploadProvider(UpdatedLocations, LocationType.LocationUpdate, businessId);
-                    CRMUploadProvider(NewLocations, LocationType.NewLocation, businessId);
+                    CRMUploadProvider(removed, LocationType.LocationDelete, businessId);
+                    CRMUploadProvider(updated, LocationType.LocationUpdate, businessId);
+                    CRMUploadProvider(added, LocationType.NewLocation, businessId);
                 }
                 else
                 {
@@ -344,36 +336,32 @@ namespace BusinessLogic
 
         }
 
-        private void CRMUploadProvider(List<CRMProvider> providersList, string uploadTypeString, string businessCode)
+        private void CRMUploadProvider(List<CRMProvider> providersList, string uploadType, string businessCode)
         {
-            var _prvList = providersList;
-            string uploadType = uploadTypeString;
-            string businessCodeVar = businessCode;
-
             if (providersList == null || providersList.Count == 0)
             {
                 return;
             }
 
-            string locationQueueVar = null;
+            string errorMessage = null;
 
             try
             {
 
-                var _crmUploadAppointmentsList = _prvList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
-                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCodeVar, AmazonSQSHandler.SQSObjectType.Locations, _crmUploadAppointmentsList.Cast<object>().ToList()))
+                var uploads = providersList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
+                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCode, AmazonSQSHandler.SQSObjectType.Locations, uploads.Cast<object>().ToList()))
                 {
                     // Upload successful, sync each item to the local database
-                    foreach (var crmUpload in _crmUploadAppointmentsList)
+                    foreach (var crmUpload in uploads)
                     {
-                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out errorMessage);
                     }
                 }
 
             }
             catch (Exception ex)
             {
-                AppLogger.FileLogger.AppendLog(businessCodeVar, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), "", uploadType, EventType.Exception, ex.Message, true, true, LogCategory.Root);
+                AppLogger.FileLogger.AppendLog(businessCode, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), "", uploadType, EventType.Exception, ex.Message, true, true, LogCategory.Root);
             }
         }
 
@@ -394,30 +382,30 @@ namespace BusinessLogic
 
                 string user = savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
 
-                var addPayment = integrationInterface.GetPaymentTypes();
+                var crmPaymentTypes = integrationInterface.GetPaymentTypes();
 
-                var localpaymentType = localDb.GetPaymentTypes(out var locationQueue);
+                var localPaymentTypes = localDb.GetPaymentTypes(out var localError);
 
-                if (addPayment != null && addPayment.Count > 0 && string.IsNullOrEmpty(locationQueue))
+                if (crmPaymentTypes != null && crmPaymentTypes.Count > 0 && string.IsNullOrEmpty(localError))
                 {
 
-                    var LocationpracticesLookup = localpaymentType.ToDictionary(p => p.ID, p => p.DataHash);
+                    var localHashes = localPaymentTypes.ToDictionary(p => p.ID, p => p.DataHash);
 
-                    var UpdatedLocations = addPayment
-                        .Where(a => a.IsModify && LocationpracticesLookup.ContainsKey(a.ID) && a.DataHash != LocationpracticesLookup[a.ID])
+                    var updated = crmPaymentTypes
+                        .Where(a => a.IsModify && localHashes.ContainsKey(a.ID) && a.DataHash != localHashes[a.ID])
                         .ToList();
 
-                    var NewLocations = addPayment
-                        .Where(a => a.IsModify && !LocationpracticesLookup.ContainsKey(a.ID))
+                    var added = crmPaymentTypes
+                        .Where(a => a.IsModify && !localHashes.ContainsKey(a.ID))
                         .ToList();
 
-                    var DeleteLocations = localpaymentType
-                        .Where(a => !addPayment.Any(p => p.ID == a.ID))
+                    var removed = localPaymentTypes
+                        .Where(a => !crmPaymentTypes.Any(p => p.ID == a.ID))
                         .ToList();
 
-                    CRMUploadPayment(DeleteLocations, LocationType.LocationDelete, businessId);
-                    CRMUploadPayment(UpdatedLocations, LocationType.LocationUpdate, businessId);
-                    CRMUploadPayment(NewLocations, LocationType.NewLocation, businessId);
+                    CRMUploadPayment(removed, LocationType.LocationDelete, businessId);
+                    CRMUploadPayment(updated, LocationType.LocationUpdate, businessId);
+                    CRMUploadPayment(added, LocationType.NewLocation, businessId);
                 }
                 else
                 {
@@ -434,35 +422,31 @@ namespace BusinessLogic
 
         }
 
-        private void CRMUploadPayment(List<CRMPaymentType> paymenttypeList, string uploadTypeString, string businessCode)
+        private void CRMUploadPayment(List<CRMPaymentType> paymenttypeList, string uploadType, string businessCode)
         {
-            var _paymentList = paymenttypeList;
-            string uploadType = uploadTypeString;
-            string businessCodeVar = businessCode;
-
             if (paymenttypeList == null || paymenttypeList.Count == 0)
             {
                 return;
             }
 
-            string locationQueueVar = null;
+            string errorMessage = null;
 
             try
             {
 
-                var _crmUploadAppointmentsList = _paymentList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
-                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCodeVar, AmazonSQSHandler.SQSObjectType.Locations, _crmUploadAppointmentsList.Cast<object>().ToList()))
+                var uploads = paymenttypeList.Select(obj => new CRMUploadModel { DataObject = obj, Type = uploadType }).ToList();
+                if (sqsHandler.SendDataToServerUsingSQSMultipleObject(businessCode, AmazonSQSHandler.SQSObjectType.Locations, uploads.Cast<object>().ToList()))
                 {
                     // Upload successful, sync each item to the local database
-                    foreach (var crmUpload in _crmUploadAppointmentsList)
+                    foreach (var crmUpload in uploads)
                     {
-                        localDb.LocalDataSync(crmUpload, out locationQueueVar);
+                        localDb.LocalDataSync(crmUpload, out errorMessage);
                     }
                 }
             }
             catch (Exception ex)
             {
-                AppLogger.FileLogger.AppendLog(businessCodeVar, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), "", uploadType, EventType.Exception, ex.Message, true, true, LogCategory.Root);
+                AppLogger.FileLogger.AppendLog(businessCode, SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), "", uploadType, EventType.Exception, ex.Message, true, true, LogCategory.Root);
             }
         }
     }
