@@ -3,8 +3,8 @@ namespace BusinessLogic
     public static class ApplicationConstants
     {
         // The PMS adapters whose patient documents are synced (registered [CrmAdapter] names).
-        public const string CentralReservation = "OpenDental";
-        public const string TravelAgency = "Dentrix";
+        public const string OpenDental = "OpenDental";
+        public const string Dentrix = "Dentrix";
         public const string BulkPatientDocSyncingProcess = "BulkPatientDocSyncingProcess";
         public const string CompressionType = ".zip";
         public const string CRMAction = "Insert";

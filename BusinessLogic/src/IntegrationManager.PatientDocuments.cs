@@ -39,8 +39,8 @@ namespace BusinessLogic
 
                 var crmName = savedConfiguration.CRMName ?? string.Empty;
 
-                if (!string.Equals(crmName, ApplicationConstants.CentralReservation, StringComparison.OrdinalIgnoreCase) &&
-                    !string.Equals(crmName, ApplicationConstants.TravelAgency, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(crmName, ApplicationConstants.OpenDental, StringComparison.OrdinalIgnoreCase) &&
+                    !string.Equals(crmName, ApplicationConstants.Dentrix, StringComparison.OrdinalIgnoreCase))
                 {
                     AppLogger.FileLogger.AppendLog(savedBusiness.business.BusinessID.ToStringOrDefault(string.Empty),
                                   savedBusiness.location.LocationID.ToStringOrDefault(string.Empty),
