@@ -403,9 +403,9 @@ loggedInBusinessID,
                     if (totalVeterinaryPatients > 0)
                     {
                         // Now process the batches
-                        ProcessSchoolVeterinaryPatients(veterinaryDeletedPatients, SyncQueries.Delete, veterinaryPatientBusinessId);
-                        ProcessSchoolVeterinaryPatients(veterinaryUpdatedPatients, SyncQueries.Update, veterinaryPatientBusinessId);
-                        ProcessSchoolVeterinaryPatients(veterinaryNewPatients, SyncQueries.Save, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryDeletedPatients, SyncQueries.Delete, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryUpdatedPatients, SyncQueries.Update, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryNewPatients, SyncQueries.Save, veterinaryPatientBusinessId);
 
                         FileLogger.AppendLog(
                                             veterinaryPatientBusinessId,
@@ -466,7 +466,7 @@ loggedInBusinessID,
             }
         }
 
-        private void ProcessSchoolVeterinaryPatients(List<CRMVeterinaryPatient> patients, string operationType, string loggedInBusinessID)
+        private void ProcessVeterinaryPatients(List<CRMVeterinaryPatient> patients, string operationType, string loggedInBusinessID)
         {
             if (patients == null || patients.Count == 0) return;
 
