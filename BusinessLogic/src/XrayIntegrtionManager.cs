@@ -28,7 +28,7 @@ namespace BusinessLogic
             Delta
         }
 
-        private BaseXrayIntegrationInterface base_local;
+        private BaseXrayIntegrationInterface xrayInterface;
 
         /// <summary>
         /// Initializes a new instance of the XrayIntegrtionManager class
@@ -38,7 +38,7 @@ namespace BusinessLogic
         public XrayIntegrtionManager(SavedConfigurationModelXray _savedConfigurationModel, SavedBusinessModel _savedBusinessModel)
         {
             _xrayFolderPath = string.Empty;
-            _runTimePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).ToString().Substring(6);
+            _runTimePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
             _lightDB = new LightDBManager();
             _savedConfigurationModelXray = new SavedConfigurationModelXray();
             this._savedBusinessModel = new SavedBusinessModel();
@@ -53,7 +53,7 @@ namespace BusinessLogic
 
             try
             {
-                base_local = AdapterRegistry.CreateXray(_savedConfigurationModelXray.XrayName?.ToString()?.ToLower(), _savedConfigurationModelXray.XrayVersion, ref _savedConfigurationModelXray);
+                xrayInterface = AdapterRegistry.CreateXray(_savedConfigurationModelXray.XrayName?.ToLower(), _savedConfigurationModelXray.XrayVersion, ref _savedConfigurationModelXray);
             }
             catch (Exception ex)
             {
@@ -73,7 +73,7 @@ namespace BusinessLogic
         /// <returns>XrayIntegrationConfiguration object</returns>
         public XrayIntegrationConfiguration GetXrayConfiguration()
         {
-            return base_local.DataPathConfiguration();
+            return xrayInterface.DataPathConfiguration();
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace BusinessLogic
         /// <param name="dataPath">Path to the X-ray data file</param>
         public void NewDataSync(string dataPath)
         {
-            base_local.SyncNewlyAddedXrayData(dataPath);
+            xrayInterface.SyncNewlyAddedXrayData(dataPath);
         }
     }
 }
