@@ -27,8 +27,7 @@ namespace BusinessLogic
                 {
                     Type type = Assembly.LoadFile(dllpath).GetType(ClassName);
                     var obj = Activator.CreateInstance(type);
-                    var result1 = (Object)type.GetMethod(MethodName, System.Reflection.BindingFlags.Public | BindingFlags.Instance).Invoke(obj, parameterdata);
-                    outobject = result1;
+                    outobject = type.GetMethod(MethodName, System.Reflection.BindingFlags.Public | BindingFlags.Instance).Invoke(obj, parameterdata);
                     status = true;
 
                 }
