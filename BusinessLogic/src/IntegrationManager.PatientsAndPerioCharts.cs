@@ -20,15 +20,15 @@ namespace BusinessLogic
     {
         #region Private methods
 
-        private bool UploadBatchFile(List<CRMPatient> records, string query, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMPatient> records, string action, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
         {
             Stopwatch sw = null;
 
             string uniqueId = Guid.NewGuid().ToString("N").Substring(0, 8);
             string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             string fileName = totalBatches > 1
-                ? string.Format("{0}_{1}_{2}_batch{3}of{4}_{5}.json", locationId, query, timestamp, batchNumber, totalBatches, uniqueId)
-                : locationId + "_" + query + "_" + timestamp + "_" + uniqueId + ".json";
+                ? string.Format("{0}_{1}_{2}_batch{3}of{4}_{5}.json", locationId, action, timestamp, batchNumber, totalBatches, uniqueId)
+                : locationId + "_" + action + "_" + timestamp + "_" + uniqueId + ".json";
             string sourceJsonFilePath = Path.Combine(appDirectory, fileName);
             string zipFilePath = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(fileName) + ".dat");
 
@@ -155,7 +155,7 @@ loggedInBusinessID,
                     UploadID = Guid.NewGuid().ToString(),
                     BusinessID = loggedInBusinessID,
                     LocationID = locationId,
-                    Action = query,
+                    Action = action,
                     HardwareID = string.Empty,
                     FileName = s3fileName,
                     ObjectString = string.Empty,
@@ -189,7 +189,7 @@ loggedInBusinessID,
                 // Step 5: Insert to local DB with timing
                 sw = Stopwatch.StartNew();
                 string error;
-                var success = localDb.BulkLocalDataSync<CRMPatient>(records, query, "CRMPatient", out error);
+                var success = localDb.BulkLocalDataSync<CRMPatient>(records, action, "CRMPatient", out error);
                 sw.Stop();
 
                 if (success)

@@ -334,7 +334,7 @@ namespace BusinessLogic
             }
         }
 
-        private void UploadChanges(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void UploadChanges(List<CRMPatient> patients, string action, string businessID)
         {
             if (patients == null || patients.Count == 0)
             {
@@ -347,14 +347,14 @@ namespace BusinessLogic
 
                 if (patients.Count > 1000)
                 {
-                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Patient process will split into batches with 1000 records, Total Record count {patients.Count}", true, true, FileLogger.LogCategory.Both);
-                    BulkUpload(patients, columnIdentifier, businessID);
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"{action} Patient process will split into batches with 1000 records, Total Record count {patients.Count}", true, true, FileLogger.LogCategory.Both);
+                    BulkUpload(patients, action, businessID);
                     
                 }
                 else if (patients.Count <= 1000)
                 {                    
-                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Processing {patients.Count} Record", true, true, FileLogger.LogCategory.Both);
-                    ProcessPatientsInBatches(patients, columnIdentifier, businessID);
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"{action} Processing {patients.Count} Record", true, true, FileLogger.LogCategory.Both);
+                    ProcessPatientsInBatches(patients, action, businessID);
                                         
                 }
                 
@@ -362,7 +362,7 @@ namespace BusinessLogic
             }
             catch (Exception exp)
             {
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Error, $"{columnIdentifier}" + exp.Message, true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Error, $"{action}" + exp.Message, true, true, FileLogger.LogCategory.Both);
 
                 throw;
             }
@@ -371,19 +371,19 @@ namespace BusinessLogic
 
 
 
-        private void BulkUpload(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void BulkUpload(List<CRMPatient> patients, string action, string businessID)
         {
             try
             {
 
                 string locationId = savedBusiness.location.LocationID.ToStringOrDefault(string.Empty);
                 int BatchSize = 10000;
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"Inside batch uploadng process", true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"Inside batch uploadng process", true, true, FileLogger.LogCategory.Both);
 
                 if (patients.Count > BatchSize)
                     {
                         int totalBatches = (int)Math.Ceiling((double)patients.Count / BatchSize);
-                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact,columnIdentifier, FileLogger.EventType.Information, $"More than 1000 patients found ({patients.Count}). Processing in {totalBatches} batches", true, true, FileLogger.LogCategory.Both);
+                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact,action, FileLogger.EventType.Information, $"More than 1000 patients found ({patients.Count}). Processing in {totalBatches} batches", true, true, FileLogger.LogCategory.Both);
 
                         int successfulBatches = 0;
                         int failedBatches = 0;
@@ -397,7 +397,7 @@ namespace BusinessLogic
 
                             try
                             {
-                                bool batchSuccess = UploadBatchFile(batch, columnIdentifier, businessID, locationId, currentBatchNumber, totalBatches);
+                                bool batchSuccess = UploadBatchFile(batch, action, businessID, locationId, currentBatchNumber, totalBatches);
 
                                 if (batchSuccess)
                                 {
@@ -413,8 +413,8 @@ namespace BusinessLogic
                             {
                                 failedBatches++;
                                 batchErrors.Add($"Batch {currentBatchNumber}");
-                                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, 
-                                    FileLogger.EventType.Error, $"{columnIdentifier} Patient Failed Batch {currentBatchNumber}/{totalBatches}: {batchEx.Message}", true, true, FileLogger.LogCategory.Both);
+                                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, 
+                                    FileLogger.EventType.Error, $"{action} Patient Failed Batch {currentBatchNumber}/{totalBatches}: {batchEx.Message}", true, true, FileLogger.LogCategory.Both);
                             }
 
                             // Sleep between batches (skip for the last batch)
@@ -425,24 +425,24 @@ namespace BusinessLogic
                         }
 
                         // Log final status
-                        string finalStatus = $"{columnIdentifier} Completed processing {patients.Count} patients in {totalBatches} batches. Successful: {successfulBatches}, Failed: {failedBatches}";
+                        string finalStatus = $"{action} Completed processing {patients.Count} patients in {totalBatches} batches. Successful: {successfulBatches}, Failed: {failedBatches}";
                         if (batchErrors.Count > 0)
                         {
                             finalStatus += ". Failed batches: " + string.Join(", ", batchErrors);
                         }
 
-                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, 
+                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, 
                             failedBatches > 0 ? FileLogger.EventType.Warning : FileLogger.EventType.Information, finalStatus, true, true, FileLogger.LogCategory.Both);
                     }
                     else
                     {
                         // Process normally without batching
-                        UploadBatchFile(patients, columnIdentifier, businessID, locationId, 1, 1);
+                        UploadBatchFile(patients, action, businessID, locationId, 1, 1);
                     }               
             }
             catch (Exception ex)
             {
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Error, "Patient Process Failed for batch " + ex.Message, true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Error, "Patient Process Failed for batch " + ex.Message, true, true, FileLogger.LogCategory.Both);
             }
         }
 
