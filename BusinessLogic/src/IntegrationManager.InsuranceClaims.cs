@@ -82,38 +82,38 @@ namespace BusinessLogic
                     businessId = SettingsData.sysaRioBusiness.BusinessID.ToStringOrDefault(string.Empty);
                 }
                 string userId = savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
-                var globalClaimsList = integrationInterface.GetInsuranceClaims();
-                List<CRMInsuranceClaim> allServerClaims = localDb.GetClaims(out string claimsError);
+                var crmClaims = integrationInterface.GetInsuranceClaims();
+                List<CRMInsuranceClaim> localClaims = localDb.GetClaims(out string claimsError);
 
-                if (globalClaimsList != null && globalClaimsList.Count > 0 && string.IsNullOrEmpty(claimsError))
+                if (crmClaims != null && crmClaims.Count > 0 && string.IsNullOrEmpty(claimsError))
                 {
-                    var serverXrefLookup = allServerClaims.ToDictionary(x => x.ServerID, x => x.XrefCode);
+                    var localXrefs = localClaims.ToDictionary(x => x.ServerID, x => x.XrefCode);
 
                     // Simplified sync logic - only ServerID vs Srl cases
-                    var newClaimsQueue = globalClaimsList
-                        .Where(x => !serverXrefLookup.ContainsKey(ObjectExtensions.ToStringOrDefault(x.ServerID ,"")))
+                    var newClaimsQueue = crmClaims
+                        .Where(x => !localXrefs.ContainsKey(ObjectExtensions.ToStringOrDefault(x.ServerID ,"")))
                         .ToList();
 
-                    var existingClaimsMissingSRL = globalClaimsList
-                        .Where(x => serverXrefLookup.TryGetValue(ObjectExtensions.ToStringOrDefault(x.ServerID,""), out string xref) && 
+                    var existingClaimsMissingSRL = crmClaims
+                        .Where(x => localXrefs.TryGetValue(ObjectExtensions.ToStringOrDefault(x.ServerID,""), out string xref) && 
                                     (xref != x.XrefCode))
                         .ToList();
 
-                    var orphanedServerClaims = allServerClaims
-                        .Where(serverClaim => !globalClaimsList.Any(localClaim => 
-                            !string.IsNullOrEmpty(localClaim.ServerID) && 
-                            localClaim.ServerID == serverClaim.ServerID.ToStringOrDefault("NA")))
+                    var orphanedLocalClaims = localClaims
+                        .Where(localClaim => !crmClaims.Any(crmClaim => 
+                            !string.IsNullOrEmpty(crmClaim.ServerID) && 
+                            crmClaim.ServerID == localClaim.ServerID.ToStringOrDefault("NA")))
                         .ToList();
 
 
-                    int totalOperations = newClaimsQueue.Count + existingClaimsMissingSRL.Count + orphanedServerClaims.Count;
+                    int totalOperations = newClaimsQueue.Count + existingClaimsMissingSRL.Count + orphanedLocalClaims.Count;
                     if (totalOperations > 0)
                     {
                         FileLogger.AppendLog(businessId, userId, CRMLOGIDENTITY, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                            $"Sync analysis completed: {totalOperations} claims to sync [{newClaimsQueue.Count} new, {existingClaimsMissingSRL.Count} existing missing SRL and orphaned {orphanedServerClaims.Count}]"
+                            $"Sync analysis completed: {totalOperations} claims to sync [{newClaimsQueue.Count} new, {existingClaimsMissingSRL.Count} existing missing SRL and orphaned {orphanedLocalClaims.Count}]"
                             , true, true, FileLogger.LogCategory.cruial);
 
-                        UploadChanges(orphanedServerClaims, DELETE, businessId);
+                        UploadChanges(orphanedLocalClaims, DELETE, businessId);
                         UploadChanges(existingClaimsMissingSRL, UPDATE, businessId);
                         UploadChanges(newClaimsQueue, INSERT, businessId);
 
