@@ -56,27 +56,27 @@ namespace BusinessLogic
                     LogInLogFiles: true);
 
                 //Fetch procedure code data from the integration
-                var objectsFromSave = this.integrationInterface.GetProcedureCodes();
+                var crmCodes = this.integrationInterface.GetProcedureCodes();
 
                 //Fetch procedure code data from the local database
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetProcedureCodes(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
+                if (crmCodes != null && crmCodes.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(p => p.code, p => p.GetRowHash());
 
                     //Filter new procedure codes
-                    var newCodes = objectsFromSave.Where(p => p.code != null && !meldelinDict.ContainsKey(p.code)).ToList();
+                    var newCodes = crmCodes.Where(p => p.code != null && !meldelinDict.ContainsKey(p.code)).ToList();
 
                     //Filter updated procedure codes
-                    var updatedCodes = objectsFromSave.Where(p => p.code != null && meldelinDict.TryGetValue(p.code, out string hash) && hash != p.GetRowHash()).ToList();
+                    var updatedCodes = crmCodes.Where(p => p.code != null && meldelinDict.TryGetValue(p.code, out string hash) && hash != p.GetRowHash()).ToList();
 
-                    //Filter modified procedure codes (no existing data)
-                    var modifiedCodes = objectsFromMeldelin.Where(p => !objectsFromSave.Any(n => n.code == p.code)).ToList();
+                    //Filter deleted procedure codes (no longer listed)
+                    var deletedCodes = objectsFromMeldelin.Where(p => !crmCodes.Any(n => n.code == p.code)).ToList();
 
-                    int totalChanges = newCodes.Count + updatedCodes.Count + modifiedCodes.Count;
+                    int totalChanges = newCodes.Count + updatedCodes.Count + deletedCodes.Count;
 
                     AppLogger.FileLogger.AppendLog(
                         businessId,
@@ -84,13 +84,13 @@ namespace BusinessLogic
                         Constants.kLogTypeMigrate,
                         Constants.kLogMethodObtainProcedureCodes,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
-                        $"Total: {totalChanges}, New: {newCodes.Count}, Updated: {updatedCodes.Count}, Modified: {modifiedCodes.Count}",
+                        $"Total: {totalChanges}, New: {newCodes.Count}, Updated: {updatedCodes.Count}, Modified: {deletedCodes.Count}",
                         LogInLogFiles: true);
 
                     if (totalChanges > 0)
                     {
                         // Sync order: Deletes first, then Updates, then Inserts
-                        UploadChanges(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(deletedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
                         UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
                         UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
@@ -530,27 +530,27 @@ namespace BusinessLogic
                 string userId = this.savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
 
                 //Fetch fee schedule data from the integration
-                var objectsFromSave = this.integrationInterface.GetFeeSchedule();
+                var crmFeeSchedules = this.integrationInterface.GetFeeSchedule();
 
                 //Fetch fee schedule data from the local database
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetFeeSchedule(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
+                if (crmFeeSchedules != null && crmFeeSchedules.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(f => f.code, f => f.GetRowHash());
 
                     //Filter new Fee Schedule
-                    var newCodes = objectsFromSave.Where(f => f.code != null && !meldelinDict.ContainsKey(f.code)).ToList();
+                    var newCodes = crmFeeSchedules.Where(f => f.code != null && !meldelinDict.ContainsKey(f.code)).ToList();
 
                     //Filter Updated Fee Schedule
-                    var updatedCodes = objectsFromSave.Where(f => f.code != null && meldelinDict.TryGetValue(f.code, out string hash) && hash != f.GetRowHash()).ToList();
+                    var updatedCodes = crmFeeSchedules.Where(f => f.code != null && meldelinDict.TryGetValue(f.code, out string hash) && hash != f.GetRowHash()).ToList();
 
-                    //Filter Modified Fee Schedule that no existing data
-                    var modifiedCodes = objectsFromMeldelin.Where(f => !objectsFromSave.Any(n => n.code == f.code)).ToList();
+                    //Filter deleted Fee Schedule (no longer listed)
+                    var deletedCodes = objectsFromMeldelin.Where(f => !crmFeeSchedules.Any(n => n.code == f.code)).ToList();
 
-                    int totalChanges = newCodes.Count + updatedCodes.Count + modifiedCodes.Count;
+                    int totalChanges = newCodes.Count + updatedCodes.Count + deletedCodes.Count;
 
                     if (totalChanges > 0)
                     {
@@ -560,11 +560,11 @@ namespace BusinessLogic
                             Constants.kLogTypeMigrate,
                             Constants.kLogMethodObtainFeeSchedule,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
-                            string.Format(Constants.kLogFeeScheduleDidntMatchStartingCRM, totalChanges, newCodes.Count, updatedCodes.Count, modifiedCodes.Count),
+                            string.Format(Constants.kLogFeeScheduleDidntMatchStartingCRM, totalChanges, newCodes.Count, updatedCodes.Count, deletedCodes.Count),
                             LogInLogFiles: true);
 
                         // Sync order: Deletes first, then Updates, then Inserts
-                        UploadChanges(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(deletedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
                         UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
                         UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
