@@ -36,7 +36,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    defaultStart = DateTime.Now.AddMonths(-1).Date;                        // one month back
+                    defaultStart = DateTime.Now.AddMonths(-SyncWindowSettings.Defaults.AppointmentDeltaMonths).Date;                        // one month back
                 }
 
                 //// === STEP 2: PRE-LOAD ALL APPOINTMENTS IN THE FULL RANGE ===
@@ -58,7 +58,7 @@ namespace BusinessLogic
                         savedConfiguration.SyncWindows,
                         "Appointment",
                         isDelta,
-                        DateTime.Now.AddMonths(6).Date
+                        DateTime.Now.AddMonths(SyncWindowSettings.Defaults.AppointmentDeltaFutureMonths).Date
                     );
 
                     monthsPerSection = 6;
@@ -78,7 +78,7 @@ namespace BusinessLogic
                         savedConfiguration.SyncWindows,
                         "Appointment",
                         isDelta,
-                        DateTime.Now.AddMonths(24).Date
+                        DateTime.Now.AddMonths(SyncWindowSettings.Defaults.AppointmentFullFutureMonths).Date
                     );
 
                     monthsPerSection = 6;

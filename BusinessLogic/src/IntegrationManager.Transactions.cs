@@ -134,7 +134,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    defaultStart = DateTime.Now.AddMonths(-1).Date;
+                    defaultStart = DateTime.Now.AddMonths(-SyncWindowSettings.Defaults.TransactionDeltaMonths).Date;
                 }
 
                 startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isDelta, defaultStart);
@@ -143,7 +143,7 @@ namespace BusinessLogic
 
                 if (isDelta)
                 {
-                    DateTime defaultEnd = DateTime.Now.AddMonths(6).Date;
+                    DateTime defaultEnd = DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TransactionDeltaFutureMonths).Date;
                     endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
@@ -151,7 +151,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    DateTime defaultEnd = DateTime.Now.AddMonths(24).Date;
+                    DateTime defaultEnd = DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TransactionFullFutureMonths).Date;
                     endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,

@@ -42,14 +42,14 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    startDate = DateTime.Now.AddMonths(-1).Date;
+                    startDate = DateTime.Now.AddMonths(-SyncWindowSettings.Defaults.TreatmentPlanDeltaMonths).Date;
                 }
                 var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, isDelta, startDate);
                 DateTime syncEndDate;
                 int windowMonths;
                 if (isDelta)
                 {
-                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(2).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanDeltaFutureMonths).Date);
                     windowMonths = 2;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
@@ -57,7 +57,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, false, DateTime.Now.AddMonths(24).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, false, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanFullFutureMonths).Date);
                     windowMonths = 6;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
