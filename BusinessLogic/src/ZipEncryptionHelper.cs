@@ -12,7 +12,7 @@ namespace BusinessLogic
     ///
     /// Encryption backend is AES-256 in CBC mode via System.Security.Cryptography.Aes.
     /// Output layout: 16-byte IV prefix followed by PKCS#7 padded ciphertext. The runtime
-    /// loader in customruntime/BusinessLogic/RuntimeCipher.cs must stay byte-compatible
+    /// loader in RuntimeCipher.cs must stay byte-compatible
     /// with this format — if either side is changed, decryption will fail until the other
     /// is updated too.
     /// </summary>
@@ -89,7 +89,7 @@ namespace BusinessLogic
         /// Encrypts byte array using AES-256-CBC.
         /// Output layout: [16-byte IV prefix][PKCS#7 padded ciphertext].
         /// Key derivation: passphrase UTF-8 bytes, truncated/zero-padded to 32 bytes (AES-256).
-        /// MUST stay byte-compatible with customruntime/BusinessLogic/RuntimeCipher.cs.
+        /// MUST stay byte-compatible with RuntimeCipher.cs.
         /// </summary>
         private static byte[] EncryptBytes(byte[] data, string encryptionKey)
         {
