@@ -176,7 +176,7 @@ namespace BusinessLogic
                     List<CRMTransaction> transactionData = integrationInterface.GetTransactions(startDate, sWindowEndDate);
 
                     // Get old transactions
-                    List<CRMTransaction> tTransactions_Old = localDb.GetTransactions(startDate, sWindowEndDate, out queryError);
+                    List<CRMTransaction> localTransactions = localDb.GetTransactions(startDate, sWindowEndDate, out queryError);
                     if (!string.IsNullOrEmpty(queryError))
                     {
                         FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadtoSQS: true, LogInLogFiles: true);
@@ -185,21 +185,21 @@ namespace BusinessLogic
                     if (transactionData != null && string.IsNullOrEmpty(queryError))
                     {
                         // Build lookup dictionary for o_l transactions
-                        var oldTransactionLookup = tTransactions_Old?.Where(t => t.RData == "o_l")
+                        var oldTransactionLookup = localTransactions?.Where(t => t.RData == "o_l")
                         .GroupBy(t => ExtractBaseTransactionNumber(t.sTransactionID))
                         .ToDictionary(g => g.Key, g => g.First().sTransactionID) ?? new Dictionary<string, string>();
 
                         // Filter and prepare transactions
-                        var storedHashes = new HashSet<string>(tTransactions_Old?.Select(o => o.GetRowHash()) ?? Enumerable.Empty<string>());
+                        var storedHashes = new HashSet<string>(localTransactions?.Select(o => o.GetRowHash()) ?? Enumerable.Empty<string>());
                         var newOrUpdated = transactionData
                             .Where(t => t.Status != "void" && t.sTransactionNumber != "0" && !storedHashes.Contains(t.GetRowHash()))
                             .ToList();
 
-                        var missing = transactionData
-                            .Where(t => t.Status == "void" && NeedsVoiding(t.sTransactionID, tTransactions_Old))
+                        var voided = transactionData
+                            .Where(t => t.Status == "void" && NeedsVoiding(t.sTransactionID, localTransactions))
                             .ToList();
 
-                        var toBeDeleted = tTransactions_Old?
+                        var toBeDeleted = localTransactions?
                         .Where(t => t.RData == "o_l" && IsTransactionMissing(t.sTransactionID, transactionData))
                         .ToList() ?? new List<CRMTransaction>();
 
@@ -207,11 +207,11 @@ namespace BusinessLogic
                         Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Window {startDate:yyyy-MM-dd} to {sWindowEndDate: yyyy-MM-dd} - " +
                         $"LatestFetch: {transactionData.Count}, " +
-                        $"OldTransactions: {tTransactions_Old?.Count ?? 0}" +
-                        $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"OldTransactions: {localTransactions?.Count ?? 0}" +
+                        $", New: {newOrUpdated.Count}, Void: {voided.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
                         UploadChanges(toBeDeleted, Constants.DeleteTransaction, businessID);
-                        UploadChanges(missing, Constants.VoidTransaction, businessID);
+                        UploadChanges(voided, Constants.VoidTransaction, businessID);
                         UploadChanges(newOrUpdated, Constants.CreateTransaction, businessID);
                     }
                     else
