@@ -7,7 +7,7 @@ namespace BusinessLogic
     public partial class IntegrationManager
     {
         private const string programname = "TreatmentPlan";
-        private const string cur_interface_type = "TreatmentPlan";
+        private const string syncWindowEntity = "TreatmentPlan";
         private const string table_TreatmentPlan = "CRMTreatmentPlan";
 
         private static class GlobalCls

@@ -44,12 +44,12 @@ namespace BusinessLogic
                 {
                     startDate = DateTime.Now.AddMonths(-SyncWindowSettings.Defaults.TreatmentPlanDeltaMonths).Date;
                 }
-                var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, cur_interface_type, isDelta, startDate);
+                var syncStartDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, syncWindowEntity, isDelta, startDate);
                 DateTime syncEndDate;
                 int windowMonths;
                 if (isDelta)
                 {
-                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, true, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanDeltaFutureMonths).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, syncWindowEntity, true, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanDeltaFutureMonths).Date);
                     windowMonths = 2;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
@@ -57,7 +57,7 @@ namespace BusinessLogic
                 }
                 else
                 {
-                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, cur_interface_type, false, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanFullFutureMonths).Date);
+                    syncEndDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, syncWindowEntity, false, DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TreatmentPlanFullFutureMonths).Date);
                     windowMonths = 6;
                     FileLogger.AppendLog(businessId, userId,
                                             programname, "SyncCRMTreatmentPlan", FileLogger.EventType.Information,
