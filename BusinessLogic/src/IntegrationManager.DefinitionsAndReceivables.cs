@@ -124,17 +124,17 @@ namespace BusinessLogic
                 string userID = savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
 
                 //Fetch list from integration source
-                var externalDefinitions = this.integrationInterface.GetAdjustmentTypes();
+                var externalTypes = this.integrationInterface.GetAdjustmentTypes();
 
                 //Fetch list from db
-                var localDefinitions = localDb.GetAdjustmentTypes(out string errMsg);
+                var localTypes = localDb.GetAdjustmentTypes(out string errMsg);
                 //Compare & perfform action 
-                if (externalDefinitions != null && externalDefinitions.Count > 0 && string.IsNullOrEmpty(errMsg))
+                if (externalTypes != null && externalTypes.Count > 0 && string.IsNullOrEmpty(errMsg))
                 {
-                    var localDict = localDefinitions.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
-                    var toInsert = externalDefinitions.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
-                    var toUpdate = externalDefinitions.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
-                    var toDelete = localDefinitions.Where(l => !externalDefinitions.Any(e => l.OriginalID == e.OriginalID)).ToList();
+                    var localDict = localTypes.ToDictionary(e => e.OriginalID, d => d.TngApiReferenceRecID);
+                    var toInsert = externalTypes.Where(e => !localDict.ContainsKey(e.OriginalID)).ToList();
+                    var toUpdate = externalTypes.Where(e => localDict.ContainsKey(e.OriginalID) && localDict[e.OriginalID] != e.TngApiReferenceRecID).ToList();
+                    var toDelete = localTypes.Where(l => !externalTypes.Any(e => l.OriginalID == e.OriginalID)).ToList();
                     this.ProcessDataSegmentForAdjTypes(toDelete, Strings.actionDelete,businessID);
                     this.ProcessDataSegmentForAdjTypes(toUpdate, Strings.actionUpdate,businessID);
                     this.ProcessDataSegmentForAdjTypes(toInsert, Strings.actionInsert,businessID);
@@ -300,8 +300,7 @@ namespace BusinessLogic
                 // Create temporary data file
                 string LocationID = savedBusiness.location.LocationID.ToStringOrDefault(string.Empty);
                 string timestamp = DateTime.Now.ToString(Strings.filenameDateFormat);
-                var g= Guid.NewGuid();
-                string guid = g.ToString(Strings.guidFormat).Substring(0, 8);
+                string guid = Guid.NewGuid().ToString(Strings.guidFormat).Substring(0, 8);
                 string dataFileName = LocationID + Strings.filenameSeparator + _Action + Strings.filenameSeparator + timestamp + Strings.filenameSeparator + guid + Strings.jsonExtension;
                 tempDataFile = Path.Combine(appDirectory, dataFileName);
                 tempZipFile = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(dataFileName) + Strings.zipExtension);
@@ -349,9 +348,9 @@ namespace BusinessLogic
                 FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID, Strings.messageFileProcessing, _Action, FileLogger.EventType.Information, Strings.messageCompressionCompleted + compressError);
 
                 //add file in S3 bucket first
-                S3LogUploader oleupload = new S3LogUploader(this.awsAccessKey, this.awsSecretKey);
+                S3LogUploader s3Uploader = new S3LogUploader(this.awsAccessKey, this.awsSecretKey);
                 string s3Key = Path.GetFileName(tempZipFile);
-                if (!oleupload.UploadDataFileonAmazon(_businessID, LocationID, tempZipFile, out string uploadmessage))
+                if (!s3Uploader.UploadDataFileonAmazon(_businessID, LocationID, tempZipFile, out string uploadmessage))
                 {
                     FileLogger.AppendLog(_businessID, SettingsData.crmBirdgeUser.UserID, Strings.messageFileProcessing, _Action, FileLogger.EventType.Error, Strings.s3UploadFailed + uploadmessage);
                     return;
