@@ -477,13 +477,8 @@ namespace BusinessLogic
                     IsEncrypted = true
                 };
 
-                var object_list_for_objects_to_send_in_aws_sqs = new List<object>
-                {
-                    crmUploadedInfo
-                };
-
                 if (sqsHandler.SendDataToServerUsingSQSMultipleObject(business,
-                        AmazonSQSHandler.SQSObjectType.FileLocationOnS3, object_list_for_objects_to_send_in_aws_sqs))
+                        AmazonSQSHandler.SQSObjectType.FileLocationOnS3, new List<object> { crmUploadedInfo }))
                 {
                     foreach (var doc in documents)
                     {
