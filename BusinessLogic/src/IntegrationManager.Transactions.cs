@@ -22,45 +22,45 @@ namespace BusinessLogic
         /// <summary>
         /// Sends appointments to the server in batches and syncs them into the local database
         /// </summary>
-        private void ProcessAppointmentPageWithSave(List<CRMAppointment> apptTransactionList, string action, string businessID)
+        private void ProcessAppointmentPageWithSave(List<CRMAppointment> appointments, string action, string businessID)
         {
-            if (apptTransactionList == null || apptTransactionList.Count == 0)
+            if (appointments == null || appointments.Count == 0)
                 return;
 
             string syncError = null;
             try
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.TransferDataCloud, FileLogger.EventType.Information,
-                    $"Total appointments to transfer: {apptTransactionList.Count}", isUploadtoSQS: true, LogInLogFiles: true);
+                    $"Total appointments to transfer: {appointments.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
-                List<CRMUploadModel> tempCrmTransactionList = new List<CRMUploadModel>();
+                List<CRMUploadModel> uploadModels = new List<CRMUploadModel>();
 
                 int bulkBatchSize = 50;
                 int i = 0;
 
-                while (i < apptTransactionList.Count)
+                while (i < appointments.Count)
                 {
-                    List<CRMAppointment> batchTransactions = apptTransactionList.Skip(i).Take(bulkBatchSize).ToList();
+                    List<CRMAppointment> batchAppointments = appointments.Skip(i).Take(bulkBatchSize).ToList();
 
-                    CRMUploadModel crmTransaction = new CRMUploadModel()
+                    CRMUploadModel uploadModel = new CRMUploadModel()
                     {
                         UploadID = Guid.NewGuid().ToString(),
                         BusinessID = businessID,
                         LocationID = savedBusiness.location.LocationID.ToStringOrDefault(),
                         Action = action,
                         HardwareID = string.Empty,
-                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchTransactions)),
+                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchAppointments)),
                         TableName = Constants.Appointments,
                         IsBulk = true,
-                        RecordCount = batchTransactions.Count
+                        RecordCount = batchAppointments.Count
                     };
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"IsBulk: {crmTransaction.IsBulk}, RecordCount: {crmTransaction.RecordCount}, TableName: {crmTransaction.TableName}, ObjectString length before encryption: {crmTransaction.ObjectString?.Length ?? 0}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"IsBulk: {uploadModel.IsBulk}, RecordCount: {uploadModel.RecordCount}, TableName: {uploadModel.TableName}, ObjectString length before encryption: {uploadModel.ObjectString?.Length ?? 0}", isUploadtoSQS: true, LogInLogFiles: true);
                     // Decrypt the payload again to verify it
-                    string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
+                    string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(uploadModel.ObjectString);
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
                         $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}", isUploadtoSQS: true, LogInLogFiles: true);
-                    tempCrmTransactionList.Add(crmTransaction);
+                    uploadModels.Add(uploadModel);
                     i += bulkBatchSize;
                 }
 
@@ -68,13 +68,13 @@ namespace BusinessLogic
                 bool isSuccess = sqsHandler.SendDataToServerUsingSQSMultipleObject(
                     businessID,
                     AmazonSQSHandler.SQSObjectType.CRMUploadData,
-                    tempCrmTransactionList.Cast<object>().ToList());
+                    uploadModels.Cast<object>().ToList());
 
                 if (isSuccess)
                 {
-                    foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
+                    foreach (CRMUploadModel uploadModel in uploadModels)
                     {
-                        localDb.LocalDataSync(crmTransaction, out syncError);
+                        localDb.LocalDataSync(uploadModel, out syncError);
                         if (!string.IsNullOrEmpty(syncError))
                         {
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
@@ -85,14 +85,14 @@ namespace BusinessLogic
 
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Information,
-                        $"Successfully transferred {apptTransactionList.Count} appointments in {tempCrmTransactionList.Count} messages",
+                        $"Successfully transferred {appointments.Count} appointments in {uploadModels.Count} messages",
                         isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Error,
-                        $"Failed to transfer {apptTransactionList.Count} appointments",
+                        $"Failed to transfer {appointments.Count} appointments",
                         isUploadtoSQS: true, LogInLogFiles: true);
                 }
             }
