@@ -405,7 +405,7 @@ loggedInBusinessID,
                         // Now process the batches
                         ProcessVeterinaryPatients(veterinaryDeletedPatients, SyncQueries.Delete, veterinaryPatientBusinessId);
                         ProcessVeterinaryPatients(veterinaryUpdatedPatients, SyncQueries.Update, veterinaryPatientBusinessId);
-                        ProcessVeterinaryPatients(veterinaryNewPatients, SyncQueries.Save, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryNewPatients, SyncQueries.Insert, veterinaryPatientBusinessId);
 
                         FileLogger.AppendLog(
                                             veterinaryPatientBusinessId,
@@ -708,7 +708,7 @@ loggedInBusinessID,
                     $"Processing {perioCharts.Count} perio charts in batches",
                     true, true, FileLogger.LogCategory.Information);
 
-                ProcessPerioChartsInBatches(perioCharts, SyncQueries.Save, businessId);
+                ProcessPerioChartsInBatches(perioCharts, SyncQueries.Insert, businessId);
 
                 FileLogger.AppendLog(
                     ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeLocation.LocationID, string.Empty),

@@ -4,6 +4,6 @@ namespace BusinessLogic
     {
         public const string Delete = "Delete";
         public const string Update = "Update";
-        public const string Save = "Insert";
+        public const string Insert = "Insert";
     }
 }
