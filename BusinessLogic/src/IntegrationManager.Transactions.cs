@@ -22,45 +22,45 @@ namespace BusinessLogic
         /// <summary>
         /// Sends appointments to the server in batches and syncs them into the local database
         /// </summary>
-        private void ProcessAppointmentPageWithSave(List<CRMAppointment> apptTransactionList, string action, string businessID)
+        private void ProcessAppointmentPageWithSave(List<CRMAppointment> appointments, string action, string businessID)
         {
-            if (apptTransactionList == null || apptTransactionList.Count == 0)
+            if (appointments == null || appointments.Count == 0)
                 return;
 
             string syncError = null;
             try
             {
                 FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.TransferDataCloud, FileLogger.EventType.Information,
-                    $"Total appointments to transfer: {apptTransactionList.Count}", isUploadtoSQS: true, LogInLogFiles: true);
+                    $"Total appointments to transfer: {appointments.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
-                List<CRMUploadModel> tempCrmTransactionList = new List<CRMUploadModel>();
+                List<CRMUploadModel> uploadModels = new List<CRMUploadModel>();
 
                 int bulkBatchSize = 50;
                 int i = 0;
 
-                while (i < apptTransactionList.Count)
+                while (i < appointments.Count)
                 {
-                    List<CRMAppointment> batchTransactions = apptTransactionList.Skip(i).Take(bulkBatchSize).ToList();
+                    List<CRMAppointment> batchAppointments = appointments.Skip(i).Take(bulkBatchSize).ToList();
 
-                    CRMUploadModel crmTransaction = new CRMUploadModel()
+                    CRMUploadModel uploadModel = new CRMUploadModel()
                     {
                         UploadID = Guid.NewGuid().ToString(),
                         BusinessID = businessID,
                         LocationID = savedBusiness.location.LocationID.ToStringOrDefault(),
                         Action = action,
                         HardwareID = string.Empty,
-                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchTransactions)),
+                        ObjectString = DataModels.StringHelper.EncryptString(Newtonsoft.Json.JsonConvert.SerializeObject(batchAppointments)),
                         TableName = Constants.Appointments,
                         IsBulk = true,
-                        RecordCount = batchTransactions.Count
+                        RecordCount = batchAppointments.Count
                     };
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
-                        $"IsBulk: {crmTransaction.IsBulk}, RecordCount: {crmTransaction.RecordCount}, TableName: {crmTransaction.TableName}, ObjectString length before encryption: {crmTransaction.ObjectString?.Length ?? 0}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"IsBulk: {uploadModel.IsBulk}, RecordCount: {uploadModel.RecordCount}, TableName: {uploadModel.TableName}, ObjectString length before encryption: {uploadModel.ObjectString?.Length ?? 0}", isUploadtoSQS: true, LogInLogFiles: true);
                     // Decrypt the payload again to verify it
-                    string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(crmTransaction.ObjectString);
+                    string objectStringBeforeEncode = DataModels.StringHelper.DecryptString(uploadModel.ObjectString);
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.Appointments, Constants.OutputData, FileLogger.EventType.Information,
                         $"Before DB sync - ObjectString again decrypted: Length={objectStringBeforeEncode.Length}", isUploadtoSQS: true, LogInLogFiles: true);
-                    tempCrmTransactionList.Add(crmTransaction);
+                    uploadModels.Add(uploadModel);
                     i += bulkBatchSize;
                 }
 
@@ -68,13 +68,13 @@ namespace BusinessLogic
                 bool isSuccess = sqsHandler.SendDataToServerUsingSQSMultipleObject(
                     businessID,
                     AmazonSQSHandler.SQSObjectType.CRMUploadData,
-                    tempCrmTransactionList.Cast<object>().ToList());
+                    uploadModels.Cast<object>().ToList());
 
                 if (isSuccess)
                 {
-                    foreach (CRMUploadModel crmTransaction in tempCrmTransactionList)
+                    foreach (CRMUploadModel uploadModel in uploadModels)
                     {
-                        localDb.LocalDataSync(crmTransaction, out syncError);
+                        localDb.LocalDataSync(uploadModel, out syncError);
                         if (!string.IsNullOrEmpty(syncError))
                         {
                             FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
@@ -85,14 +85,14 @@ namespace BusinessLogic
 
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Information,
-                        $"Successfully transferred {apptTransactionList.Count} appointments in {tempCrmTransactionList.Count} messages",
+                        $"Successfully transferred {appointments.Count} appointments in {uploadModels.Count} messages",
                         isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
                     FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID,
                         Constants.Appointments, action, FileLogger.EventType.Error,
-                        $"Failed to transfer {apptTransactionList.Count} appointments",
+                        $"Failed to transfer {appointments.Count} appointments",
                         isUploadtoSQS: true, LogInLogFiles: true);
                 }
             }
@@ -104,7 +104,7 @@ namespace BusinessLogic
             }
         }
 
-        private void SyncTransactions(bool isFullSync)
+        private void SyncTransactions(bool isDelta)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -112,7 +112,7 @@ namespace BusinessLogic
                 SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(),
                 SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(),
                 Constants.Transactions, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information,
-                "IsFullSync: " + isFullSync.ToString(), isUploadtoSQS: true, LogInLogFiles: true);
+                "IsFullSync: " + isDelta.ToString(), isUploadtoSQS: true, LogInLogFiles: true);
 
             try
             {
@@ -124,35 +124,35 @@ namespace BusinessLogic
 
                 string userID = savedBusiness.user.UserID.ToStringOrDefault();
 
-                DateTime sEndDate;
+                DateTime defaultStart;
                 DateTime startDate;
 
-                if (!isFullSync)
+                if (!isDelta)
                 {
                     DateTime yearsBack = DateTime.Now.AddYears(-5);
-                    sEndDate = new DateTime(yearsBack.Year, 1, 1);
+                    defaultStart = new DateTime(yearsBack.Year, 1, 1);
                 }
                 else
                 {
-                    sEndDate = DateTime.Now.AddMonths(-1).Date;
+                    defaultStart = DateTime.Now.AddMonths(-SyncWindowSettings.Defaults.TransactionDeltaMonths).Date;
                 }
 
-                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isFullSync, sEndDate);
+                startDate = ResolveSyncStartDate(savedConfiguration.SyncWindows, "Transaction", isDelta, defaultStart);
                 DateTime endDate;
                 const int syncWindowMonths = 6; // 6 Month  window
 
-                if (isFullSync)
+                if (isDelta)
                 {
-                    DateTime sEndDate1 = DateTime.Now.AddMonths(6).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, sEndDate1);
+                    DateTime defaultEnd = DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TransactionDeltaFutureMonths).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", true, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Full Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
                 }
                 else
                 {
-                    DateTime sEndDate1 = DateTime.Now.AddMonths(24).Date;
-                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, sEndDate1);
+                    DateTime defaultEnd = DateTime.Now.AddMonths(SyncWindowSettings.Defaults.TransactionFullFutureMonths).Date;
+                    endDate = ResolveFutureSyncDate(savedConfiguration.SyncWindows, "Transaction", false, defaultEnd);
 
                     FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Regular Sync range: {startDate:yyyy-MM-dd} to {endDate:yyyy-MM-dd}", isUploadtoSQS: true, LogInLogFiles: true);
@@ -176,7 +176,7 @@ namespace BusinessLogic
                     List<CRMTransaction> transactionData = integrationInterface.GetTransactions(startDate, sWindowEndDate);
 
                     // Get old transactions
-                    List<CRMTransaction> tTransactions_Old = localDb.GetTransactions(startDate, sWindowEndDate, out queryError);
+                    List<CRMTransaction> localTransactions = localDb.GetTransactions(startDate, sWindowEndDate, out queryError);
                     if (!string.IsNullOrEmpty(queryError))
                     {
                         FileLogger.AppendLog(businessID, userID, Constants.Transactions, Constants.LOCALDBSYNC, FileLogger.EventType.Warning, Constants.DBFailedTransactions + queryError, isUploadtoSQS: true, LogInLogFiles: true);
@@ -185,21 +185,21 @@ namespace BusinessLogic
                     if (transactionData != null && string.IsNullOrEmpty(queryError))
                     {
                         // Build lookup dictionary for o_l transactions
-                        var oldTransactionLookup = tTransactions_Old?.Where(t => t.RData == "o_l")
+                        var oldTransactionLookup = localTransactions?.Where(t => t.RData == "o_l")
                         .GroupBy(t => ExtractBaseTransactionNumber(t.sTransactionID))
                         .ToDictionary(g => g.Key, g => g.First().sTransactionID) ?? new Dictionary<string, string>();
 
                         // Filter and prepare transactions
-                        var storedHashes = new HashSet<string>(tTransactions_Old?.Select(o => o.GetRowHash()) ?? Enumerable.Empty<string>());
+                        var storedHashes = new HashSet<string>(localTransactions?.Select(o => o.GetRowHash()) ?? Enumerable.Empty<string>());
                         var newOrUpdated = transactionData
                             .Where(t => t.Status != "void" && t.sTransactionNumber != "0" && !storedHashes.Contains(t.GetRowHash()))
                             .ToList();
 
-                        var missing = transactionData
-                            .Where(t => t.Status == "void" && NeedsVoiding(t.sTransactionID, tTransactions_Old))
+                        var voided = transactionData
+                            .Where(t => t.Status == "void" && NeedsVoiding(t.sTransactionID, localTransactions))
                             .ToList();
 
-                        var toBeDeleted = tTransactions_Old?
+                        var toBeDeleted = localTransactions?
                         .Where(t => t.RData == "o_l" && IsTransactionMissing(t.sTransactionID, transactionData))
                         .ToList() ?? new List<CRMTransaction>();
 
@@ -207,12 +207,12 @@ namespace BusinessLogic
                         Constants.LOCALDBSYNC, FileLogger.EventType.Information,
                         $"Window {startDate:yyyy-MM-dd} to {sWindowEndDate: yyyy-MM-dd} - " +
                         $"LatestFetch: {transactionData.Count}, " +
-                        $"OldTransactions: {tTransactions_Old?.Count ?? 0}" +
-                        $", New: {newOrUpdated.Count}, Void: {missing.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
+                        $"OldTransactions: {localTransactions?.Count ?? 0}" +
+                        $", New: {newOrUpdated.Count}, Void: {voided.Count}, Delete: {toBeDeleted.Count}", isUploadtoSQS: true, LogInLogFiles: true);
 
-                        DispatchClaims(toBeDeleted, Constants.DeleteTransaction, businessID);
-                        DispatchClaims(missing, Constants.VoidTransaction, businessID);
-                        DispatchClaims(newOrUpdated, Constants.CreateTransaction, businessID);
+                        UploadChanges(toBeDeleted, Constants.DeleteTransaction, businessID);
+                        UploadChanges(voided, Constants.VoidTransaction, businessID);
+                        UploadChanges(newOrUpdated, Constants.CreateTransaction, businessID);
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace BusinessLogic
                 Constants.SyncCompleted, isUploadtoSQS: true, LogInLogFiles: true);
         }
 
-        private void DispatchClaims(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void UploadChanges(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             if (transactionsToSend == null || transactionsToSend.Count == 0)
                 return;
@@ -263,7 +263,7 @@ namespace BusinessLogic
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Total transactions countis {transactionsToSend.Count} so performing in smaller batches for {action}",
                         isUploadtoSQS: true, LogInLogFiles: true);
-                    ChunkTransactions(transactionsToSend, action, businessID);
+                    BulkUpload(transactionsToSend, action, businessID);
                 }
                 else
                 {
@@ -271,7 +271,7 @@ namespace BusinessLogic
                         Constants.Transactions, action, FileLogger.EventType.Information,
                         $"Transferring {transactionsToSend.Count} {action} transactions to AWS SQS",
                         isUploadtoSQS: true, LogInLogFiles: true);
-                    SendFeeScheduleBatches(transactionsToSend, action, businessID);
+                    DirectUpload(transactionsToSend, action, businessID);
                 }
             }
             catch (Exception ex)
@@ -283,7 +283,7 @@ namespace BusinessLogic
             }
         }
 
-        private void ChunkTransactions(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void BulkUpload(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             try
             {
@@ -317,7 +317,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            bool batchSuccess = ExportAndUploadPatients(chunkTransactions, action, businessID, locationID, chunkNumber, totalChunks);
+                            bool batchSuccess = UploadBatchFile(chunkTransactions, action, businessID, locationID, chunkNumber, totalChunks);
                             if (batchSuccess)
                             {
                                 successBatches++;
@@ -364,7 +364,7 @@ namespace BusinessLogic
                         $"Total transactions is {transactionsToSend.Count}, no splitting needed, sending directly", isUploadtoSQS: true, LogInLogFiles: true);
                     
                     // Send all transactions as a single chunk when no splitting needed
-                    ExportAndUploadPatients(transactionsToSend, action, businessID, locationID, 1, 1);
+                    UploadBatchFile(transactionsToSend, action, businessID, locationID, 1, 1);
                 }
                
             }
@@ -377,7 +377,7 @@ namespace BusinessLogic
         }
 
         // Exports one chunk to a file, uploads it compressed and encrypted to AWS and syncs the local database
-        private bool ExportAndUploadPatients(List<CRMTransaction> chunkTransactions, string action, string businessID, string locationID, int chunkNumber, int totalChunks)
+        private bool UploadBatchFile(List<CRMTransaction> chunkTransactions, string action, string businessID, string locationID, int chunkNumber, int totalChunks)
         {
             // Create unique filename for each chunk with batch numbering and unique ID
             string chunkID = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -520,7 +520,7 @@ namespace BusinessLogic
         /// <summary>
         /// Sends transactions to the server in batches and syncs them into the local database
         /// </summary>
-        private void SendFeeScheduleBatches(List<CRMTransaction> transactionsToSend, string action, string businessID)
+        private void DirectUpload(List<CRMTransaction> transactionsToSend, string action, string businessID)
         {
             string syncError = null;
             try

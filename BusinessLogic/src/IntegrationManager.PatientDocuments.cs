@@ -39,8 +39,8 @@ namespace BusinessLogic
 
                 var crmName = savedConfiguration.CRMName ?? string.Empty;
 
-                if (!string.Equals(crmName, ApplicationConstants.CentralReservation, StringComparison.OrdinalIgnoreCase) &&
-                    !string.Equals(crmName, ApplicationConstants.TravelAgency, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(crmName, ApplicationConstants.OpenDental, StringComparison.OrdinalIgnoreCase) &&
+                    !string.Equals(crmName, ApplicationConstants.Dentrix, StringComparison.OrdinalIgnoreCase))
                 {
                     AppLogger.FileLogger.AppendLog(savedBusiness.business.BusinessID.ToStringOrDefault(string.Empty),
                                   savedBusiness.location.LocationID.ToStringOrDefault(string.Empty),
@@ -381,7 +381,7 @@ namespace BusinessLogic
                     $"BulkPatientDocSyncingProcess Patient {patientId}: {uploadedThisRun.Count} document(s) uploaded to S3, sending batch marker to SQS",
                     true, true, AppLogger.FileLogger.LogCategory.ERROR);
 
-                DispatchClaims(uploadedThisRun, business, location);
+                UploadPatientDocumentBatch(uploadedThisRun, business, location);
             }
 
             DeleteEmptyDirectory(mediaFolder, patientId);
@@ -404,7 +404,7 @@ namespace BusinessLogic
         /// Packages a batch of uploaded document markers into JSON + encrypted ZIP, uploads it to S3
         /// and sends its S3 location to the SQS queue; once sent, marks the documents uploaded.
         /// </summary>
-        private void DispatchClaims(List<CRMPatientDocument> documents, string business, string location)
+        private void UploadPatientDocumentBatch(List<CRMPatientDocument> documents, string business, string location)
         {
             string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
             string guidPart = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -477,13 +477,8 @@ namespace BusinessLogic
                     IsEncrypted = true
                 };
 
-                var object_list_for_objects_to_send_in_aws_sqs = new List<object>
-                {
-                    crmUploadedInfo
-                };
-
                 if (sqsHandler.SendDataToServerUsingSQSMultipleObject(business,
-                        AmazonSQSHandler.SQSObjectType.FileLocationOnS3, object_list_for_objects_to_send_in_aws_sqs))
+                        AmazonSQSHandler.SQSObjectType.FileLocationOnS3, new List<object> { crmUploadedInfo }))
                 {
                     foreach (var doc in documents)
                     {

@@ -7,7 +7,7 @@ namespace BusinessLogic
     public partial class IntegrationManager
     {
         private const string programname = "TreatmentPlan";
-        private const string cur_interface_type = "TreatmentPlan";
+        private const string syncWindowEntity = "TreatmentPlan";
         private const string table_TreatmentPlan = "CRMTreatmentPlan";
 
         private static class GlobalCls
@@ -23,7 +23,7 @@ namespace BusinessLogic
             public List<CRMTreatmentPlan> TreatmentPlans;
 
             // A local plan that the PMS no longer lists in this window
-            internal bool IsNewTreatmentPlan(CRMTreatmentPlan local)
+            internal bool IsNotListed(CRMTreatmentPlan local)
             {
                 return !TreatmentPlans.Any(p => p.TreatmentPlanId == local.TreatmentPlanId);
             }

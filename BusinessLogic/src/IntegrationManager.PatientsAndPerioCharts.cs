@@ -20,15 +20,15 @@ namespace BusinessLogic
     {
         #region Private methods
 
-        private bool ExportAndUploadPatients(List<CRMPatient> records, string query, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
+        private bool UploadBatchFile(List<CRMPatient> records, string action, string loggedInBusinessID, string locationId, int batchNumber, int totalBatches)
         {
             Stopwatch sw = null;
 
             string uniqueId = Guid.NewGuid().ToString("N").Substring(0, 8);
             string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             string fileName = totalBatches > 1
-                ? string.Format("{0}_{1}_{2}_batch{3}of{4}_{5}.json", locationId, query, timestamp, batchNumber, totalBatches, uniqueId)
-                : locationId + "_" + query + "_" + timestamp + "_" + uniqueId + ".json";
+                ? string.Format("{0}_{1}_{2}_batch{3}of{4}_{5}.json", locationId, action, timestamp, batchNumber, totalBatches, uniqueId)
+                : locationId + "_" + action + "_" + timestamp + "_" + uniqueId + ".json";
             string sourceJsonFilePath = Path.Combine(appDirectory, fileName);
             string zipFilePath = Path.Combine(appDirectory, Path.GetFileNameWithoutExtension(fileName) + ".dat");
 
@@ -155,7 +155,7 @@ loggedInBusinessID,
                     UploadID = Guid.NewGuid().ToString(),
                     BusinessID = loggedInBusinessID,
                     LocationID = locationId,
-                    Action = query,
+                    Action = action,
                     HardwareID = string.Empty,
                     FileName = s3fileName,
                     ObjectString = string.Empty,
@@ -189,7 +189,7 @@ loggedInBusinessID,
                 // Step 5: Insert to local DB with timing
                 sw = Stopwatch.StartNew();
                 string error;
-                var success = localDb.BulkLocalDataSync<CRMPatient>(records, query, "CRMPatient", out error);
+                var success = localDb.BulkLocalDataSync<CRMPatient>(records, action, "CRMPatient", out error);
                 sw.Stop();
 
                 if (success)
@@ -403,9 +403,9 @@ loggedInBusinessID,
                     if (totalVeterinaryPatients > 0)
                     {
                         // Now process the batches
-                        ProcessSchoolVeterinaryPatients(veterinaryDeletedPatients, SyncQueries.Delete, veterinaryPatientBusinessId);
-                        ProcessSchoolVeterinaryPatients(veterinaryUpdatedPatients, SyncQueries.Update, veterinaryPatientBusinessId);
-                        ProcessSchoolVeterinaryPatients(veterinaryNewPatients, SyncQueries.Save, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryDeletedPatients, SyncQueries.Delete, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryUpdatedPatients, SyncQueries.Update, veterinaryPatientBusinessId);
+                        ProcessVeterinaryPatients(veterinaryNewPatients, SyncQueries.Insert, veterinaryPatientBusinessId);
 
                         FileLogger.AppendLog(
                                             veterinaryPatientBusinessId,
@@ -466,7 +466,7 @@ loggedInBusinessID,
             }
         }
 
-        private void ProcessSchoolVeterinaryPatients(List<CRMVeterinaryPatient> patients, string operationType, string loggedInBusinessID)
+        private void ProcessVeterinaryPatients(List<CRMVeterinaryPatient> patients, string operationType, string loggedInBusinessID)
         {
             if (patients == null || patients.Count == 0) return;
 
@@ -708,7 +708,7 @@ loggedInBusinessID,
                     $"Processing {perioCharts.Count} perio charts in batches",
                     true, true, FileLogger.LogCategory.Information);
 
-                ProcessPerioChartsInBatches(perioCharts, SyncQueries.Save, businessId);
+                ProcessPerioChartsInBatches(perioCharts, SyncQueries.Insert, businessId);
 
                 FileLogger.AppendLog(
                     ObjectExtensions.ToStringOrDefault(SettingsData.crmBirdgeLocation.LocationID, string.Empty),

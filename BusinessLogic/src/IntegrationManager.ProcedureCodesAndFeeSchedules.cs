@@ -56,27 +56,27 @@ namespace BusinessLogic
                     LogInLogFiles: true);
 
                 //Fetch procedure code data from the integration
-                var objectsFromSave = this.integrationInterface.GetProcedureCodes();
+                var crmCodes = this.integrationInterface.GetProcedureCodes();
 
                 //Fetch procedure code data from the local database
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetProcedureCodes(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
+                if (crmCodes != null && crmCodes.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(p => p.code, p => p.GetRowHash());
 
                     //Filter new procedure codes
-                    var newCodes = objectsFromSave.Where(p => p.code != null && !meldelinDict.ContainsKey(p.code)).ToList();
+                    var newCodes = crmCodes.Where(p => p.code != null && !meldelinDict.ContainsKey(p.code)).ToList();
 
                     //Filter updated procedure codes
-                    var updatedCodes = objectsFromSave.Where(p => p.code != null && meldelinDict.TryGetValue(p.code, out string hash) && hash != p.GetRowHash()).ToList();
+                    var updatedCodes = crmCodes.Where(p => p.code != null && meldelinDict.TryGetValue(p.code, out string hash) && hash != p.GetRowHash()).ToList();
 
-                    //Filter modified procedure codes (no existing data)
-                    var modifiedCodes = objectsFromMeldelin.Where(p => !objectsFromSave.Any(n => n.code == p.code)).ToList();
+                    //Filter deleted procedure codes (no longer listed)
+                    var deletedCodes = objectsFromMeldelin.Where(p => !crmCodes.Any(n => n.code == p.code)).ToList();
 
-                    int totalChanges = newCodes.Count + updatedCodes.Count + modifiedCodes.Count;
+                    int totalChanges = newCodes.Count + updatedCodes.Count + deletedCodes.Count;
 
                     AppLogger.FileLogger.AppendLog(
                         businessId,
@@ -84,15 +84,15 @@ namespace BusinessLogic
                         Constants.kLogTypeMigrate,
                         Constants.kLogMethodObtainProcedureCodes,
                         AppLogger.FileLogger.EventType.Debug_Verbose,
-                        $"Total: {totalChanges}, New: {newCodes.Count}, Updated: {updatedCodes.Count}, Modified: {modifiedCodes.Count}",
+                        $"Total: {totalChanges}, New: {newCodes.Count}, Updated: {updatedCodes.Count}, Modified: {deletedCodes.Count}",
                         LogInLogFiles: true);
 
                     if (totalChanges > 0)
                     {
                         // Sync order: Deletes first, then Updates, then Inserts
-                        DispatchClaims(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
-                        DispatchClaims(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
-                        DispatchClaims(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
+                        UploadChanges(deletedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
+                        UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
                         AppLogger.FileLogger.AppendLog(
                             businessId,
@@ -166,7 +166,7 @@ namespace BusinessLogic
         /// <param name="codes">List of procedure codes to sync</param>
         /// <param name="operation">Operation type (Insert, Update, Delete)</param>
         /// <param name="businessId">Business ID</param>
-        private void DispatchClaims(List<CRMProcedureCode> codes, string operation, string businessId)
+        private void UploadChanges(List<CRMProcedureCode> codes, string operation, string businessId)
         {
             if (codes == null || codes.Count == 0)
                 return;
@@ -187,7 +187,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogBulkDataSync, operation, codes.Count),
                         LogInLogFiles: true);
                     
-                    ChunkTransactions(codes, operation, businessId);
+                    BulkUpload(codes, operation, businessId);
                 }
                 else
                 {
@@ -200,7 +200,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogDirectAPISync, operation, codes.Count),
                         LogInLogFiles: true);
                     
-                    SendFeeScheduleBatches(codes, operation, businessId);
+                    DirectUpload(codes, operation, businessId);
                 }
             }
             catch (Exception ex)
@@ -221,7 +221,7 @@ namespace BusinessLogic
         /// Syncs procedure codes by compressing, encrypting, and uploading to S3, then sending SQS message.
         /// Used for large datasets (>1000 records).
         /// </summary>
-        private void ChunkTransactions(
+        private void BulkUpload(
             List<CRMProcedureCode> codes,
             string operation,
             string businessId)
@@ -418,7 +418,7 @@ namespace BusinessLogic
         /// <summary>
         /// Syncs procedure codes directly through SQS messages for small datasets (<=1000 records).
         /// </summary>
-        private void SendFeeScheduleBatches(List<CRMProcedureCode> codes, string operation, string businessId)
+        private void DirectUpload(List<CRMProcedureCode> codes, string operation, string businessId)
         {
             try
             {
@@ -530,27 +530,27 @@ namespace BusinessLogic
                 string userId = this.savedBusiness.user.UserID.ToStringOrDefault(string.Empty);
 
                 //Fetch fee schedule data from the integration
-                var objectsFromSave = this.integrationInterface.GetFeeSchedule();
+                var crmFeeSchedules = this.integrationInterface.GetFeeSchedule();
 
                 //Fetch fee schedule data from the local database
                 string outMessage;
                 var objectsFromMeldelin = this.localDb.GetFeeSchedule(out outMessage);
 
-                if (objectsFromSave != null && objectsFromSave.Count > 0 && string.IsNullOrEmpty(outMessage))
+                if (crmFeeSchedules != null && crmFeeSchedules.Count > 0 && string.IsNullOrEmpty(outMessage))
                 {
                     // Use dictionary for faster lookup
                     var meldelinDict = objectsFromMeldelin.ToDictionary(f => f.code, f => f.GetRowHash());
 
                     //Filter new Fee Schedule
-                    var newCodes = objectsFromSave.Where(f => f.code != null && !meldelinDict.ContainsKey(f.code)).ToList();
+                    var newCodes = crmFeeSchedules.Where(f => f.code != null && !meldelinDict.ContainsKey(f.code)).ToList();
 
                     //Filter Updated Fee Schedule
-                    var updatedCodes = objectsFromSave.Where(f => f.code != null && meldelinDict.TryGetValue(f.code, out string hash) && hash != f.GetRowHash()).ToList();
+                    var updatedCodes = crmFeeSchedules.Where(f => f.code != null && meldelinDict.TryGetValue(f.code, out string hash) && hash != f.GetRowHash()).ToList();
 
-                    //Filter Modified Fee Schedule that no existing data
-                    var modifiedCodes = objectsFromMeldelin.Where(f => !objectsFromSave.Any(n => n.code == f.code)).ToList();
+                    //Filter deleted Fee Schedule (no longer listed)
+                    var deletedCodes = objectsFromMeldelin.Where(f => !crmFeeSchedules.Any(n => n.code == f.code)).ToList();
 
-                    int totalChanges = newCodes.Count + updatedCodes.Count + modifiedCodes.Count;
+                    int totalChanges = newCodes.Count + updatedCodes.Count + deletedCodes.Count;
 
                     if (totalChanges > 0)
                     {
@@ -560,13 +560,13 @@ namespace BusinessLogic
                             Constants.kLogTypeMigrate,
                             Constants.kLogMethodObtainFeeSchedule,
                             AppLogger.FileLogger.EventType.Debug_Verbose,
-                            string.Format(Constants.kLogFeeScheduleDidntMatchStartingCRM, totalChanges, newCodes.Count, updatedCodes.Count, modifiedCodes.Count),
+                            string.Format(Constants.kLogFeeScheduleDidntMatchStartingCRM, totalChanges, newCodes.Count, updatedCodes.Count, deletedCodes.Count),
                             LogInLogFiles: true);
 
                         // Sync order: Deletes first, then Updates, then Inserts
-                        DispatchClaims(modifiedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
-                        DispatchClaims(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
-                        DispatchClaims(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
+                        UploadChanges(deletedCodes, Constants.kLogMethodDeletePCToMeldelin, businessId);
+                        UploadChanges(updatedCodes, Constants.kLogMethodUpdatePCToMeldelin, businessId);
+                        UploadChanges(newCodes, Constants.kLogMethodInsertPCToMeldelin, businessId);
 
                         AppLogger.FileLogger.AppendLog(
                             businessId,
@@ -640,7 +640,7 @@ namespace BusinessLogic
         /// <param name="feeSchedules">List of fee schedules to sync</param>
         /// <param name="operation">Operation type (Insert, Update, Delete)</param>
         /// <param name="businessId">Business ID</param>
-        private void DispatchClaims(List<CRMFeeSchedule> feeSchedules, string operation, string businessId)
+        private void UploadChanges(List<CRMFeeSchedule> feeSchedules, string operation, string businessId)
         {
             if (feeSchedules == null || feeSchedules.Count == 0)
                 return;
@@ -661,7 +661,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogBulkDataSync, operation, feeSchedules.Count),
                         LogInLogFiles: true);
                     
-                    ChunkTransactions(feeSchedules, operation, businessId);
+                    BulkUpload(feeSchedules, operation, businessId);
                 }
                 else
                 {
@@ -674,7 +674,7 @@ namespace BusinessLogic
                         string.Format(Constants.kLogDirectAPISync, operation, feeSchedules.Count),
                         LogInLogFiles: true);
                     
-                    SendFeeScheduleBatches(feeSchedules, operation, businessId);
+                    DirectUpload(feeSchedules, operation, businessId);
                 }
             }
             catch (Exception ex)
@@ -694,7 +694,7 @@ namespace BusinessLogic
         /// <summary>
         /// Syncs fee schedules in batches for large datasets.
         /// </summary>
-        private void ChunkTransactions(
+        private void BulkUpload(
             List<CRMFeeSchedule> feeSchedules,
             string operation,
             string businessId)
@@ -740,7 +740,7 @@ namespace BusinessLogic
 
                         try
                         {
-                            if (ExportAndUploadPatients(batch, operation, businessId, locationId, currentBatch, totalBatches))
+                            if (UploadBatchFile(batch, operation, businessId, locationId, currentBatch, totalBatches))
                             {
                                 successCount++;
                             }
@@ -800,7 +800,7 @@ namespace BusinessLogic
                         $"Processing {feeSchedules.Count} records as single bulk upload",
                         LogInLogFiles: true);
                     
-                    ExportAndUploadPatients(feeSchedules, operation, businessId, locationId, 1, 1);
+                    UploadBatchFile(feeSchedules, operation, businessId, locationId, 1, 1);
                 }
             }
             catch (Exception ex)

@@ -23,7 +23,7 @@ namespace BusinessLogic
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Constants.FunctionalityUser, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, "SyncUsers process is started", true, true, FileLogger.LogCategory.Both);
             try
             {
-                UserNewFilter userFilter = new UserNewFilter();
+                UserListFilter userFilter = new UserListFilter();
 
                 // Check Cancellation Request
                 cancellationToken.ThrowIfCancellationRequested();
@@ -46,16 +46,16 @@ namespace BusinessLogic
 
                     List<CRMUser> insertList = userFilter.Users.Where(changeFilter.IsNew).ToList();
                     List<CRMUser> updateList = userFilter.Users.Where(changeFilter.IsChanged).ToList();
-                    List<CRMUser> deleteList = localUsers.Where(userFilter.IsNewUser).ToList();
+                    List<CRMUser> deleteList = localUsers.Where(userFilter.IsNotListed).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Update
-                    DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                    UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -71,7 +71,7 @@ namespace BusinessLogic
             FileLogger.AppendLog(SettingsData.crmBirdgeLocation.LocationID.ToStringOrDefault(string.Empty), SettingsData.crmBirdgeUser.UserID.ToStringOrDefault(string.Empty), Constants.FunctionalityUser, MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Information, "SyncUsers process is completed", true, true, FileLogger.LogCategory.Both);
         }
 
-        private void DispatchClaims(List<CRMUser> users, string action, string businessID)
+        private void UploadChanges(List<CRMUser> users, string action, string businessID)
         {
             UserUploadBuilder builder = new UserUploadBuilder();
             builder.BusinessId = businessID;
@@ -107,7 +107,7 @@ namespace BusinessLogic
 
             try
             {
-                StaffNewFilter staffFilter = new StaffNewFilter();
+                StaffListFilter staffFilter = new StaffListFilter();
 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -128,16 +128,16 @@ namespace BusinessLogic
 
                     List<CRMStaff> insertList = staffFilter.Staffs.Where(changeFilter.IsNew).ToList();
                     List<CRMStaff> updateList = staffFilter.Staffs.Where(changeFilter.IsChanged).ToList();
-                    List<CRMStaff> deleteList = localStaffs.Where(staffFilter.IsNewStaff).ToList();
+                    List<CRMStaff> deleteList = localStaffs.Where(staffFilter.IsNotListed).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Update
-                    DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                    UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace BusinessLogic
 
         }
 
-        private void DispatchClaims(List<CRMStaff> staffs, string action, string businessID)
+        private void UploadChanges(List<CRMStaff> staffs, string action, string businessID)
         {
             StaffUploadBuilder builder = new StaffUploadBuilder();
             builder.BusinessId = businessID;
@@ -207,17 +207,17 @@ namespace BusinessLogic
                     NoteFilterSet noteFilter = new NoteFilterSet();
                     List<CRMNote> localNotes = localDb.GetNotes(out string localError);
                     if (!string.IsNullOrEmpty(localError)) return;
-                    noteFilter.KnownNoteHashes = new HashSet<string>(localNotes.Select(n => n.LocalNoteID));
-                    noteFilter.OtherNoteHashes = new HashSet<string>(notes.Select(n => n.LocalNoteID));
+                    noteFilter.LocalNoteHashes = new HashSet<string>(localNotes.Select(n => n.LocalNoteID));
+                    noteFilter.CrmNoteHashes = new HashSet<string>(notes.Select(n => n.LocalNoteID));
 
-                    List<CRMNote> insertList = notes.Where(noteFilter.IsNotInFirstSet).ToList();
-                    List<CRMNote> deleteList = localNotes.Where(noteFilter.IsNotInSecondSet).ToList();
+                    List<CRMNote> insertList = notes.Where(noteFilter.IsNew).ToList();
+                    List<CRMNote> deleteList = localNotes.Where(noteFilter.IsNotListed).ToList();
 
                     // Delete
-                    DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                    UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                     // Insert
-                    DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                    UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ namespace BusinessLogic
 
         }
 
-        private void DispatchClaims(List<CRMNote> notes, string action, string businessID)
+        private void UploadChanges(List<CRMNote> notes, string action, string businessID)
         {
             NoteUploadBuilder builder = new NoteUploadBuilder();
             builder.BusinessId = businessID;
@@ -284,15 +284,15 @@ namespace BusinessLogic
                 FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"this works ", true, true, FileLogger.LogCategory.Both);
 
                 contactState.Patients = integrationInterface.GetContacts();
-                var crmPatients = localDb.GetContacts(out string localError);
+                var localPatients = localDb.GetContacts(out string localError);
                 if (contactState.Patients != null && contactState.Patients.Count > 0 && string.IsNullOrEmpty(localError))
                 {
                     PatientChangeFilter changeFilter = new PatientChangeFilter();
-                    changeFilter.ExistingHashes = crmPatients.ToDictionary(p => p.CRMID, p => p.LocalPatientID);
+                    changeFilter.ExistingHashes = localPatients.ToDictionary(p => p.CRMID, p => p.LocalPatientID);
 
                     List<CRMPatient> insertList = contactState.Patients.Where(changeFilter.IsNew).ToList();
                     List<CRMPatient> updateList = contactState.Patients.Where(changeFilter.IsChanged).ToList();  
-                    List<CRMPatient> deleteList = crmPatients.Where(contactState.IsNewPatient).ToList();
+                    List<CRMPatient> deleteList = localPatients.Where(contactState.IsNotListed).ToList();
 
                     int recordCount = insertList.Count + updateList.Count + deleteList.Count;
                     FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"{recordCount} contact(s) found to sync. {insertList.Count} contact(s) to insert, {updateList.Count} contact(s) to update and {deleteList.Count} contact(s) to delete.", true, true, FileLogger.LogCategory.Both);
@@ -300,13 +300,13 @@ namespace BusinessLogic
                     if (recordCount > 0)
                     {
                         // Delete
-                        DispatchClaims(deleteList, Constants.CrmDataAction_Delete, businessID);
+                        UploadChanges(deleteList, Constants.CrmDataAction_Delete, businessID);
 
                         // Update
-                        DispatchClaims(updateList, Constants.CrmDataAction_Update, businessID);
+                        UploadChanges(updateList, Constants.CrmDataAction_Update, businessID);
 
                         // Insert
-                        DispatchClaims(insertList, Constants.CrmDataAction_Insert, businessID);
+                        UploadChanges(insertList, Constants.CrmDataAction_Insert, businessID);
 
                         FileLogger.AppendLog(businessID, userID, Constants.FunctionalityContact, Constants.FunctionalityContact, FileLogger.EventType.Information, $"{recordCount} contact(s) found to sync.", true, true, FileLogger.LogCategory.Both);
                     }
@@ -334,7 +334,7 @@ namespace BusinessLogic
             }
         }
 
-        private void DispatchClaims(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void UploadChanges(List<CRMPatient> patients, string action, string businessID)
         {
             if (patients == null || patients.Count == 0)
             {
@@ -347,14 +347,14 @@ namespace BusinessLogic
 
                 if (patients.Count > 1000)
                 {
-                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Patient process will split into batches with 1000 records, Total Record count {patients.Count}", true, true, FileLogger.LogCategory.Both);
-                    ChunkTransactions(patients, columnIdentifier, businessID);
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"{action} Patient process will split into batches with 1000 records, Total Record count {patients.Count}", true, true, FileLogger.LogCategory.Both);
+                    BulkUpload(patients, action, businessID);
                     
                 }
                 else if (patients.Count <= 1000)
                 {                    
-                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"{columnIdentifier} Processing {patients.Count} Record", true, true, FileLogger.LogCategory.Both);
-                    ProcessPatientsInBatches(patients, columnIdentifier, businessID);
+                    FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"{action} Processing {patients.Count} Record", true, true, FileLogger.LogCategory.Both);
+                    ProcessPatientsInBatches(patients, action, businessID);
                                         
                 }
                 
@@ -362,7 +362,7 @@ namespace BusinessLogic
             }
             catch (Exception exp)
             {
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Error, $"{columnIdentifier}" + exp.Message, true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Error, $"{action}" + exp.Message, true, true, FileLogger.LogCategory.Both);
 
                 throw;
             }
@@ -371,19 +371,19 @@ namespace BusinessLogic
 
 
 
-        private void ChunkTransactions(List<CRMPatient> patients, string columnIdentifier, string businessID)
+        private void BulkUpload(List<CRMPatient> patients, string action, string businessID)
         {
             try
             {
 
                 string locationId = savedBusiness.location.LocationID.ToStringOrDefault(string.Empty);
                 int BatchSize = 10000;
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Information, $"Inside batch uploadng process", true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Information, $"Inside batch uploadng process", true, true, FileLogger.LogCategory.Both);
 
                 if (patients.Count > BatchSize)
                     {
                         int totalBatches = (int)Math.Ceiling((double)patients.Count / BatchSize);
-                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact,columnIdentifier, FileLogger.EventType.Information, $"More than 1000 patients found ({patients.Count}). Processing in {totalBatches} batches", true, true, FileLogger.LogCategory.Both);
+                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact,action, FileLogger.EventType.Information, $"More than 1000 patients found ({patients.Count}). Processing in {totalBatches} batches", true, true, FileLogger.LogCategory.Both);
 
                         int successfulBatches = 0;
                         int failedBatches = 0;
@@ -397,7 +397,7 @@ namespace BusinessLogic
 
                             try
                             {
-                                bool batchSuccess = ExportAndUploadPatients(batch, columnIdentifier, businessID, locationId, currentBatchNumber, totalBatches);
+                                bool batchSuccess = UploadBatchFile(batch, action, businessID, locationId, currentBatchNumber, totalBatches);
 
                                 if (batchSuccess)
                                 {
@@ -413,8 +413,8 @@ namespace BusinessLogic
                             {
                                 failedBatches++;
                                 batchErrors.Add($"Batch {currentBatchNumber}");
-                                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, 
-                                    FileLogger.EventType.Error, $"{columnIdentifier} Patient Failed Batch {currentBatchNumber}/{totalBatches}: {batchEx.Message}", true, true, FileLogger.LogCategory.Both);
+                                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, 
+                                    FileLogger.EventType.Error, $"{action} Patient Failed Batch {currentBatchNumber}/{totalBatches}: {batchEx.Message}", true, true, FileLogger.LogCategory.Both);
                             }
 
                             // Sleep between batches (skip for the last batch)
@@ -425,24 +425,24 @@ namespace BusinessLogic
                         }
 
                         // Log final status
-                        string finalStatus = $"{columnIdentifier} Completed processing {patients.Count} patients in {totalBatches} batches. Successful: {successfulBatches}, Failed: {failedBatches}";
+                        string finalStatus = $"{action} Completed processing {patients.Count} patients in {totalBatches} batches. Successful: {successfulBatches}, Failed: {failedBatches}";
                         if (batchErrors.Count > 0)
                         {
                             finalStatus += ". Failed batches: " + string.Join(", ", batchErrors);
                         }
 
-                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, 
+                        FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, 
                             failedBatches > 0 ? FileLogger.EventType.Warning : FileLogger.EventType.Information, finalStatus, true, true, FileLogger.LogCategory.Both);
                     }
                     else
                     {
                         // Process normally without batching
-                        ExportAndUploadPatients(patients, columnIdentifier, businessID, locationId, 1, 1);
+                        UploadBatchFile(patients, action, businessID, locationId, 1, 1);
                     }               
             }
             catch (Exception ex)
             {
-                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, columnIdentifier, FileLogger.EventType.Error, "Patient Process Failed for batch " + ex.Message, true, true, FileLogger.LogCategory.Both);
+                FileLogger.AppendLog(businessID, SettingsData.crmBirdgeUser.UserID, Constants.FunctionalityContact, action, FileLogger.EventType.Error, "Patient Process Failed for batch " + ex.Message, true, true, FileLogger.LogCategory.Both);
             }
         }
 
