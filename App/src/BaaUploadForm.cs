@@ -501,9 +501,9 @@ public sealed class BaaUploadForm : Form
                 {
                     // A record with IsBAAUploaded set to true is written to the local store, but
                     // only after a successful upload.
-                    var classBAAFrom = new CRMModels.BAAForm();
-                    classBAAFrom.IsBAAUploaded = true;
-                    lightDBManager.SaveBAAFormSettings(classBAAFrom, out string errorMsg);
+                    var baaForm = new CRMModels.BAAForm();
+                    baaForm.IsBAAUploaded = true;
+                    lightDBManager.SaveBAAFormSettings(baaForm, out string errorMsg);
                     // A record that could not be saved counts as a failure, so the form is not
                     // closed as signed.
                     IsBAAUploaded = string.IsNullOrEmpty(errorMsg);
