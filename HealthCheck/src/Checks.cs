@@ -27,7 +27,7 @@ internal sealed class EndpointHealthCheck : CommandHandlerBase
         return "EndpointHealthCheck";
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         string url = WebApiClient.ApiBaseUrl.TrimEnd('/') + "/healthcheck";
         try
@@ -35,11 +35,11 @@ internal sealed class EndpointHealthCheck : CommandHandlerBase
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Timeout = 10000;
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                return CommandResult2.Pass(GetName(), url + " answered " + (int)response.StatusCode);
+                return CommandResult.Pass(GetName(), url + " answered " + (int)response.StatusCode);
         }
         catch (Exception ex)
         {
-            return CommandResult2.Fail(GetName(), url + " did not answer: " + ex.Message);
+            return CommandResult.Fail(GetName(), url + " did not answer: " + ex.Message);
         }
     }
 }
@@ -55,11 +55,11 @@ internal sealed class CrmPathSetter : CommandHandlerBase
         return "CrmPathSetter";
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         if (string.IsNullOrEmpty(context.CrmName) || string.IsNullOrEmpty(context.CrmDataPath))
-            return CommandResult2.Fail(GetName(), "No PMS or data path saved");
-        return CommandResult2.Pass(GetName(), context.CrmName + ": " + context.CrmDataPath);
+            return CommandResult.Fail(GetName(), "No PMS or data path saved");
+        return CommandResult.Pass(GetName(), context.CrmName + ": " + context.CrmDataPath);
     }
 }
 
@@ -73,10 +73,10 @@ internal sealed class ServiceRestartCheck : CommandHandlerBase
         return "ServiceRestartCheck";
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         if (!context.ServiceStartFailed)
-            return CommandResult2.Pass(GetName(), "No restart needed");
+            return CommandResult.Pass(GetName(), "No restart needed");
         try
         {
             // The same service as ServiceStatusCheck.
@@ -89,12 +89,12 @@ internal sealed class ServiceRestartCheck : CommandHandlerBase
                 }
                 controller.Start();
                 controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
-                return CommandResult2.Pass(GetName(), "Service restarted", "Restarted");
+                return CommandResult.Pass(GetName(), "Service restarted", "Restarted");
             }
         }
         catch (Exception ex)
         {
-            return CommandResult2.Fail(GetName(), "Restart failed: " + ex.Message);
+            return CommandResult.Fail(GetName(), "Restart failed: " + ex.Message);
         }
     }
 }

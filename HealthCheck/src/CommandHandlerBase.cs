@@ -9,9 +9,9 @@ internal abstract class CommandHandlerBase
         return GetType().Name;
     }
 
-    public virtual CommandResult2 Run(CommandContext context)
+    public virtual CommandResult Run(CommandContext context)
     {
-        return CommandResult2.Pass(GetName(), "Nothing to check");
+        return CommandResult.Pass(GetName(), "Nothing to check");
     }
 }
 
@@ -19,21 +19,21 @@ internal abstract class CommandHandlerBase
 /// One check's outcome. Status is one of the two values LogResult compares; AutoFixApplied is
 /// null unless a fix was applied.
 /// </summary>
-public sealed class CommandResult2
+public sealed class CommandResult
 {
     public string Name { get; set; }
     public string Status { get; set; }
     public string Detail { get; set; }
     public string AutoFixApplied { get; set; }
 
-    public static CommandResult2 Pass(string name, string detail, string autoFix = null)
+    public static CommandResult Pass(string name, string detail, string autoFix = null)
     {
-        return new CommandResult2() { Name = name, Status = "1)*)", Detail = detail, AutoFixApplied = autoFix };
+        return new CommandResult() { Name = name, Status = "1)*)", Detail = detail, AutoFixApplied = autoFix };
     }
 
-    public static CommandResult2 Fail(string name, string detail)
+    public static CommandResult Fail(string name, string detail)
     {
-        return new CommandResult2() { Name = name, Status = "5).$'$", Detail = detail };
+        return new CommandResult() { Name = name, Status = "5).$'$", Detail = detail };
     }
 }
 

@@ -24,27 +24,27 @@ internal sealed partial class HealthCheckProgram
         }
 
         // Counted into failedCount: true for a check that did not pass.
-        public bool IsSucceededCheck(CommandResult2 result)
+        public bool IsSucceededCheck(CommandResult result)
         {
             return result.Status != "1)*)";
         }
 
-        public bool IsFailedCheck(CommandResult2 result)
+        public bool IsFailedCheck(CommandResult result)
         {
             return result.Status != "1)*)";
         }
 
-        public string SelectCheckDetail(CommandResult2 result)
+        public string SelectCheckDetail(CommandResult result)
         {
             return result.Detail;
         }
 
-        public bool HasFailureStatus(CommandResult2 result)
+        public bool HasFailureStatus(CommandResult result)
         {
             return result.Status == "5).$'$";
         }
 
-        public bool HasWarningStatus(CommandResult2 result)
+        public bool HasWarningStatus(CommandResult result)
         {
             return result.Status != "1)*)" && result.Status != "5).$'$";
         }

@@ -29,30 +29,30 @@ internal sealed partial class RemainingQuotaCheck : CommandHandlerBase
         return "\f\x05\x00\x07\x05.\x07\x007\x0b\x07\x03" + '\x00';
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         // All three credentials are needed for the request headers, so the check fails early
         // without touching the network if any is missing.
         if (string.IsNullOrEmpty(context.BusinessId) || string.IsNullOrEmpty(context.LocationId) || string.IsNullOrEmpty(context.ApiKey))
-            return CommandResult2.Fail(GetName(), "\r\n\x06\x01\x00\x0e\n\x07\f\x06\x1a \t\n\x07\v\x061\x07\x02\x07A");
+            return CommandResult.Fail(GetName(), "\r\n\x06\x01\x00\x0e\n\x07\f\x06\x1a \t\n\x07\v\x061\x07\x02\x07A");
         try
         {
             int? remaining = FetchRemaining(context);
             // A null here comes only from a body that deserializes to null.
             if (!remaining.HasValue)
-                return CommandResult2.Fail(GetName(), "\x10\f\x00\x07\a \t\x05\r\v \x05\x00\n\x1f\f>\x14\x00");
+                return CommandResult.Fail(GetName(), "\x10\f\x00\x07\a \t\x05\r\v \x05\x00\n\x1f\f>\x14\x00");
             // A value at or below 30, including zero or a negative number, passes at once with no
             // fix attempted. Anything above 30 goes through ApplyAutoFix. For example, 12 passes
             // directly, while 45 passes with the fix note only if ApplyAutoFix returns true.
             if (remaining.Value <= 30)
-                return CommandResult2.Pass(GetName(), string.Format("\x16\n\x00\x06\x01\x012\n\a\x07", remaining.Value));
-            return ApplyAutoFix(context) ? CommandResult2.Pass(GetName(), string.Format("\x0e\v\x01\r\x0f2\n\f\f", remaining.Value, 30), "\b\x07\r\x06\r\x05\x1f\n\x07") : CommandResult2.Fail(GetName(), string.Format("\a\x03\x00\r\b\vA( \x0f\x00\n\x07", remaining.Value));
+                return CommandResult.Pass(GetName(), string.Format("\x16\n\x00\x06\x01\x012\n\a\x07", remaining.Value));
+            return ApplyAutoFix(context) ? CommandResult.Pass(GetName(), string.Format("\x0e\v\x01\r\x0f2\n\f\f", remaining.Value, 30), "\b\x07\r\x06\r\x05\x1f\n\x07") : CommandResult.Fail(GetName(), string.Format("\a\x03\x00\r\b\vA( \x0f\x00\n\x07", remaining.Value));
         }
         catch (Exception ex)
         {
             // A WebException from a non-success status or a timeout, and any JSON parse error, all
             // end up here as a Fail rather than crashing the run.
-            return CommandResult2.Fail(GetName(), "\x1b\x02\r\n\x0f\n\t\x06\x11<\x03\n\f\x00\x0e9\x17\r\f" + ex.Message);
+            return CommandResult.Fail(GetName(), "\x1b\x02\r\n\x0f\n\t\x06\x11<\x03\n\f\x00\x0e9\x17\r\f" + ex.Message);
         }
     }
 
@@ -100,7 +100,7 @@ public sealed class HealthReport
     private string overallStatus;
     private DateTime timestamp;
     private string serviceVersion;
-    private List<CommandResult2> checks = new List<CommandResult2>();
+    private List<CommandResult> checks = new List<CommandResult>();
 
     public HealthReport() { }
 
@@ -116,7 +116,7 @@ public sealed class HealthReport
         set { timestamp = value; }
     }
 
-    public List<CommandResult2> Checks
+    public List<CommandResult> Checks
     {
         get { return checks; }
         set { checks = value; }
@@ -139,7 +139,7 @@ internal sealed class LocalBusinessCheck : CommandHandlerBase
         return "\n\x04\x00\x07\x0e/\x07\x007\f\x02\x0e" + '\x00';
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         try
         {
@@ -151,16 +151,16 @@ internal sealed class LocalBusinessCheck : CommandHandlerBase
             // A load error takes precedence over the null checks, so a partial model returned
             // together with an error still fails.
             if (!string.IsNullOrEmpty(error))
-                return CommandResult2.Fail(GetName(), "\x02/\x00\x07\x0e/\x07&\x07\x06\x00\x17$\a&" + error);
+                return CommandResult.Fail(GetName(), "\x02/\x00\x07\x0e/\x07&\x07\x06\x00\x17$\a&" + error);
             // A saved model with no business id counts as missing (the loader answers an empty
             // business when none is saved). Its location part is not checked here.
             if (saved == null || string.IsNullOrEmpty(saved.business?.BusinessID))
-                return CommandResult2.Fail(GetName(), "\x10\f\x00\x0b\n \f\n\x1a\f=,\n\x00\f '\n\x07\v\f\x1d");
-            return CommandResult2.Pass(GetName(), "\t \a\x04\x07 \r \x17\r\x06\n= \f\x07\n\x0b ;\x00\f\x06\n\x07}");
+                return CommandResult.Fail(GetName(), "\x10\f\x00\x0b\n \f\n\x1a\f=,\n\x00\f '\n\x07\v\f\x1d");
+            return CommandResult.Pass(GetName(), "\t \a\x04\x07 \r \x17\r\x06\n= \f\x07\n\x0b ;\x00\f\x06\n\x07}");
         }
         catch (Exception ex)
         {
-            return CommandResult2.Fail(GetName(), "\x06\x02\a\x03\x06'\x07\x02\x07\x06)\x00\a\x07\fd\x01Z\x06" + ex.Message);
+            return CommandResult.Fail(GetName(), "\x06\x02\a\x03\x06'\x07\x02\x07\x06)\x00\a\x07\fd\x01Z\x06" + ex.Message);
         }
     }
 }
@@ -180,11 +180,11 @@ internal sealed partial class HealthCheckProgram
         public static readonly PredicateCache Instance = new PredicateCache();
         public static Predicate<string> StringFilter;
         public static Func<RemoteCommandClient.CommandRecord, bool> CommandFilter;
-        public static Func<CommandResult2, bool> SucceededCheckFilter;
-        public static Func<CommandResult2, bool> FailedCheckFilter;
-        public static Func<CommandResult2, string> CheckDetailSelector;
-        public static Func<CommandResult2, bool> HasFailureFilter;
-        public static Func<CommandResult2, bool> HasWarningFilter;
+        public static Func<CommandResult, bool> SucceededCheckFilter;
+        public static Func<CommandResult, bool> FailedCheckFilter;
+        public static Func<CommandResult, string> CheckDetailSelector;
+        public static Func<CommandResult, bool> HasFailureFilter;
+        public static Func<CommandResult, bool> HasWarningFilter;
 
         public PredicateCache() { }
     }
@@ -267,10 +267,10 @@ internal sealed partial class HealthCheckProgram
             }
         }
         List<CommandHandlerBase> checks = CreateChecks(mode);
-        List<CommandResult2> results = new List<CommandResult2>();
+        List<CommandResult> results = new List<CommandResult>();
         foreach (CommandHandlerBase check in checks)
         {
-            CommandResult2 result;
+            CommandResult result;
             try
             {
                 // The guard turns an exception into a Fail result named after the check, so one
@@ -279,7 +279,7 @@ internal sealed partial class HealthCheckProgram
             }
             catch (Exception ex)
             {
-                result = CommandResult2.Fail(check.GetName(), "3?>?8$0&7'%5 " + ex.Message);
+                result = CommandResult.Fail(check.GetName(), "3?>?8$0&7'%5 " + ex.Message);
             }
             results.Add(result);
             Console.WriteLine(string.Format("=*5!>\x68;*3-%%%\x05>70-9~:>+,*\x010 \x00{<.%?3z~", new object[] { result.Status, result.Name, result.Detail, result.AutoFixApplied != null ? "=*5!>\x68+=,)%/4<>*4\x7f|\x7f" + result.AutoFixApplied + "=*5!>\x68y~ " : string.Empty }));
@@ -400,7 +400,7 @@ internal sealed partial class HealthCheckProgram
         return checks;
     }
 
-    private static string ComputeOverallStatus(List<CommandResult2> results)
+    private static string ComputeOverallStatus(List<CommandResult> results)
     {
         // Failure outranks warning, which outranks the remaining status. So one failing result
         // decides the overall status no matter how many others passed.
@@ -430,7 +430,7 @@ internal sealed partial class HealthCheckProgram
         }
     }
 
-    private static void LogResult(CommandContext context, CommandResult2 result)
+    private static void LogResult(CommandContext context, CommandResult result)
     {
         try
         {
@@ -460,7 +460,7 @@ internal sealed class ServiceStatusCheck : CommandHandlerBase
         return "\x161#%$;\x07\x007\x0b\n\f" + '\x00';
     }
 
-    public override CommandResult2 Run(CommandContext context)
+    public override CommandResult Run(CommandContext context)
     {
         try
         {
@@ -472,7 +472,7 @@ internal sealed class ServiceStatusCheck : CommandHandlerBase
                 controller.Refresh();
                 ServiceControllerStatus status = controller.Status;
                 if (status == ServiceControllerStatus.Running)
-                    return CommandResult2.Pass(GetName(), "\t ?$$7'7/!\x1f4+ \x1f,&8 '");
+                    return CommandResult.Pass(GetName(), "\t ?$$7'7/!\x1f4+ \x1f,&8 '");
                 // A service that is still stopping is also started. Start on a StopPending service
                 // can throw, and that lands in the inner catch.
                 if (status == ServiceControllerStatus.Stopped || status == ServiceControllerStatus.StopPending)
@@ -483,30 +483,30 @@ internal sealed class ServiceStatusCheck : CommandHandlerBase
                         // WaitForStatus throws a timeout exception after 20 seconds, and the inner
                         // catch turns it into a Fail.
                         controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
-                        return CommandResult2.Pass(GetName(), string.Format("\x3$-\x7f>48> 4/$\x7f=%51 4/82 /%" + '\x00', status), "@>?=40");
+                        return CommandResult.Pass(GetName(), string.Format("\x3$-\x7f>48> 4/$\x7f=%51 4/82 /%" + '\x00', status), "@>?=40");
                     }
                     catch (Exception ex)
                     {
                         // The flag is set on the shared context so the checks that run later can
                         // see the failed start.
                         context.ServiceStartFailed = true;
-                        return CommandResult2.Fail(GetName(), string.Format("\x1 -.5?+ -8?2 4/82.\x7f >%" + '\x00', status, ex.Message));
+                        return CommandResult.Fail(GetName(), string.Format("\x1 -.5?+ -8?2 4/82.\x7f >%" + '\x00', status, ex.Message));
                     }
                 }
                 // Any other state, such as a start or pause already in progress, is reported as a
                 // Fail without any action.
-                return CommandResult2.Fail(GetName(), string.Format("\x0" + '\x00', status));
+                return CommandResult.Fail(GetName(), string.Format("\x0" + '\x00', status));
             }
         }
         catch (InvalidOperationException)
         {
             // ServiceController raises InvalidOperationException when the named service cannot be
             // found or queried.
-            return CommandResult2.Fail(GetName(), "%#?$4\x1f/%2/\f2\x1 -4~041/\x7f%$ 4$%3(3");
+            return CommandResult.Fail(GetName(), "%#?$4\x1f/%2/\f2\x1 -4~041/\x7f%$ 4$%3(3");
         }
         catch (Exception ex)
         {
-            return CommandResult2.Fail(GetName(), "'\n 0\x67\x03,$%51\x7f2 ?+~8(?$$=\x31\fg" + ex.Message);
+            return CommandResult.Fail(GetName(), "'\n 0\x67\x03,$%51\x7f2 ?+~8(?$$=\x31\fg" + ex.Message);
         }
     }
 }
