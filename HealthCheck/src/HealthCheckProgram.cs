@@ -24,7 +24,7 @@ internal sealed partial class HealthCheckProgram
         }
 
         // Counted into failedCount: true for a check that did not pass.
-        public bool IsSucceededCheck(CommandResult result)
+        public bool IsCountedFailure(CommandResult result)
         {
             return result.Status != "1)*)";
         }

@@ -180,7 +180,7 @@ internal sealed partial class HealthCheckProgram
         public static readonly PredicateCache Instance = new PredicateCache();
         public static Predicate<string> StringFilter;
         public static Func<RemoteCommandClient.CommandRecord, bool> CommandFilter;
-        public static Func<CommandResult, bool> SucceededCheckFilter;
+        public static Func<CommandResult, bool> CountedFailureFilter;
         public static Func<CommandResult, bool> FailedCheckFilter;
         public static Func<CommandResult, string> CheckDetailSelector;
         public static Func<CommandResult, bool> HasFailureFilter;
@@ -309,7 +309,7 @@ internal sealed partial class HealthCheckProgram
             Console.WriteLine("7<?6=+,9#(7577\x00*;$5=~$-1;37>1)=\x03886>&7$8\x01");
         // failedCount drives both the success flag sent with each acknowledgement and the exit
         // code below.
-        int failedCount = results.Count(PredicateCache.SucceededCheckFilter ?? (PredicateCache.SucceededCheckFilter = PredicateCache.Instance.IsSucceededCheck));
+        int failedCount = results.Count(PredicateCache.CountedFailureFilter ?? (PredicateCache.CountedFailureFilter = PredicateCache.Instance.IsCountedFailure));
         List<string> commandIds = new List<string>(pendingIds);
         // The id from the command line is acknowledged only if the mode is still the command mode
         // at this point.
