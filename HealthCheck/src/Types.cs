@@ -327,7 +327,7 @@ internal sealed partial class HealthCheckProgram
                 {
                     // Each id is sent on its own, so one failed acknowledgement does not block the
                     // rest. Every id carries the same success flag and details.
-                    bool sent = RemoteCommandClient.SendCommandAsync(WebApiClient.ApiBaseUrl, context.BusinessId, context.LocationId, context.ApiKey, id, success, failedDetails).GetAwaiter().GetResult();
+                    bool sent = RemoteCommandClient.AcknowledgeCommandAsync(WebApiClient.ApiBaseUrl, context.BusinessId, context.LocationId, context.ApiKey, id, success, failedDetails).GetAwaiter().GetResult();
                     Console.WriteLine(string.Format("<! =!>~>'~7$>-485 -,2~-55,=~59,2~(010+~59,2~{1}~{2}", id, sent ? "1)*)" : "79-9~%9,070+", success));
                 }
                 catch (Exception ex)

@@ -50,7 +50,7 @@ internal static class RemoteCommandClient
         }
     }
 
-    public static async Task<bool> SendCommandAsync(string baseUrl, string businessId, string locationId, string apiKey, string commandId, bool success, string details)
+    public static async Task<bool> AcknowledgeCommandAsync(string baseUrl, string businessId, string locationId, string apiKey, string commandId, bool success, string details)
     {
         using (HttpResponseMessage response = await WebApiClient.SendAsync(HttpMethod.Post, baseUrl, "commands/" + Uri.EscapeDataString(commandId), businessId, locationId, apiKey, new { Success = success, Details = details }))
             return response.IsSuccessStatusCode;

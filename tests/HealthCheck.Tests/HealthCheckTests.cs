@@ -77,9 +77,9 @@ public class HealthCheckTests
     {
         DropCommand("c1", "restart");
         Assert.Contains(await RemoteCommandClient.FetchCommandsAsync(Url, Biz, "L1", "K1"), c => c.CommandID == "c1" && c.Command == "restart");
-        Assert.True(await RemoteCommandClient.SendCommandAsync(Url, Biz, "L1", "K1", "c1", false, "detail"));
+        Assert.True(await RemoteCommandClient.AcknowledgeCommandAsync(Url, Biz, "L1", "K1", "c1", false, "detail"));
         Assert.DoesNotContain(await RemoteCommandClient.FetchCommandsAsync(Url, Biz, "L1", "K1"), c => c.CommandID == "c1");
-        Assert.False(await RemoteCommandClient.SendCommandAsync(Url, Biz, "L1", "K1", "unknown", true, ""));
+        Assert.False(await RemoteCommandClient.AcknowledgeCommandAsync(Url, Biz, "L1", "K1", "unknown", true, ""));
     }
 
     [Fact]
