@@ -62,8 +62,8 @@ public sealed class BaaUploadForm : Form
     /// </summary>
     private Point lastPoint = new Point();
     private System.ComponentModel.IContainer components;
-    private Panel blackPanel1;
-    private LinkLabel llBAA;
+    private Panel signaturePanel;
+    private LinkLabel clearSignatureLink;
     private Button btnSave;
     private Button btnClose;
     private Label lblSignature;
@@ -93,12 +93,12 @@ public sealed class BaaUploadForm : Form
     private RadioButton rbTypeSignature;
     private Label lblRequiredNote;
     private Label lblStatus;
-    private Panel blackTop;
+    private Panel headerPanel;
     private GroupBox businessInfoGroup;
     private GroupBox payeeInfoGroup;
     private GroupBox signatureGroup;
     private Panel pnlSignatureMode;
-    private Panel blackBottom;
+    private Panel agreementPanel;
     /// <summary>
     /// True means typed-signature mode and false means draw mode. It starts true to match the type
     /// option, which is checked by default, and is flipped by RbDrawSignature_CheckedChanged.
@@ -150,11 +150,11 @@ public sealed class BaaUploadForm : Form
     /// </summary>
     private void Wire(object sender, EventArgs e)
     {
-        blackPanel1.Paint += new System.Windows.Forms.PaintEventHandler(this.SignaturePanel_Paint);
-        blackPanel1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseDown);
-        blackPanel1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseUp);
-        blackPanel1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseMove);
-        blackPanel1.MouseLeave += new System.EventHandler(this.SignaturePanel_MouseLeave);
+        signaturePanel.Paint += new System.Windows.Forms.PaintEventHandler(this.SignaturePanel_Paint);
+        signaturePanel.MouseDown += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseDown);
+        signaturePanel.MouseUp += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseUp);
+        signaturePanel.MouseMove += new System.Windows.Forms.MouseEventHandler(this.SignaturePanel_MouseMove);
+        signaturePanel.MouseLeave += new System.EventHandler(this.SignaturePanel_MouseLeave);
         FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnFormClosing);
     }
 
@@ -248,7 +248,7 @@ public sealed class BaaUploadForm : Form
                 if (bitmap == null)
                 {
                     // Create bitmap same size as panel
-                    bitmap = new Bitmap(blackPanel1.Width, blackPanel1.Height);
+                    bitmap = new Bitmap(signaturePanel.Width, signaturePanel.Height);
                 }
 
                 using (Graphics g = Graphics.FromImage(bitmap))
@@ -267,7 +267,7 @@ public sealed class BaaUploadForm : Form
                     lastPoint = e.Location;
                     // Invalidate asks for a repaint, so SignaturePanel_Paint shows the new segment
                     // right away.
-                    blackPanel1.Invalidate();
+                    signaturePanel.Invalidate();
                 }
             }
         }
@@ -286,7 +286,7 @@ public sealed class BaaUploadForm : Form
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    private void LlBAA_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+    private void ClearSignatureLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
         // In typed mode the typed name is painted again at once, so only drawn strokes vanish for
         // good.
@@ -361,7 +361,7 @@ public sealed class BaaUploadForm : Form
         // signature.
         if (!_isTypedSignature && bitmap == null)
         {
-            ErrorProvider.SetError(this.blackPanel1, "Signature is required.");
+            ErrorProvider.SetError(this.signaturePanel, "Signature is required.");
             isValid = false;
         }
         if (!chkAgree.Checked)
@@ -388,20 +388,20 @@ public sealed class BaaUploadForm : Form
             {
                 // The border is hidden during the capture so it is not drawn into the signature
                 // image. It is restored just after saving.
-                blackPanel1.BorderStyle = BorderStyle.None;
+                signaturePanel.BorderStyle = BorderStyle.None;
 
                 // Save BAA signature bitmap 
                 Image vendorSignature;
-                int width = blackPanel1.Size.Width;
-                int height = blackPanel1.Size.Height;
+                int width = signaturePanel.Size.Width;
+                int height = signaturePanel.Size.Height;
                 Bitmap signatureBitmap = new Bitmap(width, height);
                 // DrawToBitmap captures whatever the panel shows at that moment: drawn strokes,
                 // the typed name in script, or plain white.
-                blackPanel1.DrawToBitmap(signatureBitmap, new Rectangle(0, 0, width, height));
+                signaturePanel.DrawToBitmap(signatureBitmap, new Rectangle(0, 0, width, height));
                 // GeneratePdf reads this exact path back and deletes it in its finally block.
                 signatureBitmap.Save(Path.Combine(Application.StartupPath, "BAASignature.bmp"), ImageFormat.Bmp);
                 signatureBitmap.Dispose();
-                blackPanel1.BorderStyle = BorderStyle.FixedSingle;
+                signaturePanel.BorderStyle = BorderStyle.FixedSingle;
 
                 // Save the vendor signature image used in the document
                 vendorSignature = AppBranding.GetSignatureImage();
@@ -417,7 +417,7 @@ public sealed class BaaUploadForm : Form
                 FileLogger.AppendLog("API call failure during BAA sign upload. Error Message" + ex.Message, string.Empty, "ClientSignature",
                                  MethodBase.GetCurrentMethod().Name, FileLogger.EventType.Error,
                                  "Image Processing issue for PDF Apps logo.", true, true, FileLogger.LogCategory.Application);
-                blackPanel1.BorderStyle = BorderStyle.FixedSingle;
+                signaturePanel.BorderStyle = BorderStyle.FixedSingle;
                 DeleteImageFiles(Path.Combine(Application.StartupPath, "BAASignature.bmp"));
                 MessageBox.Show("Unable to complete the BAA signature. Please try again.", SettingsData.AppBrandName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
@@ -604,15 +604,15 @@ public sealed class BaaUploadForm : Form
     {
         try
         {
-            blackPanel1.Controls.Clear();
+            signaturePanel.Controls.Clear();
             // Setting the field to null makes SignaturePanel_Paint draw nothing, and the next
             // stroke creates a new bitmap.
             bitmap?.Dispose();
             bitmap = null;
-            blackPanel1.Invalidate();
+            signaturePanel.Invalidate();
             // Refresh repaints at once instead of waiting for the message queue, so the pad is
             // blank before the next input.
-            blackPanel1.Refresh();
+            signaturePanel.Refresh();
         }
         catch (Exception)
         {
@@ -934,7 +934,7 @@ public sealed class BaaUploadForm : Form
     {
         // In draw mode the typed name is not painted, so no repaint is needed.
         if (_isTypedSignature)
-            blackPanel1.Refresh();
+            signaturePanel.Refresh();
     }
 
     // Draws the signed name as a typed signature
@@ -950,7 +950,7 @@ public sealed class BaaUploadForm : Form
                 Font font = new Font("Segoe Script", 40, FontStyle.Regular);
 
                 // Reduce the font size until the text fits the panel width
-                while (blackPanel1.Width < TextRenderer.MeasureText(txtSignedName.Text, font).Width)
+                while (signaturePanel.Width < TextRenderer.MeasureText(txtSignedName.Text, font).Width)
                 {
                     // Shrinks the font by 0.5 pt per step, starting from 40 pt. Empty text
                     // measures 0 wide, so it stays at 40.
@@ -962,7 +962,7 @@ public sealed class BaaUploadForm : Form
                 Brush b = new SolidBrush(Color.Black);
                 // The y position is 72 / 2 − 50, which is −14, so the text box starts above the
                 // panel and the large script glyphs land across its middle.
-                g.DrawString(txtSignedName.Text, font, b, 20, blackPanel1.Height / 2 - 50);
+                g.DrawString(txtSignedName.Text, font, b, 20, signaturePanel.Height / 2 - 50);
                 b.Dispose();
                 font.Dispose();
             }
@@ -1113,8 +1113,8 @@ public sealed class BaaUploadForm : Form
     {
         this.components = new System.ComponentModel.Container();
         System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BaaUploadForm));
-        this.blackPanel1 = new System.Windows.Forms.Panel();
-        this.llBAA = new System.Windows.Forms.LinkLabel();
+        this.signaturePanel = new System.Windows.Forms.Panel();
+        this.clearSignatureLink = new System.Windows.Forms.LinkLabel();
         this.btnSave = new System.Windows.Forms.Button();
         this.btnClose = new System.Windows.Forms.Button();
         this.lblSignature = new System.Windows.Forms.Label();
@@ -1133,7 +1133,7 @@ public sealed class BaaUploadForm : Form
         this.txtSignedName = new System.Windows.Forms.TextBox();
         this.lblSignedName = new System.Windows.Forms.Label();
         this.panel1 = new System.Windows.Forms.Panel();
-        this.blackTop = new System.Windows.Forms.Panel();
+        this.headerPanel = new System.Windows.Forms.Panel();
         this.lblTitle = new System.Windows.Forms.Label();
         this.businessInfoGroup = new System.Windows.Forms.GroupBox();
         this.payeeInfoGroup = new System.Windows.Forms.GroupBox();
@@ -1143,7 +1143,7 @@ public sealed class BaaUploadForm : Form
         this.pnlSignatureMode = new System.Windows.Forms.Panel();
         this.rbTypeSignature = new System.Windows.Forms.RadioButton();
         this.rbDrawSignature = new System.Windows.Forms.RadioButton();
-        this.blackBottom = new System.Windows.Forms.Panel();
+        this.agreementPanel = new System.Windows.Forms.Panel();
         this.chkAgree = new System.Windows.Forms.CheckBox();
         this.lblAgree = new System.Windows.Forms.Label();
         this.lnkTermsOfService = new System.Windows.Forms.LinkLabel();
@@ -1151,42 +1151,42 @@ public sealed class BaaUploadForm : Form
         this.lblRequiredNote = new System.Windows.Forms.Label();
         this.lblStatus = new System.Windows.Forms.Label();
         this.panel1.SuspendLayout();
-        this.blackTop.SuspendLayout();
+        this.headerPanel.SuspendLayout();
         this.businessInfoGroup.SuspendLayout();
         this.payeeInfoGroup.SuspendLayout();
         this.signatureGroup.SuspendLayout();
         this.pnlSignatureMode.SuspendLayout();
-        this.blackBottom.SuspendLayout();
+        this.agreementPanel.SuspendLayout();
         ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).BeginInit();
         this.SuspendLayout();
 
         // 
         // Signature panel
         // 
-        this.blackPanel1.BackColor = System.Drawing.Color.White;
-        this.blackPanel1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-        this.blackPanel1.Location = new System.Drawing.Point(12, 43);
-        this.blackPanel1.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
-        this.blackPanel1.Name = "blackPanel1";
-        this.blackPanel1.Size = new System.Drawing.Size(484, 72);
-        this.blackPanel1.TabIndex = 8;
-        this.blackPanel1.Paint += new System.Windows.Forms.PaintEventHandler(this.BlackPanel1_Paint);
+        this.signaturePanel.BackColor = System.Drawing.Color.White;
+        this.signaturePanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+        this.signaturePanel.Location = new System.Drawing.Point(12, 43);
+        this.signaturePanel.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
+        this.signaturePanel.Name = "signaturePanel";
+        this.signaturePanel.Size = new System.Drawing.Size(484, 72);
+        this.signaturePanel.TabIndex = 8;
+        this.signaturePanel.Paint += new System.Windows.Forms.PaintEventHandler(this.BlackPanel1_Paint);
 
         // 
         // Clear link for the signature pad
         // 
-        this.llBAA.ActiveLinkColor = System.Drawing.Color.FromArgb(0, 100, 180);
-        this.llBAA.AutoSize = true;
-        this.llBAA.Font = new System.Drawing.Font("Arial", 9F);
-        this.llBAA.LinkColor = System.Drawing.Color.FromArgb(0, 120, 212);
-        this.llBAA.Location = new System.Drawing.Point(452, 120);
-        this.llBAA.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
-        this.llBAA.Name = "llBAA";
-        this.llBAA.Size = new System.Drawing.Size(40, 14);
-        this.llBAA.TabIndex = 1;
-        this.llBAA.TabStop = true;
-        this.llBAA.Text = "Clear";
-        this.llBAA.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.LlBAA_LinkClicked);
+        this.clearSignatureLink.ActiveLinkColor = System.Drawing.Color.FromArgb(0, 100, 180);
+        this.clearSignatureLink.AutoSize = true;
+        this.clearSignatureLink.Font = new System.Drawing.Font("Arial", 9F);
+        this.clearSignatureLink.LinkColor = System.Drawing.Color.FromArgb(0, 120, 212);
+        this.clearSignatureLink.Location = new System.Drawing.Point(452, 120);
+        this.clearSignatureLink.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
+        this.clearSignatureLink.Name = "clearSignatureLink";
+        this.clearSignatureLink.Size = new System.Drawing.Size(40, 14);
+        this.clearSignatureLink.TabIndex = 1;
+        this.clearSignatureLink.TabStop = true;
+        this.clearSignatureLink.Text = "Clear";
+        this.clearSignatureLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ClearSignatureLink_LinkClicked);
 
         // 
         // Submit button
@@ -1410,11 +1410,11 @@ public sealed class BaaUploadForm : Form
         // Main container panel
         // 
         this.panel1.BackColor = System.Drawing.Color.White;
-        this.panel1.Controls.Add(this.blackTop);
+        this.panel1.Controls.Add(this.headerPanel);
         this.panel1.Controls.Add(this.businessInfoGroup);
         this.panel1.Controls.Add(this.payeeInfoGroup);
         this.panel1.Controls.Add(this.signatureGroup);
-        this.panel1.Controls.Add(this.blackBottom);
+        this.panel1.Controls.Add(this.agreementPanel);
         this.panel1.Location = new System.Drawing.Point(10, 10);
         this.panel1.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
         this.panel1.Name = "panel1";
@@ -1424,14 +1424,14 @@ public sealed class BaaUploadForm : Form
         // 
         // Header section with title
         // 
-        this.blackTop.BackColor = System.Drawing.SystemColors.GradientActiveCaption;
-        this.blackTop.Controls.Add(this.lblTitle);
-        this.blackTop.Dock = System.Windows.Forms.DockStyle.Top;
-        this.blackTop.Location = new System.Drawing.Point(0, 0);
-        this.blackTop.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
-        this.blackTop.Name = "blackTop";
-        this.blackTop.Size = new System.Drawing.Size(541, 48);
-        this.blackTop.TabIndex = 0;
+        this.headerPanel.BackColor = System.Drawing.SystemColors.GradientActiveCaption;
+        this.headerPanel.Controls.Add(this.lblTitle);
+        this.headerPanel.Dock = System.Windows.Forms.DockStyle.Top;
+        this.headerPanel.Location = new System.Drawing.Point(0, 0);
+        this.headerPanel.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
+        this.headerPanel.Name = "headerPanel";
+        this.headerPanel.Size = new System.Drawing.Size(541, 48);
+        this.headerPanel.TabIndex = 0;
 
         // 
         // Title label
@@ -1518,8 +1518,8 @@ public sealed class BaaUploadForm : Form
         // Signature group
         // 
         this.signatureGroup.Controls.Add(this.lblSignature);
-        this.signatureGroup.Controls.Add(this.blackPanel1);
-        this.signatureGroup.Controls.Add(this.llBAA);
+        this.signatureGroup.Controls.Add(this.signaturePanel);
+        this.signatureGroup.Controls.Add(this.clearSignatureLink);
         this.signatureGroup.Controls.Add(this.pnlSignatureMode);
         this.signatureGroup.Font = new System.Drawing.Font("Arial", 10F, System.Drawing.FontStyle.Bold);
         this.signatureGroup.ForeColor = System.Drawing.Color.Black;
@@ -1577,17 +1577,17 @@ public sealed class BaaUploadForm : Form
         // 
         // Bottom section
         // 
-        this.blackBottom.BackColor = System.Drawing.Color.FromArgb(255, 248, 225);
-        this.blackBottom.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-        this.blackBottom.Controls.Add(this.chkAgree);
-        this.blackBottom.Controls.Add(this.lblAgree);
-        this.blackBottom.Controls.Add(this.lnkTermsOfService);
-        this.blackBottom.Location = new System.Drawing.Point(21, 581);
-        this.blackBottom.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
-        this.blackBottom.Name = "blackBottom";
-        this.blackBottom.Padding = new System.Windows.Forms.Padding(8, 8, 8, 8);
-        this.blackBottom.Size = new System.Drawing.Size(509, 29);
-        this.blackBottom.TabIndex = 5;
+        this.agreementPanel.BackColor = System.Drawing.Color.FromArgb(255, 248, 225);
+        this.agreementPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+        this.agreementPanel.Controls.Add(this.chkAgree);
+        this.agreementPanel.Controls.Add(this.lblAgree);
+        this.agreementPanel.Controls.Add(this.lnkTermsOfService);
+        this.agreementPanel.Location = new System.Drawing.Point(21, 581);
+        this.agreementPanel.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
+        this.agreementPanel.Name = "agreementPanel";
+        this.agreementPanel.Padding = new System.Windows.Forms.Padding(8, 8, 8, 8);
+        this.agreementPanel.Size = new System.Drawing.Size(509, 29);
+        this.agreementPanel.TabIndex = 5;
 
         // 
         // Agree checkbox
@@ -1684,8 +1684,8 @@ public sealed class BaaUploadForm : Form
         this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnFormClosing);
         this.Load += new System.EventHandler(this.Wire);
         this.panel1.ResumeLayout(false);
-        this.blackTop.ResumeLayout(false);
-        this.blackTop.PerformLayout();
+        this.headerPanel.ResumeLayout(false);
+        this.headerPanel.PerformLayout();
         this.businessInfoGroup.ResumeLayout(false);
         this.businessInfoGroup.PerformLayout();
         this.payeeInfoGroup.ResumeLayout(false);
@@ -1694,8 +1694,8 @@ public sealed class BaaUploadForm : Form
         this.signatureGroup.PerformLayout();
         this.pnlSignatureMode.ResumeLayout(false);
         this.pnlSignatureMode.PerformLayout();
-        this.blackBottom.ResumeLayout(false);
-        this.blackBottom.PerformLayout();
+        this.agreementPanel.ResumeLayout(false);
+        this.agreementPanel.PerformLayout();
         ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).EndInit();
         this.ResumeLayout(false);
         this.PerformLayout();

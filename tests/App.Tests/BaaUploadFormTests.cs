@@ -66,7 +66,7 @@ public class BaaUploadFormTests
                     change(form);
                     F<Button>(form, "btnSave").PerformClick();
                     var provider = F<ErrorProvider>(form, "ErrorProvider");
-                    foreach (Control c in new[] { "txtBusinessName", "txtZip", "txtEmail", "chkAgree", "blackPanel1" }.Select(n => F<Control>(form, n)))
+                    foreach (Control c in new[] { "txtBusinessName", "txtZip", "txtEmail", "chkAgree", "signaturePanel" }.Select(n => F<Control>(form, n)))
                         if (provider.GetError(c) != "") errors?.Add(c.Name, provider.GetError(c));
                 }
                 catch (Exception ex) { error = ex; }
@@ -114,7 +114,7 @@ public class BaaUploadFormTests
     {
         var errors = new Dictionary<string, string>();
         Assert.Equal(DialogResult.Cancel, Submit(f => F<RadioButton>(f, "rbDrawSignature").Checked = true, errors));
-        Assert.Equal(new Dictionary<string, string> { ["blackPanel1"] = "Signature is required." }, errors);
+        Assert.Equal(new Dictionary<string, string> { ["signaturePanel"] = "Signature is required." }, errors);
         Assert.False(Uploaded);
     }
 
@@ -129,7 +129,7 @@ public class BaaUploadFormTests
         {
             if (!drawn) return;
             F<RadioButton>(f, "rbDrawSignature").Checked = true;
-            var pad = F<Panel>(f, "blackPanel1");
+            var pad = F<Panel>(f, "signaturePanel");
             On(pad, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
             for (int x = 20; x < 200; x += 10) On(pad, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x, 10 + x % 40, 0));
             On(pad, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 200, 30, 0));
